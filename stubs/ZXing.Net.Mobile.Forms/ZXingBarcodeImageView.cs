@@ -1,0 +1,1 @@
+namespace ZXing.Net.Mobile.Forms { }
