@@ -6,22 +6,28 @@ using Xamarin.Forms;
 namespace lanreTor
 {
     using Acr.UserDialogs;
-    using MethodsCls;
-    using Plugin.Multilingual;
     using System.Collections.Generic;
-    using visMobile.ClsDB;
     using lanreTor.Services;
     using lanreTor.ServicesDB;
     using lanreTor.ViewModels;
-    using visMobile.WS;
-    using visMobile.WS.WebServices;
-    using visMobile.Xamarins;
     using Xamarin.Essentials;
+    using AppInfo = lanreTor.Helpers.AppInfo;
 
     public partial class App : Application
     {
         public App()
         {
+            InitializeComponent();
+
+            // The app's own services, registered before any page resolves them; the local
+            // database is opened the way AppService opens its own.
+            var database = new Database();
+            database.Initiliaze(System.IO.Path.Combine(FileSystem.AppDataDirectory, "visDataP2.db"));
+            DependencyService.RegisterSingleton<IDatabase>(database);
+            var appService = new AppService();
+            DependencyService.RegisterSingleton<IMainService>(appService);
+            DependencyService.RegisterSingleton<MainService>(appService);
+
             // Holds the actions the app exposes; created empty here so later code can add to it
             // without a null check.
             AppActions = new List<CAction>();
@@ -60,6 +66,7 @@ namespace lanreTor
         public string AppVersion;             // visMobile
 
         private DatabaseManager CData;        // visual data set object
+        public EntityData VisualData;         // master lists loaded by GetTopics
         private VisDatabase CDataDB;
 
         public int AppBranchId;             // branch id from database
@@ -161,6 +168,10 @@ namespace lanreTor
             {
                 UserDialogs.Instance.HideLoading();
             }
+
+            // The login page is shown before the start-up work below, so the licence alert has a
+            // page to show on.
+            MainPage = new NavigationPage(new Views.LoginPage());
 
             CMasters Master = new CMasters();
             CLogin login = new CLogin();
@@ -336,8 +347,6 @@ namespace lanreTor
                 GetTopics();
             });
 
-
-            MainPage = new VisLogin();
         }
 
 

@@ -467,6 +467,27 @@ namespace lanreTor
         /// sets it, and any text is accepted.
         /// </summary>
         public string LnGuid { get; set; }
+
+        /// <summary>
+        /// The document types (IType) the invoice save compares a line with: 20 purchase, 21 purchase
+        /// return, 22 sale, 23 sale return, 42 receipt (stock in) and 43 delivery (stock out), as the
+        /// save's own comments group them. The other members take types no document here uses.
+        /// </summary>
+        public enum MatInvType
+        {
+            Purchase = 20,
+            BayReturn = 21,
+            SaleReturn = 23,
+            ReqIn = 38,
+            Produce = 34,
+            MaterialRequestxx = 35,
+            Sale = 22,
+            PackingReturn = 39,
+            SaleReq = 40,
+            BayReq = 41,
+            MatOut_DecreaseStock = 42,
+            MatIn_IncreaseStock = 43
+        }
     }
     #endregion 
 

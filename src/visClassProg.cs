@@ -6,8 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using System.Net.Http;
 using System.Text.Json;
-using Plugin.Multilingual;
 using Newtonsoft.Json;
+using lanreTor.Models;
 
 namespace lanreTor
 {
@@ -486,6 +486,7 @@ namespace lanreTor
         public string? ANa { get; set; }
         public string? ENa { get; set; }
         public string? FullName { get; set; }
+        public string? Wna { get; set; }
         public int BranchID { get; set; }
         public int Uid { get; set; }
     }
@@ -773,6 +774,10 @@ namespace lanreTor
         public string? GetNote { get; set; }
         public string? GetTag { get; set; }
         public int GetPropID { get; set; }
+        /// <summary>
+        /// The kind of property movement; "TT" is a stock transfer.
+        /// </summary>
+        public string? TypeCode { get; set; }
         public int GetOpt1 { get; set; }
         public int GetBranchID1 { get; set; }
         public int GetBranchID2 { get; set; }
@@ -798,6 +803,20 @@ namespace lanreTor
 
         public int GetSessionID { get; set; }
         public string? MyVersion { get; set; }
+    }
+
+    /// <summary>
+    /// A stock transfer line: a VisMatMoves line with the transfer's own fields (tblMatTransferTaf).
+    /// </summary>
+    public class clsMatTransferDetailsInfo : VisMatMoves
+    {
+        public int GetRID { get; set; }
+        public int GetTtid { get; set; }
+        public int GetWidIn { get; set; }
+        public int GetWidOut { get; set; }
+        public int GetWidWay { get; set; }
+        public int GetProjID2 { get; set; }
+        public int GetOOid { get; set; }
     }
     #endregion
 }

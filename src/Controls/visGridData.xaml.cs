@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -10,7 +10,7 @@ namespace lanreTor.Helpers
     /// Turns a base64 string into an image source for bindings. It only works one way, so
     /// ConvertBack always returns null.
     /// </summary>
-    class ConverterBase64ImageSource : IValueConverter
+    partial class ConverterBase64ImageSource : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

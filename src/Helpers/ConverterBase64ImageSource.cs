@@ -10,25 +10,10 @@ using System.Net.Http;
 namespace lanreTor.Helpers
 {
     /// <summary>
-    /// Despite its name, this converter passes values through unchanged in both directions; a bound
-    /// value reaches the target exactly as the source holds it.
+    /// Turns a base64 string into an image source for bindings (registered as
+    /// "Base64ToImageConverter"); the conversion is in ConverterBase64ImageSource.2.cs.
     /// </summary>
-    public class ConverterBase64ImageSource : IValueConverter
+    public partial class ConverterBase64ImageSource : IValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter,
-            CultureInfo culture)
-        {
-            return value;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter,
-           CultureInfo culture)
-        {
-           
-    
-                return value;
-            
-
-        }
     }
 }

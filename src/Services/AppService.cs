@@ -5,12 +5,10 @@ using System.IO;
 using lanreTor.Services.Interfaces;
 using Xamarin.Essentials;
 
-using static lanreTor.clsConstants;
 using lanreTor.Models;
 
 using lanreTor.Services;
 using Acr.UserDialogs;
-using lanreTor.Renders;
 
 namespace lanreTor.Services
 {
@@ -48,7 +46,7 @@ namespace lanreTor.Services
             });
 
         }
-        public async Task<LanreTorReportData> GetReportDataAsync()
+        public async Task<VisMobileReportData> GetReportDataAsync()
         {
             // Always returns null; callers must handle a missing report.
             return null;

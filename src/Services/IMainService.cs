@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using lanreTor.Models;
 
 namespace lanreTor.Services
 {
@@ -31,7 +32,7 @@ namespace lanreTor.Services
         /// wFirst defaults to 0, so existing callers keep working without passing it.
         /// </summary>
         Task<List<VisMobileItem>> LoadItemsList(int wFirst=0);
-        Task<List<VisMobileItemList>> LoadItemsWithImagesList();
+        Task<List<VisMobileItem>> LoadItemsWithImagesList();
         Task<List<VisMobileMatImages>> LoadItemsImageList();
         Task<List<clsItemPriceList>> LoadAccItemPricesList(int aid, int did);
         Task<List<VisMobileItem>> LoadItemsListFromCategory(int categoryId);

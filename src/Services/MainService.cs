@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using lanreTor.ServicesDB;
 using Xamarin.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.Services
 {
@@ -173,7 +174,7 @@ namespace lanreTor.Services
             return 1;
         }
 
-        public async Task<lanreTor.VisMobileReportData> GetReportDataAsync(Guid repId) {
+        public async Task<lanreTor.Models.VisMobileReportData> GetReportDataAsync(Guid repId) {
             VisMobileReportData vData = new VisMobileReportData();
             try
             {
@@ -428,9 +429,9 @@ namespace lanreTor.Services
             }
         }
 
-        public async Task<List<VisMobileItemList>> LoadItemsWithImagesList()
+        public async Task<List<VisMobileItem>> LoadItemsWithImagesList()
         {
-            List<VisMobileItemList> ItemL = new List<VisMobileItemList>();
+            List<VisMobileItem> ItemL = new List<VisMobileItem>();
 
             try
             {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.IO;
-using lanreTor.Services.Repositories;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -1343,9 +1343,9 @@ namespace lanreTor.ServicesDB
             List<VisMobileMatImages>items=null;
             return items;
         }
-        public async Task<List<VisMobileItemList>> LoadItemsWithImagesList()
+        public async Task<List<VisMobileItem>> LoadItemsWithImagesList()
         {
-            List<VisMobileItemList>items=null;
+            List<VisMobileItem>items=null;
             return items;
         }
         

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using lanreTor.Services.Interfaces;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -191,7 +192,7 @@ namespace lanreTor.ServicesDB
 
 
 		Task<List<VisMobileMatImages>> LoadItemsImageList();
-        Task<List<VisMobileItemList>> LoadItemsWithImagesList();
+        Task<List<VisMobileItem>> LoadItemsWithImagesList();
         /// <summary>
         /// isArabic picks which language of the branch name comes back.
         /// </summary>

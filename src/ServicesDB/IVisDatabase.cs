@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -117,7 +117,7 @@ namespace lanreTor.ServicesDB
         Task<List<clsXCenterReport>> LoadXCenterReportData(int wid, int mid, string serial, string fDate, string tDate, string tps1, string tps2);
         Task<UserTasksData> LoadUserTasksDataList2();
         Task<VisTransactionsCount> LoadTransactionDataAsync(int sid, int uid);
-        Task<List<VisMobileItemList>> LoadItemsWithImagesList();
+        Task<List<VisMobileItem>> LoadItemsWithImagesList();
         Task<List<clsItemStockBalanceData>> LoadItemStockBalanceListAsync(int mid);
     }
 }

@@ -5,39 +5,26 @@ using System.Data.SqlClient;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
     public partial class VisDatabase:IVisDatabase
     {
+        /// <summary>
+        /// Saves one invoice whole through InsertInvoiceSQL: the header (tblSaleInvoice or
+        /// tblBayInvoice) and its tblInfoInvoice row are written first, then, with the header's
+        /// IID (looked up again by GUID), the lines through AddItemsToMovesSQLAsync, all in one
+        /// transaction. Returns the header IID, 0 when nothing was committed, or -1 when the
+        /// document is already on the server (same GUID).
+        /// </summary>
         public async Task<int> AddInvoiceAsync(VisInvoiceInfo invoice)
         {
             int IID = -1;
             try
             {
-                using (SqlConnection conn = clsDbase.Open_Conn<SqlConnection>())
-                {
-                    conn.Open();
-                    using (SqlTransaction transaction = conn.BeginTransaction())
-                    {
-                        int cc = 0;
-                        bool ccEd = false;
-                        System.Data.DataTable ff1 = null;
-                        System.Data.SqlClient.SqlCommand cmd1 = null;
-                        string Err_Msg = "";
-                        if (AddItemsToMovesSQLAsync(conn, transaction, IID, invoice, ccEd, cc, ref Err_Msg))
-                        {
-                            transaction.Commit();
-                            if (ff1 != null) ff1.Clear();
-                            if (cmd1 != null) cmd1.Dispose();
-                            return IID;
-                        }
-                        else
-                        {
-                            throw new System.ArgumentException(Err_Msg, "ObriLix");
-                        }
-                    }
-                }
+                IID = await InsertInvoiceSQL(invoice);
+                return IID;
             }
             catch (Exception ex)
             {

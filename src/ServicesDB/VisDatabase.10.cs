@@ -11,6 +11,7 @@ using Xamarin.Essentials;
 using System.Text.Json;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -146,7 +147,7 @@ namespace lanreTor.ServicesDB
         /// Loads stock locations straight from SQL Server, filtered by branch. Every error is
         /// swallowed, and the method returns whatever was collected.
         /// </summary>
-        public async Task<List<VisStocks>> GetStockListAsync()
+        public async Task<List<VisStocks>> LoadStocksList(int bin)
         {
             List<VisStocks> lst = new List<VisStocks>();
             try
@@ -156,13 +157,8 @@ namespace lanreTor.ServicesDB
                 string uid = Preferences.Get("visSqlName", "");
                 string pwd = Preferences.Get("visSqlPassword", "");
                 string UseIntSecurity = Preferences.Get("visIntSecurity", "0") == "1" ? @";Integrated Security=True" : "";
-                int branchId = 0;
-                try
-                {
-                    branchId = clsDbase.ToInt32(Preferences.Get("UBranchPropId", ""));
-                }
-                catch (Exception)
-                { }
+                // bin is the branch whose warehouses are listed; 0 lists the warehouses of every branch.
+                int branchId = bin;
                 string sqlQ;
 
                 // Connection values may be rewritten here before the string is built, the same as
@@ -210,7 +206,7 @@ namespace lanreTor.ServicesDB
         /// Loads priced items of one category from SQL Server. The price column and the branch
         /// price rows both depend on invoice and branch settings.
         /// </summary>
-        public async Task<List<VisMobileItem>> GetItemsAsync(int categoryId)
+        public async Task<List<VisMobileItem>> LoadItemsListFromCategory(int categoryId)
         {
             List<VisMobileItem> lst = new List<VisMobileItem>();
             try
@@ -448,7 +444,7 @@ namespace lanreTor.ServicesDB
         /// Loads active customers from the cache, or from the server with their balances. On the
         /// server path the list is limited by branch, area or salesman.
         /// </summary>
-        public async Task<List<VisMobileCustomer>> GetCustomersListAsync()
+        public async Task<List<VisMobileCustomer>> LoadCustomersList()
         {
             List<VisMobileCustomer> lst = new List<VisMobileCustomer>();
             try

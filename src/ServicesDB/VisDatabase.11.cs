@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using VISMobile.Services;
-using visMobile.Common;
-using visMobile.Resources;
-using lanreTor.Services.ServicesDB;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static lanreTor.Services.ServicesDB.ClsDataDB;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {

@@ -1,13 +1,11 @@
 using Xamarin.Forms;
-using visMobile.Data;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using ZXing.Net.Mobile.Forms;
-using visMobile.Models;
+using lanreTor.Models;
 using Newtonsoft.Json;
 using System;
 using System.Data;
-using LiveTranslation.Models;
 using System.Data.SqlClient;
 using Xamarin.Essentials;
 using lanreTor.Services;
@@ -21,7 +19,7 @@ namespace lanreTor.ServicesDB
         /// only as a fallback. Server errors are shown to the user in an alert, and the list
         /// collected so far is returned.
         /// </summary>
-        public async Task<List<VisAccountDef>> GetAccounts()
+        public async Task<List<VisAccountDef>> LoadAccountDefList()
         {
             string sqlcmd = "";
             string strServerName = "";
@@ -179,7 +177,7 @@ namespace lanreTor.ServicesDB
         /// an int formatted straight into the query text, so it can only contribute digits and a
         /// sign. Errors are swallowed, and the result is an empty or partial list.
         /// </summary>
-        public async Task<List<VisMobileCustomer>> GetDelegateCustomers(int did) {
+        public async Task<List<VisMobileCustomer>> LoadDelegateCustomersList(int did) {
             string connectionString = "";
             string sql = "";
             string strServerName = "";
@@ -267,7 +265,7 @@ namespace lanreTor.ServicesDB
         /// Same local-first order as GetAccounts. Server settings are read only when the fallback
         /// is taken.
         /// </summary>
-        public async Task<List<VisCurrencyInfo>> GetCurrencies()
+        public async Task<List<VisCurrencyInfo>> LoadCurrencyList()
         {
             string sql = "";
             string strServerName = "";

@@ -14,8 +14,6 @@ using System.IO.Compression;
 using System.Data.Common;
 using ZXing;
 
-using Plugin.Multilingual;
-using clsMobileData;
 using System.Data.SqlClient;
 
 
@@ -67,12 +65,12 @@ namespace lanreTor.ServicesDB
                         }
                     }
 
-                    return Item.PropId;
+                    return Item.GetPropID;
                 }
 
                 catch (Exception)
                 {
-                    return Item.PropId;
+                    return Item.GetPropID;
 
                 }
             }
@@ -86,7 +84,7 @@ namespace lanreTor.ServicesDB
         /// Works out the next payment number for a property and payment type from the highest
         /// existing Pnum. FNum is the fallback when there is no prior number or the lookup fails.
         /// </summary>
-        public async Task<string> GetNextID(int GetPropId, int GetTp, string FNum)
+        public async Task<string> GetMaxNumVoucher(string Book, int GetTp, int GetPropId, string FNum)
         {
             try
             {
@@ -237,7 +235,7 @@ namespace lanreTor.ServicesDB
         /// Lists tblPropOrders rows whose Tp equals tp. The result is an empty list when there is
         /// no open connection, no result table, or any error.
         /// </summary>
-        public async Task<List<VisPropertyInfo>> GetPropertyAsync(int tp)
+        public async Task<List<VisPropertyInfo>> LoadOrderPropertyList(int tp)
         {
             try
             {

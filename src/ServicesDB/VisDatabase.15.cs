@@ -6,7 +6,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading.Tasks;
-using visMobile.Kohsabe;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -19,7 +18,7 @@ namespace lanreTor.ServicesDB
         /// returns 0 if the save failed (an alert is shown) or if the transfer's RID is not above
         /// zero. If no header row matches the RID, it returns that RID without writing anything.
         /// </summary>
-        public async Task<int> SaveListMatTransfer(clsMatTransferInfo Item)
+        public async Task<int> UpdateTransferAsync(clsMatTransferInfo Item)
         {
             string sql = "";
             string sqlConn = "";

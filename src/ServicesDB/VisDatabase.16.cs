@@ -14,7 +14,7 @@ namespace lanreTor.ServicesDB {
         /// id, or 0 when nothing was committed; failures are reported to the user in an alert
         /// rather than thrown.
         /// </summary>
-        public async Task<int> AddInvoice(clsMatTransferInfo Item) {
+        public async Task<int> AddTransferAsync(clsMatTransferInfo Item) {
             int res = 0;
             string conn = "", txt = "", guid = "", ha = "", HaServer = "", imp = "";
 

@@ -3,9 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
-using visMobile.General;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -77,7 +77,7 @@ namespace lanreTor.ServicesDB
 
                 SqlCommand SCMD = clsModule.DB_SQLConn.CreateCommand();
 
-                GetItemsInfo(icType2, invoice.GetDebt, invoice.GetCredit, out ICountInvoices, out itmDebitCredit, out itmIsRepalce, out itmIsReBarcode, out itmSid);
+                GetItemsInfo(icType2, invoice.GetDebt, invoice.GetCredit, ref ICountInvoices, ref itmDebitCredit, ref itmIsRepalce, ref itmIsReBarcode, ref itmSid);
                 try
                 {
                     ///////////////////------------- Saving to tblBayInvoice or tblSaleInvoice

@@ -14,7 +14,7 @@ namespace lanreTor.ServicesDB
         /// header id, or 0 when nothing was saved. Errors are shown to the user in an alert rather
         /// than thrown, except the duplicate check, which throws before any connection is opened.
         /// </summary>
-        public async Task<int> PostData(VisTakePaymentInfo voucher)
+        public async Task<int> AddVoucherAsync(VisTakePaymentInfo voucher)
         {
             int r = 0;
             string connectionString = "";

@@ -1,4 +1,3 @@
-using Plugin.Multilingual;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -268,7 +267,7 @@ namespace lanreTor.ServicesDB
         /// </summary>
         /// <param name="visit"></param>
         /// <returns></returns>
-        public async System.Threading.Tasks.Task<int> SaveVisitAsync(VisVisitDataInfo visit)
+        public async System.Threading.Tasks.Task<int> AddVisitAsync(VisVisitDataInfo visit)
         {
             int VIsid = 0;
             string mySqlitePath, Qry = "", sqlQ = "";

@@ -15,7 +15,7 @@ namespace lanreTor.ServicesDB
         //////////////////////////////////////////////////////
         // Invoice Prop list
         //////////////////////////////////////////////////////
-        async public Task<List<VisInvPropertyInfo>> GetPropertyInvoicesAsync(int tp)
+        async public Task<List<VisInvPropertyInfo>> LoadAllInvoicePropList(int tp)
         {
             string serv = "";
             string DataName = "";
@@ -198,7 +198,7 @@ namespace lanreTor.ServicesDB
         //////////////////////////////////////////////////////
         // Ordered Prop list
         //////////////////////////////////////////////////////
-        async public Task<List<VisOrdPropertyInfo>> GetPropertyOrdersAsync(int tp)
+        async public Task<List<VisOrdPropertyInfo>> LoadAllOrderPropList(int tp)
         {
             string serv = "";
             string DataName = "";
@@ -354,7 +354,7 @@ namespace lanreTor.ServicesDB
         //////////////////////////////////////////////////////
         // Entrance Prop list
         //////////////////////////////////////////////////////
-        async public Task<List<VisEntPropertyInfo>> GetPropertyEntrancesAsync(int tp)
+        async public Task<List<VisEntPropertyInfo>> LoadAllEntryPropList(int tp)
         {
             string serv = "";
             string DataName = "";

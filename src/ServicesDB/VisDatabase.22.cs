@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using Acr.UserDialogs;
 
-using Plugin.Multilingual;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -15,7 +14,7 @@ using lanreTor.Controls;
 
 namespace lanreTor.ServicesDB
 {
-    public class VisDatabase : IVisDatabase
+    public partial class VisDatabase : IVisDatabase
     {
         public async Task<System.Collections.Generic.List<VisEntPropertyInfo>> GetEntPropListAsync(int tp)
         {

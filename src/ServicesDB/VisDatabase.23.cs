@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Interfaces;
 using SQLite;
 using System.Threading.Tasks;
-using Plugin.Multilingual;
 using System.Resources;
 using Xamarin.Essentials;
 using System.Data.SqlClient;
 using System.Data;
-using visMobile.Models;
+using lanreTor.Models;
 using System.Text.Json;
 
 namespace lanreTor.ServicesDB
@@ -20,7 +18,7 @@ namespace lanreTor.ServicesDB
         /// and sub codes in a single transaction, returning the new order ID, or 0 when nothing was
         /// saved or an error was shown to the user.
         /// </summary>
-        public async Task<int> AddOrder(VisOrdersInfo order)
+        public async Task<int> AddOrderAsync(VisOrdersInfo order)
         {
             string StrConn = "";
             string strSelQuery = "";
@@ -320,7 +318,7 @@ namespace lanreTor.ServicesDB
                                     // SerialJSON must deserialize to a list of clsMatSerial;
                                     // malformed JSON throws and the whole order is rolled back in
                                     // the catch.
-                                    var serialList = JsonSerializer.Deserialize<List<clsMatSerial>>(order.Details[i].SerialJSON);
+                                    var serialList = System.Text.Json.JsonSerializer.Deserialize<List<clsMatSerial>>(order.Details[i].SerialJSON);
                                     // The serials get the stored order number, the line's
                                     // warehouse and its LnGuid, so they match the rows inserted
                                     // above.

@@ -4,13 +4,14 @@ using System.Data;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
     public partial class VisDatabase : IVisDatabase
     {
         // ========== Permissions
-        public async Task<List<VisBranchPerm>> Get_BranchesPermissions()
+        public async Task<List<VisBranchPerm>> LoadBranchPermissionListAsync()
         {
             // Connection fields stay empty until the local source has been tried, because they are
             // only needed for the server fallback.
@@ -106,7 +107,7 @@ namespace lanreTor.ServicesDB
         // ========== Offline Reports
 
 
-        public async Task<List<VisMobileReportData>> Get_OfflineReportsAllALL()
+        public async Task<List<VisMobileReportData>> LoadAllReportsListAsync()
         {
             string Data_Connect = "", ServerName, ServerDataName, SQLName, SQLPassword, ST = "";
             List<VisMobileReportData> rows = new List<VisMobileReportData>();
@@ -187,7 +188,7 @@ namespace lanreTor.ServicesDB
         /// matches nothing, or an error occurs. Callers must tell a real report from a blank one by
         /// its fields.
         /// </summary>
-        public async Task<VisMobileReportData> Get_OfflineReportData(Guid repId)
+        public async Task<VisMobileReportData> GetReportDataAsync(Guid repId)
         {
             string Data_Connect = "", ServerName, ServerDataName, SQLName, SQLPassword, ST = "";
             VisMobileReportData rpt = new VisMobileReportData(); 
@@ -266,7 +267,7 @@ namespace lanreTor.ServicesDB
         /// Balance is credit minus debt. Unposted sales, returns, receipts and payments are added
         /// to it, and the result is then compared with MaxCredit.
         /// </summary>
-        public async Task<VisCurrentCustomerData>  Get_CustomerData(int aid)
+        public async Task<VisCurrentCustomerData>  LoadCurrentCustomerDataAsync(int aid)
         {
             string Data_Connect = "", ServerName, ServerDataName, SQLName, SQLPassword, ST = "";
             VisCurrentCustomerData c = new VisCurrentCustomerData();

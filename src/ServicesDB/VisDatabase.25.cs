@@ -2,7 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Data;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using lanreTor.Views;
@@ -11,7 +11,6 @@ using SQLite;
 using System.Dynamic;
 using Acr.UserDialogs;
 using System.Linq;
-using Plugin.Multilingual;
 
 namespace lanreTor.ServicesDB
 {
@@ -23,7 +22,7 @@ namespace lanreTor.ServicesDB
         /// clsModule.GetInvoiceNumber. FNum is the fallback used when the table has no numbers yet
         /// or when anything throws.
         /// </summary>
-        public async Task<string> GetInvoiceNumber(string FNum)
+        public async Task<string> GetMaxNumVisit(string FNum)
         {
             string ConnStr = "";
             string mvarServername = "";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Data;
 using SQLite;
-using visVISA.Models;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -15,7 +14,7 @@ namespace lanreTor.ServicesDB
     public partial class VisDatabase : IVisDatabase
     {
         // Data operations
-        public async Task<List<clsLedger>> GetLedger(string IID, int aid, DateTime fDate, DateTime tDate)
+        public async Task<List<clsLedger>> LoadLedgerDataAsync(DateTime fDate, DateTime tDate, int aid)
         {
             string svPath = "";
             string svDB = "";

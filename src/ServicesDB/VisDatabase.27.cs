@@ -16,7 +16,7 @@ namespace lanreTor.ServicesDB
         /// positive sid filters by session and turns the date range off. If anything fails, an
         /// alert is shown and null is returned.
         /// </summary>
-        public async Task<List<clsLedger>> Ledger(int aid, DateTime fDate, DateTime tDate, int sid)
+        public async Task<List<clsLedger>> LoadDailyDataAsync(DateTime fDate, DateTime tDate, int aid, int sid)
         {
 
             string sWhere;

@@ -444,12 +444,12 @@ namespace lanreTor.ServicesDB
             return list;
         }
 
-        public async Task<VisInvoiceInfo> GetSalesInvoiceByGuid(string srv, string srvType, string db,
+        public async Task<clsLedger> GetSalesInvoiceByGuid(string srv, string srvType, string db,
             string usr, string pass, int intSecurity, Guid gid)
         {
             string _Path, conString;
             string strSqlExp = "", mySrv, mySrvDt, mySrvSur, mySrvPass;
-            VisInvoiceInfo list1 = new VisInvoiceInfo();
+            clsLedger list1 = new clsLedger();
             DataTable dt = null;
 
             mySrv = Preferences.Get("visServerName", "");
@@ -500,7 +500,7 @@ namespace lanreTor.ServicesDB
                             // A fresh object is made for each order row, so invoice fields never
                             // carry over into an order result. With several matching rows, the
                             // last row read is the one kept.
-                            list1 = new VisInvoiceInfo();
+                            list1 = new clsLedger();
 
                             list1.IGuid = clsDbase.ToGuid(row["Guid"]);
                             list1.GetNumber = clsDbase.ToString(row["ONum"]);

@@ -16,7 +16,7 @@ namespace lanreTor.ServicesDB
 		/// open, the object comes back with default values. On an exception it can come back partly
 		/// filled.
 		/// </summary>
-		public async Task<VisInvoiceInfo> GetInvoiceFormDatabase(string gid)
+		public async Task<VisInvoiceInfo> GetInvoiceGuidAsync(Guid gid)
 		{
 			string SqlConn = "";
 			bool isOkLocal = false;
@@ -55,9 +55,9 @@ namespace lanreTor.ServicesDB
 				if (clsModule.DB_SQLConn.State == ConnectionState.Open)
 				{
 					string Sql = "";
-					// Each single quote is doubled so gid stays inside the SQL string literal. A
-					// null gid yields an empty literal instead of throwing.
-					Sql = string.Format("Select * from tblSaleInvoice Where GUID='{0}'", gid?.Replace("'", "''"));
+					// A Guid's text holds only hex digits and dashes, so it stays inside the SQL
+					// string literal.
+					Sql = string.Format("Select * from tblSaleInvoice Where GUID='{0}'", gid);
 					System.Data.DataTable dt = clsDbase.GetData(SqlConn, Sql);
 					// If several rows match, only the first one is read. Zero rows leaves
 					// isOkLocal false, so the item-line query is skipped.

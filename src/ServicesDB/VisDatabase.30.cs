@@ -16,7 +16,7 @@ namespace lanreTor.ServicesDB
         /// types minus the sum of outbound ones, each counting Quant plus Ch. Returns 0 when no
         /// movement rows match or when any error occurs.
         /// </summary>
-        public async Task<double> AvaliableQty(int Mid, int Wid)
+        public async Task<double> GetItemStockBalanceAsync(int Mid, int Wid)
         {
             double curQty = 0;
 
@@ -101,7 +101,7 @@ namespace lanreTor.ServicesDB
         /// already holds at least one sale invoice, payment, order or delegate visit. An empty
         /// session is left open and untouched.
         /// </summary>
-        public async Task UpdatePOSSespionById(int sid, int propId, int uid)
+        public async Task CreateNewSessionAsync(int sid, int propId, int uid)
         {
             string password = "";
 
@@ -225,7 +225,7 @@ namespace lanreTor.ServicesDB
         /// Returns PrintCnt for the document with this Guid and IType. Returns 0 when the
         /// connection is not open, when no row matches, or when any exception occurs.
         /// </summary>
-        public async Task<int> GetIntPrintCnt(int getIType, string iGuid)
+        public async Task<int> GetCountInvoicePrintAsync(string iGuid, int getIType)
         {
 
             string password = "";
@@ -271,7 +271,7 @@ namespace lanreTor.ServicesDB
 
                     // Single quotes in iGuid are doubled so the value stays inside the string
                     // literal, and a null Guid becomes an empty string.
-                    spSQL = String.Format(@"SELECT PrintCnt FROM {0} WHERE Guid ='{1}' AND IType ={2}", TableName, (iGuid ?? "").Replace("'", "''"), getIType);
+                    spSQL = String.Format(@"SELECT PrintCnt FROM {0} WHERE Guid ='{1}' AND {3} ={2}", TableName, (iGuid ?? "").Replace("'", "''"), getIType, (getIType == 7 || getIType == 8) ? "PType" : "IType");
 
                     DataTable dt;
 
@@ -296,7 +296,7 @@ namespace lanreTor.ServicesDB
         /// Lists IType 22 invoices, newest number first, for a lookup control. Entry 0 is always a
         /// "Not defined" placeholder, and on error the list holds only that placeholder.
         /// </summary>
-        public async Task<List<VisLookup>> GetTransactionList(int did, int propId, DateTime fDate)
+        public async Task<List<VisLookup>> LoadSaleInvoicesDataAsync(int did, int propId, DateTime fDate)
         {
             string password = "";
 
@@ -412,7 +412,7 @@ namespace lanreTor.ServicesDB
         /// minus Quant_Ret summed over its movement rows. Both branches run the same query whatever
         /// tp is.
         /// </summary>
-        public async Task<double> TransAlreadyReturn(int tp, int iid, int mid)
+        public async Task<double> GetInvQtyDateAsync(int iid, int mid, int tp)
         {
             string password = "";
 

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using visMobile.MVVM.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -18,7 +18,7 @@ namespace lanreTor.ServicesDB
         /// from DatabaseManager is used as is; only otherwise does it fall back to a direct SQL
         /// Server query.
         /// </summary>
-        public async Task<List<VisLookupUser>> GetUsersAsync()
+        public async Task<List<VisLookupUser>> GetUsersListAsync()
         {
             string ServerName = "", ServerDataName = "", SqlName = "", SqlPassword = "";
             ServerName = Xamarin.Essentials.Preferences.Get("visServerName", "");
@@ -132,11 +132,11 @@ namespace lanreTor.ServicesDB
         }
 
         /// <summary>
-        /// Returns the lines of one invoice (IType 32) whose IID equals Id, one item per
+        /// Returns the lines of one sale invoice (IType 22) whose IID equals Id, one item per
         /// tblMatMoves row joined to its item and unit. Returns an empty or partial list after
         /// showing an alert on failure.
         /// </summary>
-        public async Task<List<VisMobileItem>> GetItemsAsync(int Id)
+        public async Task<List<VisMobileItem>> LoadItemsFromSaleInvoiceAsync(int Id)
         {
             string ServerName = "", ServerDataName = "", SqlName = "", SqlPassword = "";
 
@@ -175,7 +175,7 @@ namespace lanreTor.ServicesDB
                                                 "m.UID as UnitId, u.ANa as UnitNameOther, u.ENa as UnitNameEnglish, m.TaxRate, m.Opt1, m.Opt2," +
                                                 "i.TaxKind, i.TaxKind2, m.Quant_Ret "+
                                                 "FROM tblMats i JOIN tblMatMoves m ON i.MID = m.MID JOIN tblUnits u ON u.UID = m.UID " +
-                                                "WHERE IType=32 AND IID = @IID", cnn);
+                                                "WHERE IType=22 AND IID = @IID", cnn);
                     cmd.Parameters.AddWithValue("@IID", Id);
                    // The reader is not in a using block; it is released when the connection is
                    // disposed at the end of the using.

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Essentials;
 
 namespace lanreTor.ServicesDB
@@ -16,7 +16,7 @@ namespace lanreTor.ServicesDB
         /// Reads every row of tblMatSerial into objects. Never throws: any failure returns the rows
         /// mapped so far, so a partial or empty list cannot be told apart from a full one.
         /// </summary>
-        public async Task<List<clsMatSerial>> GetSerialsAsync()
+        public async Task<List<clsMatSerial>> LoadMatSerialListAsync()
         {
             List<clsMatSerial> classes = new List<clsMatSerial>();
             string strSQL = "";

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 
 
 namespace lanreTor.ServicesDB
@@ -17,7 +17,7 @@ namespace lanreTor.ServicesDB
         /// rows, the last one wins. A null value or "[]" becomes "". On any failure, it returns the
         /// value read so far, or "".
         /// </summary>
-        public async Task<string> GetXCenterListAsync(int MId)
+        public async Task<string> GetMatXCenter(int MId)
         {
             string rt = "";
             string vServerName = "";
@@ -75,7 +75,7 @@ namespace lanreTor.ServicesDB
         /// This returns all cost centers. The first entry is always a placeholder with Id 0, so the
         /// list is never empty, even when the query fails.
         /// </summary>
-        public async Task<List<lanreTor.Models.VisXCenter>> GetVisXCenterAsync()
+        public async Task<List<lanreTor.Models.VisXCenter>> LoadXCenterList()
         {
             List<lanreTor.Models.VisXCenter> ListCategory = new List<lanreTor.Models.VisXCenter>();
             string sql = "";
@@ -155,7 +155,7 @@ namespace lanreTor.ServicesDB
         /// This returns all cost-center details with the same rules: an Id 0 placeholder first, and
         /// a partial list on failure.
         /// </summary>
-        public async Task<List<lanreTor.Models.VisXCenterDetails>> GetVisXCenterDetailsAsync()
+        public async Task<List<lanreTor.Models.VisXCenterDetails>> LoadXCenterDetailsList()
         {
             List<lanreTor.Models.VisXCenterDetails> ListSerial = new List<lanreTor.Models.VisXCenterDetails>();
             string sql = "";
@@ -766,7 +766,7 @@ namespace lanreTor.ServicesDB
                         RecH.Qty2 = System.Convert.ToDouble(rsData["qty2"]);
                         RecH.Qty3 = 0;
                         RecH.Qty2 = clsDbase.ToInt32(rsData["qty2"]);
-                        RecH.QtyOut = clsDbase.ToString(rsData["qtyOut"]);
+                        RecH.QtyOut = clsDbase.ToDouble(rsData["qtyOut"]);
                         RecH.cType = clsDbase.ToInt32(rsData["cType"]);
                         RecH.PID = "";
                         RecH.ColorName = ListColor;

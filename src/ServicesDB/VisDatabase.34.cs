@@ -1,7 +1,7 @@
 using System;
 using SQLite;
 using System.Collections.Generic;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Views;
 using System.Linq;
 using System.Threading.Tasks;
@@ -27,7 +27,7 @@ namespace lanreTor.ServicesDB
         /// display names, in Arabic or English depending on clsModule.Sty_Ar. Any exception ends
         /// the read, and the rows built up to that point are returned.
         /// </summary>
-        public async Task<List<lanreTor.Models.visMatMovesSerialReport2>> LoadMatSerialMovingReportData(int wid, string fDate, string tDate, int mid, string serial, string tps)
+        public async Task<List<lanreTor.Models.visMatMovesSerialReport2>> LoadSerialReportData(int wid, int mid, string serial, string fDate, string tDate, string tps)
         {
             var rtnData = new List<lanreTor.Models.visMatMovesSerialReport2>();
 

@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Essentials;
 
 using static lanreTor.clsCommon;
@@ -15,7 +15,7 @@ namespace lanreTor.ServicesDB
     public partial class VisDatabase : IVisDatabase
     {
         //---------------------------------------------------------------------------------------------
-        public async Task<List<clsXCenterReport>> GetXCenterReport(int wid, string fDate, string tDate, string tps1, string tps2, int mid)
+        public async Task<List<clsXCenterReport>> LoadXCenterReportData(int wid, int mid, string serial, string fDate, string tDate, string tps1, string tps2)
         {
             List<clsXCenterReport> myList = new List<clsXCenterReport>();
 
@@ -57,7 +57,7 @@ namespace lanreTor.ServicesDB
 
             try
             {
-                Boolean myMain = clsModule.GetIsMain;
+                Boolean myMain = clsModule.GetIsMain == 1;
 
                 clsDbase.GetConnectionData(ref mServerName, ref mUserName, ref mPassword);
                 string ConStr = "Data Source=" + mServerName + ";Initial Catalog = " + mDataBaseName + ";User Id =" + mUserName + ";Password =" + mPassword + ";Connection Timeout=" + GetTimeOut() + mIntSecurity;
@@ -331,7 +331,7 @@ namespace lanreTor.ServicesDB
         }
 
         //---------------------------------------------------------------------------------------------------------------------------
-        public async Task<UserTasksData> GetTasksData()
+        public async Task<UserTasksData> LoadUserTasksDataList2()
         {
             UserTasksData RetData = new UserTasksData();
 

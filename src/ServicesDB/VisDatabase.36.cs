@@ -1,5 +1,5 @@
 using Acr.UserDialogs;
-using visMobile.Models;
+using lanreTor.Models;
 using System;
 using System.Threading.Tasks;
 using SQLite;
@@ -15,7 +15,7 @@ namespace lanreTor.ServicesDB
         /// Returns a summary for the current session (sid): counts and totals for each transaction
         /// kind, all read over one connection opened once and reused by every query.
         /// </summary>
-        public async Task<VisTransactionsCount> GetAllTransactionsCount()
+        public async Task<VisTransactionsCount> LoadTransactionDataAsync(int sid, int uid)
         {
             VisTransactionsCount transactionCount = new VisTransactionsCount();
             VisMonthCount m1 = new VisMonthCount();

@@ -2,13 +2,10 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net.Http;
-using lanreTor.Models.VIS;
 using lanreTor.Services;
-using lanreTor.Services.ModelsReport;
 using lanreTor.Views;
-using lanreTor.Views.VIS;
-using welveVan;
 using Xamarin.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Text.Json;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -16,7 +17,7 @@ namespace lanreTor.ServicesDB
         /// SQL Server is used only when the local store gives no table. Errors never escape; the
         /// caller always gets a list, possibly empty.
         /// </summary>
-        public async Task<List<VisPropInvoiceList>> GetPropInvoiceData()
+        public async Task<List<VisPropInvoiceList>> GetAllPropInvoiceListAsync()
         {
             string srv = "";
             string db = "";
@@ -576,7 +577,7 @@ namespace lanreTor.ServicesDB
         /// clsDbase.Db_Connect. It reports failure by falling back to FNum rather than through an
         /// alert.
         /// </summary>
-        public async Task<string> GetInvoiceNumber(int GetPropId, int GetTp, string FNum)
+        public async Task<string> NextInvoiceNumber(string Book, int GetTp, int GetPropId, string FNum)
         {
 
             string srv = "";

@@ -6,16 +6,17 @@ using System.Threading.Tasks;
 using lanreTor.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
-    public class VisDatabase: IVisDatabase
+    public partial class VisDatabase: IVisDatabase
     {
         /// <summary>
         /// Loads categories flagged IsCat = 1. It tries the shared DatabaseManager first, then
         /// falls back to a direct SqlConnection built from saved preferences.
         /// </summary>
-        public async Task<List<VisMobileItemCategory>> GetCategories()
+        public async Task<List<VisMobileItemCategory>> GetItemCategories()
         {
             List<VisMobileItemCategory> listCategories = new List<VisMobileItemCategory>();
             try
@@ -208,7 +209,7 @@ namespace lanreTor.ServicesDB
         /// code units 2 to 16. The matItems argument is not read. Any failure returns only the rows
         /// gathered so far, with no error shown.
         /// </summary>
-        public async Task<List<VisMatUnits>> GetMatUnits(List<VisMatUnits> matItems)
+        public async Task<List<VisMatUnits>> LoadItemUnitsList()
         {
             string sqlConnectionString = "";
             var server = "";
@@ -397,69 +398,6 @@ namespace lanreTor.ServicesDB
             catch (Exception ex)
             {
                 return listMatUnits;
-            }
-        }
-
-        /// <summary>
-        /// Returns items enabled for this app (SCCfg = 1), ordered by Code. If the query fails or
-        /// returns null the list is empty. Null is returned only if building the list itself
-        /// throws.
-        /// </summary>
-        public async Task<List<VisMobileItem>> GetItems()
-        {
-            try
-            {
-                List<VisMobileItem> listMaterials = new List<VisMobileItem>();
-                
-                {
-                    var query = "SELECT Mid, Code, Midno, ANa, ENa, FORML, CATID, Phutos, Cu, UID, weight, Cost, Price,GrpId FROM tblMats where SCCfg=1 ORDER BY Code";
-                    DataTable dbdataset = new DataTable();
-                    try{
-                        dbdataset = DatabaseManager.Instance.GetData(query);
-                    }catch(Exception e){
-                        dbdataset = null;
-                    }
-                    
-                    if (dbdataset != null)
-                    {
-                        
-                        foreach (DataRow dr in dbdataset.Rows)
-                        {
-                            //Create a object of material and assing the values to the properties  
-                            var addmat = new VisMobileItem();
-                             
-                            addmat.Mid    = clsDbase.ToInt32(dr["Mid"]);
-                            addmat.Code   = clsDbase.ToString(dr["Code"]);
-                            addmat.NameEN = clsDbase.ToString(dr["ENa"]);
-                            addmat.NameAR = clsDbase.ToString(dr["ANa"]);
-                            addmat.Formula= clsDbase.ToString(dr["FORML"]);
-                            addmat.CatId  = clsDbase.ToInt32(dr["CATID"]);
-                            // Phutos is read as the item quantity and Cu as the unit quantity
-                            // factor.
-                            addmat.Qty    = clsDbase.ToDouble(dr["Phutos"]);
-                            addmat.UQty   = clsDbase.ToDouble(dr["Cu"]);
-                            addmat.UID    = clsDbase.ToInt32(dr["UID"]);
-                            addmat.UnitW   = clsDbase.ToDouble(dr["weight"]);
-                            addmat.Cost   = clsDbase.ToDouble(dr["Cost"]);
-                            addmat.Price  = clsDbase.ToDouble(dr["Price"]);
-                            addmat.GrpId  = clsDbase.ToInt32(dr["GrpId"]);
-                            if (listMaterials == null)
-                            {
-                                listMaterials = new List<VisMobileItem>();
-                            }
-                            listMaterials.Add(addmat);
-                        }
-                        return await Task.FromResult(listMaterials);
-                        
-                    }
-
-
-                }
-                return await Task.FromResult(listMaterials);
-            }
-            catch (Exception ex)
-            {
-                return null;
             }
         }
 

@@ -10,10 +10,10 @@ namespace lanreTor.ServicesDB
     using SQLite;
     using System.Data.SqlClient;
 
-    using visMobile.ClsDB;
     using lanreTor.Services;
     using System.Data;
     using System.Data.Common;
+    using lanreTor.Models;
 
     /// <summary>
     /// Visual database.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -15,11 +15,11 @@ namespace lanreTor.ServicesDB
         /// after an alert if the connection or main query fails, and null without an alert if
         /// anything outside that fails.
         /// </summary>
-        public async Task<List<VisMobileItemList>> GetListItems()
+        public async Task<List<VisMobileItem>> LoadItemsWithImagesList()
         {
             try
             {
-                List<VisMobileItemList> dataList = new List<VisMobileItemList>();
+                List<VisMobileItem> dataList = new List<VisMobileItem>();
 
 
                 int bid = 0;
@@ -167,8 +167,8 @@ namespace lanreTor.ServicesDB
                             {
                                 while (dr.Read())
                                 {
-                                    VisMobileItemList dataTableMobItem;
-                                    dataTableMobItem = new VisMobileItemList();
+                                    VisMobileItem dataTableMobItem;
+                                    dataTableMobItem = new VisMobileItem();
                                     dataTableMobItem.Id = clsDbase.ToInt32(dr["Id"]);
                                     dataTableMobItem.NameEnglish = clsDbase.ToString(dr["NameEnglish"]);
                                     dataTableMobItem.NameOther = clsDbase.ToString(dr["NameOther"]);
@@ -309,7 +309,7 @@ namespace lanreTor.ServicesDB
         /// Loads every stored product picture together with its item Mid. Like GetListItems, it
         /// returns null after an alert on a connection or query failure.
         /// </summary>
-        public async Task<List<VisMobileMatImages>> GetMatImages()
+        public async Task<List<VisMobileMatImages>> LoadItemsImageList()
         {
             try
             {

@@ -3,7 +3,7 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using visMobile.Converters;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -14,7 +14,7 @@ namespace lanreTor.ServicesDB
         /// list when the connection does not open, and whatever rows were read so far if any step
         /// throws.
         /// </summary>
-        public async System.Threading.Tasks.Task<List<VisMobileItem>> GetItemsAsync()
+        public async System.Threading.Tasks.Task<List<VisMobileItem>> LoadItemsList(int wFirst = 0)
         {
             string conString = "";
             int iBranch = 0;
@@ -281,7 +281,7 @@ namespace lanreTor.ServicesDB
         /// Returns the price list for an account (aid) and/or a department (did). It reads the
         /// local store first and queries the server only when the local read yields no table.
         /// </summary>
-        public async System.Threading.Tasks.Task<List<clsItemPriceList>> GetItemsPricesAsync(int aid,int did)
+        public async System.Threading.Tasks.Task<List<clsItemPriceList>> LoadAccItemPricesList(int aid,int did)
         {
             List<clsItemPriceList> _PriceItemList = null;
             try
@@ -428,21 +428,6 @@ namespace lanreTor.ServicesDB
                 // This may return an empty or partially filled list, or null only if the failure
                 // came before the list was created.
                 return _PriceItemList;
-            }
-        }
-        /// <summary>
-        /// Returns a new empty list on every call.
-        /// </summary>
-        public async System.Threading.Tasks.Task<List<VisStocks>> GetStocksAsync()
-        {
-            try
-            {
-                List<VisStocks> visStocks = new List<VisStocks>();
-                return visStocks;
-            }
-            catch (Exception ex)
-            {
-                return null;
             }
         }
     }

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
-using static lanreTor.ServicesDB.dbTables;
 
 using System.Data;
 using System.Data.SqlClient;
+using lanreTor.Models;
 
 namespace lanreTor.ServicesDB
 {
@@ -17,7 +17,7 @@ namespace lanreTor.ServicesDB
         /// document type tp. Any failure while building or running the query is swallowed, so
         /// callers get an empty or partly filled list and never an exception.
         /// </summary>
-        public async Task<List<clsMatSerial>> LoadMatSerialListData(int tp, string iGuid, int GetOrderId, int wid, int mid, bool edit = false)
+        public async Task<List<clsMatSerial>> LoadMatSerialListAsync(bool edit, string iGuid, int mid, int wid, int tp, int GetOrderId)
         {
             var ListData = new List<clsMatSerial>();
             try

@@ -1,9 +1,9 @@
 using System;
 using SQLite;
-using visMobile.Models;
+using lanreTor.Models;
 using System.Data;
 using lanreTor.Services;
-using static lanreTor.Models.clsMatTransferInfo;
+using static lanreTor.clsMatTransferInfo;
 using System.Data.SqlClient;
 
 namespace lanreTor.ServicesDB

@@ -16,7 +16,7 @@ public partial class VisDatabase : IVisDatabase
     /// Get all accounts from the local database, otherwise from the server
     /// </summary>
     /// <returns></returns>
-    async public Task<List<VisAccounts>> getAllAccountAsync()
+    async public Task<List<VisAccounts>> LoadAccountsList()
     {
         string strSql = "";
         int BranchProp = 0;
@@ -224,7 +224,7 @@ public partial class VisDatabase : IVisDatabase
     /// <param name="did"></param>
     /// <returns></returns>
     /// 
-    async public Task<List<VisAccounts>> getAccountByDelegateIdAsync(int did)
+    async public Task<List<VisAccounts>> LoadAccountCreditsList(int did)
     {
         string strServerName = "";
         string strServerData = "";
@@ -290,7 +290,7 @@ public partial class VisDatabase : IVisDatabase
     #endregion
     #region "Properties Entry : Vouchers"
 
-    async public Task<List<VisPropVoucherList>> getAllVouchersAsync()
+    async public Task<List<VisPropVoucherList>> LoadAllVoucherProperty()
     {
         string strConn = "";
         string strServerName = "";

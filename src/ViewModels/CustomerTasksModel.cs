@@ -25,7 +25,7 @@ namespace lanreTor.ViewModels
         private string _custTaxNumber;
         private string _custMobile;
 
-        public LanreTorCustomer CustomerSelected { get; set; }
+        public VisMobileCustomer CustomerSelected { get; set; }
 
         /// <summary>
         /// Raises a change only when a different account is assigned, so rebinding the same item

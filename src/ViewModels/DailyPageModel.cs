@@ -600,7 +600,7 @@ namespace lanreTor.ViewModels
                     {
                         // Prefers the catalog name in the chosen language, and falls back to the
                         // line's own ItemName.
-                        LanreTorItem _item = clsCommon.ItemList.Where(x => x.Id == item.GetMID).FirstOrDefault();
+                        VisMobileItem _item = clsCommon.ItemList.Where(x => x.Id == item.GetMID).FirstOrDefault();
                         if (_item != null)
                         {
                             itemNamee = (isRightToLeft) ? _item.NameOther : _item.NameEnglish;

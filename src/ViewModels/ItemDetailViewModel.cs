@@ -1,5 +1,5 @@
 using System;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Views;
 using Xamarin.Forms;
 

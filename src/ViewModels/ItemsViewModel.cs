@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Views;
 using Xamarin.Forms;
 

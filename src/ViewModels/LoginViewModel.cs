@@ -3,7 +3,6 @@ using System.Data;
 using System.Threading.Tasks;
 using System.Linq;
 using Xamarin.Forms;
-using Plugin.Multilingual;
 using System.Globalization;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
@@ -13,7 +12,7 @@ using lanreTor.Views;
 using System.CodeDom;
 using lanreTor.ServicesDB;
 using Xamarin.Essentials;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Services;
 using System.Runtime.CompilerServices;
 
@@ -69,12 +68,12 @@ namespace lanreTor.ViewModels
             }
         }
         bool _lormetroOffline;
-        public bool lormetroOffline {
+        public bool slsOffline {
             get => _lormetroOffline;
             set
             {
                 _lormetroOffline = value;
-                OnPropertyChanged("lormetroOffline");
+                OnPropertyChanged("slsOffline");
             }
         }
 
@@ -198,7 +197,7 @@ namespace lanreTor.ViewModels
 
         private void ChangeWorkOfflineCommandClicked()
         {
-            lormetroOffline = !lormetroOffline; 
+            slsOffline = !slsOffline; 
         }
 
         private void GetWorkOffline()
@@ -304,7 +303,7 @@ namespace lanreTor.ViewModels
 
 
 
-                Preferences.Set("WorkOffline",(lormetroOffline) ? "1" : "0");
+                Preferences.Set("WorkOffline",(slsOffline) ? "1" : "0");
                var getWork = Preferences.Get("WorkOffline", "0");
                 if(string.IsNullOrEmpty(getWork)) getWork = "0";
                 clsModule.GetIsOffline = clsDbase.ToInt32(getWork);
@@ -316,7 +315,7 @@ namespace lanreTor.ViewModels
                 UserName = UserName.Trim();
                 Password = Password.Trim();
 
-                if (!lormetroOffline)
+                if (!slsOffline)
                 {
                     var user = await clsCommon.LoadUserData(UserName, Password);
                     if (user != null)
@@ -441,7 +440,7 @@ namespace lanreTor.ViewModels
 
 
                 }
-                if (lormetroOffline)
+                if (slsOffline)
                 {
                     VisLoginInfo user = await database.GetLoginInfoAsync();
 

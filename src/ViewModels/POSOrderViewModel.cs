@@ -4,8 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Text;
 using Xamarin.Forms;
-using Plugin.Multilingual;
-using lanreTor.Views.pages;
 using System.Threading.Tasks;
 using lanreTor.Services.Interfaces;
 using lanreTor.Services;
@@ -13,6 +11,7 @@ using Xamarin.Essentials;
 using lanreTor.Views;
 using System.Linq;
 using Acr.UserDialogs;
+using lanreTor.Models;
 
 namespace lanreTor.ViewModels
 {

@@ -12,11 +12,8 @@ using lanreTor.Models;
 using lanreTor.Services;
 using lanreTor.Services.Interfaces;
 using lanreTor.Views;
-using lanreTor.Utilities;
 using System.Text.Json;
-using Plugin.Multilingual;
 using System.Net.Http;
-using lanreTorPlaceOrders.Models;
 
 namespace lanreTor.ViewModels
 {
@@ -44,7 +41,7 @@ namespace lanreTor.ViewModels
                 OnPropertyChanged("InvQtyCount");
             }
         }
-        public LanreTorCustomer CustomerSelected { get; set; }
+        public VisMobileCustomer CustomerSelected { get; set; }
         public Command OpenItemPopup { get; }
         public string UserQty { get; set; }
         public string UserPrice { get; set; }
@@ -201,8 +198,8 @@ namespace lanreTor.ViewModels
                 OnPropertyChanged("ItemUnitData");
             }
         }
-        LanreTorItem _lstItemsPOSData;
-        public LanreTorItem lstItemsPOSData
+        VisMobileItem _lstItemsPOSData;
+        public VisMobileItem lstItemsPOSData
         {
             get { return _lstItemsPOSData; }
             set
@@ -214,8 +211,8 @@ namespace lanreTor.ViewModels
             }
         }
 
-        LanreTorItem _lstItemsListPOSData;
-        public LanreTorItem lstItemsListPOSData
+        VisMobileItem _lstItemsListPOSData;
+        public VisMobileItem lstItemsListPOSData
         {
             get { return _lstItemsListPOSData; }
             set
@@ -324,8 +321,8 @@ namespace lanreTor.ViewModels
             }
         }
 
-        List<LanreTorCustomer> _invCustomerList;
-        public List<LanreTorCustomer> InvCustomerList
+        List<VisMobileCustomer> _invCustomerList;
+        public List<VisMobileCustomer> InvCustomerList
         {
             get { return _invCustomerList; }
             set
@@ -439,10 +436,10 @@ namespace lanreTor.ViewModels
             }
         }
         public int GetTp { get; set; }
-        List<LanreTorItem> _itemListImage;
+        List<VisMobileItem> _itemListImage;
         public bool IsArab { get; set; }
 
-        public List<LanreTorItem> ItemListImage
+        public List<VisMobileItem> ItemListImage
         {
             get { return _itemListImage; }
             set
@@ -728,7 +725,7 @@ namespace lanreTor.ViewModels
             }
         }
 
-        public void OnItemListSelectedCommandClicked(LanreTorItem _item)
+        public void OnItemListSelectedCommandClicked(VisMobileItem _item)
         {
             lstItemsPOSData = _item;
             ItemUnitData = _item.UnitNameEnglish;
@@ -1027,7 +1024,7 @@ namespace lanreTor.ViewModels
 
                 var item0 = lstItemsPOSData;
                 var unit0 = lstItemUnitsPOSData;
-                LanreTorItem item = new LanreTorItem();
+                VisMobileItem item = new VisMobileItem();
                 if (clsCommon.ItemList != null)
                 {
                     // The grid row is built from the cached catalogue entry with the same Id, not
@@ -1060,7 +1057,7 @@ namespace lanreTor.ViewModels
                     // The pickers are reset to a placeholder item with Id 0 and an empty unit, not
                     // to null. So the null checks at the top do not catch a second tap on the
                     // placeholder.
-                    lstItemsPOSData = new LanreTorItem { Id = 0, NameEnglish = "Not selected", NameOther = "غير محدد" };
+                    lstItemsPOSData = new VisMobileItem { Id = 0, NameEnglish = "Not selected", NameOther = "غير محدد" };
                     lstItemUnitsPOSData = new VisMatUnits();
                 }
                 else
@@ -1081,7 +1078,7 @@ namespace lanreTor.ViewModels
                     // Reopening the entry form resets quantity to 1, price to 0 and the note,
                     // ready for the next line.
                     OnAddItemClicked();
-                    lstItemsPOSData = new LanreTorItem { Id = 0, NameEnglish = "Not selected", NameOther = "غير محدد" };
+                    lstItemsPOSData = new VisMobileItem { Id = 0, NameEnglish = "Not selected", NameOther = "غير محدد" };
                     lstItemUnitsPOSData = new VisMatUnits();
                 }
             }
@@ -1091,7 +1088,7 @@ namespace lanreTor.ViewModels
                 await Application.Current.MainPage.DisplayAlert("Error", message, "Ok");
             }
         }
-        private void AddItemToGrid(LanreTorItem item, double qty, double prz, double tax, string image, bool pwTax, double _conv, Int32 UnitId, String _unitName)
+        private void AddItemToGrid(VisMobileItem item, double qty, double prz, double tax, string image, bool pwTax, double _conv, Int32 UnitId, String _unitName)
         {
             try
             {
@@ -1188,7 +1185,7 @@ namespace lanreTor.ViewModels
                 AddItemToGrid(_item);
             }
         }
-        private void AddItemToGrid(LanreTorItem _item)
+        private void AddItemToGrid(VisMobileItem _item)
         {
             bool itFound = false;
             // This uses the same merge bit as the form path, but CheckIfExist matches on item id
@@ -1345,11 +1342,11 @@ namespace lanreTor.ViewModels
             }
         }
 
-        public void AddUserItemListRow(Guid id, LanreTorItem item0, double qty, double price, double total, double tax, string image, bool pwTax, double _conv, Int32 UnitId, String _unitName)
+        public void AddUserItemListRow(Guid id, VisMobileItem item0, double qty, double price, double total, double tax, string image, bool pwTax, double _conv, Int32 UnitId, String _unitName)
         {
             try
             {
-                LanreTorItem item = new LanreTorItem();
+                VisMobileItem item = new VisMobileItem();
                 if (clsCommon.ItemList != null)
                 {
                     item = clsCommon.ItemList.Where(x => x.Id == item0.Id).FirstOrDefault();

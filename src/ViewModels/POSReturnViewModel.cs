@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Plugin.Multilingual;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +8,7 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Services.Interfaces;
 
 namespace lanreTor.ViewModels
@@ -309,7 +308,7 @@ namespace lanreTor.ViewModels
 
         #region Private Varibale
         string lang = "en";
-        private int GetPropId { get; set; }
+        protected int GetPropId { get; set; }
         #endregion
 
         #region Commands

@@ -10,10 +10,10 @@ using Xamarin.Forms;
 
 
 using Acr.UserDialogs;
-using Plugin.Multilingual;
 using System.Globalization;
 using System.Threading.Tasks;
 using lanreTor.Services.Interfaces;
+using lanreTor.Models;
 
 namespace lanreTor.ViewModels
 {

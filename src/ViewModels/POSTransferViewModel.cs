@@ -9,10 +9,10 @@ using System.Threading.Tasks;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
-using Plugin.Multilingual;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using lanreTor.Models;
 
 namespace lanreTor.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using lanreTor.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static lanreTor.ViewModels.SaleInvoiceViewModel;
 
 namespace lanreTor.ViewModels
 {

@@ -9,7 +9,6 @@ using lanreTor.Services.Interfaces;
 using System.Globalization;
 using lanreTor.ServicesDB;
 using Acr.UserDialogs;
-using lanreTor.Renders;
 using static lanreTor.clsCommon;
 
 namespace lanreTor.ViewModels

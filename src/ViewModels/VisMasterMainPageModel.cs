@@ -3,13 +3,8 @@ using Xamarin.Forms;
 namespace lanreTor.ViewModels
 {
     using Acr.UserDialogs;
-    using visMobile.ClsDB;
     using lanreTor.Services;
     using lanreTor.ServicesDB;
-    using visMobile.WS;
-    using visMobile.WS.WebServices;
-    using visMobile.WS.WsModels;
-    using visMobile.Xamarins;
 
     /// <summary>
     /// Reads the user's permissions once, when the model is built. Later changes to CRequest do not

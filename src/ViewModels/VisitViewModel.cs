@@ -60,7 +60,7 @@ namespace lanreTor.ViewModels
 
         private Command onNewVisitCommand;
 
-        public LanreTorCustomer CustomerSelected { get; set; }
+        public VisMobileCustomer CustomerSelected { get; set; }
 
         public bool IsArab { get; set; }
         private string lang = "en";

@@ -7,7 +7,6 @@ using lanreTor.Services;
 using System.Linq;
 using lanreTor.Services.Interfaces;
 using System.Globalization;
-using lanreTor.Renders;
 using Xamarin.Essentials;
 
 namespace lanreTor.ViewModels
@@ -45,8 +44,8 @@ namespace lanreTor.ViewModels
         private double _lblStyleSize;
         public double LblStyleSize { get => _lblStyleSize; set { _lblStyleSize = value; OnPropertyChanged("LblStyleSize"); } }
 
-        private LanreTorCustomer _customerListSelected;
-        public LanreTorCustomer CustomerListSelected
+        private VisMobileCustomer _customerListSelected;
+        public VisMobileCustomer CustomerListSelected
         {
             get => _customerListSelected;
             set
@@ -68,7 +67,7 @@ namespace lanreTor.ViewModels
         public int GetPropId { get; set; }
 
        
-        public LanreTorCustomer CustomerSelected { get; set; }
+        public VisMobileCustomer CustomerSelected { get; set; }
 
         public bool IsArab { get; set; }
         private string lang = "en";
@@ -174,7 +173,7 @@ namespace lanreTor.ViewModels
                
                 if (clsCommon.CurrentCustomerInfo == null)
                 {
-                    CustomerListSelected = new LanreTorCustomer { Aid = 0, Number = "", NameEnglish = "Not selected", NameOther = "غير محدد" };
+                    CustomerListSelected = new VisMobileCustomer { Aid = 0, Number = "", NameEnglish = "Not selected", NameOther = "غير محدد" };
                 }
 
 

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using lanreTor.Models;
-using lanreTor.Renders;
 using lanreTor.Services;
 
 namespace lanreTor.ViewModels

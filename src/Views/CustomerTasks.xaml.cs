@@ -4,6 +4,14 @@ namespace lanreTor.Views
 {
     public partial class CustomerTasks : ContentPage
     {
+        ViewModels.CustomerTasksModel _viewModel;
+
+        public CustomerTasks()
+        {
+            InitializeComponent();
+            BindingContext = _viewModel = new ViewModels.CustomerTasksModel();
+        }
+
         private sealed partial class bk
         {
             internal object LoadDataTemplate()

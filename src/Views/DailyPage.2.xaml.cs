@@ -12,12 +12,13 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {
     public partial class DailyPage : ContentPage
     {
-        private async Task PrintSaleInvoice(MivezoInvoiceInfo info)
+        private async Task PrintSaleInvoice(VisInvoiceInfo info)
         {
             try
             {
@@ -46,7 +47,7 @@ namespace lanreTor.Views
                 // after printing has been started.
                 var icount = await appService.GetCountInvoicePrint(clsDbase.ToString(info.GetGUID), invType);
                 int pCnt = icount + 1;
-                _viewModel.UserGridList = new System.Collections.ObjectModel.ObservableCollection<MivezoMatMoves>(info.Details);
+                _viewModel.UserGridList = new System.Collections.ObjectModel.ObservableCollection<VisMatMoves>(info.Details);
                 // Printer choice runs in this order: the saved name, then the first known device
                 // (which is then saved), then the built-in printer. The default "InnerPrinter"
                 // only applies when the key was never set. An explicitly empty saved value falls
@@ -473,7 +474,7 @@ namespace lanreTor.Views
         /// Loads receipt data into the vo* fields and prints it. Any exception, including an empty
         /// Details list at Details[0], is dropped silently here with no message.
         /// </summary>
-        private async Task PrintVoucher(MivezoTakePaymentInfo info)
+        private async Task PrintVoucher(VisTakePaymentInfo info)
         {
             try
             {
@@ -677,7 +678,7 @@ namespace lanreTor.Views
                     return;
                 }
                 Guid rid = new Guid(rptId);
-                LanreTorReportData report = await appService.GetReportDataAsync(rid);
+                VisMobileReportData report = await appService.GetReportDataAsync(rid);
                 if (report != null)
                 {
                     base64Header = report.HeaderImage;

@@ -2,7 +2,6 @@ using System;
 
 using Xamarin.Forms;
 using lanreTor.ViewModels;
-using static System.Net.Mime.MediaTypeNames;
 using Xamarin.Forms.Internals;
 using System.Net.Mail;
 

@@ -4,11 +4,11 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.ServicesDB;
 using Acr.UserDialogs;
 using Xamarin.Forms;
-using visMobile.Res;
+using lanreTor.Res;
 using Xamarin.Forms.Xaml;
 using static lanreTor.clsModule;
 using System.Threading.Tasks;
@@ -17,7 +17,6 @@ using lanreTor.Services;
 using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using System.Text.Json;
-using visMobile.Classes;
 using lanreTor.Controls;
 
 namespace lanreTor.Views

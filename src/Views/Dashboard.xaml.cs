@@ -1,4 +1,7 @@
-using visMobile.Extensions;
+using System;
+using Acr.UserDialogs;
+using lanreTor.Services;
+using lanreTor.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -31,6 +34,62 @@ namespace lanreTor.Views
         private Label SaleOrderCnt;
         private Label PurchaseOrderTot;
         private Label PurchaseOrderCnt;
+        private IMainService appService;
+
+        public Dashboard()
+        {
+            InitializeComponent();
+            appService = DependencyService.Get<IMainService>();
+            ReadData();
+        }
+
+        /// <summary>
+        /// Fills the cards with the current POS session's document counts and totals; the
+        /// service returns empty counts when the server cannot be reached.
+        /// </summary>
+        private async void ReadData()
+        {
+            try
+            {
+                UserDialogs.Instance.ShowLoading("Please wait...");
+                var data = await appService.GetTransactionDataAsync(clsModule.GetSessionId, clsCommon.loginInfo.UID);
+
+                SetCard(SalesTot, SalesCnt, data.SaleCountTot, data.SaleCount);
+                SetCard(RetSalesTot, RetSalesCnt, data.RetSaleCountTot, data.RetSaleCount);
+                SetCard(PurchasTot, PurchasCnt, data.PurchaseCountTot, data.PurchaseCount);
+                SetCard(RetPurchasTot, RetPurchasCnt, data.RetPurchaseCountTot, data.RetPurchaseCount);
+                SetCard(ReceiveTot, ReceiveCnt, data.VReceiveCountTot, data.VReceiveCount);
+                SetCard(PaymentTot, PaymentCnt, data.VPaymentCountTot, data.VPaymentCount);
+                VisitCnt.Text = "Count: " + data.VVisitCount;
+                SetCard(TransferTot, TransferCnt, data.Trans1CountTot, data.Trans1Count);
+                SetCard(SaleOrderTot, SaleOrderCnt, data.SaleOrderCountTot, data.SaleOrderCount);
+                SetCard(PurchaseOrderTot, PurchaseOrderCnt, data.BuyOrderCountTot, data.BuyOrderCount);
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
+        }
+
+        private static void SetCard(Label totalLabel, Label countLabel, double total, int count)
+        {
+            totalLabel.Text = "Total: " + total.ToString("0.00");
+            countLabel.Text = "Count: " + count;
+        }
+
+        void OnRefreshClicked(object sender, EventArgs e)
+        {
+            ReadData();
+        }
+
+        async void OnReportClicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new ReportsPage());
+        }
 
         private void InitializeComponent()
         {

@@ -1,4 +1,3 @@
-using Plugin.Multilingual;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,6 +8,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Net;
 using lanreTor.ViewModels;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {

@@ -1,11 +1,10 @@
 using System;
 using lanreTor.Helpers;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static lanreTor.Spadapter;
 
 namespace lanreTor.Views
 {

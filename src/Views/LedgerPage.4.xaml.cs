@@ -1,20 +1,13 @@
 using lanreTor.ViewModels;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using visMobile.Extensions;
 using lanreTor.Services;
 
 namespace lanreTor.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LedgerPage : ContentPage
 	{
-		public LedgerPage()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds the cell for one ledger entry: a single 30-unit row of six columns with grey grid
 		/// lines, backed by the item's GetBGColor.

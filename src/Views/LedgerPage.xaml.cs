@@ -15,10 +15,10 @@ using lanreTor.ServicesDB;
 using System.Text.Json;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Plugin.Multilingual;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using System.Net.Http;
+using lanreTor.Models;
 
 #endregion
 
@@ -94,6 +94,8 @@ namespace lanreTor.Views
         public LedgerPage()
         {
             InitializeComponent();
+            // The statement rows use the cell built in LedgerPage.4.
+            lstUserItems.ItemTemplate = CreateLedgerItemTemplate();
 
             try
             {

@@ -3,14 +3,13 @@ using System;
 using Xamarin.Forms;
 using lanreTor.ViewModels;
 using lanreTor.Services;
-using visMobile.Models;
+using lanreTor.Models;
 using ZXing;
 using Xamarin.Essentials;
 using System.Net.Http;
 using System.Xml.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms.Xaml;
-using Plugin.Multilingual;
 using lanreTor.ServicesDB;
 
 namespace lanreTor.Views

@@ -12,6 +12,7 @@ using System.Net.Http;
 using System.Collections.Generic;
 using System.Net.Http.Headers;
 using lanreTor.Services;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using Xamarin.Forms;
 using lanreTor.Models;
 using lanreTor.ViewModels;
-using lanreTor.Classes;
 using lanreTor.Services;
-using lanreTor.Views.PopupViews;
 using Xamarin.Essentials;
 
 namespace lanreTor.Views
@@ -25,8 +23,8 @@ namespace lanreTor.Views
                 // Items is rebuilt from scratch on every search. If loading throws, the finally
                 // block binds this empty list, so the grid shows nothing rather than stale
                 // results.
-                clsCommon.Items = new List<LanreTorItem>();
-                LanreTorItem clrItem = new LanreTorItem();
+                clsCommon.Items = new List<VisMobileItem>();
+                VisMobileItem clrItem = new VisMobileItem();
 
                 if (!string.IsNullOrEmpty(txt))
                 {
@@ -43,7 +41,7 @@ namespace lanreTor.Views
                 // in the catch.
                 if (clsCommon.ItemList.Count > 0)
                 {
-                    foreach (LanreTorItem m in clsCommon.ItemList)
+                    foreach (VisMobileItem m in clsCommon.ItemList)
                     {
                         // FullName and UFullName hold the name for the current UI language, either
                         // Arabic or English.
@@ -53,11 +51,11 @@ namespace lanreTor.Views
                 }
                 if (clsCommon.ItemList != null)
                 {
-                    foreach (LanreTorItem c in clsCommon.ItemList)
+                    foreach (VisMobileItem c in clsCommon.ItemList)
                     {
                         // The copies bound to the grid carry their names swapped when the UI is
                         // Arabic, so NameEnglish always holds the display name.
-                        clrItem = new LanreTorItem
+                        clrItem = new VisMobileItem
                         {
                             Id = c.Id,
                             NameEnglish = clsCommon.IsArabic ? c.NameOther : c.NameEnglish,
@@ -154,7 +152,7 @@ namespace lanreTor.Views
             int GetBranchId = 0;
 
             double makePrice = 1, pCurrencyPrice = 0;
-            LanreTorCustomer custData = null;
+            VisMobileCustomer custData = null;
             double GetInvDiscount = 0;
             int customerId = 0;
             string customerName = "";
@@ -219,7 +217,7 @@ namespace lanreTor.Views
                 /* Customer Info */
                 if (MyCustomerList.SelectedIndex != -1)
                 {
-                    custData = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    custData = (VisMobileCustomer)MyCustomerList.SelectedItem;
                     customerId = custData.Aid;
                     customerName = clsModule.Sty_Ar ? custData.NameOther : custData.NameEnglish;
                     agMobile = custData.Mobile;
@@ -281,7 +279,7 @@ namespace lanreTor.Views
                 // the language-specific name chosen earlier.
                 if (MyCustomerList.SelectedIndex != -1)
                 {
-                    custData = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    custData = (VisMobileCustomer)MyCustomerList.SelectedItem;
                     customerId = custData.Aid;
                     customerName = custData.FullName;
                     agMobile = custData.Mobile;

@@ -1,4 +1,3 @@
-using visMobile.Data;
 using lanreTor.Helpers;
 using lanreTor.ViewModels;
 using Xamarin.Essentials;
@@ -13,31 +12,9 @@ namespace lanreTor.Views
         public POSOrderPage()
         {
             InitializeComponent();
+            SetupPage();
         }
         
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            (this.BindingContext as POSOrderViewModel).DisableSearchBar = false;
-        }
-
-        /// <summary>
-        /// async void, so any exception from the delete or the pop is not observed by the caller.
-        /// </summary>
-        protected override async void OnDisappearing()
-        {
-            base.OnDisappearing();
-            (this.BindingContext as POSOrderViewModel).DisableSearchBar = true;
-            // Removes the order's temporary line items, keyed by the order ID as a string. This
-            // runs before the pop, so the rows are gone even if navigation fails. It throws if the
-            // binding context or its selected order is null.
-            SQLiteHelper.Deletebyvalue(nameof(OrderItems_Tab), (this.BindingContext as POSOrderViewModel).SelectedOrderValues.Order.ID.ToString());
-            // Popping inside OnDisappearing also runs when the page is already leaving, so it can
-            // pop a second page.
-            await Shell.Current.Navigation.PopAsync();
-
-        }
-
         /// <summary>
         /// Builds the row template for one order line. Each bound path must exist on the row's item
         /// for its label to show a value.

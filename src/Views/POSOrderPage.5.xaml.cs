@@ -5,10 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using visMobile.Extensions;
-using visMobile.Repositories;
-using lanreTor.Services.Basket;
-using static lanreTor.Views.ScanConfirmationPage;
 
 namespace lanreTor.Views
 {
@@ -60,7 +56,7 @@ namespace lanreTor.Views
                     {
                         InvokeOnMainThread(() =>
                         {
-                            DisplayAlert(MsfaMobileResource.Error, MsfaMobileResource.UnableToAddMore, "Close");
+                            DisplayAlert(Res.AppResources.Error, Res.AppResources.UnableToAddMore, "Close");
                         });
                     }
                     else
@@ -131,7 +127,7 @@ namespace lanreTor.Views
                 {
                     InvokeOnMainThread(() =>
                     {
-                        DisplayAlert(MsfaMobileResource.Error, MsfaMobileResource.UnableToAddMore, "Close");
+                        DisplayAlert(Res.AppResources.Error, Res.AppResources.UnableToAddMore, "Close");
                     });
                 }
                 basket = GetOrder();
@@ -162,7 +158,7 @@ namespace lanreTor.Views
                 {
                     InvokeOnMainThread(() =>
                     {
-                        DisplayAlert(MsfaMobileResource.Error, MsfaMobileResource.UnableToAddMore, "Close");
+                        DisplayAlert(Res.AppResources.Error, Res.AppResources.UnableToAddMore, "Close");
                     });
                 }
                 basket = GetOrder();
@@ -188,7 +184,7 @@ namespace lanreTor.Views
                 {
                     InvokeOnMainThread(() =>
                     {
-                        DisplayAlert(MsfaMobileResource.Error, MsfaMobileResource.UnableToAddMore, "Close");
+                        DisplayAlert(Res.AppResources.Error, Res.AppResources.UnableToAddMore, "Close");
                     });
                 }
                 basket = GetOrder();
@@ -236,7 +232,7 @@ namespace lanreTor.Views
                 // involved.
                 if (basket == null)
                 {
-                    DisplayAlert(MsfaMobileResource.Error, MsfaMobileResource.UnableToAddMore, "Close");
+                    DisplayAlert(Res.AppResources.Error, Res.AppResources.UnableToAddMore, "Close");
                 }
                 DisplayOrder();
             }

@@ -13,10 +13,52 @@ namespace lanreTor.Views
 {
     public partial class POSOrderPage : ContentPage
     {
+        #region Fields
+        // The page state the pieces share: view model, services, order property, printer and
+        // report layout. Set by the constructors, LoadAllLists and ReadReportData.
+        POSOrderViewModel _viewModel;
+        private IMainService appService;
+        private IBlueToothService _blueToothService;
+        private List<ToolbarItem> invToolBar = new List<ToolbarItem>();
+        private string lang = "en";
+        private string SelectedDevice;
+        public int IsPrinting { get; set; }
+        private int itemRowNumber;
+
+        public double DetailTabletSize
+        {
+            get { return _detailTabletSize; }
+            set
+            {
+                _detailTabletSize = value;
+                OnPropertyChanged("DetailTabletSize");
+            }
+        }
+        private double _detailTabletSize;
+
+        // Serial numbers ordered from SerialDashboardPage (GetLevel 1) or SerialFormPage
+        // (GetLevel 2); null for an order typed in here.
+        private List<clsMatSerial> serList;
+        private int GetLevel;
+
+        private long rptOpt;
+        private int GetPropId { get; set; }
+        public int GetTp { get; set; }
+        private string base64Header = "";
+        private string base64Footer = "";
+        private string HeaderLeft = "";
+        private string HeaderCenter = "";
+        private string HeaderRight = "";
+        private string FooterLeft = "";
+        private string FooterCenter = "";
+        private string FooterRight = "";
+        string colsTitle = "";
+        #endregion
+
 
         private async void ReadInvData(Guid? invGuid)
         {
-            var itm = new LanreTorItem();
+            var itm = new VisMobileItem();
             var unt = new VisMatUnits();
             if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
             {
@@ -111,6 +153,116 @@ namespace lanreTor.Views
             }
         }
 
+        #region Page set-up
+        /// <summary>
+        /// Opens a stored order (ReportsPage: invGuid, no serials, level 0) or a new order for the
+        /// serials chosen on SerialDashboardPage (level 1) or SerialFormPage (level 2).
+        /// </summary>
+        public POSOrderPage(Guid? invGuid, List<clsMatSerial> serials, int level) : this()
+        {
+            serList = serials;
+            GetLevel = level;
+            if (invGuid != null)
+            {
+                _viewModel.GetEdit = true;
+                ReadInvData(invGuid);
+            }
+            if (serList != null)
+            {
+                LoadSerialLines();
+            }
+        }
+
+        /// <summary>
+        /// Constructor work after InitializeComponent: sale order (type 37) of the user's order
+        /// property, view model, printer and cached lists.
+        /// </summary>
+        private void SetupPage()
+        {
+            GetTp = 37;
+            appService = DependencyService.Get<IMainService>();
+            BindingContext = _viewModel = new POSOrderViewModel();
+            int getPid = clsDbase.ToInt32(Preferences.Get("UOrderPropId", "0"));
+            if (getPid == 0) { getPid = clsDbase.ToInt32(Preferences.Get("OrderPropId", "0")); }
+            GetPropId = getPid;
+            lang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            visSaleOrderForm.FlowDirection = lang == "ar" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            clsCommon.IsArabic = lang == "ar";
+            MyDate.Date = DateTime.Now;
+            MyTime.Time = DateTime.Now.TimeOfDay;
+
+            SelectedDevice = Preferences.Get("SLSPrinterName", "InnerPrinter");
+            if (string.IsNullOrEmpty(SelectedDevice) && (clsCommon.DeviceList.Count > 0)) { SelectedDevice = clsCommon.DeviceList[0]; }
+            if (string.IsNullOrEmpty(SelectedDevice)) { SelectedDevice = "InnerPrinter"; }
+            _blueToothService = DependencyService.Get<IBlueToothService>();
+            IsPrinting = 0;
+
+            lstUserItems.ItemTemplate = new DataTemplate(CreateOrderItemCell);
+            LoadAllLists();
+            // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
+            if (!Convert.ToBoolean(Preferences.Get("SLSSettingsOptions", 0) & Convert.ToInt64(Math.Pow(2, 3))))
+                ReadReportData();
+            SetLabelsFontSize(clsCommon.ToDouble(Preferences.Get("SLSLblStyleSize", "16")), clsCommon.ToDouble(Preferences.Get("SLSFontSize", "16")));
+        }
+
+        /// <summary>
+        /// One order line per serial, at the serial's quantity and price; the serial itself is kept
+        /// on the line as JSON, the way the sale invoice stores picked serials.
+        /// </summary>
+        private async void LoadSerialLines()
+        {
+            try
+            {
+                if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
+                {
+                    clsCommon.ItemList = await appService.LoadItemsList(0);
+                }
+                if (clsCommon.ItemUnitsList.Count == 0)
+                {
+                    clsCommon.ItemUnitsList = await appService.LoadItemUnitsList();
+                }
+                if (clsCommon.OrderPropertiesList.Count == 0)
+                {
+                    clsCommon.OrderPropertiesList = await appService.LoadAllOrdersProperty();
+                }
+                if (_viewModel.invProp == null)
+                {
+                    _viewModel.invProp = clsCommon.OrderPropertiesList.Where(p => p.PRID == GetPropId).FirstOrDefault();
+                }
+                foreach (clsMatSerial ser in serList)
+                {
+                    VisMobileItem itm = GetItemData(ser.MID);
+                    if (itm == null)
+                        continue;
+                    VisMatUnits unt = GetItemUnitData(itm.UID);
+                    string unitName = unt != null ? (clsCommon.IsArabic ? unt.uANa : unt.uENa) : (clsCommon.IsArabic ? itm.UnitNameOther : itm.UnitNameEnglish);
+                    double conv = unt != null ? unt.Cu : 1;
+                    _viewModel.UnitIdData = itm.UID;
+                    _viewModel.AddUserItemListRow(Guid.NewGuid(), itm, ser.Quant, ser.Price, ser.Quant * ser.Price, itm.TaxRate, itm.Image, false, conv, itm.UID, unitName);
+                    if (_viewModel.UserGridList.Count > 0)
+                    {
+                        _viewModel.UserGridList[_viewModel.UserGridList.Count - 1].SerialJSON = System.Text.Json.JsonSerializer.Serialize(new List<clsMatSerial> { ser });
+                    }
+                }
+                _viewModel.SetSummaryInvoice();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+        }
+
+        private VisMobileItem GetItemData(int mid)
+        {
+            return clsCommon.ItemList.Where(i => i.Id == mid).FirstOrDefault();
+        }
+
+        private VisMatUnits GetItemUnitData(int uid)
+        {
+            return clsCommon.ItemUnitsList.Where(u => u.Uid == uid).FirstOrDefault();
+        }
+        #endregion
+
         private void GetFieldState()
         {
             // Header fields are locked while an existing order is being edited. They can be
@@ -137,7 +289,7 @@ namespace lanreTor.Views
             // The item list is replaced with a new empty list here, so the check below always
             // passes and items are fetched again on every call. Because of this, the branch filter
             // further down runs on fresh data each time.
-            clsCommon.ItemList = new List<LanreTorItem>();
+            clsCommon.ItemList = new List<VisMobileItem>();
             if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
             {
                 clsCommon.ItemList = await appService.LoadItemsList(0);
@@ -169,7 +321,7 @@ namespace lanreTor.Views
             }
             if (clsCommon.CustomerList.Count > 0)
             {
-                foreach (LanreTorCustomer dt in clsCommon.CustomerList)
+                foreach (VisMobileCustomer dt in clsCommon.CustomerList)
                 {
                     dt.FullName = clsCommon.IsArabic ? dt.NameOther : dt.NameEnglish;
                 }
@@ -214,7 +366,7 @@ namespace lanreTor.Views
             // time.
             if (clsCommon.ItemList.Count > 0)
             {
-                foreach (LanreTorItem dtItm in clsCommon.ItemList)
+                foreach (VisMobileItem dtItm in clsCommon.ItemList)
                 {
                     dtItm.FullName = clsCommon.IsArabic ? dtItm.NameOther :
                         dtItm.NameEnglish;
@@ -326,7 +478,7 @@ namespace lanreTor.Views
             }
             if (clsCommon.CustomerList.Count > 0)
             {
-                foreach (LanreTorCustomer dt in clsCommon.CustomerList)
+                foreach (VisMobileCustomer dt in clsCommon.CustomerList)
                 {
                     dt.FullName = clsCommon.IsArabic ? dt.NameOther : dt.NameEnglish;
                 }
@@ -554,7 +706,7 @@ namespace lanreTor.Views
                 {
                     return;
                 }
-                var itm = (LanreTorItem)lstItemsPOS.SelectedItem;
+                var itm = (VisMobileItem)lstItemsPOS.SelectedItem;
                 LoadIteUnits(itm.Id);
                 ItemPrice.Text = itm.Price.ToString();
                 ItemTax.Text = itm.Tax.ToString();
@@ -576,7 +728,7 @@ namespace lanreTor.Views
                 {
                     return;
                 }
-                var itm = (LanreTorItem)lstItemsPOS.SelectedItem;
+                var itm = (VisMobileItem)lstItemsPOS.SelectedItem;
                 if (lstItemsUnits.SelectedIndex == -1)
                 {
                     return;
@@ -634,7 +786,7 @@ namespace lanreTor.Views
 
         void OnBarcodePressedCommand(object sender, EventArgs e)
         {
-            var itmFilter = new List<LanreTorItem>();
+            var itmFilter = new List<VisMobileItem>();
             try
             {
                 if (string.IsNullOrEmpty(ItemCode.Text))
@@ -710,7 +862,7 @@ namespace lanreTor.Views
 
         void OnBarcodePressedCommand2(object sender, EventArgs e)
         {
-            var itmFilter = new List<LanreTorCustomer>();
+            var itmFilter = new List<VisMobileCustomer>();
             try
             {
                 if (string.IsNullOrEmpty(CustomerCode.Text))

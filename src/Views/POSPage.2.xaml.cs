@@ -8,12 +8,22 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using static lanreTor.clsModule;
 using Xamarin.Essentials;
+using lanreTor.Models;
 
 
 namespace lanreTor.Views
 {
     public partial class POSPage : ContentPage
     {
+        /// <summary>
+        /// The save button (posBTN7): runs the invoice save, which disables and re-enables the button
+        /// itself.
+        /// </summary>
+        private async void OnSaveCommand(object sender, EventArgs e)
+        {
+            await SaveInvoiceData();
+        }
+
         /// <summary>
         /// Saves the invoice on screen. Every check that fails hides the loading dialog and returns
         /// before anything is stored, and the form stays as it is. Each return before the save
@@ -185,7 +195,7 @@ namespace lanreTor.Views
                 {
                     Cv = 1;
                 }
-                int Book = _viewModel.invProp.Book;
+                string Book = _viewModel.invProp.Book;
                 Due = DateTime.Now.ToString("MM/dd/yyyy");
                 Info.GetPubNum = 0;
                 // Opt1 is a bit mask. Bit 24 (value 16777216) gives PropAccDC 1 and wins over bit

@@ -1,11 +1,6 @@
-using Plugin.Multilingual;
 using lanreTor.Extensions;
 using lanreTor.Helpers;
-using lanreTor.Localization;
 using lanreTor.Models;
-using lanreTor.Repository;
-using lanreTor.Services.Communication;
-using lanreTor.Services.Print;
 using lanreTor.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

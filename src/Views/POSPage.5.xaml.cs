@@ -6,6 +6,9 @@ namespace lanreTor.Views
 	{
 		private sealed partial class fx
 		{
+			// The elements whose resources the template looks in (the page).
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one product row: a picture on the left spanning all three rows, the names on
 			/// top, the secondary name beside the selection switch, and price beside the tax

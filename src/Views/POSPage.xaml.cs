@@ -6,16 +6,687 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
-using Plugin.Multilingual;
 using lanreTor.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using System.Collections.ObjectModel;
+using lanreTor.Models;
+using lanreTor.Services;
+using lanreTor.ViewModels;
 
 namespace lanreTor.Views
 {
     public partial class POSPage : ContentPage
     {
+        #region Fields
+        // The page state the pieces share: view model, services, invoice property, printer and
+        // report layout. Set by the constructors and by LoadAllLists/ReadReportData.
+        POSViewModel _viewModel;
+        public Nullable<Guid> InvGuid;
+        private IMainService appService;
+        private IBlueToothService _blueToothService;
+        private List<ToolbarItem> invToolBar = new List<ToolbarItem>();
+        private string lang = "en";
+        private string SelectedDevice;
+        public int IsPrinting { get; set; }
+
+        private long rptOpt;
+        private bool GetEdit;
+        private int GetPropId { get; set; }
+        public int GetTp { get; set; }
+        private string base64Header = "";
+        private string base64Footer = "";
+        private string HeaderLeft = "";
+        private string HeaderCenter = "";
+        private string HeaderRight = "";
+        private string FooterLeft = "";
+        private string FooterCenter = "";
+        private string FooterRight = "";
+        private int HeaderHi = 200;
+        private int FooterHi = 200;
+        string colsTitle = "";
+        string colsName = "";
+        private string invPropHeader = "";
+        private string invPropFooter = "";
+        private int PropAccDC;
+        bool ToPrinter = false;
+        bool MsgPrinter = false;
+        bool AllowPrint = true;
+        private int HowBillProp;
+        bool DelegateIsUser = false;
+        bool SaleZeroBal = false;
+        private string entGetGUID = "";
+        private int entGetTp = 0;
+
+        // Values of the invoice being printed (PrintCommand).
+        private string iMyNumber = "";
+        private string iMyDate = "";
+        private string iMyTime = "";
+        private string iMyAmount = "";
+        private string iMyRowDis = "";
+        private string iMyDiscount = "";
+        private string iMyTax = "";
+        private string iMyNote = "";
+        private VisMobileCustomer iAgentInfo;
+        #endregion
+
+        #region Page set-up
+        /// <summary>
+        /// Sale invoice (type 22) of the user's sale property: view model, printer and cached lists,
+        /// set up as on SaleTabsForm.
+        /// </summary>
+        public POSPage()
+        {
+            InitializeComponent();
+            GetTp = 22;
+            appService = DependencyService.Get<IMainService>();
+            BindingContext = _viewModel = new POSViewModel();
+            int getPid = clsDbase.ToInt32(Preferences.Get("USalePropId", "0"));
+            if (getPid == 0) { getPid = clsDbase.ToInt32(Preferences.Get("SalePropId", "0")); }
+            GetPropId = getPid;
+            lang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            FlowDirection = lang == "ar" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            clsCommon.IsArabic = lang == "ar";
+            MyDate.Date = DateTime.Now;
+            MyTime.Time = DateTime.Now.TimeOfDay;
+
+            SelectedDevice = Preferences.Get("SLSPrinterName", "InnerPrinter");
+            if (string.IsNullOrEmpty(SelectedDevice) && (clsCommon.DeviceList.Count > 0)) { SelectedDevice = clsCommon.DeviceList[0]; }
+            if (string.IsNullOrEmpty(SelectedDevice)) { SelectedDevice = "InnerPrinter"; }
+            _blueToothService = DependencyService.Get<IBlueToothService>();
+            IsPrinting = 0;
+            AllowPrint = clsModule.PropUserBlockNewPrint ? false : true;
+            posBTN8.IsEnabled = AllowPrint;
+
+            lstUserItems.ItemTemplate = new DataTemplate(() => new fw().LoadDataTemplate());
+            itemListGrid.ItemTemplate = new DataTemplate(() => new fx { parentValues = new object[] { this } }.LoadDataTemplate());
+            LoadAllLists();
+            // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
+            if (!Convert.ToBoolean(Preferences.Get("SLSSettingsOptions", 0) & Convert.ToInt64(Math.Pow(2, 3))))
+                ReadReportData();
+        }
+
+        /// <summary>
+        /// Opens a stored sale invoice (ReportsPage) for editing and reprinting.
+        /// </summary>
+        public POSPage(Guid invGuid) : this()
+        {
+            InvGuid = invGuid;
+            GetEdit = true;
+            _viewModel.GetEdit = true;
+            ReadInvData(invGuid);
+            GetFieldState();
+        }
+
+        /// <summary>
+        /// Fills the cached items, units, customers and categories, and the sale property with its
+        /// next invoice number.
+        /// </summary>
+        private async void LoadAllLists()
+        {
+            try
+            {
+                if (clsCommon.CategoryList == null || clsCommon.CategoryList.Count == 0)
+                {
+                    clsCommon.CategoryList = await appService.GetItemCategories();
+                }
+                if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
+                {
+                    clsCommon.ItemList = await appService.LoadItemsList(0);
+                }
+                if (clsCommon.ItemUnitsList.Count == 0)
+                {
+                    clsCommon.ItemUnitsList = await appService.LoadItemUnitsList();
+                }
+                foreach (VisMatUnits dt in clsCommon.ItemUnitsList)
+                {
+                    dt.FullName = clsCommon.IsArabic ? dt.uANa : dt.uENa;
+                }
+                foreach (VisMobileItem dtItm in clsCommon.ItemList)
+                {
+                    dtItm.FullName = clsCommon.IsArabic ? dtItm.NameOther : dtItm.NameEnglish;
+                    dtItm.UFullName = clsCommon.IsArabic ? dtItm.UnitNameOther : dtItm.UnitNameEnglish;
+                }
+                if (clsCommon.CustomerList == null || clsCommon.CustomerList.Count == 0)
+                {
+                    clsCommon.CustomerList = await appService.LoadCustomersList();
+                }
+                foreach (VisMobileCustomer dt in clsCommon.CustomerList)
+                {
+                    dt.FullName = clsCommon.IsArabic ? dt.NameOther : dt.NameEnglish;
+                }
+                if (clsCommon.AccountDefList == null || clsCommon.AccountDefList.Count == 0)
+                {
+                    clsCommon.AccountDefList = await appService.LoadAccountDefList();
+                }
+                if (clsCommon.CurrencyList == null || clsCommon.CurrencyList.Count == 0)
+                {
+                    clsCommon.CurrencyList = await appService.LoadCurrencyList();
+                }
+
+                itemListGrid.ItemsSource = clsCommon.ItemList;
+                _viewModel.ItemListImage = clsCommon.ItemList;
+                _viewModel.InvCustomerList = clsCommon.CustomerList;
+                MyCustomerList.ItemsSource = clsCommon.CustomerList;
+                MyCategoryList.ItemsSource = clsCommon.CategoryList;
+
+                if (clsCommon.InvoicePropertyList.Count == 0)
+                {
+                    clsCommon.InvoicePropertyList = await appService.LoadAllInvoiceProperty();
+                }
+                _viewModel.invProp = clsCommon.InvoicePropertyList.Where(p => p.ZPRID == GetPropId).FirstOrDefault();
+                if (_viewModel.invProp != null && !GetEdit)
+                {
+                    MyNumber.Text = await appService.NextInvoiceNumber(_viewModel.invProp.Book, GetTp, GetPropId, "1");
+                    _viewModel.PayNumber = MyNumber.Text;
+                }
+                if (clsCommon.Page_Height > 100)
+                {
+                    InvoiceGrid.HeightRequest = clsCommon.Page_Height - 90;
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+        }
+
+        /// <summary>
+        /// Shows one part of the screen: 1 the invoice with its lines, 2 the line editor, 3 payment,
+        /// 4 the print area, 5 the item list.
+        /// </summary>
+        private void ShowInvoicePart(int part)
+        {
+            InvoiceGrid.IsVisible = part > 1 ? false : true;
+            InvoiceRowData.IsVisible = part == 2 ? true : false;
+            InvoiceRowPayment.IsVisible = part == 3 ? true : false;
+            MyPrintArea.IsVisible = part == 4 ? true : false;
+            ShowItemListView.IsVisible = part == 5 ? true : false;
+        }
+
+        /// <summary>
+        /// HowBillProp picks the payment method: 1 is cash, 2 is InvOnCreate and 3 is bank. For
+        /// that method, only its option and value field are enabled, and only it is checked. A
+        /// value of 0 or below enables all three and defaults to cash. A positive value other than
+        /// 1 to 3 changes nothing.
+        /// </summary>
+        private void SetHowBill()
+        {
+            if (HowBillProp > 0)
+            {
+                if (HowBillProp == 1)
+                {
+                    InvOnCash.IsEnabled = true;
+                    InvOnCreate.IsEnabled = false;
+                    InvOnBank.IsEnabled = false;
+                    InvCashValue.IsEnabled = true;
+                    InvCreateValue.IsEnabled = false;
+                    InvBankValue.IsEnabled = false;
+                    _viewModel.InvOnCashChecked = true;
+                    _viewModel.InvOnCreateChecked = false;
+                    _viewModel.InvOnBankChecked = false;
+                }
+
+                if (HowBillProp == 2)
+                {
+                    InvOnCash.IsEnabled = false;
+                    InvOnCreate.IsEnabled = true;
+                    InvOnBank.IsEnabled = false;
+                    InvCashValue.IsEnabled = false;
+                    InvCreateValue.IsEnabled = true;
+                    InvBankValue.IsEnabled = false;
+                    _viewModel.InvOnCashChecked = false;
+                    _viewModel.InvOnCreateChecked = true;
+                    _viewModel.InvOnBankChecked = false;
+                }
+
+                if (HowBillProp == 3)
+                {
+                    InvOnCash.IsEnabled = false;
+                    InvOnCreate.IsEnabled = false;
+                    InvOnBank.IsEnabled = true;
+                    InvCashValue.IsEnabled = false;
+                    InvCreateValue.IsEnabled = false;
+                    InvBankValue.IsEnabled = true;
+                    _viewModel.InvOnCashChecked = false;
+                    _viewModel.InvOnCreateChecked = false;
+                    _viewModel.InvOnBankChecked = true;
+                }
+            }
+            else
+            {
+                InvOnCash.IsEnabled = true;
+                InvOnCreate.IsEnabled = true;
+                InvOnBank.IsEnabled = true;
+                InvCashValue.IsEnabled = true;
+                InvCreateValue.IsEnabled = true;
+                InvBankValue.IsEnabled = true;
+                _viewModel.InvOnCashChecked = true;
+                _viewModel.InvOnCreateChecked = false;
+                _viewModel.InvOnBankChecked = false;
+            }
+        }
+
+        private void GetFieldState()
+        {
+            // Invoice header, payment and customer controls are enabled only when the invoice is
+            // not being edited.
+            bool blnIsEdit = _viewModel.GetEdit == false ? true : false;
+
+            MyNumber.IsEnabled = blnIsEdit;
+            MyDate.IsEnabled = blnIsEdit;
+            MyTime.IsEnabled = blnIsEdit;
+            MyDiscount.IsEnabled = blnIsEdit;
+
+            InvOnCash.IsEnabled = blnIsEdit;
+            InvOnCreate.IsEnabled = blnIsEdit;
+            InvOnBank.IsEnabled = blnIsEdit;
+            InvCashValue.IsEnabled = blnIsEdit;
+            InvCreateValue.IsEnabled = blnIsEdit;
+            InvBankValue.IsEnabled = blnIsEdit;
+
+            CustomerCode.IsEnabled = blnIsEdit;
+            MyCustomerList.IsEnabled = blnIsEdit;
+        }
+
+        /// <summary>
+        /// Returns the first item with this Id from clsCommon.ItemList, or null when none matches.
+        /// </summary>
+        private VisMobileItem GetItemData(int Mid)
+        {
+            VisMobileItem m = null;
+            if (clsCommon.ItemList != null)
+                m = clsCommon.ItemList.Where(x => x.Id == Mid).FirstOrDefault();
+
+            if (m == null)
+            {
+                for (int i = 0; i < (clsCommon.ItemList.Count); i++)
+                {
+                    if (clsCommon.ItemList[i].Id == Mid)
+                    {
+                        m = clsCommon.ItemList[i];
+                        break;
+                    }
+                }
+            }
+            return m;
+        }
+
+        /// <summary>
+        /// Returns the first unit row with this Uid, or null when none matches. Only Uid is
+        /// compared, so the row found may belong to any item.
+        /// </summary>
+        private VisMatUnits GetItemUnitData(int getUID)
+        {
+            VisMatUnits uom = null;
+            if (clsCommon.ItemUnitsList != null)
+                uom = clsCommon.ItemUnitsList.Where(u => u.Uid == getUID).FirstOrDefault();
+
+
+            if (uom == null)
+            {
+                for (int i = 0; i < (clsCommon.ItemUnitsList.Count); i++)
+                {
+                    if (clsCommon.ItemUnitsList[i].Uid == getUID)
+                    {
+                        uom = clsCommon.ItemUnitsList[i];
+                        break;
+                    }
+                }
+            }
+            return uom;
+        }
+
+        /// <summary>
+        /// invGuid must hold a value, since .Value throws InvalidOperationException on null.
+        /// </summary>
+        private async void ReadInvData(Guid? invGuid)
+        {
+            VisMobileItem dtlItem = new VisMobileItem();
+            VisMatUnits itemUom = new VisMatUnits();
+
+            if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
+            {
+                clsCommon.ItemList = await clsCommon.appService.LoadItemsList(0);
+            }
+
+            // ItemUnitsList must already be non-null here, because Count is read before any load.
+            if (clsCommon.ItemUnitsList.Count == 0)
+            {
+                clsCommon.ItemUnitsList = await clsCommon.appService.LoadItemUnitsList();
+
+                foreach (var units in clsCommon.ItemUnitsList)
+                {
+                    units.FullName = clsCommon.IsArabic ? units.uANa : units.uENa;
+                }
+            }
+
+            // When no invoice comes back for the Guid, the form is left as it was.
+            VisInvoiceInfo invDta = await clsCommon.appService.GetInvoiceByGuidAsync(invGuid.Value);
+
+            if (invDta != null)
+            {
+                MyNumber.Text = invDta.GetINum;
+                MyDate.Date = invDta.GetIDate;
+                // GetC_Time must be text that Convert.ToDateTime can parse. Only its time of day
+                // is used.
+                var mystartTime = Convert.ToDateTime(invDta.GetC_Time).TimeOfDay;
+                MyTime.Time = Convert.ToDateTime(invDta.GetC_Time).TimeOfDay;
+                MyDiscount.Text = invDta.GetDis.ToString();
+                MyTax.Text = invDta.GetTaxTotal.ToString();
+                MyAmount.Text = invDta.GetTotal.ToString();
+                MyRowDis.Text = _viewModel.ItemsRowDisTot.ToString();
+
+                // The customer is restored only for HowBill 2. It is matched by Aid against the
+                // invoice's GetDebt. With no match, the current selection stays.
+                if (invDta.GetHowBill == 2 ) //Acc from invoice
+                {
+                    for (int i = 0; i < (clsCommon.CustomerList.Count); i++)
+                    {
+                        if(clsCommon.CustomerList[i].Aid == invDta.GetDebt)
+                        {
+                            MyCustomerList.SelectedIndex = i;
+                            _viewModel.CustomerSelected = clsCommon.CustomerList[i];
+                            break;
+                        }
+                    }
+                }
+                // Rows are renumbered from 1 in detail order. Lines whose item is missing from
+                // ItemList are skipped and take no number, so GetOrd stays contiguous.
+                int rowNumber = 1;
+                _viewModel.UserGridList = new ObservableCollection<VisMatMoves>();
+                foreach (VisMatMoves dtl in invDta.Details)
+                {
+                    dtlItem = GetItemData(dtl.GetMID);
+                    if (dtlItem != null)
+                    {
+                        itemUom = GetItemUnitData(dtl.GetUID);
+
+                        VisMatMoves m = new VisMatMoves();
+
+                        m.GetMID = dtl.GetMID;
+                        m.GetENa = dtlItem.NameEnglish;
+                        m.GetUENa = (clsCommon.IsArabic ? itemUom.uANa : itemUom.uENa);
+                        // The Arabic name is shown alone. The English name gets the unit appended
+                        // in brackets, as in "Milk [Box]".
+                        m.GetItemName = (clsCommon.IsArabic ? dtlItem.NameOther : dtlItem.NameEnglish + " [" + (clsCommon.IsArabic ? itemUom.uANa : itemUom.uENa) + "]");
+                        m.GetQuant = dtl.GetQuant;
+                        m.GetPrice = dtl.GetPrice;
+                        // The line total is recomputed as quantity times price, with no discount
+                        // or tax. For example, 3 x 2.5 = 7.5.
+                        m.GetTotal = dtl.GetQuant * dtl.GetPrice;
+                        m.GetTaxRate = dtl.GetTaxRate;
+                        m.GetOrd = rowNumber;
+                        m.PriceIncludeTax = dtl.PriceIncludeTax;
+                        m.GetCode = dtl.GetCode;
+                        m.GetCu = dtl.GetCu;
+                        m.GetUnit = dtl.GetUnit;
+                        m.GetCh = dtl.GetCh;
+                        m.GetPrice01 = dtl.GetPrice01;
+                        m.GetPrice02 = dtl.GetPrice02;
+                        m.GetPrice03 = dtl.GetPrice03;
+                        m.GetSalePrice= dtl.GetPrice04;
+
+                        m.GetOpt1 = dtl.GetOpt1;
+                        m.GetOpt2 = dtl.GetOpt2;
+                        m.GetUID = dtl.GetUID;
+                        m.GetWID = dtl.GetWID;
+                        m.GetTaxRateLn = dtl.GetTaxRateLn;
+                        m.GetDisPcent = dtl.GetDisPcent;
+                        m.GetClassTax = dtl.GetClassTax;
+                        m.GetDis = dtl.GetDis;
+                        m.GetRate = dtl.GetRate;
+                        m.GetMatClass = dtl.GetMatClass;
+
+                        _viewModel.UserGridList.Add(m);
+                        rowNumber++;
+                    }
+                }
+                // The count and summaries are refreshed only after every row is added, so they
+                // cover only the lines that were kept.
+                _viewModel.ItemsCount = _viewModel.UserGridList.Count;
+                _viewModel.SetSummaryInvoice();
+                _viewModel.UpdateItemsSummary();
+            }
+        }
+
+        /// <summary>
+        /// Prints the invoice header, the item lines, the footer and the QR code on the chosen
+        /// printer. The Arabic layout is used when lang is "ar"; any other value gives the English
+        /// layout.
+        /// </summary>
+        private async void InvoiceToPrint_En(
+                       string CompanyName,
+           string VATNumber,
+           string MyAddress,
+           string invNumber,
+           string invAmount,
+           string invTax,
+           string invDiscount,
+           string invRowDis, int pCnt
+           )
+        {
+            try
+            {
+                // Defaults to the cash label when no payment option is checked. For credit sales,
+                // the customer's tax id and address lines are added, each only if it is not empty.
+                var hBill = (clsCommon.IsArabic ? "نقدا" : "Cash") + System.Environment.NewLine;
+                if (InvOnCash.IsChecked == true)
+                {
+                    hBill = (clsCommon.IsArabic ? "نقدا" : "Cash") + System.Environment.NewLine;
+                }
+                else if (InvOnCreate.IsChecked == true)
+                {
+                    hBill = (clsCommon.IsArabic ? "على الحساب" : "On credit") + System.Environment.NewLine;
+
+                    if (_viewModel.CustomerSelected != null)
+                    {
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.NameOther) ? _viewModel.CustomerSelected.NameEnglish + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.TaxIdNumber) ? _viewModel.CustomerSelected.TaxIdNumber + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.CityName) ? "City: " + _viewModel.CustomerSelected.CityName + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.DistrictName) ? " District: " + _viewModel.CustomerSelected.DistrictName + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.StreetName) ? "Street: " + _viewModel.CustomerSelected.StreetName + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.AddStreetNumber) ? " Add: " + _viewModel.CustomerSelected.AddStreetNumber + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.PostalCode) ? "POBox: " + _viewModel.CustomerSelected.PostalCode + System.Environment.NewLine : "");
+                        hBill += (!string.IsNullOrEmpty(_viewModel.CustomerSelected.BuildingNumber) ? " Build: " + _viewModel.CustomerSelected.BuildingNumber + System.Environment.NewLine : "");
+
+
+
+                    }
+                }
+                else if (InvOnBank.IsChecked == true)
+                {
+                    hBill = (clsCommon.IsArabic ? "بنك" : "Bank") + System.Environment.NewLine;
+                }
+
+                string usrName = "";
+                try
+                {
+                    usrName = Preferences.Get("visUserName", "");
+                }
+                catch (Exception)
+                {
+                }
+
+                // A footer set for this invoice takes priority over the saved page footer.
+                string pfooter = (string.IsNullOrEmpty(invPropFooter) ? Preferences.Get("SLSPageFooterText", "") : invPropFooter);
+
+                var myText = "";
+
+
+                // The printed discount is the row discounts plus the invoice discount. For
+                // example, 5 and 3 print as 8.
+                var _myInvDis = clsDbase.ToDouble(invRowDis) + clsDbase.ToDouble(invDiscount);
+                myText = _viewModel.PrintItems(invAmount, invTax, _myInvDis, clsModule.Sty_Ar);
+
+                // The printer is chosen in this order: the saved printer name, then the first
+                // known device, then "InnerPrinter".
+                SelectedDevice = Preferences.Get("SLSPrinterName", "InnerPrinter");
+
+                if (string.IsNullOrEmpty(SelectedDevice) && clsCommon.DeviceList.Count > 0)
+                {
+                    SelectedDevice = clsCommon.DeviceList[0];
+                }
+                if (string.IsNullOrEmpty(SelectedDevice))
+                {
+                    SelectedDevice = "InnerPrinter";
+                }
+
+
+
+                if (SelectedDevice == null)
+                {
+                    await DisplayAlert("Error", "Please select the printer, and try again.", "Ok");
+
+                    return;
+                }
+                if (lang == "ar")
+                {
+                    if (!string.IsNullOrEmpty(invPropHeader))
+                    {
+                        await _blueToothService.Print(SelectedDevice, invPropHeader, 1, 1, 1);
+                    }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(CompanyName)) await _blueToothService.Print(SelectedDevice, CompanyName, 1, 3, 1);
+                        if (!string.IsNullOrEmpty(MyAddress)) await _blueToothService.Print(SelectedDevice, MyAddress, 1, 1, 1);
+
+                        await _blueToothService.Print(SelectedDevice, "الرقم الضريبي: " + VATNumber, 1, 1, 1);
+                    }
+                    if (_viewModel.CustomerSelected != null)
+                    {
+                        // The title depends on the customer's tax id. A missing customer or empty
+                        // tax id prints the simplified title, a tax id longer than 12 characters
+                        // prints the full title, and any other length prints no title.
+                        if (string.IsNullOrEmpty(_viewModel.CustomerSelected.TaxIdNumber))
+                        {
+                            await _blueToothService.Print(SelectedDevice, "فاتورة مبيع ضريبية مبسطة", 1, 1, 1);
+                        }
+                        else
+                        {
+                            if (_viewModel.CustomerSelected.TaxIdNumber.Length > 12)
+                            {
+                                await _blueToothService.Print(SelectedDevice, "فاتورة مبيع ضريبية", 1, 1, 1);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        await _blueToothService.Print(SelectedDevice, "فاتورة مبيع ضريبية مبسطة", 1, 1, 1);
+                    }
+
+
+                    await _blueToothService.Print(SelectedDevice, "الرقم: " + invNumber + " / " + MyToken.Text, 2, 1, 1);
+
+                    // Keeps the first 8 characters of the time, which is hh:mm:ss in the default
+                    // TimeSpan format.
+                    var Time = MyTime.Time.ToString().Substring(0, 8);
+
+                    var myDate = MyDate.Date.ToShortDateString() + " " + Time;
+                    await _blueToothService.Print(SelectedDevice, "التاريخ: " + myDate, 2, 1, 1);
+                    if (!string.IsNullOrEmpty(hBill))
+                    {
+                        await _blueToothService.Print(SelectedDevice, "الطريقة: " + hBill, 1, 1, 1);
+                    }
+
+                    if (!string.IsNullOrEmpty(usrName))
+                    {
+                        await _blueToothService.Print(SelectedDevice, "المستخدم: " + usrName, 1, 1, 1);
+                    }
+                    // The copy line appears only for reprints, when the count is above 0.
+                    if (pCnt > 0)
+                    {
+                        await _blueToothService.Print(SelectedDevice, "نسخة: " + pCnt.ToString(), 1, 1, 1);
+                    }
+                    await _blueToothService.Print(SelectedDevice, myText, 2, 0, 1);
+                    if (!string.IsNullOrEmpty(pfooter))
+                    {
+                        await _blueToothService.Print(SelectedDevice, pfooter, 1, 2, 1);
+                    }
+                    var pDateTime = DateTime.Now.ToString();
+                    await _blueToothService.Print(SelectedDevice, "تاريخ الطباعة:" + pDateTime, 2, 0, 1);
+                    await _blueToothService.Print(SelectedDevice, "الاصدار:" + AppInfo.VersionString, 2, 0, 1);
+                    await _blueToothService.Print(SelectedDevice, "\n", 2, 0, 1);
+
+                }
+                else
+                {
+                    if (!string.IsNullOrEmpty(invPropHeader))
+                    {
+                        await _blueToothService.Print(SelectedDevice, invPropHeader, 1, 1, 1);
+                    }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(CompanyName)) await _blueToothService.Print(SelectedDevice, CompanyName, 1, 3, 0);
+                        if (!string.IsNullOrEmpty(MyAddress)) await _blueToothService.Print(SelectedDevice, MyAddress, 1, 1, 0);
+
+                        await _blueToothService.Print(SelectedDevice, "VAT Number: " + VATNumber, 1, 1, 0);
+                    }
+                    if (_viewModel.CustomerSelected != null)
+                    {
+                        if (string.IsNullOrEmpty(_viewModel.CustomerSelected.TaxIdNumber))
+                        {
+                            await _blueToothService.Print(SelectedDevice, "Simplified vat sale invoice", 1, 1, 0);
+                        }
+                        else
+                        {
+                            if (_viewModel.CustomerSelected.TaxIdNumber.Length > 12)
+                            {
+                                await _blueToothService.Print(SelectedDevice, "Tax sale invoice", 1, 1, 0);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        await _blueToothService.Print(SelectedDevice, "Simplified vat sale invoice", 1, 1, 0);
+                    }
+
+                    await _blueToothService.Print(SelectedDevice, "Number: " + invNumber + " / " + MyToken.Text, 0, 1, 0);
+                    var Time = MyTime.Time.ToString().Substring(0, 8);
+                    var myDate = MyDate.Date.ToShortDateString() + " " + Time;
+
+                    await _blueToothService.Print(SelectedDevice, "Date: " + myDate, 0, 1, 0);
+                    if (!string.IsNullOrEmpty(hBill))
+                    {
+                        await _blueToothService.Print(SelectedDevice, "Type: " + hBill, 2, 1, 1);
+                    }
+                    if (!string.IsNullOrEmpty(usrName))
+                    {
+                        await _blueToothService.Print(SelectedDevice, "User: " + usrName, 2, 1, 1);
+                    }
+                    if (pCnt > 0)
+                    {
+                        await _blueToothService.Print(SelectedDevice, "Copy: " + pCnt.ToString(), 1, 1, 1);
+                    }
+                    await _blueToothService.Print(SelectedDevice, myText, 0, 0, 0);
+                    if (!string.IsNullOrEmpty(pfooter))
+                    {
+                        await _blueToothService.Print(SelectedDevice, pfooter, 1, 1, 0);
+                    }
+                    var pDateTime = DateTime.Now.ToString();
+                    await _blueToothService.Print(SelectedDevice, "Printing date:" + pDateTime, 2, 0, 1);
+                    await _blueToothService.Print(SelectedDevice, "Version:" + AppInfo.VersionString, 2, 0, 1);
+                    await _blueToothService.Print(SelectedDevice, "\n", 2, 0, 0);
+
+                }
+                // The QR code is built from the invoice date and time, the amount and the tax, and
+                // is printed after all the text.
+                var PrintDate = _viewModel.GetDateString(MyDate.Date.ToShortDateString() + " " + MyTime.Time.ToString());
+                var PrintQR = _viewModel.GetQRCodeString(PrintDate, invAmount, invTax);
+
+                await _blueToothService.PrintQR_Sunmi(SelectedDevice, PrintQR);
+                myText = myText + Environment.NewLine;
+
+
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error,2", ex.Message, "Ok");
+            }
+        }
+        #endregion
+
         private async Task<bool> PrintCommand(string invNumber, string invAmount, string invTax, string invDiscount, string invRowDis, int pCnt)
         {
             try
@@ -61,10 +732,10 @@ namespace lanreTor.Views
 
                 // When no customer is picked, an empty customer object is used so that the name
                 // lookups below never meet null.
-                var customer = new LanreTorCustomer();
+                var customer = new VisMobileCustomer();
                 if (MyCustomerList.SelectedIndex != -1)
                 {
-                    customer = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    customer = (VisMobileCustomer)MyCustomerList.SelectedItem;
                 }
 
 
@@ -277,10 +948,10 @@ namespace lanreTor.Views
             string prnTime = MyTime.Time.ToString().Substring(0, 8);
             string prnDate = MyDate.Date.ToShortDateString() + " " + prnTime;
             var align = (clsCommon.IsArabic ? "text-align:right;" : "text-align:left;");
-            var customer = new LanreTorCustomer();
+            var customer = new VisMobileCustomer();
             if (MyCustomerList.SelectedIndex != -1)
             {
-                customer = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                customer = (VisMobileCustomer)MyCustomerList.SelectedItem;
             }
             rHtml += "<table style='width:100%; '>" + Environment.NewLine;
             rHtml += "<tr style='width:100%'>" + Environment.NewLine;
@@ -614,10 +1285,10 @@ namespace lanreTor.Views
         private async Task<HtmlWebViewSource> HTML_Invoice(byte[] qrArray)
         {
             string base64Image;
-            var customer = new LanreTorCustomer();
+            var customer = new VisMobileCustomer();
             if (MyCustomerList.SelectedIndex != -1)
             {
-                customer = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                customer = (VisMobileCustomer)MyCustomerList.SelectedItem;
             }
 
 
@@ -797,17 +1468,17 @@ namespace lanreTor.Views
         {
             if (MyCustomerList.SelectedIndex == -1)
                 return;
-            _viewModel.CustomerSelected = (LanreTorCustomer)MyCustomerList.SelectedItem;
+            _viewModel.CustomerSelected = (VisMobileCustomer)MyCustomerList.SelectedItem;
         }
         void OnCategoryChanged(object sender, EventArgs e)
         {
             // With no categories loaded, the item grid is left unchanged.
             if (clsCommon.CategoryList == null || !clsCommon.CategoryList.Any())
                 return;
-            var ctg = new LanreTorItemCategory();
+            var ctg = new VisMobileItemCategory();
             if (MyCategoryList.SelectedIndex != -1)
             {
-                ctg = (LanreTorItemCategory)MyCategoryList.SelectedItem;
+                ctg = (VisMobileItemCategory)MyCategoryList.SelectedItem;
             }
             // A selected item that is not a category casts to null, and in that case the first
             // category is used instead.
@@ -826,11 +1497,11 @@ namespace lanreTor.Views
 
         private async void FullItemsFromCat(int cat)
         {
-            LanreTorItem item;
+            VisMobileItem item;
             try
             {
-                clsCommon.Items = new List<LanreTorItem>();
-                item = new LanreTorItem();
+                clsCommon.Items = new List<VisMobileItem>();
+                item = new VisMobileItem();
                 // Category 0 stands for all items and loads the full list without a category
                 // filter.
                 if (cat!=0)
@@ -856,7 +1527,7 @@ namespace lanreTor.Views
                 {
                     foreach (var c in clsCommon.ItemList)
                     {
-                        item = new LanreTorItem();
+                        item = new VisMobileItem();
                         item.Id = c.Id;
                         // For Arabic the names are swapped, so NameEnglish always holds the
                         // display-language name and NameOther holds the other one.
@@ -897,7 +1568,7 @@ namespace lanreTor.Views
 
         private async void GetSearchResult()
         {
-            LanreTorItem item;
+            VisMobileItem item;
             // The grid is cleared first so stale results are not shown while the search is
             // loading.
             itemListGrid.ItemsSource = null;
@@ -906,8 +1577,8 @@ namespace lanreTor.Views
                 searchScr.ToLower();
             try
             {
-                clsCommon.Items = new List<LanreTorItem>();
-                item = new LanreTorItem();
+                clsCommon.Items = new List<VisMobileItem>();
+                item = new VisMobileItem();
                 // An empty search box loads the whole item list, the same as category 0.
                 if (!string.IsNullOrEmpty(searchScr))
                 {
@@ -929,7 +1600,7 @@ namespace lanreTor.Views
                 {
                     foreach (var c in clsCommon.ItemList)
                     {
-                        item = new LanreTorItem();
+                        item = new VisMobileItem();
                         item.Id = c.Id;
                         item.NameEnglish = clsCommon.IsArabic ? c.NameOther : c.NameEnglish;
                         item.NameOther = clsCommon.IsArabic ? c.NameEnglish : c.NameOther;

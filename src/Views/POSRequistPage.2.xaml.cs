@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -134,7 +134,7 @@ namespace lanreTor.Views
             try
             {
                 lanreTor.Models.VisMobileReportData rptData = new Models.VisMobileReportData();
-                rptData = await lanreTor.Models.clsCommon.GetReportDataAsync();
+                rptData = await lanreTor.clsCommon.GetReportDataAsync();
 
                 if (rptData != null)
                 {
@@ -895,12 +895,12 @@ namespace lanreTor.Views
                     }
                     itemListGrid.ItemsSource = clsCommon.Items;
                 }
-                if (lanreTor.Models.clsModule.GetBranchId > 0)
+                if (lanreTor.clsModule.GetBranchId > 0)
                 {
                     // The removal only touches CategoryList and ItemList. clsCommon.Items has
                     // already been filled, so the grid still lists the removed items.
-                    List<lanreTor.Models.VisBranchPerm> dtlList = clsCommon.BranchsPermissionList.Where(p => p.Com == lanreTor.Models.clsModule.GetBranchId && p.Kind == 0).ToList();
-                    foreach (lanreTor.Models.VisBranchPerm dtl in dtlList)
+                    List<lanreTor.VisBranchPerm> dtlList = clsCommon.BranchsPermissionList.Where(p => p.Com == lanreTor.clsModule.GetBranchId && p.Kind == 0).ToList();
+                    foreach (lanreTor.VisBranchPerm dtl in dtlList)
                     {
                         var acat = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
                         if (acat != null)

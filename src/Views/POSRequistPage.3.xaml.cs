@@ -27,7 +27,7 @@ namespace lanreTor.Views
             double GetCurrencyValue;
             double CurrInv = 1;
             VisCurrencyInfo curr;
-            LanreTorCustomer cust = null;
+            VisMobileCustomer cust = null;
             double DiscountVal2 = 0;
             int GetAid = 0;
             int GetUid = 0;
@@ -76,7 +76,7 @@ namespace lanreTor.Views
 
                 if (MyCustomerList.SelectedIndex != -1)
                 {
-                    cust = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    cust = (VisMobileCustomer)MyCustomerList.SelectedItem;
                     GetAid = cust.Aid;
                 }
 
@@ -138,7 +138,7 @@ namespace lanreTor.Views
                 // If no stock entry matches, GetTUserID stays 0.
                 if (MyCustomerList.SelectedIndex != -1)
                 {
-                    cust = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    cust = (VisMobileCustomer)MyCustomerList.SelectedItem;
                     GetAid = cust.Aid;
                     if (clsCommon.StocksList.Count > 0)
                     {

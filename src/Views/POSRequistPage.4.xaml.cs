@@ -1,10 +1,8 @@
-using Plugin.Multilingual;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using lanreTor.ViewModels;
 namespace lanreTor.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class POSRequistPage : ContentPage
 	{
 		/// <summary>

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace lanreTor.Views {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class POSRequistPage : ContentPage {
 		/// <summary>
 		/// Looks up the converter by key, checking the page's resources before the application's,

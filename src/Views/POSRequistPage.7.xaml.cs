@@ -1,12 +1,9 @@
-using POSJsonObj;
-using SMA;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class POSRequistPage : ContentPage
     {
         /// <summary>

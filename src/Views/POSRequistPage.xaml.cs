@@ -1,21 +1,93 @@
-using Plugin.Multilingual;
 using System;
 using System.Linq;
-using visMobile.Data;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using visMobile.Service;
 using System.Collections.Generic;
 using Acr.UserDialogs;
 using lanreTor.Services;
 using Xamarin.Essentials;
-using visMobile.Interfaces;
 
 namespace lanreTor.Views
 {
     public partial class POSRequistPage : ContentPage
     {
+        #region Fields
+        // The page state the pieces share: view model, services, order property, printer and
+        // report layout. Set by the constructor, LoadAllLists and ReadReportData.
+        ViewModels.POSRequistViewModel _viewModel;
+        private IMainService appService;
+        private IBlueToothService _blueToothService;
+        private List<ToolbarItem> invToolBar = new List<ToolbarItem>();
+        private string lang = "en";
+        private string SelectedDevice;
+        public int IsPrinting { get; set; }
+        private int itemRowNumber;
+
+        public double DetailTabletSize
+        {
+            get { return _detailTabletSize; }
+            set
+            {
+                _detailTabletSize = value;
+                OnPropertyChanged("DetailTabletSize");
+            }
+        }
+        private double _detailTabletSize;
+
+        // The requisition goes to a warehouse: the customer picker lists the stocks.
+        private bool UseUserStock = true;
+        private bool IsPending = false;
+
+        private long rptOpt;
+        private int GetPropId { get; set; }
+        public int GetTp { get; set; }
+        private string base64Header = "";
+        private string base64Footer = "";
+        private string HeaderLeft = "";
+        private string HeaderCenter = "";
+        private string HeaderRight = "";
+        private string FooterLeft = "";
+        private string FooterCenter = "";
+        private string FooterRight = "";
+        string colsTitle = "";
+        #endregion
+
+        /// <summary>
+        /// Internal requisition (an order, type 37) of the user's requisition property: view model,
+        /// printer and cached lists, as the other order screens set up theirs.
+        /// </summary>
+        public POSRequistPage()
+        {
+            InitializeComponent();
+            GetTp = 37;
+            appService = DependencyService.Get<IMainService>();
+            BindingContext = _viewModel = new ViewModels.POSRequistViewModel();
+            // clsModule.PropRequist takes precedence, as in TasksPage.OpenRequistForm.
+            int getPid = clsModule.PropRequist;
+            if (getPid == 0) { getPid = clsDbase.ToInt32(Preferences.Get("URequistPropId", "0")); }
+            GetPropId = getPid;
+            lang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            visRequistForm.FlowDirection = lang == "ar" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            clsCommon.IsArabic = lang == "ar";
+            MyDate.Date = DateTime.Now;
+            MyTime.Time = DateTime.Now.TimeOfDay;
+
+            SelectedDevice = Preferences.Get("SLSPrinterName", "InnerPrinter");
+            if (string.IsNullOrEmpty(SelectedDevice) && (clsCommon.DeviceList.Count > 0)) { SelectedDevice = clsCommon.DeviceList[0]; }
+            if (string.IsNullOrEmpty(SelectedDevice)) { SelectedDevice = "InnerPrinter"; }
+            _blueToothService = DependencyService.Get<IBlueToothService>();
+            IsPrinting = 0;
+
+            lstUserItems.ItemTemplate = new DataTemplate(CreateRequestLineCell);
+            itemListGrid.ItemTemplate = new DataTemplate(CreateRequestItemCell);
+            LoadAllLists();
+            // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
+            if (!Convert.ToBoolean(Preferences.Get("SLSSettingsOptions", 0) & Convert.ToInt64(Math.Pow(2, 3))))
+                ReadReportData();
+            SetLabelsFontSize(clsCommon.ToDouble(Preferences.Get("SLSLblStyleSize", "16")), clsCommon.ToDouble(Preferences.Get("SLSFontSize", "16")));
+        }
+
         private async void LoadAllLists()
         {
 

@@ -4,14 +4,11 @@ using System.Linq;
 using System.Windows;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Services;
-using visMobile.Resx;
 using Acr.UserDialogs;
 using lanreTor.ViewModels;
-using Plugin.Multilingual;
 
-using static System.Net.Mime.MediaTypeNames;
 using Image = Xamarin.Forms.Image;
 using Color = Xamarin.Forms.Color;
 using System.Net.Http;

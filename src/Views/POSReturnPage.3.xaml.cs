@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 using System.Dynamic;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {
@@ -130,7 +131,7 @@ namespace lanreTor.Views
                 // below are not zeroed. Cv_Main was computed before this check, so it does not get
                 // this fallback.
                 if (Cv <= 0) { Cv = 1; }
-                int PropBook = _viewModel.invProp.Book;
+                string PropBook = _viewModel.invProp.Book;
                 Due = DateTime.Now.ToString("MM/dd/yyyy");
                 Info.GetPubNum = 0;
                 // Bit 24 of Opt1 (value 16777216) selects mode 1 and bit 25 (value 33554432)

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using lanreTor.Services;
 using lanreTor.ViewModels;
+using lanreTor.Models;
 
 public partial class POSReturnPage : ContentPage
 {
@@ -36,7 +37,7 @@ public partial class POSReturnPage : ContentPage
             }
             // The amount comes from the sender's text here, while the percentage above comes from
             // MyDiscount.Text.
-            _viewModel.ItemsDiscount = lanreTor.Services.clsDbase. ToDouble(entry.Text);
+            _viewModel.ItemsDiscount = lanreTor.clsDbase. ToDouble(entry.Text);
             // Totals are recalculated only after every line has its new percentage.
             _viewModel. UpdateItemsSummary();
         }
@@ -141,7 +142,7 @@ public partial class POSReturnPage : ContentPage
             // previous invoice is left.
             _viewModel.UserGridList = new ObservableCollection<VisMatMoves>();
             clsCommon.AccItemPricesList = new List<clsItemPriceList>();
-            clsCommon.ItemList = new List<lanreTor.VisMobileItem>();
+            clsCommon.ItemList = new List<lanreTor.Models.VisMobileItem>();
             clsCommon.ItemList = await appService.LoadItemsFromSaleInvoice(_viewModel.InvoiceListSelected.Id);
             // The item list source is replaced only when the invoice returns at least one item.
             if (clsCommon.ItemList.Count > 0)

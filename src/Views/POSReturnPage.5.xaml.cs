@@ -5,7 +5,6 @@ using lanreTor.Services;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class POSReturnPage : ContentPage
     {
         /// <summary>

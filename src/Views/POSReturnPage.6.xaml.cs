@@ -1,10 +1,8 @@
 using Acr.UserDialogs;
-using lanreTor.Services.Logging;
 
 namespace lanreTor.Views
 {
     using System; using System.Collections.Generic; using System.ComponentModel; using System.Linq; using System.Text; using System.Threading.Tasks; using Xamarin.Forms; using Xamarin.Forms.Xaml; 
-    [XamlCompilation(XamlCompilationOptions.Compile)] 
     public partial class POSReturnPage : ContentPage 
     { 
         public POSReturnPage() 
@@ -14,7 +12,8 @@ namespace lanreTor.Views
             InitializeComponent(); 
             // The title comes from the "POSReturn" resource key, not from XAML, so it follows the
             // chosen language.
-            this . Title = LanguageExtension . Localize ( "POSReturn" ) ; 
+            this . Title = ( string ) new lanreTor . Extensions . TranslateExtension { Text = "POSReturn" } . ProvideValue ( null ) ; 
+            SetupPage();
         } 
     } 
 }

@@ -1,16 +1,11 @@
-using visMobile.Repository;
 using lanreTor.Services;
-using visMobile.View.StockDetail;
 using lanreTor.ViewModels;
-using lanreTor.Views.SidePanel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static lanreTor.Helpers.POSEnums;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class POSReturnPage : ContentPage
     {
         /// <summary>

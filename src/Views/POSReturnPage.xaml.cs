@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using lanreTor.Services;
 using lanreTor.ViewModels;
+using lanreTor.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,6 +18,45 @@ namespace lanreTor.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class POSReturnPage : ContentPage
     {
+        #region Fields
+        // The page state the pieces share: view model, services, document property, printer and
+        // report layout. Set by the constructors, LoadAllLists and ReadReportData.
+        POSReturnViewModel _viewModel;
+        private IMainService appService;
+        private IBlueToothService _blueToothService;
+        private System.Collections.Generic.List<ToolbarItem> invToolBar = new System.Collections.Generic.List<ToolbarItem>();
+        private string lang = "en";
+        private string SelectedDevice;
+        public int IsPrinting { get; set; }
+        private int itemRowNumber;
+        private bool isSaving;
+        private bool IsReadTabChanged;
+        // A return needs its source sale invoice picked in MyInvoicesList only when this is set.
+        private bool SourceInvoice = false;
+
+        private long rptOpt;
+        private int GetPropId { get; set; }
+        public int GetTp { get; set; }
+        private string base64Header = "";
+        private string base64Footer = "";
+        private string HeaderLeft = "";
+        private string HeaderCenter = "";
+        private string HeaderRight = "";
+        private string FooterLeft = "";
+        private string FooterCenter = "";
+        private string FooterRight = "";
+        string colsTitle = "";
+        private string invPropHeader = "";
+        private string invPropFooter = "";
+        private int PropAccDC;
+        bool ToPrinter = false;
+        bool MsgPrinter = false;
+        bool AllowPrint = true;
+        private int HowBillProp;
+        private string entGetGUID = "";
+        private int entGetTp = 0;
+        #endregion
+
         private async void InvoiceToPrint_En(string CompanyName, string VATNumber, string MyAddress, string invNumber, string invAmount, string invTax, string invDiscount, string invRowDis, int pCnt)
         {
             try
@@ -258,10 +298,10 @@ namespace lanreTor.Views
                 // Both branches pick StartAndExpand, so the language does not change this layout.
                 MyPrintArea.HorizontalOptions = lang == "en" ? LayoutOptions.StartAndExpand : LayoutOptions.StartAndExpand;
 
-                var x = new LanreTorCustomer();
+                var x = new VisMobileCustomer();
                 if (MyCustomerList.SelectedIndex != -1)
                 {
-                    x = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    x = (VisMobileCustomer)MyCustomerList.SelectedItem;
                 }
                 var CompanyName = Preferences.Get("SLSCompanyName", "");
                 var VATNumber = Preferences.Get("SLSVATNumber", "");
@@ -392,10 +432,10 @@ namespace lanreTor.Views
             var curTime = MyTime.Time.ToString().Substring(0, 8);
             var mydatetime = MyDate.Date.ToShortDateString() + " " + curTime;
             var texAlign = clsCommon.IsArabic == true ? "text-align:right;" : "text-align:left;";
-            var x = new LanreTorCustomer();
+            var x = new VisMobileCustomer();
             if (MyCustomerList.SelectedIndex != -1)
             {
-                x = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                x = (VisMobileCustomer)MyCustomerList.SelectedItem;
             }
             myhtml = myhtml + "<table style='width:100%; '>" + Environment.NewLine;
             myhtml = myhtml + "<tr style='width:100%'>" + Environment.NewLine;
@@ -696,10 +736,10 @@ namespace lanreTor.Views
         }
         private async Task<HtmlWebViewSource> HTML_Invoice(byte[] qrArray)
         {
-            var cust = new LanreTorCustomer();
+            var cust = new VisMobileCustomer();
             if (MyCustomerList.SelectedIndex != -1)
             {
-                cust = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                cust = (VisMobileCustomer)MyCustomerList.SelectedItem;
             }
             var base64String = "";
             var qrDate = _viewModel.GetDateString(MyDate.Date.ToShortDateString() + " " + MyTime.Time.ToString());
@@ -839,5 +879,222 @@ namespace lanreTor.Views
                 ItemQty.SelectionLength = ItemQty.Text != null ? ItemQty.Text.Length : 0;
             });
         }
+
+        #region Page set-up
+        /// <summary>
+        /// Opens a saved return (ReportsPage) in edit mode: the page is set up as for a new one,
+        /// then the stored invoice is read into it.
+        /// </summary>
+        public POSReturnPage(Guid invGuid) : this()
+        {
+            _viewModel.InvGuid = invGuid;
+            _viewModel.GetEdit = true;
+            ReadInvData(invGuid);
+        }
+
+        /// <summary>
+        /// Constructor work after InitializeComponent: return invoice (type 23) of the user's return
+        /// property, view model, printer, cached lists and the sale invoices a return can refer to.
+        /// </summary>
+        private void SetupPage()
+        {
+            GetTp = 23;
+            appService = DependencyService.Get<IMainService>();
+            BindingContext = _viewModel = new POSReturnViewModel();
+            _viewModel.GetTp = GetTp;
+            int getPid = clsDbase.ToInt32(Preferences.Get("UReturnSalePropId", "0"));
+            if (getPid == 0) { getPid = clsDbase.ToInt32(Preferences.Get("ReturnSalePropId", "0")); }
+            GetPropId = getPid;
+            lang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            visInvReturnForm.FlowDirection = lang == "ar" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            clsCommon.IsArabic = lang == "ar";
+            MyDate.Date = DateTime.Now;
+            MyTime.Time = DateTime.Now.TimeOfDay;
+
+            SelectedDevice = Preferences.Get("SLSPrinterName", "InnerPrinter");
+            if (string.IsNullOrEmpty(SelectedDevice) && (clsCommon.DeviceList.Count > 0)) { SelectedDevice = clsCommon.DeviceList[0]; }
+            if (string.IsNullOrEmpty(SelectedDevice)) { SelectedDevice = "InnerPrinter"; }
+            _blueToothService = DependencyService.Get<IBlueToothService>();
+            IsPrinting = 0;
+            AllowPrint = clsModule.PropUserBlockNewPrint ? false : true;
+            posBTN8.IsEnabled = AllowPrint;
+
+            lstUserItems.ItemTemplate = CreateReturnItemTemplate();
+            itemListGrid.ItemTemplate = new DataTemplate(CreateReturnItemCell);
+            LoadAllLists();
+            // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
+            if (!Convert.ToBoolean(Preferences.Get("SLSSettingsOptions", 0) & Convert.ToInt64(Math.Pow(2, 3))))
+                ReadReportData();
+        }
+
+        /// <summary>
+        /// Fills the cached items, units, customers and categories, the return property with its next
+        /// number, and the list of the delegate's sale invoices of the last month.
+        /// </summary>
+        private async void LoadAllLists()
+        {
+            try
+            {
+                if (clsCommon.CategoryList == null || clsCommon.CategoryList.Count == 0)
+                {
+                    clsCommon.CategoryList = await appService.GetItemCategories();
+                }
+                if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
+                {
+                    clsCommon.ItemList = await appService.LoadItemsList(0);
+                }
+                if (clsCommon.ItemUnitsList.Count == 0)
+                {
+                    clsCommon.ItemUnitsList = await appService.LoadItemUnitsList();
+                }
+                foreach (VisMatUnits dt in clsCommon.ItemUnitsList)
+                {
+                    dt.FullName = clsCommon.IsArabic ? dt.uANa : dt.uENa;
+                }
+                foreach (Models.VisMobileItem dtItm in clsCommon.ItemList)
+                {
+                    dtItm.FullName = clsCommon.IsArabic ? dtItm.NameOther : dtItm.NameEnglish;
+                    dtItm.UFullName = clsCommon.IsArabic ? dtItm.UnitNameOther : dtItm.UnitNameEnglish;
+                }
+                if (clsCommon.CustomerList == null || clsCommon.CustomerList.Count == 0)
+                {
+                    clsCommon.CustomerList = await appService.LoadCustomersList();
+                }
+                foreach (Models.VisMobileCustomer dt in clsCommon.CustomerList)
+                {
+                    dt.FullName = clsCommon.IsArabic ? dt.NameOther : dt.NameEnglish;
+                }
+                if (clsCommon.AccountDefList == null || clsCommon.AccountDefList.Count == 0)
+                {
+                    clsCommon.AccountDefList = await appService.LoadAccountDefList();
+                }
+                if (clsCommon.CurrencyList == null || clsCommon.CurrencyList.Count == 0)
+                {
+                    clsCommon.CurrencyList = await appService.LoadCurrencyList();
+                }
+
+                lstItemsPOS.ItemsSource = clsCommon.ItemList;
+                itemListGrid.ItemsSource = clsCommon.ItemList;
+                _viewModel.ItemListImage = clsCommon.ItemList;
+                _viewModel.InvCustomerList = clsCommon.CustomerList;
+                MyCustomerList.ItemsSource = clsCommon.CustomerList;
+                MyCategoryList.ItemsSource = clsCommon.CategoryList;
+
+                if (clsCommon.InvoicePropertyList.Count == 0)
+                {
+                    clsCommon.InvoicePropertyList = await appService.LoadAllInvoiceProperty();
+                }
+                _viewModel.invProp = clsCommon.InvoicePropertyList.Where(p => p.ZPRID == GetPropId).FirstOrDefault();
+                if (_viewModel.invProp != null && !_viewModel.GetEdit)
+                {
+                    MyNumber.Text = await appService.NextInvoiceNumber(_viewModel.invProp.Book, GetTp, GetPropId, "1");
+                    _viewModel.PayNumber = MyNumber.Text;
+                }
+
+                int salePropId = clsDbase.ToInt32(Preferences.Get("USalePropId", "0"));
+                MyInvoicesList.ItemsSource = await appService.LoadSaleInvoicesData(clsModule.PropDelegateID, salePropId, DateTime.Now.AddMonths(-1));
+
+                if (clsCommon.Page_Height > 100)
+                {
+                    InvoiceGrid.HeightRequest = clsCommon.Page_Height - 90;
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+        }
+
+        /// <summary>
+        /// Reads a stored return invoice into the header fields and the line grid.
+        /// </summary>
+        private async void ReadInvData(Guid invGuid)
+        {
+            try
+            {
+                if (clsCommon.ItemUnitsList.Count == 0)
+                {
+                    clsCommon.ItemUnitsList = await appService.LoadItemUnitsList();
+                }
+                VisInvoiceInfo invDta = await appService.GetInvoiceByGuidAsync(invGuid);
+                if (invDta == null)
+                    return;
+
+                entGetGUID = clsDbase.ToString(invDta.GetGUID);
+                entGetTp = invDta.GetIType;
+                MyNumber.Text = invDta.GetINum;
+                _viewModel.PayNumber = invDta.GetINum;
+                MyDate.Date = invDta.GetIDate;
+                MyDiscount.Text = invDta.GetDis.ToString();
+                for (int i = 0; i < clsCommon.CustomerList.Count; i++)
+                {
+                    if (clsCommon.CustomerList[i].Aid == invDta.GetDebt || clsCommon.CustomerList[i].Aid == invDta.GetCredit)
+                    {
+                        MyCustomerList.SelectedIndex = i;
+                        _viewModel.CustomerSelected = clsCommon.CustomerList[i];
+                        break;
+                    }
+                }
+                int rowNumber = 1;
+                _viewModel.UserGridList = new System.Collections.ObjectModel.ObservableCollection<VisMatMoves>();
+                foreach (VisMatMoves dtl in invDta.Details)
+                {
+                    Models.VisMobileItem dtlItem = clsCommon.ItemList.FirstOrDefault(i => i.Id == dtl.GetMID);
+                    VisMatUnits itemUom = clsCommon.ItemUnitsList.FirstOrDefault(u => u.Uid == dtl.GetUID);
+                    string itemName = dtlItem != null ? (clsCommon.IsArabic ? dtlItem.NameOther : dtlItem.NameEnglish) : dtl.GetItemName;
+                    string unitName = itemUom != null ? (clsCommon.IsArabic ? itemUom.uANa : itemUom.uENa) : "";
+                    dtl.GetItemName = clsCommon.IsArabic ? itemName : itemName + " [" + unitName + "]";
+                    dtl.GetOrd = rowNumber;
+                    _viewModel.UserGridList.Add(dtl);
+                    rowNumber++;
+                }
+                _viewModel.ItemsCount = _viewModel.UserGridList.Count;
+                _viewModel.SetSummaryInvoice();
+                _viewModel.UpdateItemsSummary();
+                lstUserItems.ItemsSource = _viewModel.UserGridList;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+        }
+
+        /// <summary>
+        /// Shows one part of the screen: 1 the return with its lines, 2 the line editor, 3 payment,
+        /// 4 the print area, 5 the item list.
+        /// </summary>
+        private void ShowInvoicePart(int part)
+        {
+            InvoiceGrid.IsVisible = part > 1 ? false : true;
+            InvoiceRowData.IsVisible = part == 2 ? true : false;
+            InvoiceRowPayment.IsVisible = part == 3 ? true : false;
+            MyPrintArea.IsVisible = part == 4 ? true : false;
+            ShowItemListView.IsVisible = part == 5 ? true : false;
+        }
+
+        private void ShowInvoicePart(Models.InvoicePart part)
+        {
+            ShowInvoicePart((int)part);
+        }
+
+        private void SetItemSelected(int id)
+        {
+            try
+            {
+                for (int i = 0; i < clsCommon.ItemList.Count; i++)
+                {
+                    if (clsCommon.ItemList[i].Id == id)
+                    {
+                        lstItemsPOS.SelectedIndex = i;
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DisplayAlert("Error", ex.Message, "Ok");
+            }
+        }
+        #endregion
     }
 }

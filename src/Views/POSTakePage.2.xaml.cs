@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using visMobile.Models.DataStore;
-using lanreTor.Services.Common;
-using lanreTor.Services.Common.SqlLite;
 using lanreTor.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {

@@ -1,4 +1,3 @@
-using Plugin.Multilingual;
 using lanreTor.Extensions;
 using lanreTor.Helpers;
 using lanreTor.ViewModels;
@@ -9,6 +8,24 @@ namespace lanreTor.Views
 {
     public partial class POSTakePage : ContentPage
     {
+        // The named controls the code-built page below assigns.
+        private POSTakePage visTakeForm;
+        private AbsoluteLayout invMainLayout;
+        private Label voucherLabel1;
+        private Label voucherLabel2;
+        private Label voucherLabel3;
+        private Label voucherLabel4;
+        private Label voucherLabel5;
+        private Entry MyNumber;
+        private DatePicker MyDate;
+        private TimePicker MyTime;
+        private SearchBar CustomerCode;
+        private Picker MyCustomerList;
+        private Entry MyAmount;
+        private Entry MyNote;
+        private Button voucherBtn1;
+        private Button voucherBtn2;
+
         private void InitializeComponent()
         {
             var resources = new ResourceDictionary();

@@ -12,7 +12,6 @@ using lanreTor.Services;
 using lanreTor.Views;
 using Xamarin.Essentials;
 using System.Resources;
-using Plugin.Multilingual;
 using System.Text;
 
 namespace lanreTor.Views {
@@ -312,9 +311,9 @@ namespace lanreTor.Views {
             });
         }
 
-        LanreTorItem GetItemData(int Mid)
+        VisMobileItem GetItemData(int Mid)
         {
-            LanreTorItem getItem = null;
+            VisMobileItem getItem = null;
             if (clsCommon.ItemList != null) {
                 getItem = clsCommon.ItemList.Where(x => x.Id == Mid)
                     .FirstOrDefault();
@@ -349,7 +348,7 @@ namespace lanreTor.Views {
         }
 
         async void ReadInvData(Nullable<Guid> invGuid) {
-            LanreTorItem getItem = new LanreTorItem();
+            VisMobileItem getItem = new VisMobileItem();
             VisMatUnits getUnit = new VisMatUnits();
             if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0) {
                 clsCommon.ItemList = await appService.LoadItemsList(0);
@@ -391,7 +390,7 @@ namespace lanreTor.Views {
                 // The customer list is reset just before the emptiness check, so the check always
                 // passes and customers are reloaded from the back end on every call. The delegate
                 // list below behaves the same way.
-                clsCommon.CustomerList = new List<LanreTorCustomer>();
+                clsCommon.CustomerList = new List<VisMobileCustomer>();
                 if (clsCommon.CustomerList == null || clsCommon.CustomerList.Count == 0) {
                     clsCommon.CustomerList = await appService.LoadCustomersList();
                 }
@@ -401,7 +400,7 @@ namespace lanreTor.Views {
                         item.FullName = clsCommon.IsArabic ? item.NameOther : item.NameEnglish;
                     }
                 }
-                clsCommon.DelegateCustomerList = new List<LanreTorCustomer>();
+                clsCommon.DelegateCustomerList = new List<VisMobileCustomer>();
                 if (clsCommon.DelegateCustomerList == null || clsCommon.DelegateCustomerList.Count == 0) {
                     clsCommon.DelegateCustomerList = await appService.LoadDelegateCustomersList(clsModule.PropDelegateID);
                 }
@@ -478,7 +477,7 @@ namespace lanreTor.Views {
                 // still null because LoadVoucherProperty has not finished, this throws, and the
                 // rest of the method, including the customer reload, is skipped.
                 MyNumber.Text = (await appService.GetMaxNumVoucher(_viewModel.entProp.GetBook, _viewModel.GetTp, _viewModel.GetPropId, "1")).ToString();
-                clsCommon.CustomerList = new List<LanreTorCustomer>();
+                clsCommon.CustomerList = new List<VisMobileCustomer>();
                 if (clsCommon.CustomerList == null || clsCommon.CustomerList.Count == 0) {
                     clsCommon.CustomerList = await appService.LoadCustomersList();
                 }
@@ -487,7 +486,7 @@ namespace lanreTor.Views {
                         item.FullName = clsCommon.IsArabic ? item.NameOther : item.NameEnglish;
                     }
                 }
-                clsCommon.DelegateCustomerList = new List<LanreTorCustomer>();
+                clsCommon.DelegateCustomerList = new List<VisMobileCustomer>();
                 if (clsCommon.DelegateCustomerList == null || clsCommon.DelegateCustomerList.Count == 0) {
                     clsCommon.DelegateCustomerList = await appService.LoadDelegateCustomersList(clsModule.PropDelegateID);
                 }

@@ -8,7 +8,7 @@ using Xamarin.Forms;
 using lanreTor.ViewModels;
 using lanreTor.Services;
 using System.Linq;
-using Plugin.Multilingual;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {

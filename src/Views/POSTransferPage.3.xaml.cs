@@ -11,6 +11,7 @@ using Xamarin.Essentials;
 using Acr.UserDialogs;
 using ZXing;
 using ZXing.QrCode;
+using lanreTor.Models;
 namespace lanreTor.Views
 {
     public partial class POSTransferPage : ContentPage

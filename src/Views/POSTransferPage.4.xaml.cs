@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using lanreTor.ViewModels;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Services;
 using ZXing.Net.Mobile.Forms;
 using System.Threading.Tasks;
@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using System.Globalization;
-using visMobile.VisPrint;
 using Newtonsoft.Json;
 
 namespace lanreTor.Views

@@ -12,6 +12,31 @@ namespace lanreTor.Views
         public POSTransferPage()
         {
             InitializeComponent();
+            // Stock transfer of the user's transfer property: view model, printer and cached
+            // lists, as the other document screens set up theirs.
+            appService = DependencyService.Get<lanreTor.Services.IMainService>();
+            BindingContext = _viewModel = new POSTransferViewModel();
+            GetPropId = clsDbase.ToInt32(Xamarin.Essentials.Preferences.Get("TransferPropId", "0"));
+            lang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            visTransferForm.FlowDirection = lang == "ar" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            clsCommon.IsArabic = lang == "ar";
+            MyDate.Date = DateTime.Now;
+            MyTime.Time = DateTime.Now.TimeOfDay;
+
+            SelectedDevice = Xamarin.Essentials.Preferences.Get("SLSPrinterName", "InnerPrinter");
+            if (string.IsNullOrEmpty(SelectedDevice) && (clsCommon.DeviceList.Count > 0)) { SelectedDevice = clsCommon.DeviceList[0]; }
+            if (string.IsNullOrEmpty(SelectedDevice)) { SelectedDevice = "InnerPrinter"; }
+            _blueToothService = DependencyService.Get<lanreTor.Services.IBlueToothService>();
+            IsPrinting = 0;
+            AllowPrint = clsModule.PropUserBlockNewPrint ? false : true;
+            posBTN8.IsEnabled = AllowPrint;
+
+            lstUserItems.ItemTemplate = CreateTransferLineTemplate();
+            LoadAllLists();
+            // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
+            if (!Convert.ToBoolean(Xamarin.Essentials.Preferences.Get("SLSSettingsOptions", 0) & Convert.ToInt64(Math.Pow(2, 3))))
+                ReadReportData();
+            SetLabelsFontSize(clsCommon.ToDouble(Xamarin.Essentials.Preferences.Get("SLSLblStyleSize", "16")), clsCommon.ToDouble(Xamarin.Essentials.Preferences.Get("SLSFontSize", "16")));
         }
 
         /// <summary>

@@ -17,16 +17,81 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 
 
-using visMobileDbase;
 using lanreTor;
 using lanreTor.Views;
-using Plugin.Multilingual.Abstractions;
+using lanreTor.Models;
 
 
 namespace lanreTor.Views
 {
     public partial class POSTransferPage : ContentPage
     {
+        #region Fields
+        // The page state the pieces share: view model, services, transfer property, printer and
+        // report layout. Set by the constructor, LoadAllLists, OnTransferChanged and ReadReportData.
+        ViewModels.POSTransferViewModel _viewModel;
+        private Services.IMainService appService;
+        private Services.IBlueToothService _blueToothService;
+        private List<ToolbarItem> invToolBar = new List<ToolbarItem>();
+        private string lang = "en";
+        private string SelectedDevice;
+        public int IsPrinting { get; set; }
+        private int itemRowNumber;
+        private bool isSaving;
+
+        public double DetailTabletSize
+        {
+            get { return _detailTabletSize; }
+            set
+            {
+                _detailTabletSize = value;
+                OnPropertyChanged("DetailTabletSize");
+            }
+        }
+        private double _detailTabletSize;
+
+        // A stored transfer opened from MyTransferList is edited (received) instead of added.
+        private bool GetEdit;
+        private int GetID;
+        private int OrderID;
+        private bool chkPending;
+        private bool AllowDis;
+        private bool AllowPrint = true;
+        // Transfer property values: receiving user, transit warehouse, option bits and accounts.
+        private int PropToUser;
+        private int PropWIDWay;
+        private int PropOpt;
+        private int GetAccRecID;
+        private int GetAccDebt;
+        private int GetAccCredit;
+
+        private long rptOpt;
+        private int GetPropId { get; set; }
+        private string base64Header = "";
+        private string base64Footer = "";
+        private string HeaderLeft = "";
+        private string HeaderCenter = "";
+        private string HeaderRight = "";
+        private string FooterLeft = "";
+        private string FooterCenter = "";
+        private string FooterRight = "";
+        string colsTitle = "";
+        private string invPropHeader = "";
+        private string invPropFooter = "";
+        private string entGetGUID = "";
+        private int entGetTp = 0;
+        #endregion
+
+        private Models.VisMobileItem GetItemData(int mid)
+        {
+            return clsCommon.ItemList.Where(i => i.Id == mid).FirstOrDefault();
+        }
+
+        private VisMatUnits GetItemUnitData(int uid)
+        {
+            return clsCommon.ItemUnitsList.Where(u => u.Uid == uid).FirstOrDefault();
+        }
+
         /// <summary>
         /// Rebuilds the grid from a saved transfer. Lines whose item is no longer in ItemList are
         /// skipped, and GetOrd numbers only the lines that were kept, starting at 1. invGuid must

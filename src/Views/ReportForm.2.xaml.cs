@@ -5,14 +5,12 @@ using lanreTor.Helpers;
 using lanreTor.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
-using visMobile.Models.POSData;
-using visMobile.Models;
-using visMobile.Data;
+using lanreTor.Models;
 using System.Diagnostics;
 using System.Linq;
 using Acr.UserDialogs;
 using lanreTor.Controls;
-using visMobile.Extensions;
+using lanreTor.Extensions;
 
 namespace lanreTor.Views
 {
@@ -43,13 +41,6 @@ namespace lanreTor.Views
         private CheckBox MyCheckBox31;
         private CheckBox MyCheckBox36;
         private CheckBox MyCheckBox37;
-
-        public ReportForm()
-        {
-            Debug.WriteLine("SERIALFORREPORT 'INITIALIZED'; " );
-
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -318,6 +309,9 @@ namespace lanreTor.Views
             return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
         }
 
+        // This OnAppearing belongs to another app (Global.GlobalDB, Setting, StaticValues, Busy, web
+        // refresh of Item/POS_pos_datum); none of it exists here, so it stays out of the build.
+#if REPORTFORM_GLOBAL_APP
         protected override void OnAppearing()
         {
             base.OnAppearing();
@@ -463,10 +457,6 @@ namespace lanreTor.Views
                 }
             }
         }
-
-        public async void OnXCenterClicked(object sender, EventArgs e)
-        {
-            await Shell.Current.GoToAsync("XCenterForm");
-        }
+#endif
     }
 }

@@ -45,6 +45,8 @@ namespace lanreTor.Views
         public ReportsPage()
         {
             InitializeComponent();
+            // The list rows use the cell built in ReportsPage.2.
+            lstUserItems.ItemTemplate = new DataTemplate(CreateReportCell);
             try
             {
 

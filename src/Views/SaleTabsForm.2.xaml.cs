@@ -4,19 +4,13 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Xamarin.Essentials.Permissions;
-using Plugin.Multilingual;
 using lanreTor.Services;
-using static lanreTor.Models.AppEnums;
-using visMobile.Resource;
-using visMobile.QR_Code;
-using visMobile.IPrinter;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Essentials;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleTabsForm : ContentPage
     {
         #region Item Section

@@ -5,12 +5,12 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using lanreTor.ViewModels;
 using lanreTor.Views;
-using qrCode;
 using ZXing.Net.Mobile.Forms;
 using Xamarin.Essentials;
 using System.Net;
 using System.Net.Http;
 using System.IO;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {
@@ -88,9 +88,9 @@ namespace lanreTor.Views
                 MyPrintArea.HorizontalOptions =
                         (lang == "en") ? LayoutOptions.StartAndExpand : LayoutOptions.StartAndExpand;
 
-                LanreTorCustomer myCus = new LanreTorCustomer();
+                VisMobileCustomer myCus = new VisMobileCustomer();
                 if (MyCustomerList.SelectedIndex != -1)
-                    myCus = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                    myCus = (VisMobileCustomer)MyCustomerList.SelectedItem;
 
 
                 var CompanyName = Preferences.Get("SLSCompanyName", "");
@@ -285,9 +285,9 @@ namespace lanreTor.Views
             else
                 textAlign = "text-align:left;";
 
-            LanreTorCustomer myCus = new LanreTorCustomer();
+            VisMobileCustomer myCus = new VisMobileCustomer();
             if (MyCustomerList.SelectedIndex != -1)
-                myCus = (LanreTorCustomer)MyCustomerList.SelectedItem;
+                myCus = (VisMobileCustomer)MyCustomerList.SelectedItem;
 
 
             reportText = reportText + "<table style='width:100%; '>" + Environment.NewLine;
@@ -751,7 +751,7 @@ namespace lanreTor.Views
             // A value of -1 means nothing is chosen, so the previous customer stays selected.
             if (MyCustomerList.SelectedIndex == -1)
                 return;
-            _viewModel.CustomerSelected = (LanreTorCustomer)MyCustomerList.SelectedItem;
+            _viewModel.CustomerSelected = (VisMobileCustomer)MyCustomerList.SelectedItem;
         }
         private void OnCategoryChanged(object sender, EventArgs e)
         {
@@ -760,9 +760,9 @@ namespace lanreTor.Views
             if (!clsCommon.CategoryList.Any())
                 return;
 
-            LanreTorItemCategory cat = new LanreTorItemCategory();
+            VisMobileItemCategory cat = new VisMobileItemCategory();
             if (MyCategoryList.SelectedIndex != -1)
-                cat = (LanreTorItemCategory)MyCategoryList.SelectedItem;
+                cat = (VisMobileItemCategory)MyCategoryList.SelectedItem;
 
             // Falls back to the first category when no item is selected.
             if (cat == null)
@@ -780,8 +780,8 @@ namespace lanreTor.Views
         {
             try
             {
-                clsCommon.Items = new List<LanreTorItem>();
-                LanreTorItem item = new LanreTorItem();
+                clsCommon.Items = new List<VisMobileItem>();
+                VisMobileItem item = new VisMobileItem();
 
                 // Category 0 means all items are loaded.
                 if (cat != 0)
@@ -793,7 +793,7 @@ namespace lanreTor.Views
                 // The list is assumed non-null here. A null result throws, and the finally block
                 // then rebinds the grid.
                 if (clsCommon.ItemList.Count > 0)
-                    foreach (LanreTorItem mat in clsCommon.ItemList)
+                    foreach (VisMobileItem mat in clsCommon.ItemList)
                     {
                         mat.FullName = (clsCommon.IsArabic) ? mat.NameOther : mat.NameEnglish;
                         mat.UFullName = (clsCommon.IsArabic) ? mat.UnitNameOther : mat.UnitNameEnglish;
@@ -801,11 +801,11 @@ namespace lanreTor.Views
 
                 if (clsCommon.ItemList != null)
                 {
-                    foreach (LanreTorItem mat in clsCommon.ItemList)
+                    foreach (VisMobileItem mat in clsCommon.ItemList)
                     {
                         // The copy puts the display-language name into NameEnglish when Arabic is
                         // active, so the grid can bind one property.
-                        item = new LanreTorItem
+                        item = new VisMobileItem
                         {
                             Id = mat.Id,
                             NameEnglish = (clsCommon.IsArabic) ? mat.NameOther : mat.NameEnglish,
@@ -856,8 +856,8 @@ namespace lanreTor.Views
 
             try
             {
-                clsCommon.Items = new List<LanreTorItem>();
-                LanreTorItem item = new LanreTorItem();
+                clsCommon.Items = new List<VisMobileItem>();
+                VisMobileItem item = new VisMobileItem();
 
                 // An empty search loads the full list, the same as category 0.
                 if (!string.IsNullOrEmpty(searchValue))
@@ -866,7 +866,7 @@ namespace lanreTor.Views
                     clsCommon.ItemList = await clsCommon.appService.LoadItemsList(0);
 
                 if (clsCommon.ItemList.Count > 0)
-                    foreach (LanreTorItem mat in clsCommon.ItemList)
+                    foreach (VisMobileItem mat in clsCommon.ItemList)
                     {
                         mat.FullName = (clsCommon.IsArabic) ? mat.NameOther : mat.NameEnglish;
                         mat.UFullName = (clsCommon.IsArabic) ? mat.UnitNameOther : mat.UnitNameEnglish;
@@ -874,9 +874,9 @@ namespace lanreTor.Views
 
                 if (clsCommon.ItemList != null)
                 {
-                    foreach (LanreTorItem mat in clsCommon.ItemList)
+                    foreach (VisMobileItem mat in clsCommon.ItemList)
                     {
-                        item = new LanreTorItem
+                        item = new VisMobileItem
                         {
                             Id = mat.Id,
                             NameEnglish = (clsCommon.IsArabic) ? mat.NameOther : mat.NameEnglish,

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using lanreTor.Controls;
-using lanreTor.CustomControls;
-using lanreTor.CustomControls.Preferences.Views;
 using lanreTor.Models;
-using lanreTor.Print;
-using lanreTor.Print.PrintTestPage.Views;
 using lanreTor.Res;
 using lanreTor.Services;
 using lanreTor.ViewModels;
@@ -214,7 +210,7 @@ namespace lanreTor.Views
         }
         private void OnDecrementClicked(object sender, EventArgs e)
         {
-            if (((Button)sender).CommandParameter is not LanreTorItemList selectedItem)
+            if (((Button)sender).CommandParameter is not VisMobileItem selectedItem)
                 return;
 
             // These plain buttons change the price by 0.1 with no lower or upper limit, unlike the
@@ -224,7 +220,7 @@ namespace lanreTor.Views
 
         private void OnIncrementClicked(object sender, EventArgs e)
         {
-            if (((Button)sender).CommandParameter is not LanreTorItemList selectedItem)
+            if (((Button)sender).CommandParameter is not VisMobileItem selectedItem)
                 return;
 
             selectedItem.ListPrice += 0.1;
@@ -571,7 +567,7 @@ namespace lanreTor.Views
         {
             try
             {
-                if (((Button)sender).CommandParameter is not LanreTorItemList selectedItem) return;
+                if (((Button)sender).CommandParameter is not VisMobileItem selectedItem) return;
 
                 MyGridControl.ItemsSource = null;
                 MyGridControl.ItemsSource = _viewModel.UserGridList;
@@ -584,7 +580,7 @@ namespace lanreTor.Views
 
             try
             {
-                if (((Button)sender).CommandParameter is not LanreTorItemList selectedItem)
+                if (((Button)sender).CommandParameter is not VisMobileItem selectedItem)
                     return;
 
                 // The list buttons keep the price between PriceDn and PriceUp: a step that would
@@ -603,7 +599,7 @@ namespace lanreTor.Views
             }
             catch (Exception ) { }
         }
-        private void HandleSliderValueChanged(double newValue, LanreTorItemList item)
+        private void HandleSliderValueChanged(double newValue, VisMobileItem item)
         {
             item.ListPrice = newValue;
         }
@@ -614,7 +610,7 @@ namespace lanreTor.Views
 
             try
             {
-                if (((Button)sender).CommandParameter is not LanreTorItemList selectedItem)
+                if (((Button)sender).CommandParameter is not VisMobileItem selectedItem)
                     return;
 
                 if (selectedItem.ListPrice + 0.1 <= selectedItem.PriceUp)
@@ -639,7 +635,7 @@ namespace lanreTor.Views
                 if (sender is not Stepper slider)
                     return;
 
-                if (slider.BindingContext is not LanreTorItemList selectedItem)
+                if (slider.BindingContext is not VisMobileItem selectedItem)
                     return;
 
                 var oldValue = e.OldValue;
@@ -665,7 +661,7 @@ namespace lanreTor.Views
                 if (sender is not Stepper slider)
                     return;
 
-                if (slider.BindingContext is not LanreTorItemList selectedItem)
+                if (slider.BindingContext is not VisMobileItem selectedItem)
                     return;
 
                 var oldValue = e.OldValue;
@@ -687,7 +683,7 @@ namespace lanreTor.Views
         {
             try
             {
-                if (e.SelectedItem is LanreTorItemList selectedItem)
+                if (e.SelectedItem is VisMobileItem selectedItem)
                 {
                     // Only the chosen item stays expanded; all the others collapse.
                     foreach (var item in clsCommon.ItemsWithImagesList)
@@ -705,7 +701,7 @@ namespace lanreTor.Views
             catch (Exception ) { }
         }
 
-        private void LoadItemListSelectedData(LanreTorItemList _item)
+        private void LoadItemListSelectedData(VisMobileItem _item)
         {
         }
 

@@ -10,12 +10,39 @@ using System.Text.Json;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleTabsForm : ContentPage
     {
         public SaleTabsForm ()
 		{
 		    InitializeComponent ();
+            // Sale invoice (type 22) of the user's sale property, as POSTakePage sets up its own.
+            GetTp = 22;
+            BindingContext = _viewModel = new POSViewModel();
+            int getPid = clsDbase.ToInt32(Preferences.Get("USalePropId", "0"));
+            if (getPid == 0) { getPid = clsDbase.ToInt32(Preferences.Get("SalePropId", "0")); }
+            GetPropId = getPid;
+            lang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            FlowDirection = lang == "ar" ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            clsCommon.IsArabic = lang == "ar";
+            MyDate.Date = System.DateTime.Now;
+            MyTime.Time = System.DateTime.Now.TimeOfDay;
+
+            SelectedDevice = Preferences.Get("SLSPrinterName", "InnerPrinter");
+            if (string.IsNullOrEmpty(SelectedDevice) && (clsCommon.DeviceList.Count > 0)) { SelectedDevice = clsCommon.DeviceList[0]; }
+            if (string.IsNullOrEmpty(SelectedDevice)) { SelectedDevice = "InnerPrinter"; }
+            _blueToothService = DependencyService.Get<Services.IBlueToothService>();
+            AllowPrint = clsModule.PropUserBlockNewPrint ? false : true;
+            posBTN8.IsEnabled = AllowPrint;
+
+            itemListGrid.ItemTemplate = CreateSaleItemTemplate();
+            ReadVisGridData();
+            ReadSerialGridData();
+            GetSessionInfo();
+            LoadAllLists();
+            // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
+            if (!System.Convert.ToBoolean(Preferences.Get("SLSSettingsOptions", 0) & System.Convert.ToInt64(System.Math.Pow(2, 3))))
+                ReadReportData();
+            SetLabelsFontSize(clsCommon.ToDouble(Preferences.Get("SLSLblStyleSize", "16")), clsCommon.ToDouble(Preferences.Get("SLSFontSize", "16")));
 	    }
 
         /// <summary>

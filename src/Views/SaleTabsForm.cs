@@ -12,11 +12,21 @@ using System.Net.Sockets;
 using ZXing.Net.Mobile;
 using ZXing.Net.Mobile.Forms;
 using ZXing.Common;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {
     public partial class SaleTabsForm : ContentPage
     {
+        /// <summary>
+        /// The save button (posBTN7): runs the invoice save, which disables and re-enables the button
+        /// itself.
+        /// </summary>
+        private async void OnSaveCommand(object sender, EventArgs e)
+        {
+            await SaveInvoiceData();
+        }
+
         /// <summary>
         /// Saves the current sales invoice. Each check that fails hides the loading dialog, shows a
         /// message and returns before anything is written. On success it records the visit, offers
@@ -303,7 +313,7 @@ namespace lanreTor.Views
                 Info.GetDrem = "";
                 Info.GetRetInv_ID = 0;
                 Info.GetIsPending = IsPending;
-                Info.GetOpt = (Int64)_viewModel.invProp.Opt1;
+                Info.GetOpt = (int)_viewModel.invProp.Opt1;
                 Info.GetBranchID = _viewModel.invProp.BranchID;
                 Info.GetAccDis = _viewModel.invProp.AIDdis;
                 // The sale account from invProp takes priority, and the acc412 lookup is used only

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using visMobile.Models;
-using visMobile.Res;
+using lanreTor.Models;
+using lanreTor.Res;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,6 +13,72 @@ namespace lanreTor.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleTabsForm : ContentPage
     {
+        #region Fields
+        // The page state the pieces share: view model, services, document property, printer and
+        // report layout. Set by the constructor and by LoadAllLists/ReadReportData.
+        ViewModels.POSViewModel _viewModel;
+        public Nullable<Guid> InvGuid;
+        private Services.IBlueToothService _blueToothService;
+        private string lang = "en";
+        private string SelectedDevice;
+
+        public double DetailTabletSize
+        {
+            get { return _detailTabletSize; }
+            set
+            {
+                _detailTabletSize = value;
+                OnPropertyChanged("DetailTabletSize");
+            }
+        }
+        private double _detailTabletSize;
+
+        private bool IsRead;
+        private long rptOpt;
+        private bool GetEdit;
+        private int GetPropId { get; set; }
+        public int GetTp { get; set; }
+        private int GetOrderId;
+        private string base64Header = "";
+        private string base64Footer = "";
+        private string HeaderLeft = "";
+        private string HeaderCenter = "";
+        private string HeaderRight = "";
+        private string FooterLeft = "";
+        private string FooterCenter = "";
+        private string FooterRight = "";
+        private int HeaderHi = 200;
+        private int FooterHi = 200;
+        string colsTitle = "";
+        string colsName = "";
+        private string invPropHeader = "";
+        private string invPropFooter = "";
+        private int PropAccDC;
+        bool ToPrinter = false;
+        bool MsgPrinter = false;
+        bool AllowPrint = true;
+        private int HowBillProp;
+        bool DelegateIsUser = false;
+        bool SaleZeroBal = false;
+        private string entGetGUID = "";
+        private int entGetTp = 0;
+
+        // Values of the invoice being printed (PrintCommand).
+        private string iMyNumber = "";
+        private string iMyDate = "";
+        private string iMyTime = "";
+        private string iMyAmount = "";
+        private string iMyRowDis = "";
+        private string iMyDiscount = "";
+        private string iMyTax = "";
+        private string iMyNote = "";
+        private VisMobileCustomer iAgentInfo;
+
+        // Serial numbers of the selected line (InvoiceSerial part).
+        private List<clsMatSerial> matSerials = new List<clsMatSerial>();
+        private List<clsMatSerial> GetMatSerLs = new List<clsMatSerial>();
+        #endregion
+
         #region Custom Control loading
         private void ReadVisGridData()
         {
@@ -447,7 +513,7 @@ namespace lanreTor.Views
 
                     if (clsCommon.ItemsWithImagesList == null)
                     {
-                        clsCommon.ItemsWithImagesList = new List<VisMobileItemList>();
+                        clsCommon.ItemsWithImagesList = new List<VisMobileItem>();
                     }
                     foreach (var dtl in clsCommon.ItemsWithImagesList)
                     {

@@ -2,17 +2,14 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using lanreTor.ViewModels;
 using ZXing.Net.Mobile.Forms;
-using visMobile.Model;
 using lanreTor.Services;
 using lanreTor.Controls;
-using visMobile.Repositories;
 using System.Net.Http;
 using System.Text.Json;
 using lanreTor.Views;
-using visMobile.Models;
-using visMobile.Data;
+using lanreTor.Models;
 using lanreTor.Helpers;
-using visMobile.Extensions;
+using lanreTor.Extensions;
 
 namespace lanreTor.Views
 {
@@ -33,11 +30,6 @@ namespace lanreTor.Views
         private Label ItemName;
         private Label ItemSalePrice;
         private visGridData MyGridControl;
-
-        public SearchItemPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the page in code. The resource dictionary must be filled before the close button

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchItemPage : ContentPage
     {
         protected ServicesDB.IDatabase database;

@@ -1,7 +1,5 @@
 using Acr.UserDialogs;
-using visMobile.Data;
-using visMobile.Extensions;
-using visMobile.Models;
+using lanreTor.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SerialDashboardPage : ContentPage
     {
         public ObservableCollection<SerialCodeModelView> LstSerialCode { get; set; }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

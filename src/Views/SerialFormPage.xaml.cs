@@ -4,7 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using lanreTor.ViewModels;
-using visMobile.Models;
+using lanreTor.Models;
 using Xamarin.Essentials;
 using System.Text.Json;
 

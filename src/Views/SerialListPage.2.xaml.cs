@@ -2,12 +2,30 @@ namespace lanreTor.Views {
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
     using Xamarin.Forms.Xaml;
-    using visMobile.Extensions;
+    using lanreTor.Extensions;
     using lanreTor.Helpers;
 
 
     public partial class SerialListPage : global::Xamarin.Forms.ContentPage {
 
+        private FlexLayout MainMenuLayout;
+        private StackLayout SidePanel1;
+        private Picker StcList;
+        private Picker ItemNameList;
+        private DatePicker fDate;
+        private DatePicker tDate;
+        private Label lblSerial;
+        private Entry txtSerial;
+        private Picker TypeList;
+        private CheckBox chkPrz20;
+        private CheckBox chkPrz21;
+        private CheckBox chkPrz22;
+        private CheckBox chkPrz23;
+        private CheckBox chkPrz42;
+        private CheckBox chkPrz43;
+        private CheckBox chkPrz31;
+        private CheckBox chkPrz36;
+        private CheckBox chkPrz37;
 
         /// <summary>
         /// Builds the page in code: a tile menu filling the page with a side filter panel stacked
@@ -58,10 +76,10 @@ namespace lanreTor.Views {
             var resources = new ResourceDictionary();
             Resources = resources;
             resources.Add("Base64ToImageConverter", new ConverterBase64ImageSource());
-            resources.Add("IntToBoolTextConverter", new global::IntToBoolTextConverter());
-            resources.Add("IntToColorConverter", new global::IntToColorConverter());
-            resources.Add("IntToBoolVisibilityConverter", new global::IntToBoolVisibilityConverter());
-            resources.Add("IntToBoolConverter", new global::IntToBoolConverter());
+            resources.Add("IntToBoolTextConverter", new global::lanreTor.Helpers.IntToBoolTextConverter());
+            resources.Add("IntToColorConverter", new global::lanreTor.Helpers.IntToColorConverter());
+            resources.Add("IntToBoolVisibilityConverter", new global::lanreTor.Helpers.IntToBoolVisibilityConverter());
+            resources.Add("IntToBoolConverter", new global::lanreTor.Helpers.IntToBoolConverter());
 
             var refreshItem = new ToolbarItem();
             refreshItem.Name = "MenuNew";
@@ -244,6 +262,57 @@ namespace lanreTor.Views {
                 VerticalTextAlignment = TextAlignment.Center
             });
             grid.Children.Add(rowLayout);
+        }
+
+        /// <summary>
+        /// Builds one card of the tile menu for a serial movement row: picture, serial, item,
+        /// document type, date, store, quantity and price. Tapping the card goes to OnItemTapped
+        /// with the row as the parameter.
+        /// </summary>
+        private sealed class MainMenuTemplateLoader
+        {
+            internal object[] parentValues;
+            internal SerialListPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var image = new Image { HeightRequest = 120, Aspect = Aspect.AspectFit };
+                image.SetBinding(Image.SourceProperty, new Binding("Image", converter: (IValueConverter)root.Resources["Base64ToImageConverter"]));
+
+                var details = new StackLayout { Spacing = 2 };
+                details.Children.Add(image);
+                AddDetail(details, "Serial", "Serial");
+                AddDetail(details, "Item", "MatName");
+                AddDetail(details, "Type", "iTypeTxt");
+                AddDetail(details, "Date", "Date");
+                AddDetail(details, "Stock", "WidTxt");
+                AddDetail(details, "Quantity", "Quant");
+                AddDetail(details, "Price", "Price");
+
+                var frame = new Frame {
+                    CornerRadius = 8,
+                    HasShadow = true,
+                    BorderColor = Color.Black,
+                    BackgroundColor = Color.White,
+                    Padding = new Thickness(5),
+                    Margin = new Thickness(5),
+                    Content = details
+                };
+                var tap = new TapGestureRecognizer();
+                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+                tap.Tapped += root.OnItemTapped;
+                frame.GestureRecognizers.Add(tap);
+                return frame;
+            }
+
+            private static void AddDetail(StackLayout details, string title, string path) {
+                var row = new StackLayout { Orientation = StackOrientation.Horizontal };
+                row.Children.Add(new Label { Text = Translate(title) + ":", TextColor = Color.Black });
+                var value = new Label { TextColor = Color.Black, FontAttributes = FontAttributes.Bold };
+                value.SetBinding(Label.TextProperty, new Binding(path));
+                row.Children.Add(value);
+                details.Children.Add(row);
+            }
         }
     }
 }

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using System.Windows.Input;
 
 using lanreTor.ViewModels;
-using lanreTor.Classes;
 using lanreTor.Helpers;
 using lanreTor.Extensions;
 using lanreTor.Models;
@@ -13,7 +12,6 @@ using System.Collections.ObjectModel;
 
 namespace lanreTor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SerialListPage : ContentPage
     {
 

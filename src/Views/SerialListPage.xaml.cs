@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using visMobile.Models;
+using lanreTor.Models;
 using lanreTor.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using visMobile.Res;
+using lanreTor.Res;
 using Acr.UserDialogs;
 
 namespace lanreTor.Views

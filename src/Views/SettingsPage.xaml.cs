@@ -8,7 +8,6 @@ using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using Xml = Plugin.Multilingual;
 using Acr.UserDialogs;
 
 using lanreTor.Services;

@@ -9,6 +9,18 @@ namespace lanreTor.Views
 {
     public partial class TabsTasks : TabbedPage
     {
+        public TabsTasks()
+        {
+            InitializeComponent();
+
+            // The service is resolved once and kept in a shared static, as TasksPage does, so the
+            // pages opened from here reuse it.
+            if (clsCommon.appService == null)
+            {
+                clsCommon.appService = DependencyService.Get<Services.IMainService>();
+            }
+        }
+
         #region Dashboard Overview
         /// <summary>
         /// Dashboard tap handler. The dashboard opens only when a session id above zero is set;

@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using lanreTor.Services;
 using Essentials = Xamarin.Essentials;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {

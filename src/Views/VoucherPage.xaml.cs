@@ -12,7 +12,7 @@ using Acr.UserDialogs;
 using ZXing;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using visMobile.Models;
+using lanreTor.Models;
 
 namespace lanreTor.Views
 {
