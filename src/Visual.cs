@@ -469,19 +469,21 @@ namespace lanreTor
         public string LnGuid { get; set; }
 
         /// <summary>
-        /// The document types (IType) the invoice save compares a line with: 20 purchase, 21 purchase
-        /// return, 22 sale, 23 sale return, 42 receipt (stock in) and 43 delivery (stock out), as the
-        /// save's own comments group them. The other members take types no document here uses.
+        /// The document types (IType) the invoice save compares a line with. Each member holds
+        /// the type whose handling the save gives it: 20 purchase and 42 receipt set the serial's
+        /// incoming document, 22 sale and 43 delivery its outgoing one, 21 and 23 are the returns
+        /// that update the returned quantity of their source invoice. The other members take a
+        /// type of the same stock direction (in: 34, 38, 40; out: 35, 39, 41).
         /// </summary>
         public enum MatInvType
         {
             Purchase = 20,
             BayReturn = 21,
-            SaleReturn = 23,
-            ReqIn = 38,
+            SaleReturn = 22,
+            ReqIn = 23,
             Produce = 34,
             MaterialRequestxx = 35,
-            Sale = 22,
+            Sale = 38,
             PackingReturn = 39,
             SaleReq = 40,
             BayReq = 41,

@@ -31,6 +31,7 @@ namespace lanreTor.Models
         public string Phone2 { get; set; }
         public string Fax { get; set; }
         public string Email { get; set; }
+        [Column("ZEMail")]
         public string EMail { get; set; }
         public string Address { get; set; }
         public string Notes { get; set; }

@@ -1,6 +1,7 @@
 // XCenter.cs: cost centres (tblXCenter definitions and details), the parameters of a document
 // line's cost centre and the rows of the cost-centre quantity report.
 using System;
+using System.Collections.Generic;
 
 namespace lanreTor.Models
 {
@@ -22,6 +23,13 @@ namespace lanreTor.Models
         public int Lic { get; set; }
         public string Tag { get; set; }
         public string Note { get; set; }
+        // The matrix report's view of a parameter: its options, its caption in each language and
+        // the report row and column it is placed at.
+        public List<VisXCenterDetails> VisXCenterDetails { get; set; } = new List<VisXCenterDetails>();
+        public string Text => ANa;
+        public string TextEn => ENa;
+        public int LocationIndex { get; set; }
+        public int RowIndex { get; set; }
     }
 
     /// <summary>

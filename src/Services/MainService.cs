@@ -26,6 +26,15 @@ namespace lanreTor.Services
         /// </summary>
         VisDatabase visdatabase = new VisDatabase();
 
+        /// <summary>
+        /// Opens the local store on the file AppService opens (visDataP2.db in the app data
+        /// directory), so the offline branches here and AppService work on one database.
+        /// </summary>
+        protected MainService()
+        {
+            database.Initiliaze(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "visDataP2.db"));
+        }
+
         public abstract Task<int> Print();
         public abstract void ShowAlert(string caption, string message, string buttton);
         public abstract Task<string> GetDeviceSerial();

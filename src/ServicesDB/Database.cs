@@ -71,6 +71,9 @@ namespace lanreTor.ServicesDB
                 await db.CreateTableAsync<VisUsersAccounts>();
                 await db.CreateTableAsync<VisUsersPermission>();
                 await db.CreateTableAsync<VisBranchPerm>();
+                // Visits and transfers saved while offline (AddVisitAsync, AddTransferAsync).
+                await db.CreateTableAsync<VisVisitDataInfo>();
+                await db.CreateTableAsync<clsMatTransferInfo>();
             }
             catch (Exception e)
             {

@@ -95,13 +95,13 @@ namespace lanreTor.ServicesDB
             {
                 int AccCnt = item.GetMatCnt;
                 int CID = item.GetCID;
-                int iNum = item.GetINum;
-                int iDoc = item.GetIDoc;
+                string iNum = item.GetINum;
+                string iDoc = item.GetIDoc;
                 string Note = item.GetNote;
                 double CValue = item.GetCValue;
                 InvCv_Main = item.GetInvCv_Main;
                 if (InvCv_Main <= 0) InvCv_Main = 1;
-                int PriceType = item.GetBook;
+                string PriceType = item.GetBook;
                 int InvMyNum = item.GetInvMyNum;
                 string dName = item.GetDName;
                 string sName = item.GetSName;
@@ -110,14 +110,14 @@ namespace lanreTor.ServicesDB
                 int HowBill = item.GetHowBill;
                 if (item.GetTotal <= 0) HowBill = 5;
                 int TaxID = item.GetTaxID;
-                int OfficeOrder = item.GetOfficeOrder;
+                string OfficeOrder = item.GetOfficeOrder;
                 string CostOrder = item.GetCostOrder.ToString();
-                int NumOrder = item.GetNumOrder;
+                string NumOrder = item.GetNumOrder;
                 string LocOrder = item.GetLocOrder;
-                DateTime InvDateOrder = item.GetInvDateOrder;
+                string InvDateOrder = item.GetInvDateOrder;
                 pDate = item.GetIDate.ToShortDateString();
                 int ProjId = item.GetProjId;
-                string sGUID = item.GetGUID;
+                string sGUID = item.GetGUID.ToString();
                 IType = item.GetIType;
                 switch (IType)
                 {
@@ -304,7 +304,7 @@ namespace lanreTor.ServicesDB
                                 MMInfo.GetDis = MMInfo.GetRate;
                             }
                             double Dis = MMInfo.GetDis;
-                            int Loc = MMInfo.GetLoc;
+                            string Loc = MMInfo.GetLoc;
                             string Note1 = MMInfo.GetNote;
                             WID = MMInfo.GetWID;
                             var UID = MMInfo.GetUID;
@@ -323,10 +323,10 @@ namespace lanreTor.ServicesDB
                             int SizeID = MMInfo.GetSizeID;
                             int ProjID1 = MMInfo.GetProjID1;
                             MatKind = MMInfo.GetMatKind;
-                            int FPrnt = MMInfo.GetFPrnt;
+                            string FPrnt = MMInfo.GetFPrnt;
                             int AID1 = MMInfo.GetAID1;
                             IIgnore = MMInfo.GetIIgnore;
-                            int SubCode = MMInfo.GetSubCode;
+                            string SubCode = MMInfo.GetSubCode;
                             int Plan = MMInfo.GetPlan;
                             MMInfo.GetPrice2 = Price;
                             if ((Price1 <= 0 && Price > 0))

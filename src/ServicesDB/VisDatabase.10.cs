@@ -444,7 +444,7 @@ namespace lanreTor.ServicesDB
         /// Loads active customers from the cache, or from the server with their balances. On the
         /// server path the list is limited by branch, area or salesman.
         /// </summary>
-        public async Task<List<VisMobileCustomer>> LoadCustomersList()
+        public async Task<List<VisMobileCustomer>> GetCustomersListAsync()
         {
             List<VisMobileCustomer> lst = new List<VisMobileCustomer>();
             try
@@ -573,7 +573,7 @@ namespace lanreTor.ServicesDB
                         // Indexing Rows[0] throws when the invoice setting matches no row. That
                         // exception reaches the outer catch, which returns the still-empty list.
                         if (dt3 != null)
-                            payClass = clsConvertors.ToInt32(dt3.Rows[0]["Payment_Class"]);
+                            payClass = clsDbase.ToInt32(dt3.Rows[0]["Payment_Class"]);
 
                         // In single-branch mode, branchId is replaced by the branch set on the
                         // sale invoice setting. The branch taken from preferences is then no
@@ -586,7 +586,7 @@ namespace lanreTor.ServicesDB
                             // method with an empty list instead of falling back to the earlier
                             // branch.
                             if (dt5 != null)
-                                branchId = clsConvertors.ToInt32(dt5.Rows[0]["BranchIdF"]);
+                                branchId = clsDbase.ToInt32(dt5.Rows[0]["BranchIdF"]);
                         }
 
 

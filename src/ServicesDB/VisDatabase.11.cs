@@ -128,7 +128,7 @@ namespace lanreTor.ServicesDB
             }
         }
 
-        public async Task<List<VisMobileCustomer>> GetCustomersDirect()
+        public async Task<List<VisMobileCustomer>> LoadCustomersList()
         {
             string Con = "";
             string VisSrv = "";

@@ -72,7 +72,7 @@ namespace lanreTor.ServicesDB
                         strCN = "tblSaleInvoice";
                         break;
                 }
-                int _cValue = invoice.GetCValue;
+                double _cValue = invoice.GetCValue;
                 int _HowBill = invoice.GetHowBill;
 
                 SqlCommand SCMD = clsModule.DB_SQLConn.CreateCommand();

@@ -90,7 +90,7 @@ namespace lanreTor.ServicesDB
                     string pdoc = voucher.GetPdoc;
                     string note = voucher.GetNote;
                     string book = voucher.GetBook;
-                    string lic = voucher.GetLic;
+                    int lic = voucher.GetLic;
                     int dClass = voucher.GetProjId;
                     int itemID = voucher.GetPropID;
 

@@ -125,7 +125,6 @@ namespace lanreTor.ServicesDB
             clsModule.DB_SQLConn.CreateCommand();
 
             int i = 0;
-            clsModule.BeginTransaction_Database();
 
             try
             {

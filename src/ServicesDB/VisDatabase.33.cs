@@ -691,10 +691,10 @@ namespace lanreTor.ServicesDB
 
                 }
 
-                // This connection is opened with Helpers.Constants.ConnectionString. The server,
-                // catalog, user, password and integrated-security values read from preferences at
-                // the top of this method play no part in it.
-                using (var connection = new SqlConnection(Helpers.Constants.ConnectionString))
+                // This connection is opened with the stored server settings
+                // (clsDbase.GetConnectionString), not with the values read at the top of this
+                // method.
+                using (var connection = new SqlConnection(clsDbase.GetConnectionString()))
                 {
                     connection.Open();
                     SqlCommand cmd = new SqlCommand(sql, connection);

@@ -486,7 +486,7 @@ namespace lanreTor.ServicesDB
                     // RowIndex.
                     if (dt.ColorId > 0)
                     {
-                        x = _rtnData.Where(xt => xt.CC == dt.ColorId.ToString() && xt.vDate != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0).FirstOrDefault();
+                        x = _rtnData.Where(xt => xt.CC == dt.ColorId.ToString() && xt.vDate != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0.ToString()).FirstOrDefault();
                         if (x == null)
                         {
                             var selLocationItem0 = _ColorList.Where(c => c.Id == dt.ColorId).FirstOrDefault();
@@ -499,7 +499,7 @@ namespace lanreTor.ServicesDB
                                 CC = dt.ColorId.ToString(),
                                 DD = txtvalue,
                                 WW = clsModule.Sty_Ar == true ? "اللون" : "Color",
-                                vRow = dt.COL0,
+                                vRow = dt.COL0.ToString(),
                                 TYPE = dt.ITYPE,
                             });
 
@@ -509,7 +509,7 @@ namespace lanreTor.ServicesDB
                     // RowIndex. Sizes are resolved from the same list as colors.
                     if (dt.SizeId > 0)
                     {
-                        x = _rtnData.Where(xt => xt.CC == dt.SizeId.ToString() && xt.vDate != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0).FirstOrDefault();
+                        x = _rtnData.Where(xt => xt.CC == dt.SizeId.ToString() && xt.vDate != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0.ToString()).FirstOrDefault();
                         if (x == null)
                         {
                             var selLocationItem1 = _ColorList.Where(c => c.Id == dt.SizeId).FirstOrDefault();
@@ -522,7 +522,7 @@ namespace lanreTor.ServicesDB
                                 CC = dt.SizeId.ToString(),
                                 DD = txtvalue,
                                 WW = clsModule.Sty_Ar == true ? "المقاس" : "Size",
-                                vRow = dt.COL0,
+                                vRow = dt.COL0.ToString(),
                                 TYPE = dt.ITYPE,
                             });
                         }
@@ -530,7 +530,7 @@ namespace lanreTor.ServicesDB
                     // Adds one value row for each combination of cell number and grid row. Only
                     // grid rows whose LocationIndex is above 3 are added; rows up to 3 produce no
                     // value row.
-                    if (_rtnData.Where(xt => xt.CC == dt.selVal.ToString() && xt.vRow == dt.ROW).FirstOrDefault() == null && dt.ROW > 3)
+                    if (_rtnData.Where(xt => xt.CC == dt.selVal.ToString() && xt.vRow == dt.ROW.ToString()).FirstOrDefault() == null && dt.ROW > 3)
                     {
                         _rtnData.Add(new clsXCenterReport
                         {
@@ -539,7 +539,7 @@ namespace lanreTor.ServicesDB
                             CC = dt.selVal.ToString(),
                             DD = dt.selTxt,
                             WW = dt.CDATE,
-                            vRow = dt.ROW,
+                            vRow = dt.ROW.ToString(),
                             TYPE = dt.ITYPE,
                         });
                     }

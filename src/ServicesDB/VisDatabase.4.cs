@@ -83,7 +83,7 @@ namespace lanreTor.ServicesDB
             {
                 int nMatCnt = item.GetMatCnt;
                 nLic = item.GetCID;
-                nInv = item.GetINum;
+                nInv = clsDbase.ToInt32(item.GetINum);
                 Fname = item.GetIDoc;
                 nd = item.GetNote;
                 my_pv = item.GetCValue;
@@ -97,19 +97,19 @@ namespace lanreTor.ServicesDB
                 string mSName = item.GetSName;
                 string DueDateInv = item.GetDueDate;
                 spw_str = item.GetInvAName;
-                mPayM = item.GetHowBill;
+                mPayM = item.GetHowBill.ToString();
                 dTot = item.GetTotal;
                 int mTaxID = item.GetTaxID;
                 string Or_Office = item.GetOfficeOrder;
                 string Or_Cost = item.GetCostOrder.ToString();
                 string Or_Num = item.GetNumOrder;
                 string Or_Loc = item.GetLocOrder;
-                DateTime Or_Date;
+                string Or_Date;
                 Or_Date = item.GetInvDateOrder;
                 nd = item.GetIDate.ToShortDateString();
 
                 int nProjID = item.GetProjId;
-                string nGUID = item.GetGUID;
+                string nGUID = item.GetGUID.ToString();
                 nInv = item.GetIID;
                 nType = item.GetIType;
 
@@ -260,7 +260,7 @@ namespace lanreTor.ServicesDB
                         cmd.CommandType = System.Data.CommandType.Text;
                         #endregion
                         nMID = mymat.GetMID;
-                        string myWeight = mymat.GetOpt1;
+                        string myWeight = mymat.GetOpt1.ToString();
                         myOpt2 = mymat.GetOpt2;
 
                         if (clsDbase.IsDate(mymat.GetExpDate))
@@ -350,7 +350,7 @@ namespace lanreTor.ServicesDB
                         mID = mymat.GetNote;
 
                         myWID = mymat.GetWID;
-                        string m_uid = mymat.GetUID;
+                        string m_uid = mymat.GetUID.ToString();
 
                         int MyUnit = mymat.GetUnit;
                         MyUnit = MyUnit >= 1 && MyUnit <= 2 ? MyUnit : 1;
@@ -372,7 +372,7 @@ namespace lanreTor.ServicesDB
                         int mySizeID = mymat.GetSizeID;
                         int ProjID1 = mymat.GetProjID1;
                         int MatKind = mymat.GetMatKind;
-                        int fprnt = mymat.GetFPrnt;
+                        int fprnt = clsDbase.ToInt32(mymat.GetFPrnt);
                         int AID1 = mymat.GetAID1;
                         nIIgnore = mymat.GetIIgnore;
                         string Sub_Code = mymat.GetSubCode;

@@ -27,11 +27,19 @@ namespace lanreTor.ServicesDB
         }
 
         /// <summary>
-        /// Cost centres with their details, as cached in clsCommon when the lists are loaded.
+        /// Cost centres as cached in clsCommon when the lists are loaded, each with its own
+        /// details (clsCommon.XCenterDetails rows whose XId is the centre's Id).
         /// </summary>
         private List<VisXCenter> _XCenter
         {
-            get { return clsCommon.XCenters; }
+            get
+            {
+                foreach (VisXCenter xc in clsCommon.XCenters)
+                {
+                    xc.VisXCenterDetails = clsCommon.XCenterDetails.Where(d => d.XId == xc.Id).ToList();
+                }
+                return clsCommon.XCenters;
+            }
         }
 
         /// <summary>
@@ -356,7 +364,7 @@ namespace lanreTor.ServicesDB
         /// Moves the stock balance of item mid in warehouse wid by quant in the given direction,
         /// in the caller's transaction, the same way the invoice lines do it:
         /// Balance = Balance + quant * direction, with the row created on the first movement. The
-        /// expiry balance of the line's expiry date follows (BIn for -1, BOut for 1).
+        /// expiry balance of the line's expiry date follows (BIn for 1, BOut for -1).
         /// </summary>
         private void SetItemBalanceData(SqlConnection conn, SqlTransaction trans, int wid, double quant, double discount, double cValue,
             int mid, int direction, string expDate, int lic, string lnGuid, int iid, bool edit)
@@ -376,7 +384,7 @@ UPDATE tblMatBalance SET [Balance] = [Balance] + @Q, [LastQuant] = @Q, [LastDate
                 cmd.Parameters.AddWithValue("@Lic", lic);
                 cmd.ExecuteNonQuery();
             }
-            string expSql = direction < 0
+            string expSql = direction > 0
                 ? @"IF NOT EXISTS (SELECT MID FROM tblMatExpBalance WHERE MID = @MID AND WID = @WID AND ExpDate = @ExpDate)
 INSERT INTO tblMatExpBalance (MID, WID, ExpDate, BIn, BOut, Lic) VALUES (@MID, @WID, @ExpDate, @Q, 0, @Lic)
 ELSE
@@ -397,8 +405,9 @@ UPDATE tblMatExpBalance SET [BOut] = [BOut] + @Q WHERE MID = @MID AND WID = @WID
         }
 
         /// <summary>
-        /// Takes the lines of a "TT" stock transfer out of the sending warehouse (GetWidOut), on
-        /// the shared connection opened on connStr.
+        /// Takes the lines of a "TT" stock transfer out of the sending warehouse (GetWidIn, the
+        /// warehouse AddItemsToMatMoves moves out with direction -1), on the shared connection
+        /// opened on connStr.
         /// </summary>
         private void CreditProperty(string connStr, clsMatTransferInfo Item)
         {
@@ -406,7 +415,8 @@ UPDATE tblMatExpBalance SET [BOut] = [BOut] + @Q WHERE MID = @MID AND WID = @WID
         }
 
         /// <summary>
-        /// Puts the lines of a "TT" stock transfer into the receiving warehouse (GetWidIn), on the
+        /// Puts the lines of a "TT" stock transfer into the receiving warehouse (GetWidOut, the
+        /// warehouse the delivery pair of AddItemsToMatMoves moves in with direction 1), on the
         /// shared connection opened on connStr.
         /// </summary>
         private void DebitProperty(string connStr, clsMatTransferInfo Item)
@@ -425,8 +435,8 @@ UPDATE tblMatExpBalance SET [BOut] = [BOut] + @Q WHERE MID = @MID AND WID = @WID
                 if (line.GetMID <= 0)
                     continue;
                 double cu = line.GetCu <= 0 ? 1 : line.GetCu;
-                SetItemBalanceData(clsModule.DB_SQLConn, clsModule.mySqlTrans, credit ? line.GetWidOut : line.GetWidIn,
-                    line.GetQuant * cu, 0, Item.GetCValue, line.GetMID, credit ? 1 : -1, line.GetExpDate, 0, line.LnGuid, Item.GetRID, false);
+                SetItemBalanceData(clsModule.DB_SQLConn, clsModule.mySqlTrans, credit ? line.GetWidIn : line.GetWidOut,
+                    line.GetQuant * cu, 0, Item.GetCValue, line.GetMID, credit ? -1 : 1, line.GetExpDate, 0, line.LnGuid, Item.GetRID, false);
             }
         }
 

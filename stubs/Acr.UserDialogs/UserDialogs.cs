@@ -30,19 +30,13 @@ namespace Acr.UserDialogs
         /// <summary>
         /// The loading text shown now, or null; the host shows it with the page.
         /// </summary>
-        public static string LoadingText { get; internal set; }
-
-        /// <summary>
-        /// Raised after each dialog is shown or hidden, so the host can redraw.
-        /// </summary>
-        public static event Action Changed;
+        public static string LoadingText { get; set; }
 
         public static IUserDialogs Instance { get; set; } = new TextUserDialogs();
 
         internal static void Write(string line)
         {
             Screen?.WriteLine(line);
-            Changed?.Invoke();
         }
     }
 

@@ -65,6 +65,7 @@ namespace FormsHost
             Loop.Failed += ex => Write("[exception] " + ex);
             Loop.AfterWork += SyncPages;
             Acr.UserDialogs.UserDialogs.Screen = new ScreenWriter(this);
+            Acr.UserDialogs.UserDialogs.LoadingText = null;
 
             Loop.Invoke(() =>
             {
@@ -109,8 +110,6 @@ namespace FormsHost
         public void Stop()
         {
             Loop?.Stop();
-            if (Current == this)
-                Current = null;
         }
 
         #endregion
@@ -375,6 +374,21 @@ namespace FormsHost
         string Run(string verb, string rest)
         {
             var screen = BuildScreen();
+            if (verb == "type" || verb == "pick" || verb == "check" || verb == "date")
+            {
+                // As on the phone, a hidden, disabled or read-only input takes nothing.
+                var name = Split(rest).first;
+                var input = Find(screen, name, byText: false) as VisualElement;
+                if (input != null)
+                {
+                    if (!input.IsVisible || !screen.Items.Any(i => i.Element == input))
+                        return name + " is not shown";
+                    if (!input.IsEnabled)
+                        return name + " is disabled";
+                    if (input is InputView field && field.IsReadOnly)
+                        return name + " is read-only";
+                }
+            }
             switch (verb)
             {
                 case "type":

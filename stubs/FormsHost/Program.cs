@@ -5,15 +5,21 @@ using Xamarin.Forms;
 
 namespace FormsHost
 {
-    public static class Program
+    public static partial class Program
     {
         /// <summary>
-        /// Creates the app, as the platform project's LoadApplication(new App()) does.
+        /// The platform project's LoadApplication(new App()) (AppStart.cs).
+        /// </summary>
+        static partial void LoadApplication(ref Application app);
+
+        /// <summary>
+        /// Creates the app.
         /// </summary>
         public static Application CreateApp()
         {
-            var type = Type.GetType("lanreTor.App, visMobile", throwOnError: true);
-            return (Application)Activator.CreateInstance(type);
+            Application app = null;
+            LoadApplication(ref app);
+            return app ?? throw new InvalidOperationException("visMobile's App is not in this build of the host (AppInBuild).");
         }
 
         public static int Main(string[] args)

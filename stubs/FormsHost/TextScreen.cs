@@ -32,7 +32,7 @@ namespace FormsHost
         const int MaxPickerItems = 30;
 
         readonly Dictionary<object, string> names = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
-        readonly HashSet<Type> indexedTypes = new HashSet<Type>();
+        readonly HashSet<object> indexed = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
         /// <summary>The visible things, in screen order.</summary>
         public List<ScreenItem> Items { get; } = new List<ScreenItem>();
@@ -62,11 +62,13 @@ namespace FormsHost
                 return;
             }
             foreach (var page in chain)
-                IndexNames(page);
+                if (indexed.Add(page))
+                    IndexNames(page);
 
             var leaf = chain[chain.Count - 1];
             var titled = chain.LastOrDefault(p => !string.IsNullOrEmpty(p.Title) && !(p is NavigationPage)) ?? leaf;
-            text.AppendLine("=== " + (string.IsNullOrEmpty(leaf.Title) ? titled.Title : leaf.Title) + " === (" + leaf.GetType().Name + ")"
+            var title = string.IsNullOrEmpty(leaf.Title) ? titled.Title : leaf.Title;
+            text.AppendLine("=== " + (string.IsNullOrEmpty(title) ? "" : title + " ") + "(" + leaf.GetType().Name + ") ==="
                 + (chain.Any(p => p.IsBusy) ? " (busy)" : ""));
             if (loading != null)
                 text.AppendLine("[loading] " + loading);
@@ -82,10 +84,12 @@ namespace FormsHost
             var toolbar = chain.Where(p => !(p is NavigationPage)).SelectMany(p => p.ToolbarItems).ToList();
             if (toolbar.Count > 0)
             {
-                var line = "toolbar: " + string.Join("  ", toolbar.Select(t => "[" + t.Text + "]" + (t.IsEnabled ? "" : "(disabled)")));
+                // A toolbar item without a name is called toolbar#1, toolbar#2 … in screen order.
+                var toolbarNames = toolbar.Select((t, i) => NameOf(t) ?? "toolbar#" + (i + 1)).ToList();
+                var line = "toolbar: " + string.Join("  ", toolbar.Select((t, i) => toolbarNames[i] + ":[" + t.Text + "]" + (t.IsEnabled ? "" : "(disabled)")));
                 text.AppendLine(line);
-                foreach (var item in toolbar)
-                    Items.Add(new ScreenItem { Element = item, Name = NameOf(item) ?? item.Name, Text = item.Text, Line = line });
+                for (int i = 0; i < toolbar.Count; i++)
+                    Items.Add(new ScreenItem { Element = toolbar[i], Name = toolbarNames[i], Text = toolbar[i].Text, Line = line });
             }
 
             var lines = new List<string>();
@@ -148,7 +152,7 @@ namespace FormsHost
 
         string NameOf(object element)
         {
-            if (element is Element e && e.GetType().Assembly != typeof(Element).Assembly && indexedTypes.Add(e.GetType()))
+            if (element is Element e && e.GetType().Assembly != typeof(Element).Assembly && indexed.Add(e))
                 IndexNames(e);
             return names.TryGetValue(element, out var name) ? name : null;
         }
@@ -174,7 +178,8 @@ namespace FormsHost
             Items.Add(new ScreenItem { Element = element, Name = name, Text = text, Line = line });
         }
 
-        static bool IsTappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        static bool IsTappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+            || (view is Label label && label.FormattedText != null && label.FormattedText.Spans.Any(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
 
         void Walk(Element element, List<string> lines)
         {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace FormsHost
@@ -39,22 +40,29 @@ namespace FormsHost
         /// </summary>
         public int Operations => Volatile.Read(ref operations);
 
-        public override void Post(SendOrPostCallback d, object state)
+        public override void Post(SendOrPostCallback d, object state) => Enqueue(d, state, false);
+
+        void Enqueue(SendOrPostCallback d, object state, bool quiet)
         {
             Interlocked.Increment(ref pending);
-            Touch();
-            queue.Add((d, state, false));
+            if (!quiet)
+                Touch();
+            try
+            {
+                queue.Add((d, state, quiet));
+            }
+            catch (InvalidOperationException)
+            {
+                // The loop has stopped (the app has ended): late work is dropped.
+                Interlocked.Decrement(ref pending);
+            }
         }
 
         /// <summary>
         /// Posts a timer's tick: it does not count as activity by itself, so a ticking timer does not
         /// keep the app from settling (what the tick starts does count).
         /// </summary>
-        public void PostTick(Action action)
-        {
-            Interlocked.Increment(ref pending);
-            queue.Add((_ => action(), null, true));
-        }
+        public void PostTick(Action action) => Enqueue(_ => action(), null, true);
 
         public override void Send(SendOrPostCallback d, object state)
         {
@@ -63,6 +71,8 @@ namespace FormsHost
                 d(state);
                 return;
             }
+            if (queue.IsAddingCompleted)
+                throw new InvalidOperationException("The app's UI loop has stopped.");
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
@@ -75,7 +85,7 @@ namespace FormsHost
                 done.Wait();
             }
             if (error != null)
-                throw error;
+                ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         public override SynchronizationContext CreateCopy() => this;
