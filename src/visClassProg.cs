@@ -798,7 +798,9 @@ namespace lanreTor
         /// Both lists start null because there is no initializer. Callers must assign them before
         /// adding items or iterating.
         /// </summary>
+        [Ignore]
         public List<clsMatTransferDetailsInfo> GetMats_LS { get; set; }
+        [Ignore]
         public List<clsMatSerial> GetMatSerials { get; set; }
 
         public int GetSessionID { get; set; }
