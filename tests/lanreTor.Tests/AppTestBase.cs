@@ -49,9 +49,27 @@ namespace lanreTor.Tests
         protected void StartApp()
         {
             host?.Stop();
+            FreshProcess();
             host = new Host(Program.CreateApp, TextWriter.Null);
             host.Start();
             Assert.IsType<LoginPage>(host.CurrentPage);
+        }
+
+        /// <summary>
+        /// A start of the app on the phone is a new process: the app's static state starts as
+        /// declared (clsCommon's cached lists empty, no current customer or login, no POS session).
+        /// </summary>
+        static void FreshProcess()
+        {
+            foreach (var field in typeof(clsCommon).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public))
+                if (!field.IsInitOnly && field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    field.SetValue(null, Activator.CreateInstance(field.FieldType));
+            clsCommon.UserList = null;
+            clsCommon.loginInfo = null;
+            clsCommon.CurrentCustomerInfo = null;
+            clsModule.GetSessionId = 0;
+            clsModule.GetSessionName = "";
+            clsModule.GetSessionDate = default(DateTime);
         }
 
         protected void Login(string user, string password)
