@@ -5,22 +5,12 @@ using Xamarin.Forms;
 
 namespace FormsHost
 {
-    public static partial class Program
+    public static class Program
     {
         /// <summary>
-        /// The platform project's LoadApplication(new App()) (AppStart.cs).
+        /// Creates the app, as the platform project's LoadApplication(new App()) does.
         /// </summary>
-        static partial void LoadApplication(ref Application app);
-
-        /// <summary>
-        /// Creates the app.
-        /// </summary>
-        public static Application CreateApp()
-        {
-            Application app = null;
-            LoadApplication(ref app);
-            return app ?? throw new InvalidOperationException("visMobile's App is not in this build of the host (AppInBuild).");
-        }
+        public static Application CreateApp() => new lanreTor.App();
 
         public static int Main(string[] args)
         {
