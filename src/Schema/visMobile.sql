@@ -97,7 +97,7 @@ CREATE TABLE [dbo].[tblBayInvoice] (
     [MobileNum] NVARCHAR(250) NULL,
     [Mtotal] FLOAT NULL DEFAULT (0),
     [MyNum] INT NULL DEFAULT (0),
-    [MyVersion] INT NULL DEFAULT (0),
+    [MyVersion] NVARCHAR(250) NULL,
     [NoEntry] INT NULL DEFAULT (0),
     [Note] NVARCHAR(250) NULL,
     [OrderID] INT NULL DEFAULT (0),
@@ -322,7 +322,7 @@ CREATE TABLE [dbo].[tblDelegateVisits] (
     [DelegateID] INT NULL DEFAULT (0),
     [Did] INT NULL DEFAULT (0),
     [Location] NVARCHAR(250) NULL,
-    [MyVersion] INT NULL DEFAULT (0),
+    [MyVersion] NVARCHAR(250) NULL,
     [Name] NVARCHAR(250) NULL,
     [Note] NVARCHAR(250) NULL,
     [Number] NVARCHAR(250) NULL,
@@ -676,7 +676,7 @@ CREATE TABLE [dbo].[tblMatMoves] (
     [SalePrice] FLOAT NULL DEFAULT (0),
     [SerialJSON] NVARCHAR(MAX) NULL,
     [SerialNum] NVARCHAR(250) NULL,
-    [SerialRow] INT NULL DEFAULT (0),
+    [SerialRow] NVARCHAR(250) NULL,
     [SizeID] INT NULL DEFAULT (0),
     [SubCode] NVARCHAR(250) NULL,
     [SubCodeID] INT NULL DEFAULT (0),
@@ -953,7 +953,7 @@ CREATE TABLE [dbo].[tblMatTransfer] (
     [MatTotal] FLOAT NULL DEFAULT (0),
     [Mtotal] FLOAT NULL DEFAULT (0),
     [MyNum] INT NULL DEFAULT (0),
-    [MyVersion] INT NULL DEFAULT (0),
+    [MyVersion] NVARCHAR(250) NULL,
     [Note] NVARCHAR(250) NULL,
     [OrderID] INT NULL DEFAULT (0),
     [ProjID1] INT NULL DEFAULT (0),
@@ -1060,7 +1060,7 @@ CREATE TABLE [dbo].[tblOrders] (
     [MatTransTg] INT NULL DEFAULT (0),
     [MTotal] FLOAT NULL DEFAULT (0),
     [MyNum] INT NULL DEFAULT (0),
-    [MyVersion] INT NULL DEFAULT (0),
+    [MyVersion] NVARCHAR(250) NULL,
     [Note] NVARCHAR(250) NULL,
     [ODate1] DATETIME NULL,
     [ODate2] DATETIME NULL,
@@ -1301,6 +1301,10 @@ GO
 CREATE TABLE [dbo].[tblPropOrders] (
     [Ana] NVARCHAR(250) NULL,
     [Ena] NVARCHAR(250) NULL,
+    [Book] NVARCHAR(250) NULL,
+    [BranchID] INT NULL DEFAULT (0),
+    [CID] INT NULL DEFAULT (0),
+    [WID] INT NULL DEFAULT (0),
     [Opt1] INT NULL DEFAULT (0),
     [Opt2] INT NULL DEFAULT (0),
     [Opt3] INT NULL DEFAULT (0),
@@ -1387,7 +1391,7 @@ CREATE TABLE [dbo].[tblSaleInvoice] (
     [MobileNum] NVARCHAR(250) NULL,
     [Mtotal] FLOAT NULL DEFAULT (0),
     [MyNum] INT NULL DEFAULT (0),
-    [MyVersion] INT NULL DEFAULT (0),
+    [MyVersion] NVARCHAR(250) NULL,
     [NoEntry] INT NULL DEFAULT (0),
     [Note] NVARCHAR(250) NULL,
     [OrderID] INT NULL DEFAULT (0),
@@ -1478,7 +1482,7 @@ CREATE TABLE [dbo].[tblTakePayment] (
     [Ltotal] FLOAT NULL DEFAULT (0),
     [Mtotal] FLOAT NULL DEFAULT (0),
     [MyNum] INT NULL DEFAULT (0),
-    [MyVersion] INT NULL DEFAULT (0),
+    [MyVersion] NVARCHAR(250) NULL,
     [Note] NVARCHAR(250) NULL,
     [Pdate] DATETIME NULL,
     [Pdoc] NVARCHAR(250) NULL,
@@ -1540,6 +1544,26 @@ GO
 CREATE TABLE [dbo].[tblUploadInfo] (
     [ID] INT NULL DEFAULT (0),
     [TheTime] DATETIME NULL
+);
+GO
+
+-- The accounts each user may work with.
+CREATE TABLE [dbo].[tblUsersAccounts] (
+    [UAID] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UID] INT NULL DEFAULT (0),
+    [AID] INT NULL DEFAULT (0),
+    [AType] INT NULL DEFAULT (0),
+    [Ord] INT NULL DEFAULT (0)
+);
+GO
+
+-- The permissions of each user.
+CREATE TABLE [dbo].[tblUsersPermission] (
+    [PUID] INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [UID] INT NULL DEFAULT (0),
+    [TID] INT NULL DEFAULT (0),
+    [Opt] INT NULL DEFAULT (0),
+    [PType] INT NULL DEFAULT (0)
 );
 GO
 

@@ -297,7 +297,7 @@ namespace lanreTor.ServicesDB
                     ["PrnReport"] = string.IsNullOrEmpty(mm.GetFPrnt) ? (object)DBNull.Value : mm.GetFPrnt, ["IIgnore"] = mm.GetIIgnore,
                     ["Expn1"] = mm.GetExp1, ["Expn2"] = mm.GetExp2, ["Expn3"] = mm.GetExp3, ["Expn4"] = mm.GetExp4,
                     ["GUID_Mat"] = mm.GetGUID == Guid.Empty ? (object)DBNull.Value : mm.GetGUID.ToString(), ["clsAID"] = mm.GetcAid,
-                    ["ExpDate2"] = mm.GetExpDate2, ["OrderDate"] = mm.GetOrderDate, ["OrderOrd"] = mm.GetOrderOrd,
+                    ["ExpDate2"] = clsDbase.IsDate(clsDbase.MyNumToDate(mm.GetExpDate2)) ? Convert.ToDateTime(clsDbase.MyNumToDate(mm.GetExpDate2)).ToString("MM/dd/yyyy") : (object)DBNull.Value, ["OrderDate"] = mm.GetOrderDate, ["OrderOrd"] = mm.GetOrderOrd,
                     ["SubCode"] = string.IsNullOrEmpty(mm.GetSubCode) ? (object)DBNull.Value : mm.GetSubCode, ["PlanID"] = mm.GetPlan,
                     ["MatAcc"] = mm.GetMatAcc,
                     ["FDateRent"] = clsDbase.IsDate(mm.GetInvRentFDate) ? Convert.ToDateTime(mm.GetInvRentFDate).ToString("MM/dd/yyyy") : (object)DBNull.Value,

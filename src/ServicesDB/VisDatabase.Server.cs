@@ -157,11 +157,12 @@ GROUP BY s.Wid, s.ANa, s.ENa ORDER BY s.Wid", new SqlParameter("@MID", mid));
             foreach (DataRow dr in dt.Rows)
             {
                 double qty = clsDbase.ToDouble(dr["Qty"]);
+                string stock = clsModule.Sty_Ar ? clsDbase.ToString(dr["ANa"]) : clsDbase.ToString(dr["ENa"]);
                 list.Add(new clsItemStockBalanceData
                 {
                     Wid = clsDbase.ToInt32(dr["Wid"]),
-                    Name = clsModule.Sty_Ar ? clsDbase.ToString(dr["ANa"]) : clsDbase.ToString(dr["ENa"]),
-                    Stock = qty.ToString("0.###"),
+                    Name = stock,
+                    Stock = stock,
                     Balance = qty
                 });
             }

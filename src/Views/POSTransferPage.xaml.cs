@@ -115,6 +115,8 @@ namespace lanreTor.Views
                 MyDiscount.Text = "0";
                 MyTax.Text = "0";
                 MyAmount.Text = GetlsTranInfo.GetTotal.ToString();
+                // The sender of the loaded transfer, which OnTransferChanged locks as the from user.
+                PropToUser = GetlsTranInfo.GetFUserID;
                 
 
                 for (int i1 = 0; i1 < clsCommon.UsersList.Count; i1++)
@@ -222,7 +224,7 @@ namespace lanreTor.Views
             clsCommon.AccItemPricesList = new List<clsItemPriceList>();
             if (clsCommon.AccItemPricesList.Count == 0)
             {
-                clsCommon.AccItemPricesList = await appService.LoadAccItemPricesList(clsCommon.CurrentCustomerInfo.Id, clsModule.PropDelegateID);
+                clsCommon.AccItemPricesList = await appService.LoadAccItemPricesList(clsCommon.CurrentCustomerInfo?.Id ?? 0, clsModule.PropDelegateID);
             }
             if (clsCommon.ItemList.Count > 0)
             { foreach (VisMobileItem item1 in clsCommon.ItemList) { item1.FullName = clsCommon.IsArabic ? item1.NameOther : item1.NameOther; } lstItemsPOS.ItemsSource = clsCommon.ItemList; }

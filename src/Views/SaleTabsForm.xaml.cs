@@ -486,7 +486,7 @@ namespace lanreTor.Views
                 clsCommon.AccItemPricesList = new List<clsItemPriceList>();
                 if (clsCommon.AccItemPricesList.Count == 0)
                 {
-                    clsCommon.AccItemPricesList = await clsCommon.appService.LoadAccItemPricesList(clsCommon.CurrentCustomerInfo.Id, clsModule.PropDelegateID);
+                    clsCommon.AccItemPricesList = await clsCommon.appService.LoadAccItemPricesList(clsCommon.CurrentCustomerInfo?.Id ?? 0, clsModule.PropDelegateID);
                 }
 
                 if (clsCommon.ItemList.Count > 0)

@@ -831,7 +831,7 @@ namespace lanreTor.Views
 
         private void OnPriceTextChanged(object sender, TextChangedEventArgs e)
         {
-
+            ChangePrz = true;
         }
 
         private void OnOrderClicked(object sender, EventArgs e)

@@ -282,7 +282,7 @@ namespace lanreTor.Views {
                 var details = new StackLayout { Spacing = 2 };
                 details.Children.Add(image);
                 AddDetail(details, "Serial", "Serial");
-                AddDetail(details, "Item", "MatName");
+                AddDetail(details, "Item", "MidTxt");
                 AddDetail(details, "Type", "iTypeTxt");
                 AddDetail(details, "Date", "Date");
                 AddDetail(details, "Stock", "WidTxt");

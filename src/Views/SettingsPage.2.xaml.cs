@@ -87,6 +87,7 @@ namespace lanreTor.Views
             await database.ReloadAllInvoicePropertiesAsync(await appService.LoadAllInvoiceProperty());
             await database.ReloadAllEntryPropertiesAsync(await appService.LoadAllVoucherProperty());
             await database.ReloadAllOrderPropertiesAsync(await appService.LoadAllOrdersProperty());
+            await database.ReLoadAllOrderPropListAsync(await appService.LoadAllOrderPropList(0));
             await database.ReloadAllCurrenciesAsync(await appService.LoadCurrencyList());
             await database.ReloadAllUsersAccountsAsync(await appService.LoadAllUserAccountsList());
             await database.ReloadAllUsersPermissionAsync(await appService.LoadAllUserPermissionList());

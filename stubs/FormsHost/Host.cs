@@ -70,6 +70,8 @@ namespace FormsHost
             Loop.Invoke(() =>
             {
                 Device.PlatformServices = new HostPlatformServices(this);
+                // The ticker is a static of Forms: animations tick on this host's loop, not a stopped one.
+                Xamarin.Forms.Internals.Ticker.SetDefault(new HostTicker(this));
                 Device.Info = new HostDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 Device.SetFlags(new List<string>());

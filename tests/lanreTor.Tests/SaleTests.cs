@@ -1,0 +1,194 @@
+// The sale jobs (jobs.md 5.4-5.6, 5.16): a sale invoice saved from SaleTabsForm, a sale return
+// against a saved invoice from POSReturnPage, and offline documents listed and opened by
+// ReportsPage; driven from TasksPage against the stand-in server, plus the rules they rest on.
+using System;
+using System.Data;
+using System.Linq;
+using lanreTor.Models;
+using lanreTor.Views;
+using Xunit;
+
+namespace lanreTor.Tests
+{
+    public class SaleTests : AppTestBase
+    {
+        /// <summary>
+        /// Logs in online as a seller whose sale / sale-return properties are 22 / 23 (PropWork 1:
+        /// works on the server only, which the return's invoice list needs), after seeding what a
+        /// sale reads off the server: the sale property (warehouse 1, cash box 181, sales account
+        /// 412, currency 1), the currency, a unit, the item Milk (MID 5) priced 2.5 and the
+        /// customer Ahmad (account 300).
+        /// </summary>
+        TasksPage LoginSeller(int propWork = 1, double maxBalance = 0)
+        {
+            // A fresh app process starts with no current customer; clsCommon outlives the host.
+            clsCommon.CurrentCustomerInfo = null;
+            StartApp();
+            StoreActivatedDevice();
+            AddServerUser(7, "seller", "pass7", 2);
+            Sql("UPDATE tblUsers SET PropSaleID = 22, PropSaleRetID = 23, PropWork = @p0 WHERE UID = 7", propWork);
+            Sql("INSERT INTO tblPropInvoice (PRID, ZPRID, Ana, Ena, Book, Tp, IsInv, WID, AIDbox, AIDsale, CID) VALUES (1, 22, 'Sale', 'Sale', 'S', 22, 1, 1, 181, 412, 1)");
+            Sql("INSERT INTO tblCList (CID, ANa, ENa, Price, IsMain) VALUES (1, 'Cur', 'Cur', 1, 1)");
+            Sql("INSERT INTO tblUnits (UID, ANa, ENa) VALUES (1, 'Box', 'Box')");
+            Sql("INSERT INTO tblMatClass (CLAID, Opt2) VALUES (1, 0)");
+            Sql("INSERT INTO tblMats (MID, ANa, ENa, Code, UID, IsMat, CLAID) VALUES (5, 'Milk', 'Milk', 'M5', 1, 1, 1)");
+            Sql("INSERT INTO tblMatPrices (MID, BranchId, Price4) VALUES (5, 0, 2.5)");
+            Sql("INSERT INTO tblCustSupp (MID, AID, ANa, ENa, MType, BranchID) VALUES (3, 300, 'Ahmad', 'Ahmad', 1, 0)");
+            Sql("UPDATE tblCustSupp SET MaxBalance = @p0 WHERE AID = 300", maxBalance);
+            Sql("INSERT INTO tblAccounts (AID, ANa, ENa) VALUES (300, 'Ahmad', 'Ahmad')");
+            Login("seller", "pass7");
+            return Assert.IsType<TasksPage>(host.CurrentPage);
+        }
+
+        /// <summary>On SaleTabsForm: picks the customer and adds qty of Milk as a line.</summary>
+        void AddMilk(string qty)
+        {
+            host.Execute("pick MyCustomerList Ahmad");
+            host.Execute("tap Select Item");
+            host.Execute("type ItemCode milk");
+            host.Execute("type ItemQty " + qty);
+            host.Execute("tap Save");
+        }
+
+        [Fact]
+        public void SaleInvoiceIsSavedOnTheServer()
+        {
+            LoginSeller();
+            host.Execute("tap btnSale");
+            Assert.IsType<SaleTabsForm>(host.CurrentPage);
+            AddMilk("3");
+            host.Execute("tap posBTN7");
+
+            var head = Rows("SELECT IID, IType, INum, PropID, AIDdebt, AIDcredit, CSAid, Total FROM tblSaleInvoice");
+            var h = Assert.Single(head.Rows.Cast<DataRow>());
+            Assert.Equal(22, Convert.ToInt32(h["IType"]));
+            Assert.Equal(22, Convert.ToInt32(h["PropID"]));
+            Assert.Equal(300, Convert.ToInt32(h["AIDdebt"]));
+            Assert.Equal(412, Convert.ToInt32(h["AIDcredit"]));
+            Assert.Equal(7.5, Convert.ToDouble(h["Total"]));
+            var line = Assert.Single(Rows("SELECT IID, MID, Quant, Price, WID FROM tblMatMoves WHERE IType = 22").Rows.Cast<DataRow>());
+            Assert.Equal(Convert.ToInt32(h["IID"]), Convert.ToInt32(line["IID"]));
+            Assert.Equal(5, Convert.ToInt32(line["MID"]));
+            Assert.Equal(3.0, Convert.ToDouble(line["Quant"]));
+            Assert.Equal(2.5, Convert.ToDouble(line["Price"]));
+            Assert.Equal(1, Convert.ToInt32(line["WID"]));
+            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
+        }
+
+        [Fact]
+        public void SaleReturnAgainstASavedInvoice()
+        {
+            LoginSeller();
+            Sql("INSERT INTO tblPropInvoice (PRID, ZPRID, Ana, Ena, Book, Tp, IsInv, WID, AIDbox, AIDsale, CID) VALUES (2, 23, 'Return', 'Return', 'R', 23, 1, 1, 181, 415, 1)");
+            Sql("INSERT INTO tblSaleInvoice (IType, INum, Book, IDate, PropID, AIDdebt, AIDcredit, Total, LTotal) VALUES (22, '1', 'S', @p0, 22, 300, 412, 7.5, 7.5)", DateTime.Today);
+            var sale = Convert.ToInt32(Sql("SELECT MAX(IID) FROM tblSaleInvoice"));
+            Sql("INSERT INTO tblMatMoves (IID, IType, MID, UID, Quant, Price, WID, Quant_Ret) VALUES (@p0, 22, 5, 1, 3, 2.5, 1, 0)", sale);
+
+            host.Execute("tap btnSaleRet");
+            Assert.IsType<POSReturnPage>(host.CurrentPage);
+            host.Execute("pick MyCustomerList Ahmad");
+            host.Execute("pick MyInvoicesList 1 ::");
+            host.Execute("tap Item");
+            host.Execute("pick itemListGrid Milk");
+            host.Execute("tap Save");
+            host.Execute("tap posBTN7");
+
+            var ret = Assert.Single(Rows("SELECT IID, PropID, RetInv_ID, AIDcredit, Total FROM tblSaleInvoice WHERE IType = 23").Rows.Cast<DataRow>());
+            Assert.Equal(23, Convert.ToInt32(ret["PropID"]));
+            Assert.Equal(sale, Convert.ToInt32(ret["RetInv_ID"]));
+            Assert.Equal(300, Convert.ToInt32(ret["AIDcredit"]));
+            Assert.Equal(2.5, Convert.ToDouble(ret["Total"]));
+            var line = Assert.Single(Rows("SELECT IID, MID, Quant FROM tblMatMoves WHERE IType = 23").Rows.Cast<DataRow>());
+            Assert.Equal(Convert.ToInt32(ret["IID"]), Convert.ToInt32(line["IID"]));
+            Assert.Equal(1.0, Convert.ToDouble(line["Quant"]));
+            Assert.Equal(1.0, Convert.ToDouble(Sql("SELECT Quant_Ret FROM tblMatMoves WHERE IID = @p0 AND IType = 22", sale)));
+        }
+
+        [Fact]
+        public void ReportsPageListsAndOpensAnOfflineInvoice()
+        {
+            // Logged in once online (which stores the login), then again offline.
+            LoginSeller(propWork: 0);
+            host.Execute("tap Login");
+            host.Execute("check check#1 on");
+            Login("seller", "pass7");
+            Assert.IsType<TasksPage>(host.CurrentPage);
+            Assert.Equal(1, clsModule.GetIsOffline);
+            // The sale invoice as the offline branch of AddInvoiceAsync stores it in SQLite.
+            var guid = Guid.NewGuid();
+            var inv = new VisInvoiceInfo
+            {
+                GetGUID = guid, GetIType = 22, GetINum = "9", GetIDate = DateTime.Today, GetC_Time = "10:30", GetHowBill = 2, GetTotal = 7.5, GetDebt = 300, GetPropID = 22,
+                Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = guid, GetMID = 5, GetQuant = 3, GetPrice = 2.5, GetUID = 1, GetCu = 1, GetUnit = 1 } }
+            };
+            var local = Xamarin.Forms.DependencyService.Get<lanreTor.ServicesDB.IDatabase>();
+            Assert.Equal(1, local.AddInvoiceAsync(inv).GetAwaiter().GetResult());
+            // The item and unit as the settings download keeps them for offline work.
+            local.ReloadAllItemsAsync(new System.Collections.Generic.List<VisMobileItem> { new VisMobileItem { Id = 5, NameEnglish = "Milk", NameOther = "Milk", UnitId = 1, Price = 2.5 } }).GetAwaiter().GetResult();
+            local.ReloadAllItemUnitsAsync(new System.Collections.Generic.List<VisMatUnits> { new VisMatUnits { Mid = 5, Uid = 1, uANa = "Box", uENa = "Box", Cu = 1 } }).GetAwaiter().GetResult();
+
+            host.Execute("tap btnReports");
+            Assert.IsType<ReportsPage>(host.CurrentPage);
+            var screen = host.Execute("tap Sales");
+            Assert.Contains("[0] 9 | ", screen);
+            Assert.Contains("| 7.5 |", screen);
+            host.Execute("pick lstUserItems 0");
+            host.Execute("tap Edit");
+            var page = Assert.IsType<POSPage>(host.CurrentPage);
+            Assert.Equal("9", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyNumber")).Text));
+            Assert.Equal(7.5, Convert.ToDouble(host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyAmount")).Text)));
+            Assert.Contains("Milk", host.Execute("show"));
+
+            // A sale return stored offline opens in POSReturnPage (back by the bar's arrow).
+            var retGuid = Guid.NewGuid();
+            Assert.Equal(1, local.AddInvoiceAsync(new VisInvoiceInfo { GetGUID = retGuid, GetIType = 23, GetINum = "4", GetIDate = DateTime.Today, GetC_Time = "11:00", GetHowBill = 1, GetTotal = 2.5, GetCredit = 300, GetPropID = 23,
+                Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = retGuid, GetMID = 5, GetQuant = 1, GetPrice = 2.5, GetUID = 1, GetCu = 1, GetUnit = 1 } } }).GetAwaiter().GetResult());
+            host.Loop.Invoke(() => page.Navigation.PopAsync());
+            Assert.Contains("[0] 4 | ", host.Execute("tap Sales Return"));
+            host.Execute("pick lstUserItems 0");
+            host.Execute("tap Edit");
+            var retPage = Assert.IsType<POSReturnPage>(host.CurrentPage);
+            Assert.Equal("4", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)retPage.FindByName("MyNumber")).Text));
+        }
+
+        [Fact]
+        public void SaleNeedsItsPropertyItemsAndCustomer()
+        {
+            LoginSeller();
+            // Without the user's sale property the menu does not open the invoice.
+            Sql("UPDATE tblPropInvoice SET ZPRID = 99 WHERE ZPRID = 22");
+            host.Execute("tap btnSale");
+            Assert.Contains(host.Alerts, a => a.Contains("Sale invoice property not defined ?"));
+            Assert.IsType<TasksPage>(host.CurrentPage);
+            Sql("UPDATE tblPropInvoice SET ZPRID = 22 WHERE ZPRID = 99");
+            host.Execute("tap btnSale");
+            Assert.IsType<SaleTabsForm>(host.CurrentPage);
+            // No lines: refused (the line grid does not exist before the first line is added).
+            host.Execute("tap posBTN7");
+            Assert.Contains(host.Alerts, a => a.StartsWith("Error saving"));
+            // A credit sale (the default) without a customer.
+            host.Execute("tap Select Item");
+            host.Execute("type ItemCode milk");
+            host.Execute("type ItemQty 3");
+            host.Execute("tap Save");
+            host.Execute("tap posBTN7");
+            Assert.Contains(host.Alerts, a => a.Contains("Account not selected ?"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
+        }
+
+        [Fact]
+        public void CreditLimitRefusesASaleOverTheCustomersRemainingCredit()
+        {
+            // Credit 10: after a first sale of 7.5 (unposted) 2.5 remains.
+            LoginSeller(maxBalance: 10);
+            host.Execute("tap btnSale");
+            AddMilk("3");
+            host.Execute("tap posBTN7");
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
+            AddMilk("3");
+            host.Execute("tap posBTN7");
+            Assert.Contains(host.Alerts, a => a.Contains("Exceeding the debt limit ?"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
+        }
+    }
+}
