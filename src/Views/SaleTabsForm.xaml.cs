@@ -533,7 +533,7 @@ namespace lanreTor.Views
                             // Takes the first price row for this item and the current customer.
                             // When there is none, the item keeps its own price and discount.
                             var pr = clsCommon.AccItemPricesList
-                                .Where(i => i.Mid == dtl.Id && i.Aid == clsCommon.CurrentCustomerInfo.Id)
+                                .Where(i => i.Mid == dtl.Id && i.Aid == (clsCommon.CurrentCustomerInfo?.Id ?? 0))
                                 .FirstOrDefault();
 
                             if (pr != null)
