@@ -54,7 +54,7 @@ namespace lanreTor.Views
         private bool GetEdit;
         private int GetID;
         private int OrderID;
-        private bool chkPending;
+        private bool chkPending = true;  // a sent transfer waits for the receiver until delivered
         private bool AllowDis;
         private bool AllowPrint = true;
         // Transfer property values: receiving user, transit warehouse, option bits and accounts.

@@ -231,12 +231,14 @@ namespace lanreTor.Tests
             host.Execute("tap posBTN7");
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
 
-            var transfer = Assert.Single(Rows("SELECT RID, GUID, PropID, Book, FUserID, TUserID, Total FROM tblMatTransfer").Rows.Cast<DataRow>());
+            var transfer = Assert.Single(Rows("SELECT RID, GUID, PropID, Book, FUserID, TUserID, Total, IsPending FROM tblMatTransfer").Rows.Cast<DataRow>());
             Assert.Equal(4, Convert.ToInt32(transfer["PropID"]));
             Assert.Equal("TR", transfer["Book"]);
             Assert.Equal(7, Convert.ToInt32(transfer["FUserID"]));
             Assert.Equal(8, Convert.ToInt32(transfer["TUserID"]));
             Assert.Equal(20.0, Convert.ToDouble(transfer["Total"]));
+            // It waits for the receiving user until delivered.
+            Assert.Equal(1, Convert.ToInt32(transfer["IsPending"]));
             var line = Assert.Single(Rows("SELECT MID, Quant, WIDin, WIDout, OGUID FROM tblMatTransferTaf WHERE RID = @p0", transfer["RID"]).Rows.Cast<DataRow>());
             Assert.Equal(10, Convert.ToInt32(line["MID"]));
             Assert.Equal(4.0, Convert.ToDouble(line["Quant"]));
