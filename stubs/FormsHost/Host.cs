@@ -60,6 +60,10 @@ namespace FormsHost
         public string Start()
         {
             Current = this;
+            // A phone always has a language: the app gets the machine's, English where it has none.
+            if (CultureInfo.CurrentCulture.Name.Length == 0)
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture
+                    = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en");
             Settings = HostSettings.Load();
             Loop = new UiLoop();
             Loop.Failed += ex => Write("[exception] " + ex);
@@ -466,8 +470,10 @@ namespace FormsHost
                 }
                 case "back":
                     return Back();
+                case "arrow":
+                    return Arrow();
             }
-            return "unknown command " + verb + " (type, tap, pick, check, date, answer, back, show, quit)";
+            return "unknown command " + verb + " (type, tap, pick, check, date, answer, back, arrow, show, quit)";
         }
 
         /// <summary>
@@ -655,6 +661,20 @@ namespace FormsHost
             }
             if (!main.SendBackButtonPressed())
                 Quit();
+            return null;
+        }
+
+        /// <summary>
+        /// The navigation bar's back arrow: the navigation page pops the page on view without
+        /// asking it (as the arrow does on a phone).
+        /// </summary>
+        string Arrow()
+        {
+            SetFocus(null);
+            var nav = TextScreen.BackArrow(PageChain());
+            if (nav == null)
+                return "there is no back arrow on this page";
+            nav.PopAsync();
             return null;
         }
 

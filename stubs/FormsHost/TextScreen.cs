@@ -53,6 +53,19 @@ namespace FormsHost
             return screen;
         }
 
+        /// <summary>
+        /// The navigation page whose bar shows the back arrow over the page on view (a page below
+        /// it on the stack, the bar and its back button shown), or null.
+        /// </summary>
+        public static NavigationPage BackArrow(IList<Page> chain)
+        {
+            var nav = chain.OfType<NavigationPage>().LastOrDefault();
+            var top = nav?.CurrentPage;
+            if (top == null || top == nav.RootPage)
+                return null;
+            return NavigationPage.GetHasNavigationBar(top) && NavigationPage.GetHasBackButton(top) ? nav : null;
+        }
+
         void Render(IList<Page> chain, string loading)
         {
             var text = new StringBuilder();
@@ -80,6 +93,9 @@ namespace FormsHost
                 foreach (var child in tabs.Children)
                     Items.Add(new ScreenItem { Element = child, Name = NameOf(child), Text = child.Title, Line = line });
             }
+
+            if (BackArrow(chain) != null)
+                text.AppendLine("navigation bar: arrow:[<]");
 
             var toolbar = chain.Where(p => !(p is NavigationPage)).SelectMany(p => p.ToolbarItems).ToList();
             if (toolbar.Count > 0)

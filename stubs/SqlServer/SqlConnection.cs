@@ -127,6 +127,11 @@ namespace System.Data.SqlClient
                 throw new InvalidOperationException("The connection was not closed. The connection's current state is open.");
             if (_connectionString.Trim().Length == 0)
                 throw new InvalidOperationException("The ConnectionString property has not been initialized.");
+            // A real server refuses a connection that names no server or no database the login can open.
+            if (string.IsNullOrWhiteSpace(_dataSource))
+                throw new SqlException("A network-related or instance-specific error occurred while establishing a connection to SQL Server. The server was not found or was not accessible.", 53);
+            if (string.IsNullOrWhiteSpace(_database))
+                throw new SqlException("Cannot open database \"\" requested by the login. The login failed.", 4060);
             if (Interlocked.Exchange(ref s_batteriesDone, 1) == 0)
                 SQLitePCL.Batteries_V2.Init();
             string path = FilePath;

@@ -32,6 +32,13 @@ namespace lanreTor.Tests
             StartApp();
             host.Execute("tap toolbar#1");
             Assert.IsType<ServerPage>(host.CurrentPage);
+            host.Execute("type loginText1");
+            host.Execute("tap Test");
+            Assert.Contains("Connection: Connection failed", host.Alerts);
+            host.Execute("type loginText1 localhost");
+            host.Execute("type loginText3");
+            host.Execute("tap Test");
+            Assert.Equal(2, host.Alerts.Count(a => a == "Connection: Connection failed"));
             host.Execute("type loginText1 localhost");
             host.Execute("type loginText3 " + Catalog);
             host.Execute("type loginText4 sa");

@@ -143,7 +143,7 @@ namespace lanreTor.Tests
             var retGuid = Guid.NewGuid();
             Assert.Equal(1, local.AddInvoiceAsync(new VisInvoiceInfo { GetGUID = retGuid, GetIType = 23, GetINum = "4", GetIDate = DateTime.Today, GetC_Time = "11:00", GetHowBill = 1, GetTotal = 2.5, GetCredit = 300, GetPropID = 23,
                 Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = retGuid, GetMID = 5, GetQuant = 1, GetPrice = 2.5, GetUID = 1, GetCu = 1, GetUnit = 1 } } }).GetAwaiter().GetResult());
-            host.Loop.Invoke(() => page.Navigation.PopAsync());
+            host.Execute("arrow");
             Assert.Contains("[0] 4 | ", host.Execute("tap Sales Return"));
             host.Execute("pick lstUserItems 0");
             host.Execute("tap Edit");

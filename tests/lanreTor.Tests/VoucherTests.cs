@@ -63,7 +63,7 @@ namespace lanreTor.Tests
             host.Execute("pick MyCustomerList " + customer);
             host.Execute("type MyAmount " + amount);
             host.Execute("tap voucherBtn1");
-            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            host.Execute("arrow");
             Assert.IsType<TasksPage>(host.CurrentPage);
         }
 
@@ -272,6 +272,9 @@ namespace lanreTor.Tests
 
             var printed = string.Join("\n", host.Transcript.Where(l => l.StartsWith("[print InnerPrinter]")));
             Assert.Contains("Amount= 150.00", printed);
+            // English labels where the machine has no language (the host gives the app English).
+            Assert.Contains("Receipt", printed);
+            Assert.Contains("Received from Mr.", printed);
             Assert.Contains("Ali Trading", printed);
             Assert.Contains("Do you want to print a second copy?", string.Join("\n", host.Alerts));
             // One copy printed, counted on the voucher; the Print button reprints and counts again.
