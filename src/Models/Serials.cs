@@ -93,6 +93,17 @@ namespace lanreTor.Models
         public int IsBlocked { get; set; }
         public bool IsStop { get; set; }
         public int IsHide { get; set; }
+        /// <summary>
+        /// The item, colour and size names, the serial's note, and the reserving order's customer,
+        /// phone and document, as SerialFormPage shows them.
+        /// </summary>
+        public string Name { get; set; }
+        public string Color { get; set; }
+        public string Size { get; set; }
+        public string Note { get; set; }
+        public string AgentName { get; set; }
+        public string Phone { get; set; }
+        public string Odoc { get; set; }
     }
 
     /// <summary>

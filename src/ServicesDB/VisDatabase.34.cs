@@ -246,6 +246,7 @@ namespace lanreTor.ServicesDB
                         xData.IID = clsDbase.ToInt32(rsData["IID"]);
                         xData.Tp = clsDbase.ToInt32(rsData["IType"]);
                         xData.PropId = clsDbase.ToInt32(rsData["PropID"]);
+                        xData.IsBlocked = clsDbase.ToInt32(rsData["IsBlocked"]);
 
                         // Types 20, 23, 42, 36 and 32 count as incoming quantity, and every other
                         // type counts as outgoing. This set is not the same as the

@@ -114,9 +114,8 @@ namespace lanreTor.ServicesDB
                 }
                 else if (tps1 == "" && tps2 != "")
                 {
-                    // With only tps2 given, its sum is returned as a positive quantity, not
-                    // subtracted.
-                    mylastXcr = "SUM(CASE When IType IN(" + tps2 + ") Then Quant Else 0 End ) AS Quant, ";
+                    // With only tps2 given, its sum is subtracted from zero.
+                    mylastXcr = "-SUM(CASE When IType IN(" + tps2 + ") Then Quant Else 0 End ) AS Quant, ";
                 }
                 else
                 {
@@ -217,28 +216,9 @@ namespace lanreTor.ServicesDB
                         }
                     }
 
-                    // Only the min(IType) of the group picks the sign. Types 20, 23 and 42 add the
-                    // quantity, 21, 22 and 43 subtract it, and any other type leaves Qty at 0.
-                    switch (myRow.Tp)
-                    {
-                        case 20:
-                            lastQ = lastQ + clsDbase.ToDouble(myRow.Quant);
-                            break;
-
-                        case 21:
-                        case 22:
-                            lastQ = lastQ - clsDbase.ToDouble(myRow.Quant);
-                            break;
-
-                        case 23:
-                        case 42:
-                            lastQ = lastQ + clsDbase.ToDouble(myRow.Quant);
-                            break;
-
-                        case 43:
-                            lastQ = lastQ - clsDbase.ToDouble(myRow.Quant);
-                            break;
-                    }
+                    // The query has already netted the in types minus the out types, so the
+                    // group's quantity is taken with its own sign.
+                    lastQ = clsDbase.ToDouble(myRow.Quant);
 
                     clsXCenterReport dr = new clsXCenterReport();
 

@@ -641,14 +641,18 @@ VALUES (@MyActive, @MyName, @MyDate, @Guid, @ExpDate, @Company, @DevName, @Count
         /// The serials on hand for the serial dashboard: bought in (IID > 0), not sold (IID2 = 0),
         /// filtered by item, warehouse, serial text and sale-price range when given. Hidden
         /// serials are left out unless info.ShowStop is 1. The reservation filter (iType) is
-        /// applied by the caller.
+        /// applied by the caller. Each serial carries its item, colour and size names and the
+        /// customer, phone and document of the order that reserves it.
         /// </summary>
         public async Task<List<visMatSerialListForm>> ReadSerialDashboard(visMatSerialListFormInfo info)
         {
             List<visMatSerialListForm> list = new List<visMatSerialListForm>();
             string sql = @"SELECT s.MSID, s.Mid, s.Serial, s.SaleVal, s.Expense, s.ColorID, s.SizeID, s.XCenter, s.OSaleID, s.OBuyID,
-ISNULL(ms.Id, 0) AS MovId, ISNULL(ms.IsBlocked, s.Blocked) AS IsBlocked, ISNULL(ms.IsHide, 0) AS IsHide
+ISNULL(ms.Id, 0) AS MovId, ISNULL(ms.IsBlocked, s.Blocked) AS IsBlocked, ISNULL(ms.IsHide, 0) AS IsHide,
+m.ANa AS MatANa, m.ENa AS MatENa, c.ANa AS ColorANa, c.ENa AS ColorENa, z.ANa AS SizeANa, z.ENa AS SizeENa, s.Note, o.AgentName, o.Phone, o.ODoc
 FROM tblMatSerial s LEFT JOIN tblMatMovesSerial ms ON ms.Id = (SELECT MAX(x.Id) FROM tblMatMovesSerial x WHERE x.Serial = s.Serial AND x.Mid = s.Mid)
+LEFT JOIN tblMats m ON m.MID = s.Mid LEFT JOIN tblMatColorSize c ON c.ZID = s.ColorID LEFT JOIN tblMatColorSize z ON z.ZID = s.SizeID
+LEFT JOIN tblOrders o ON o.OID = CASE WHEN s.OSaleID > 0 THEN s.OSaleID ELSE s.OBuyID END
 WHERE s.IID > 0 AND s.IID2 = 0";
             var prms = new List<SqlParameter>();
             if (info.Mid > 0) { sql += " AND s.Mid = @Mid"; prms.Add(new SqlParameter("@Mid", info.Mid)); }
@@ -678,6 +682,13 @@ WHERE s.IID > 0 AND s.IID2 = 0";
                 row.IsBlocked = clsDbase.ToInt32(dr["IsBlocked"]);
                 row.IsHide = clsDbase.ToInt32(dr["IsHide"]);
                 row.IsStop = row.IsHide == 1;
+                row.Name = clsDbase.ToString(dr[clsModule.Sty_Ar ? "MatANa" : "MatENa"]);
+                row.Color = clsDbase.ToString(dr[clsModule.Sty_Ar ? "ColorANa" : "ColorENa"]);
+                row.Size = clsDbase.ToString(dr[clsModule.Sty_Ar ? "SizeANa" : "SizeENa"]);
+                row.Note = clsDbase.ToString(dr["Note"]);
+                row.AgentName = clsDbase.ToString(dr["AgentName"]);
+                row.Phone = clsDbase.ToString(dr["Phone"]);
+                row.Odoc = clsDbase.ToString(dr["ODoc"]);
                 list.Add(row);
             }
             return await Task.FromResult(list);

@@ -22,6 +22,7 @@ namespace lanreTor.ViewModels
         IEnumerable _userSerialReportList;
         object _mySerialItemSelected;
         DateTime _payDate;
+        DateTime _toDate;
         double b_font_Size;
 
         public List<VisMobileItem> ItemList { get => _itemList; set { _itemList = value; OnPropertyChanged("ItemList"); } }
@@ -38,6 +39,7 @@ namespace lanreTor.ViewModels
         public IEnumerable UserSerialReportList { get => _userSerialReportList; set { _userSerialReportList = value; OnPropertyChanged("UserSerialReportList"); } }
         public object MySerialItemSelected { get => _mySerialItemSelected; set { _mySerialItemSelected = value; OnPropertyChanged("MySerialItemSelected"); } }
         public DateTime PayDate { get => _payDate; set { _payDate = value; OnPropertyChanged("PayDate"); } }
+        public DateTime ToDate { get => _toDate; set { _toDate = value; OnPropertyChanged("ToDate"); } }
         public double Font_Size { get => b_font_Size; set { b_font_Size = value; OnPropertyChanged("Font_Size"); } }
 
         #endregion
@@ -45,6 +47,7 @@ namespace lanreTor.ViewModels
         public ReportFormViewModel()
         {
             PayDate = DateTime.Now;
+            ToDate = DateTime.Now;
             Font_Size = clsCommon.ToDouble(Preferences.Get("SLSFontSize", "18"));
         }
     }

@@ -186,7 +186,7 @@ namespace lanreTor.Views
             optionsGrid.Children.Add(new Label { Text = Translate("ToDate") }, 0, 4);
 
             tDate = new DatePicker { TextColor = Color.Black, Format = "d" };
-            tDate.SetBinding(DatePicker.DateProperty, "PayDate");
+            tDate.SetBinding(DatePicker.DateProperty, "ToDate");
             optionsGrid.Children.Add(tDate, 0, 5);
 
             lblSerial = new Label { Text = Translate("Serial") };

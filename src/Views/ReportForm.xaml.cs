@@ -275,7 +275,7 @@ namespace lanreTor.Views
                 // horizontal Id overwrites the vertical one.
                 if (_viewModel.ItemXCRHorizotal != null)
                 {
-                    XhzId = ((VisXCenter)XCRHorizotal.SelectedItem).Id;
+                    XhzId = ((VisXCenterDetails)XCRHorizotal.SelectedItem).Id;
                 }
 
                 // The dates are sent as strings in the short date format of the current culture.

@@ -136,7 +136,7 @@ namespace lanreTor.Views
                     FullName = lanreTor.Res.AppResources.NotDefined
                 });
                 StcList.ItemsSource = Stocks;
-                StcList.SelectedIndex = indId;
+                StcList.SelectedIndex = Stocks.FindIndex(s => s.Wid == indId);
 
            
                 if (clsCommon.ItemImagesList == null || clsCommon.ItemImagesList.Count == 0)

@@ -122,10 +122,8 @@ namespace lanreTor.Views
                 }
                 objList.Insert(0, new VisStocks { Wid = 0, FullName = AppResources.NotDefined });
                 StcList.ItemsSource = objList;
-                // SelectedIndex is set from a warehouse Wid, not from a list position; with the
-                // placeholder at index 0, Wid values and indexes line up only when warehouses are
-                // numbered from 1 in order.
-                StcList.SelectedIndex = wId;
+                // The first warehouse is selected by its Wid; the placeholder sits at index 0.
+                StcList.SelectedIndex = objList.FindIndex(s => s.Wid == wId);
 
                 if (clsCommon.ItemImagesList == null || clsCommon.ItemImagesList.Count == 0)
                 {

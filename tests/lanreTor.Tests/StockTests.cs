@@ -42,13 +42,13 @@ namespace lanreTor.Tests
         }
 
         /// <summary>
-        /// Stores 1 and 2 of branch 1 (numbered from 1: the serial pages select the store at the
-        /// index of the first store's Wid), unit 1 and item class 1.
+        /// Stores of branch 1 (Main and Van, by default numbered 1 and 2), unit 1 and item class 1.
         /// </summary>
-        void AddStoresAndUnit()
+        void AddStoresAndUnit(params int[] wids)
         {
-            Sql("INSERT INTO tblStocks (Wid, ANa, ENa, IsStock, BranchID) VALUES (1, 'Main', 'Main', 1, 1)");
-            Sql("INSERT INTO tblStocks (Wid, ANa, ENa, IsStock, BranchID) VALUES (2, 'Van', 'Van', 1, 1)");
+            wids = wids.Length > 0 ? wids : new[] { 1, 2 };
+            for (int i = 0; i < wids.Length; i++)
+                Sql("INSERT INTO tblStocks (Wid, ANa, ENa, IsStock, BranchID) VALUES (@p0, @p1, @p1, 1, 1)", wids[i], i == 0 ? "Main" : i == 1 ? "Van" : "Store" + wids[i]);
             Sql("INSERT INTO tblUnits (UID, ANa, ENa) VALUES (1, 'Pc', 'Pc')");
             Sql("INSERT INTO tblMatClass (CLAID) VALUES (1)");
         }
@@ -130,21 +130,29 @@ namespace lanreTor.Tests
         [Fact]
         public void SerialDashboardListsSerialsAndSavesANewPrice()
         {
-            AddStoresAndUnit();
-            AddItem(31, "SER-1", "Phone", 1, 500);
-            AddSerial(31, "SN-100", 1, 500, 300);
-            AddSerial(31, "SN-SOLD", 1, 500, 300, iid2: 9);
-            LoginWithStock(1, SerialPriceRights);
+            AddStoresAndUnit(5, 6, 7);
+            AddItem(31, "SER-1", "Handset", 1, 500);
+            AddSerial(31, "SN-100", 5, 500, 300);
+            AddSerial(31, "SN-SOLD", 5, 500, 300, iid2: 9);
+            AddSerial(31, "SN-VAN", 7, 500, 300);
+            // SN-100 is black, XL and reserved by a sale order of a customer.
+            Sql("INSERT INTO tblMatColorSize (ZID, ANa, ENa, Tp) VALUES (3, 'Black', 'Black', 1), (4, 'XL', 'XL', 2)");
+            Sql("INSERT INTO tblOrders (OType, AID, AgentName, Phone, IsBlocked) VALUES (37, 0, 'Client', '0555123', 1)");
+            Sql("UPDATE tblMatSerial SET ColorID = 3, SizeID = 4, Blocked = 1, OSaleID = 1 WHERE Serial = 'SN-100'");
+            LoginWithStock(5, SerialPriceRights);
 
             host.Execute("tap btnSerialList");
             Assert.IsType<SerialDashboardPage>(host.CurrentPage);
             var screen = host.Execute("tap toolbar#3");
             Assert.Contains("SN-100", screen);
             Assert.DoesNotContain("SN-SOLD", screen);
+            Assert.DoesNotContain("SN-VAN", screen);   // the first store (5) is selected
 
             host.Execute("tap SN-100");
-            host.Execute("tap toolbar#1");
+            screen = host.Execute("tap toolbar#1");
             Assert.IsType<SerialFormPage>(host.CurrentPage);
+            foreach (var shown in new[] { "Handset", "Black", "XL", "Client", "0555123" })
+                Assert.Contains(": " + shown, screen);
             host.Execute("type entry#2 650");
             host.Execute("tap Save");
 
@@ -159,14 +167,17 @@ namespace lanreTor.Tests
         [Fact]
         public void SerialReportListsTheMovementsOfTheTickedTypes()
         {
-            AddStoresAndUnit();
+            AddStoresAndUnit(5, 6, 7);
             AddItem(41, "SER-4", "Tablet", 1);
             var day = DateTime.Today;
-            AddSerialMove(41, "SN-400", 1, 20, 100, day);
-            AddSerialMove(41, "SN-400", 1, 22, 180, day);
-            AddSerialMove(41, "SN-401", 1, 22, 190, day);
-            AddSerialMove(41, "SN-402", 1, 22, 170, day.AddMonths(-2));
-            LoginWithStock(1);
+            AddSerialMove(41, "SN-400", 5, 20, 100, day);
+            AddSerialMove(41, "SN-400", 5, 22, 180, day);
+            AddSerialMove(41, "SN-401", 5, 22, 190, day);
+            AddSerialMove(41, "SN-402", 5, 22, 170, day.AddMonths(-2));
+            AddSerialMove(41, "SN-407", 7, 22, 160, day);
+            AddSerialMove(41, "SN-403", 5, 37, 150, day);   // reserved by a sale order
+            Sql("UPDATE tblMatMovesSerial SET IsBlocked = 1 WHERE Serial = 'SN-403'");
+            LoginWithStock(5);
 
             host.Execute("tap btnSerialReport");
             Assert.IsType<SerialListPage>(host.CurrentPage);
@@ -180,6 +191,14 @@ namespace lanreTor.Tests
             Assert.Contains("180.00", screen);
             Assert.DoesNotContain("100.00", screen);
             Assert.DoesNotContain("SN-402", screen);
+            Assert.DoesNotContain("SN-407", screen);   // the first store (5) is selected
+
+            host.Execute("tap ☰");
+            host.Execute("pick TypeList 1");
+            screen = host.Execute("tap Refresh");
+            Assert.Contains("SN-403", screen);
+            Assert.DoesNotContain("SN-400", screen);
+            Assert.DoesNotContain("SN-401", screen);
         }
 
         [Fact]
@@ -189,17 +208,23 @@ namespace lanreTor.Tests
             AddItem(45, "SER-5", "Router", 1);
             AddSerialMove(45, "SN-500", 1, 20, 120, DateTime.Today);
             AddSerialMove(45, "SN-500", 1, 22, 210, DateTime.Today);
+            AddSerialMove(45, "SN-501", 1, 20, 130, DateTime.Today.AddMonths(-2));
+            AddSerialMove(45, "SN-502", 1, 20, 140, DateTime.Today.AddMonths(-4));
             LoginWithStock(1);
 
             host.Execute("tap btnReportFrm");
             Assert.IsType<ReportForm>(host.CurrentPage);
             host.Execute("tap ☰");
             host.Execute("check MyCheckBox22 off");
+            host.Execute("date fDate " + DateTime.Today.AddMonths(-3).ToString("yyyy-MM-dd"));
+            host.Execute("date tDate " + DateTime.Today.ToString("yyyy-MM-dd"));
             var screen = host.Execute("tap Refresh");
 
             Assert.Contains("SN-500 | " + DateTime.Today.ToShortDateString(), screen);
             Assert.Contains("120.00", screen);
             Assert.DoesNotContain("210.00", screen);
+            Assert.Contains("SN-501 | " + DateTime.Today.AddMonths(-2).ToShortDateString(), screen);
+            Assert.DoesNotContain("SN-502", screen);
         }
 
         [Fact]
@@ -211,8 +236,11 @@ namespace lanreTor.Tests
             Sql("INSERT INTO tblXCenter (ANa, ENa) VALUES ('Colour', 'Colour')");
             Sql("INSERT INTO tblXCenterDetails (XId, Number, ANa, ENa) VALUES (1, '7', 'Red', 'Red')");
             Sql("INSERT INTO tblXCenterDetails (XId, Number, ANa, ENa) VALUES (1, '8', 'Blue', 'Blue')");
+            Sql("INSERT INTO tblXCenter (ANa, ENa) VALUES ('Size', 'Size')");
+            Sql("INSERT INTO tblXCenterDetails (XId, Number, ANa, ENa) VALUES (2, '9', 'Big', 'Big')");
             string red = "[{\"Id\":7,\"Row\":1,\"Type\":0,\"Text\":\"\"}]", blue = "[{\"Id\":8,\"Row\":1,\"Type\":0,\"Text\":\"\"}]";
-            foreach (var (mid, itype, quant, xc) in new[] { (51, 20, 4.0, red), (51, 22, 1.0, red), (51, 20, 2.0, blue), (52, 20, 9.0, red) })
+            string blueBig = "[{\"Id\":8,\"Row\":1,\"Type\":0,\"Text\":\"\"},{\"Id\":9,\"Row\":2,\"Type\":0,\"Text\":\"\"}]";
+            foreach (var (mid, itype, quant, xc) in new[] { (51, 20, 4.0, red), (51, 22, 1.0, red), (51, 20, 2.0, blue), (51, 22, 2.0, blueBig), (52, 20, 9.0, red) })
                 Sql("INSERT INTO tblMatMoves (MID, WID, IType, Quant, Ch, IsDelete, Vdate, XCenter) VALUES (@p0, 1, @p1, @p2, 0, 0, @p3, @p4)", mid, itype, quant, DateTime.Today, xc);
             LoginWithStock(1);
 
@@ -224,8 +252,17 @@ namespace lanreTor.Tests
             var screen = host.Execute("tap Refresh");
 
             Assert.Contains("3 | Colour : Red +", screen);
-            Assert.Contains("2 | Colour : Blue +", screen);
+            Assert.Contains("| 2 | Colour : Blue +", screen);
+            Assert.Contains("-2 | Colour : Blue + Size : Big +", screen);
             Assert.DoesNotContain("9 |", screen);
+
+            // A value picked in the second centre picker, then another item: Refresh follows.
+            host.Execute("tap ☰");
+            host.Execute("pick XCRHorizotal Red");
+            host.Execute("pick ItemNameList Plug");
+            screen = host.Execute("tap Refresh");
+            Assert.Contains("9 | Colour : Red +", screen);
+            Assert.DoesNotContain("Blue", screen);
         }
 
         #endregion
