@@ -105,12 +105,13 @@ namespace lanreTor.Models
     }
 
     /// <summary>
-    /// A pending transfer of the user: its id and Guid.
+    /// A pending transfer of the user: its id, Guid and number.
     /// </summary>
     public class UserTasksItem
     {
         public int Id { get; set; }
         public string iGuid { get; set; }
+        public string RNo { get; set; }
     }
     #endregion
 }

@@ -93,6 +93,7 @@ namespace lanreTor.Models
         public int CID { get; set; }
         public int WID { get; set; }
         public int BranchID { get; set; }
+        public int Opt1 { get; set; }
         public int Opt2 { get; set; }
     }
     #endregion

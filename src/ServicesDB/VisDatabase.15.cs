@@ -187,9 +187,9 @@ namespace lanreTor.ServicesDB
                             cmd.Parameters.AddWithValue("@BranchID1", Item.GetBranchID1);
                             cmd.Parameters.AddWithValue("@BranchID2", Item.GetBranchID2);
 
-                            // TUserID is filled from GetFUserID and TUserID2 from GetTUserID, so
-                            // the two user ids cross over here.
-                            cmd.Parameters.AddWithValue("@TUserID", Item.GetFUserID);
+                            // TUserID and TUserID2 both take the receiving user, so a partly
+                            // delivered transfer stays in the receiver's pending list.
+                            cmd.Parameters.AddWithValue("@TUserID", Item.GetTUserID);
                             cmd.Parameters.AddWithValue("@TUserID2", Item.GetTUserID);
 
 

@@ -274,7 +274,7 @@ GROUP BY s.Wid, s.ANa, s.ENa ORDER BY s.Wid", new SqlParameter("@MID", mid));
         public async Task<List<VisPropMatTransList>> GetAllPropMatTransferListAsync()
         {
             List<VisPropMatTransList> list = new List<VisPropMatTransList>();
-            DataTable dt = GetServerTable("SELECT ZPRID, Book, Ana, Ena, CID, WID, BranchID, Opt2 FROM tblPropInvoice WHERE Tp = 31");
+            DataTable dt = GetServerTable("SELECT ZPRID, Book, Ana, Ena, CID, WID, BranchID, Opt1, Opt2 FROM tblPropInvoice WHERE Tp = 31");
             foreach (DataRow dr in dt.Rows)
             {
                 list.Add(new VisPropMatTransList
@@ -286,6 +286,7 @@ GROUP BY s.Wid, s.ANa, s.ENa ORDER BY s.Wid", new SqlParameter("@MID", mid));
                     CID = clsDbase.ToInt32(dr["CID"]),
                     WID = clsDbase.ToInt32(dr["WID"]),
                     BranchID = clsDbase.ToInt32(dr["BranchID"]),
+                    Opt1 = clsDbase.ToInt32(dr["Opt1"]),
                     Opt2 = clsDbase.ToInt32(dr["Opt2"])
                 });
             }
@@ -402,11 +403,11 @@ VALUES (@MyActive, @MyName, @MyDate, @Guid, @ExpDate, @Company, @DevName, @Count
         public async Task<List<UserTasksItem>> GetUserTransferListAsync(int uid)
         {
             List<UserTasksItem> list = new List<UserTasksItem>();
-            DataTable dt = GetServerTable("SELECT RID, GUID FROM tblMatTransfer WHERE TUserID = @UID AND IsPending = 1 AND IsDelete = 0 ORDER BY RID",
+            DataTable dt = GetServerTable("SELECT RID, GUID, RNo FROM tblMatTransfer WHERE TUserID = @UID AND IsPending = 1 AND IsDelete = 0 ORDER BY RID",
                 new SqlParameter("@UID", uid));
             foreach (DataRow dr in dt.Rows)
             {
-                list.Add(new UserTasksItem { Id = clsDbase.ToInt32(dr["RID"]), iGuid = clsDbase.ToString(dr["GUID"]) });
+                list.Add(new UserTasksItem { Id = clsDbase.ToInt32(dr["RID"]), iGuid = clsDbase.ToString(dr["GUID"]), RNo = clsDbase.ToString(dr["RNo"]) });
             }
             return await Task.FromResult(list);
         }

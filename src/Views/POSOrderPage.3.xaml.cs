@@ -241,6 +241,8 @@ namespace lanreTor.Views
                 }
 
                 double planCost = clsDbase.ToDouble(MyAmount.Text);
+                // With no line added yet the grid is still null; the details check below refuses it.
+                _viewModel.UserGridList = _viewModel.UserGridList ?? new System.Collections.ObjectModel.ObservableCollection<VisMatMoves>();
                 int myqty = _viewModel.UserGridList.Count;
 
                 double totQty = _viewModel.UserGridList.Count;

@@ -73,6 +73,12 @@ namespace lanreTor.Views
                         dt.uENa;
                 }
             }
+            // The order type must be loaded before UpdateItemsSummary below reads it.
+            if (clsCommon.OrderPropertiesList.Count == 0)
+            {
+                clsCommon.OrderPropertiesList = await appService.LoadAllOrdersProperty();
+            }
+            _viewModel.invProp = clsCommon.OrderPropertiesList.Where(p => p.PRID == GetPropId).FirstOrDefault();
 
             // invGuid must have a value, because reading .Value on a null Guid? throws before the
             // service is called. If no order is found, the screen keeps what it already shows.
@@ -406,12 +412,13 @@ namespace lanreTor.Views
             MyCategoryList.ItemsSource = clsCommon.CategoryList;
             // When the properties are not cached, they are fetched first and then the property
             // whose PRID matches GetPropId is looked up. If no property matches, invProp stays
-            // null and the order number is left as it was.
+            // null and the order number is left as it was. A stored order opened for editing
+            // keeps its own number.
             if (clsCommon.OrderPropertiesList.Count == 0)
             {
                 clsCommon.OrderPropertiesList = await appService.LoadAllOrdersProperty();
                 _viewModel.invProp = clsCommon.OrderPropertiesList.Where(p => p.PRID == GetPropId).FirstOrDefault();
-                if ((clsCommon.OrderPropertiesList.Count > 0) && (_viewModel.invProp != null))
+                if ((clsCommon.OrderPropertiesList.Count > 0) && (_viewModel.invProp != null) && !_viewModel.GetEdit)
                 {
                     MyNumber.Text = await appService.NextOrderNumber(_viewModel.invProp.Book, GetTp, GetPropId, "1");
                     _viewModel.PayNumber = MyNumber.Text;
@@ -420,7 +427,7 @@ namespace lanreTor.Views
             else
             {
                 _viewModel.invProp = clsCommon.OrderPropertiesList.Where(p => p.PRID == GetPropId).FirstOrDefault();
-                if (_viewModel.invProp != null)
+                if (_viewModel.invProp != null && !_viewModel.GetEdit)
                 {
                     MyNumber.Text = await appService.NextOrderNumber(_viewModel.invProp.Book, GetTp, GetPropId, "1");
                     _viewModel.PayNumber = MyNumber.Text;
@@ -428,7 +435,7 @@ namespace lanreTor.Views
             }
             // When a matching property exists, the next order number is requested from the service
             // again. PayNumber always copies the value shown, so both hold the same number.
-            if ((clsCommon.OrderPropertiesList.Count > 0) && (_viewModel.invProp != null))
+            if ((clsCommon.OrderPropertiesList.Count > 0) && (_viewModel.invProp != null) && !_viewModel.GetEdit)
             {
                 MyNumber.Text = await appService.NextOrderNumber(_viewModel.invProp.Book, GetTp, GetPropId, "1");
                 _viewModel.PayNumber = MyNumber.Text;
@@ -606,8 +613,8 @@ namespace lanreTor.Views
                 string tst = Preferences.Get("SLSDetailTabletSize", "16");
                 DetailTabletSize = clsCommon.ToDouble(tst);
                 // A new order number is requested only when a property was already chosen during
-                // an earlier load.
-                if ((clsCommon.OrderPropertiesList.Count > 0) && (_viewModel.invProp != null))
+                // an earlier load and no stored order is being edited.
+                if ((clsCommon.OrderPropertiesList.Count > 0) && (_viewModel.invProp != null) && !_viewModel.GetEdit)
                 {
                     MyNumber.Text = await appService.NextOrderNumber(_viewModel.invProp.Book, GetTp, GetPropId, "1");
                     _viewModel.PayNumber = MyNumber.Text;

@@ -95,6 +95,8 @@ namespace lanreTor.Views
 
                 #region Summation Items Block
                 double Gettotal = clsDbase.ToDouble(MyAmount.Text);
+                // With no line added yet the grid is still null; the details check below refuses it.
+                _viewModel.UserGridList = _viewModel.UserGridList ?? new System.Collections.ObjectModel.ObservableCollection<VisMatMoves>();
                 int GetTotQuant = _viewModel.UserGridList.Count;
                 string GetNote = _viewModel.invProp.ENa + " " + MyNumber.Text;
                 // This overwrites the note built on the line above, so the document name is never

@@ -660,6 +660,8 @@ namespace lanreTor.Views
 					double sumQty = 0;
 					double sumQtyDelivery = 0;
 					int itemError = 0;
+					// With no line added yet the grid is still null; the details check below refuses it.
+					_viewModel.UserGridList = _viewModel.UserGridList ?? new System.Collections.ObjectModel.ObservableCollection<VisMatMoves>();
 					// Each row is stamped with the chosen source and target stocks before
 					// validation, so every line of a transfer always moves between the same two
 					// stocks.

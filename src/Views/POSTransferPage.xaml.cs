@@ -322,6 +322,8 @@ namespace lanreTor.Views
                 }
 
             }
+            // The transfer type's option bits (bit 28: a full delivery clears the pending flag).
+            PropOpt = _viewModel.invProp != null ? _viewModel.invProp.Opt1 : 0;
 
 
 

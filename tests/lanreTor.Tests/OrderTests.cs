@@ -75,9 +75,11 @@ namespace lanreTor.Tests
             host.Execute("tap btnSaleOrder");
             Assert.IsType<POSOrderPage>(host.CurrentPage);
             host.Execute("pick MyCustomerList Client");
+            host.Execute("tap posBTN7");
+            Assert.Contains("Error saving:: there are no details ?", host.Alerts);
             AddTea(2);
             host.Execute("tap posBTN7");
-            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
+            Assert.Single(host.Alerts, a => a.StartsWith("Error"));
 
             var order = Assert.Single(Rows("SELECT OID, GUID, OType, AID, PropID, FUserID, IsInternal, TUserID, Total, AgentName FROM tblOrders").Rows.Cast<DataRow>());
             Assert.Equal(37, Convert.ToInt32(order["OType"]));
@@ -159,6 +161,17 @@ namespace lanreTor.Tests
                 Assert.Equal(10, line.GetMID);
                 Assert.Equal(order.GetGUID, line.GetGUID);
             }
+
+            // Opened again from ReportsPage (Edit) it shows its own number and line.
+            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            host.Execute("tap btnReports");
+            host.Execute("tap Sales Order");
+            host.Execute("pick lstUserItems 0");
+            host.Execute("tap Edit");
+            Assert.IsType<POSOrderPage>(host.CurrentPage);
+            Assert.Equal("1", OrderNumberShown());
+            Assert.Contains("Tea", host.Execute("show"));
+            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
         }
 
         [Fact]
@@ -175,9 +188,11 @@ namespace lanreTor.Tests
             host.Execute("tap btnRequist");
             Assert.IsType<POSRequistPage>(host.CurrentPage);
             host.Execute("pick MyCustomerList Store");
+            host.Execute("tap posBTN7");
+            Assert.Contains("Error saving:: there are no details ?", host.Alerts);
             AddTea(3);
             host.Execute("tap posBTN7");
-            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
+            Assert.Single(host.Alerts, a => a.StartsWith("Error"));
 
             var order = Assert.Single(Rows("SELECT OID, OType, AID, IsInternal, FUserID, TUserID FROM tblOrders").Rows.Cast<DataRow>());
             Assert.Equal(37, Convert.ToInt32(order["OType"]));
@@ -262,6 +277,9 @@ namespace lanreTor.Tests
             OpenTransfer(7, "seller");
             host.Execute("tap posBTN7");
             Assert.Contains("Error saving:: To user not defined can't continue !", host.Alerts);
+            host.Execute("pick MyUsers2List keeper");
+            host.Execute("tap posBTN7");
+            Assert.Contains("Error saving: Invalid details can't save!", host.Alerts);
 
             host.Execute("pick MyUsers2List seller");
             host.Execute("tap posBTN2");
@@ -273,35 +291,66 @@ namespace lanreTor.Tests
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM tblMatTransfer")));
         }
 
+        /// <summary>
+        /// The keeper takes delivery of a transfer (type option bit 28: a full delivery clears
+        /// the pending flag) in two goes: Tea 4 of 4 and Sugar 2 of 6, then the last 4 of Sugar.
+        /// </summary>
         [Fact]
         public void PendingTransferIsReceived()
         {
             StartAppForTransfer();
+            Sql("UPDATE tblPropInvoice SET Opt1 = @p0 WHERE ZPRID = 4", 1 << 28);
+            Sql("INSERT INTO tblMats (MID, ANa, ENa, Code, CATID, CLAID, UID, IsMat) VALUES (11, 'Sugar', 'Sugar', 'A101', 1, 1, 1, 1)");
+            Sql("INSERT INTO tblMatPrices (MID, BranchId, Price4) VALUES (11, 0, 5)");
             // A transfer sent to the keeper (user 8) and not yet received.
             var guid = Guid.NewGuid();
             Sql("INSERT INTO tblMatTransfer (GUID, RNo, RDoc, RDate, Book, CID, PropID, FUserID, TUserID, IsPending, IsDelete, Total, Ltotal, Mtotal, MatCnt, MatTotal, BranchID1, BranchID2) " +
-                "VALUES (@p0, '1', 'Transfer', @p1, 'TR', 1, 4, 7, 8, 1, 0, 20, 20, 20, 1, 4, 1, 1)", guid.ToString(), DateTime.Today);
+                "VALUES (@p0, '15', 'Transfer', @p1, 'TR', 1, 4, 7, 8, 1, 0, 50, 50, 50, 2, 10, 1, 1)", guid.ToString(), DateTime.Today);
             var rid = Convert.ToInt32(Sql("SELECT RID FROM tblMatTransfer WHERE GUID = @p0", guid.ToString()));
-            Sql("INSERT INTO tblMatTransferTaf (RID, OGUID, MID, Quant, Quant2, Price, LPrice, MPrice, Ord, WIDin, WIDout, UID, Unit, Cu, LnGuid) " +
-                "VALUES (@p0, @p1, 10, 4, 0, 5, 5, 5, 1, 1, 2, 1, 1, 1, @p2)", rid, guid.ToString(), Guid.NewGuid().ToString());
+            foreach (var (mid, qty, ord) in new[] { (10, 4, 1), (11, 6, 2) })
+                Sql("INSERT INTO tblMatTransferTaf (RID, OGUID, MID, Quant, Quant2, Price, LPrice, MPrice, Ord, WIDin, WIDout, UID, Unit, Cu, LnGuid) " +
+                    "VALUES (@p0, @p1, @p2, @p3, 0, 5, 5, 5, @p4, 1, 2, 1, 1, 1, @p5)", rid, guid.ToString(), mid, qty, ord, Guid.NewGuid().ToString());
             OpenTransfer(8, "keeper");
+            // The picker names the pending transfer by its number.
+            Assert.Contains("{0:15}", host.Execute("show"));
             host.Execute("pick MyTransferList 0");
-            // The delivered quantity of the line: four taps on + for the selected row.
-            host.Execute("pick lstUserItems 0");
-            for (int i = 0; i < 4; i++)
-                host.Execute("tap posBTN4");
+            // The delivered quantity of a line: taps on + for the selected row.
+            Deliver(0, 4);
+            Deliver(1, 2);
             host.Execute("tap posBTN7");
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
 
-            var transfer = Assert.Single(Rows("SELECT DState, TotDelivery FROM tblMatTransfer").Rows.Cast<DataRow>());
-            // Fully delivered.
+            var transfer = Assert.Single(Rows("SELECT DState, TotDelivery, IsPending, TUserID FROM tblMatTransfer").Rows.Cast<DataRow>());
+            Assert.Equal(1, Convert.ToInt32(transfer["DState"]));
+            Assert.Equal(6.0, Convert.ToDouble(transfer["TotDelivery"]));
+            Assert.Equal(1, Convert.ToInt32(transfer["IsPending"]));
+            Assert.Equal(8, Convert.ToInt32(transfer["TUserID"]));
+            Assert.Equal(new[] { 4.0, 2.0 }, Rows("SELECT Quant2 FROM tblMatTransferTaf WHERE RID = @p0 ORDER BY Ord", rid).Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["Quant2"])));
+
+            // Still pending for the keeper: the rest of the Sugar.
+            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            host.Execute("tap btnTransfer");
+            Assert.Contains("{0:15}", host.Execute("show"));
+            host.Execute("pick MyTransferList 0");
+            Deliver(1, 4);
+            host.Execute("tap posBTN7");
+            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
+
+            transfer = Assert.Single(Rows("SELECT DState, TotDelivery, IsPending FROM tblMatTransfer").Rows.Cast<DataRow>());
+            // Fully delivered, and no longer pending.
             Assert.Equal(3, Convert.ToInt32(transfer["DState"]));
-            Assert.Equal(4.0, Convert.ToDouble(transfer["TotDelivery"]));
-            Assert.Equal(4.0, Convert.ToDouble(Sql("SELECT Quant2 FROM tblMatTransferTaf WHERE RID = @p0", rid)));
+            Assert.Equal(10.0, Convert.ToDouble(transfer["TotDelivery"]));
+            Assert.Equal(0, Convert.ToInt32(transfer["IsPending"]));
             // The delivery legs: out of transit (33) and into the receiver's warehouse (32).
-            var moves = Rows("SELECT IType, WID, Quant FROM tblMatMoves WHERE IID = @p0", rid).Rows.Cast<DataRow>().ToList();
-            Assert.Equal(4, moves.Count);
-            Assert.Contains(moves, m => Convert.ToInt32(m["IType"]) == 32 && Convert.ToInt32(m["WID"]) == 2 && Convert.ToDouble(m["Quant"]) == 4.0);
+            var moves = Rows("SELECT IType, WID, MID, Quant FROM tblMatMoves WHERE IID = @p0", rid).Rows.Cast<DataRow>().ToList();
+            Assert.Contains(moves, m => Convert.ToInt32(m["IType"]) == 32 && Convert.ToInt32(m["WID"]) == 2 && Convert.ToInt32(m["MID"]) == 11 && Convert.ToDouble(m["Quant"]) == 6.0);
+        }
+
+        void Deliver(int row, int qty)
+        {
+            host.Execute("pick lstUserItems " + row);
+            for (int i = 0; i < qty; i++)
+                host.Execute("tap posBTN4");
         }
     }
 }
