@@ -1400,6 +1400,8 @@ namespace lanreTor.ViewModels
                     GetMID = item.Id,
                     GetENa = item.NameEnglish,
                     GetUENa = _unitName,
+                    ItemName = item.NameEnglish,
+                    UnitName = _unitName,
                     GetItemName = item.NameEnglish + " [" + _unitName + "]",
 
                     GetQuant = qty,

@@ -135,13 +135,7 @@ namespace lanreTor.Views
                     }
                     else
                     {
-                        _viewModel.Print_Invoice_Data(CompanyName, MyAddress, VATNumber, invAmount, invTax, invNumber, Convert.ToDateTime(invDate), invTime.ToString(), lang == "en" ? _cust.NameEnglish : _cust.NameOther);
-                        HttpClient client = new HttpClient();
-                        Stream stream = await client.GetStreamAsync("https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en");
-                        using (MemoryStream ms = new MemoryStream())
-                        {
-                            await stream.CopyToAsync(ms);
-                        }
+                        await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(CompanyName, MyAddress, VATNumber, invAmount, invTax, invNumber, Convert.ToDateTime(invDate), invTime.ToString(), lang == "en" ? _cust.NameEnglish : _cust.NameOther), 0, 0, lang == "en" ? 0 : 1);
                     }
                 }
                 // Reached only when no exception was thrown above. A failed attempt therefore does

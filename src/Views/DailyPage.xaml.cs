@@ -196,7 +196,7 @@ namespace lanreTor.Views
                 Application.Current.MainPage.SizeChanged += (sender, e) => AdjustColumnWidth();
                 ReadVisGridData();
 
-                MyGridControl.ItemTapped += MyGridControl_ItemTapped;
+                MyGridControl.ItemTapped += gridItemSelected;
             }
             catch (Exception)
             {

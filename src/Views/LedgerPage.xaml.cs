@@ -533,6 +533,7 @@ namespace lanreTor.Views
                             foreach (VisMatMoves obj1 in invSalesInfo.Details)
                             {
                                 obj1.GetItemName = (clsModule.Sty_Ar == true ? obj1.GetANa : obj1.GetENa);
+                                obj1.UnitName = (clsModule.Sty_Ar == true ? obj1.GetUANa : obj1.GetUENa);
                             }
 
                             await PrintSaleInvoice(invSalesInfo);
@@ -576,7 +577,7 @@ namespace lanreTor.Views
                             foreach (VisMatMoves obj1 in invReturnInfo.Details)
                             {
                                 obj1.GetItemName = (clsModule.Sty_Ar == true ? obj1.GetANa : obj1.GetENa);
-
+                                obj1.UnitName = (clsModule.Sty_Ar == true ? obj1.GetUANa : obj1.GetUENa);
                             }
 
                             await PrintSaleInvoice(invReturnInfo);
@@ -739,22 +740,13 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    _viewModel.Print_Invoice_Data(companyName,
+                    await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(companyName,
                                                  address, vatNum,
                                                  invAmount,
                                                  invTax, invNumber,
                                                  Convert.ToDateTime(invDate),
                                                  invTime.ToString(),
-                                                 lang == "en" ? _cust.NameEnglish : _cust.NameOther);
-
-                    HttpClient client = new HttpClient();
-
-                    Stream streamToReadFrom = await client.GetStreamAsync(@"https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en");
-
-                    using (MemoryStream ms = new MemoryStream())
-                    {
-                        await streamToReadFrom.CopyToAsync(ms);
-                    }
+                                                 lang == "en" ? _cust.NameEnglish : _cust.NameOther), 0, 0, lang == "en" ? 0 : 1);
                 }
 
                 // Recording the print last means a failure anywhere above jumps to the catch and

@@ -158,12 +158,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    _viewModel.Print_Invoice_Data(CompanyName, Address, VATNumber, MyAmount.Text, MyTax.Text, MyNumber.Text, MyDate.Date, MyTime.Time.ToString(),(lang=="en")?cust.NameEnglish:cust.NameOther);
-
-                    using (var client = new HttpClient())
-                    using (var s = await client.GetStreamAsync("https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en"))
-                    using (var fs = new MemoryStream())
-                        await s.CopyToAsync(fs);
+                    await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(CompanyName, Address, VATNumber, MyAmount.Text, MyTax.Text, MyNumber.Text, MyDate.Date, MyTime.Time.ToString(),(lang=="en")?cust.NameEnglish:cust.NameOther), 0, 0, (lang=="en")?0:1);
                 }
             }
             catch (Exception ex)

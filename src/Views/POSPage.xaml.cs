@@ -775,17 +775,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    _viewModel.Print_Invoice_Data(prnCompanyName, prnAddress, prnVatNo, invAmount, invTax, invNumber, MyDate.Date, MyTime.Time.ToString(), (lang == "en" ? customer.NameEnglish : customer.NameOther));
-
-                    var client = new HttpClient();
-                    var url = @"https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en";
-
-                    Stream stream = await client.GetStreamAsync(url);
-
-                    using (MemoryStream ms = new MemoryStream())
-                    {
-                        await stream.CopyToAsync(ms);
-                    }
+                    await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(prnCompanyName, prnAddress, prnVatNo, invAmount, invTax, invNumber, MyDate.Date, MyTime.Time.ToString(), (lang == "en" ? customer.NameEnglish : customer.NameOther)), 0, 0, lang == "en" ? 0 : 1);
                 }
 
 

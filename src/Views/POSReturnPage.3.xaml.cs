@@ -569,16 +569,11 @@ namespace lanreTor.Views
                         // offered only after the first one succeeds.
                         if (await PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 1))
                         {
-                            await appService.AddInvoicePrint(entGetGUID, entGetTp);
-                           
                             string msg = clsCommon.IsArabic ? "هل تريد طباعة نسخة ثانية؟" : "Do you want to print a second copy?";
                             
                             if (await DisplayAlert("Visual", msg, "Yes", "No"))
                             {
-                                if (await PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 2))
-                                {
-                                    await appService.AddInvoicePrint(entGetGUID, entGetTp);
-                                }
+                                await PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 2);
                                
                             }
                         }

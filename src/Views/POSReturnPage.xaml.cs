@@ -334,16 +334,8 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    // On this path the invoice data goes to the view model. The downloaded stream
-                    // is copied into a buffer that is then discarded.
-                    _viewModel.Print_Invoice_Data(CompanyName, MyAddress, VATNumber, MyAmount.Text, MyTax.Text, invNumber, MyDate.Date, MyTime.Time.ToString(), (lang == "en" ? x.NameEnglish : x.NameOther));
-                    HttpClient httpClient = new HttpClient();
-                    var stream = await httpClient.GetStreamAsync("https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en");
-
-                    using (MemoryStream ms = new MemoryStream())
-                    {
-                        await stream.CopyToAsync(ms);
-                    }
+                    // On this path the view model's plain text goes to the selected printer.
+                    await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(CompanyName, MyAddress, VATNumber, MyAmount.Text, MyTax.Text, invNumber, MyDate.Date, MyTime.Time.ToString(), (lang == "en" ? x.NameEnglish : x.NameOther)), 0, 0, lang == "en" ? 0 : 1);
                 }
                 // The print is counted only after an output path returned without throwing.
                 // OnPrintCommand reads this count to number the next copy.

@@ -616,15 +616,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    _viewModel.Print_Invoice_Data(CompanyName, MyAddress, VATNumber, MyAmount.Text, MyTax.Text, invNumber, MyDate.Date, MyTime.Time.ToString(), lang=="en"? objC.NameEnglish : objC.NameOther);
-
-                    HttpClient client = new HttpClient();
-
-                    Stream stream = await client.GetStreamAsync("https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en");
-                    using (MemoryStream memoryStream = new MemoryStream())
-                    {
-                        await stream.CopyToAsync(memoryStream);
-                    }
+                    await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(CompanyName, MyAddress, VATNumber, MyAmount.Text, MyTax.Text, invNumber, MyDate.Date, MyTime.Time.ToString(), lang=="en"? objC.NameEnglish : objC.NameOther), 0, 0, lang=="en"? 0 : 1);
                 }
 
                 // The print is recorded here for every branch that reaches this point. The counter

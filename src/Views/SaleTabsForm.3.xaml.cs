@@ -128,18 +128,9 @@ namespace lanreTor.Views
                     }
                     else
                     {
-                        _viewModel.Print_Invoice_Data(CompanyName, address, CompanyIDNum,
+                        await _blueToothService.Print(SelectedDevice, _viewModel.Print_Invoice_Data(CompanyName, address, CompanyIDNum,
                             invAmount, invTax, invNumber, MyDate.Date, MyTime.Time.ToString(),
-                            (lang == "en") ? myCus.NameEnglish : myCus.NameOther);
-
-
-                        var client = new HttpClient();
-                        var response = await client.GetStreamAsync("https://www.antennahouse.com/hubfs/xsl-fo-sample/pdf/basic-link-1.pdf?hsLang=en");
-
-                        using (var memStream = new MemoryStream())
-                        {
-                            await response.CopyToAsync(memStream);
-                        }
+                            (lang == "en") ? myCus.NameEnglish : myCus.NameOther), 0, 0, (lang == "en") ? 0 : 1);
                     }
                 }
 

@@ -754,15 +754,11 @@ namespace lanreTor.Views
                         // after the first one succeeds.
                         if (await PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 1))
                         {
-                            await clsCommon.appService.AddInvoicePrint(entGetGUID, entGetTp);
                             string s2 = clsCommon.IsArabic ? "هل تريد طباعة نسخة ثانية؟" : "Do you want to print a second copy?";
                             var ok2 = await DisplayAlert("Visual", s2, "Yes", "No");
                             if (ok2)
                             {
-                                if (await PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 2))
-                                {
-                                    await clsCommon.appService.AddInvoicePrint(entGetGUID, entGetTp);
-                                }
+                                await PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 2);
 
                             }
                         }

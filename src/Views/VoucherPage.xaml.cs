@@ -1260,19 +1260,8 @@ namespace lanreTor.Views
                 {
                     return;
                 }
-                // When printing is not allowed, the values cached at the last save are printed
-                // instead of what is currently in the form.
-                if (AllowPrint == true)
-                {
-                    vMyNumber = MyNumber.Text;
-                    vMyAmount = MyAmount.Text;
-                    if (_viewModel.CustomerSelected != null)
-                    {
-                        vMyAgent = lang == "en" ? _viewModel.CustomerSelected.NameEnglish : _viewModel.CustomerSelected.NameOther;
-                        vMyTaxNumber = _viewModel.CustomerSelected.TaxIdNumber;
-                    }
-                    vMyNote = MyNote.Text;
-                }
+                // The values cached at the last save are printed, not what is currently in the
+                // form (which the save has reset for the next voucher).
                 // The copy number printed on the receipt is the count from before this print is
                 // recorded.
                 int iCnt = await appService.GetCountInvoicePrint(entGetGUID, entGetTp);

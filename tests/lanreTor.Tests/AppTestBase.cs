@@ -117,6 +117,15 @@ namespace lanreTor.Tests
             }
         }
 
+        /// <summary>
+        /// What the paired printer InnerPrinter has printed so far (the host's Printed/ file).
+        /// </summary>
+        protected string Printed()
+        {
+            var path = Path.Combine(Data, "Printed", "InnerPrinter.txt");
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
         protected void AddServerUser(int uid, string name, string password, long opt5)
         {
             Sql("INSERT INTO tblUsers (UID, ANa, ENa, Password, BranchID, IsMain, Opt1, Opt2, Opt3, Opt4, Opt5) " +

@@ -76,6 +76,10 @@ namespace lanreTor.Tests
             Assert.IsType<POSOrderPage>(host.CurrentPage);
             host.Execute("pick MyCustomerList Client");
             AddTea(2);
+            // Print (default settings: the plain print) goes to the printer with the order's line.
+            host.Execute("tap posBTN8");
+            Assert.Contains("Client", Printed());
+            Assert.Matches(@"Tea\s+Piece\s+2\s+5\.0\s+10\.0", Printed());
             host.Execute("tap posBTN7");
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
 
@@ -228,6 +232,8 @@ namespace lanreTor.Tests
             host.Execute("pick lstItemsUnits 0");
             host.Execute("type ItemQty 4");
             host.Execute("tap btnAddNew");
+            host.Execute("tap posBTN8");
+            Assert.Matches(@"Tea\s+Piece\s+4\s+5\.0\s+20\.0", Printed());
             host.Execute("tap posBTN7");
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
 

@@ -54,9 +54,12 @@ namespace lanreTor.Tests
         public void SaleInvoiceIsSavedOnTheServer()
         {
             LoginSeller();
+            // Device option bit 4: print after save (the plain print, no format bit set).
+            Xamarin.Essentials.Preferences.Set("SLSSettingsOptions", 16);
             host.Execute("tap btnSale");
             Assert.IsType<SaleTabsForm>(host.CurrentPage);
             AddMilk("3");
+            host.Execute("answer No");
             host.Execute("tap posBTN7");
 
             var head = Rows("SELECT IID, IType, INum, PropID, AIDdebt, AIDcredit, CSAid, Total FROM tblSaleInvoice");
@@ -73,6 +76,11 @@ namespace lanreTor.Tests
             Assert.Equal(2.5, Convert.ToDouble(line["Price"]));
             Assert.Equal(1, Convert.ToInt32(line["WID"]));
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
+            // The saved invoice went to the printer, one copy counted once.
+            var printed = Printed();
+            Assert.Contains("Ahmad", printed);
+            Assert.Matches(@"Milk\s+Box\s+3\s+2\.5\s+7\.5", printed);
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT PrintCnt FROM tblSaleInvoice")));
         }
 
         [Fact]
@@ -91,6 +99,8 @@ namespace lanreTor.Tests
             host.Execute("tap Item");
             host.Execute("pick itemListGrid Milk");
             host.Execute("tap Save");
+            Xamarin.Essentials.Preferences.Set("SLSSettingsOptions", 16);
+            host.Execute("answer No");
             host.Execute("tap posBTN7");
 
             var ret = Assert.Single(Rows("SELECT IID, PropID, RetInv_ID, AIDcredit, Total FROM tblSaleInvoice WHERE IType = 23").Rows.Cast<DataRow>());
@@ -102,6 +112,9 @@ namespace lanreTor.Tests
             Assert.Equal(Convert.ToInt32(ret["IID"]), Convert.ToInt32(line["IID"]));
             Assert.Equal(1.0, Convert.ToDouble(line["Quant"]));
             Assert.Equal(1.0, Convert.ToDouble(Sql("SELECT Quant_Ret FROM tblMatMoves WHERE IID = @p0 AND IType = 22", sale)));
+            // Printed after the save (bit 4), counted once.
+            Assert.Matches(@"Milk\s+Box\s+1\s+2\.5\s+2\.5", Printed());
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT PrintCnt FROM tblSaleInvoice WHERE IType = 23")));
         }
 
         [Fact]

@@ -67,6 +67,16 @@ namespace lanreTor.Tests
             Assert.IsType<TasksPage>(host.CurrentPage);
         }
 
+        /// <summary>
+        /// The line of a seeded sale invoice: 6 reams of paper at 50.
+        /// </summary>
+        void SeedInvoiceLine(int iid)
+        {
+            Sql("INSERT INTO tblUnits (UID, ANa, ENa) VALUES (1, 'Ream', 'Ream')");
+            Sql("INSERT INTO tblMats (MID, ANa, ENa, Code, UID, IsMat) VALUES (5, 'Paper', 'Paper', 'P5', 1, 1)");
+            Sql("INSERT INTO tblMatMoves (IID, IType, MID, UID, Quant, Price, WID, Ord) VALUES (@p0, 22, 5, 1, 6, 50, 1, 1)", iid);
+        }
+
         [Fact]
         public void ReceiptVoucherIsSavedOnTheServer()
         {
@@ -190,7 +200,8 @@ namespace lanreTor.Tests
             LoginVoucherUser();
             Assert.Equal(2, clsModule.GetSessionId);
             Sql("INSERT INTO tblAccounts (AID, ANa, ENa) VALUES (400, 'Sales', 'Sales')");
-            Sql("INSERT INTO tblSaleInvoice (INum, IDate, IType, AIDdebt, AIDcredit, LTotal, Dis, TaxTotal, SessionID, FUserID, PropID) VALUES ('12', @p0, 22, @p1, 400, 300, 20, 45, 2, 7, 1)", DateTime.Today, CustAid);
+            Sql("INSERT INTO tblSaleInvoice (INum, IDate, IType, AIDdebt, AIDcredit, LTotal, Dis, TaxTotal, SessionID, FUserID, PropID, GUID) VALUES ('12', @p0, 22, @p1, 400, 300, 20, 45, 2, 7, 1, @p2)", DateTime.Today, CustAid, Guid.NewGuid().ToString());
+            SeedInvoiceLine(Convert.ToInt32(Sql("SELECT IID FROM tblSaleInvoice")));
             Sql("INSERT INTO tblTakePayment (Pnum, Pdate, PType, Ltotal, Total, SessionID, FUserID, PropID) VALUES ('9', @p0, 7, 999, 999, 1, 7, @p1)", DateTime.Today, ReceiptProp);
             Sql("INSERT INTO tblEntryDetails (EID, Etype, AIDDebt, AIDCredit, Total, Ltotal) VALUES (1, 7, @p0, @p1, 999, 999)", CustAid, Box);
             SaveReceipt("Ali Trading", "150");
@@ -208,6 +219,14 @@ namespace lanreTor.Tests
             Assert.Contains("label cntVisit: 1", screen);
             Assert.Contains("label CustUnpostedVal: Morning", screen);
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
+
+            // The tapped sale is reprinted (default settings: the plain print) and counted.
+            host.Execute("tap Reports");
+            host.Execute("pick ItemsListView Sale invoice 12");
+            host.Execute("tap Print");
+            Assert.Matches(@"Paper\s+Ream\s+6\s+50\.0\s+300\.0", Printed());
+            Assert.Contains("Ali Trading", Printed());
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT PrintCnt FROM tblSaleInvoice")));
         }
 
         [Fact]
@@ -278,7 +297,10 @@ namespace lanreTor.Tests
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT PrintCnt FROM tblTakePayment")));
             int before = host.Transcript.Count;
             host.Execute("tap voucherBtn2");
-            Assert.Contains(host.Transcript.Skip(before), l => l.StartsWith("[print InnerPrinter]"));
+            var reprinted = string.Join("\n", host.Transcript.Skip(before).Where(l => l.StartsWith("[print InnerPrinter]")));
+            Assert.Contains("Amount= 150.00", reprinted);
+            Assert.Matches(@"(?m): " + Sql("SELECT Pnum FROM tblTakePayment") + @"\s*$", reprinted);
+            Assert.Contains("Ali Trading", reprinted);
             Assert.Equal(2, Convert.ToInt32(Sql("SELECT PrintCnt FROM tblTakePayment")));
         }
         [Fact]
@@ -299,6 +321,18 @@ namespace lanreTor.Tests
             var printed = string.Join("\n", host.Transcript.Skip(before).Where(l => l.StartsWith("[print InnerPrinter]")));
             Assert.Contains("150.00", printed);
             Assert.Contains("Ali Trading", printed);
+
+            // A posted sale invoice (movement type 22) is reprinted the same way (default
+            // settings: the plain print) and counted.
+            Sql("INSERT INTO tblSaleInvoice (INum, IDate, IType, AIDdebt, AIDcredit, LTotal, Dis, TaxTotal, GUID) VALUES ('12', @p0, 22, @p1, 400, 300, 0, 0, @p2)", DateTime.Today, CustAid, Guid.NewGuid().ToString());
+            var iid = Convert.ToInt32(Sql("SELECT IID FROM tblSaleInvoice"));
+            SeedInvoiceLine(iid);
+            Sql("INSERT INTO tblTeacher (AID, Tdate, Ttype, Total, Ltotal, Mtotal, Mtype, Mnum, MNo, TDoc) VALUES (@p0, @p1, 1, 300, 300, 300, 22, @p2, '12', 'Sale invoice 12')", CustAid, DateTime.Today, iid);
+            host.Execute("tap Refresh");
+            host.Execute("pick lstUserItems Sale invoice 12");
+            host.Execute("tap Print");
+            Assert.Matches(@"Paper\s+Ream\s+6\s+50\.0\s+300\.0", Printed());
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT PrintCnt FROM tblSaleInvoice")));
         }
     }
 }
