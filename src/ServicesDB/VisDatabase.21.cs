@@ -414,6 +414,7 @@ namespace lanreTor.ServicesDB
                                 Visprop.GetAna = clsDbase.ToString(orst["ANa"]);
                                 Visprop.GetEna = clsDbase.ToString(orst["Ena"]);
                                 Visprop.GetTp = clsDbase.ToInt32(orst["Tp"]);
+                                Visprop.FullName = clsCommon.IsArabic ? Visprop.GetAna : Visprop.GetEna;
                                 activeinvoice.Add(Visprop);
                             }
                         }

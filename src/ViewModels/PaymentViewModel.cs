@@ -152,12 +152,15 @@ namespace lanreTor.ViewModels
             OnSaveVoucherCommand = new Command(OnSaveVoucherCommandClicked);
             OnNewVoucherCommand = new Command(OnNewVoucherCommandClicked);
 
-            // A missing key gives "0", and if ToInt32 throws, GetPropId keeps its default of 0.
+            // The user's UPaymentPropId wins over the device's PaymentPropId. A missing key gives
+            // "0", and if ToInt32 throws, GetPropId keeps its default of 0.
             try
             {
-                string spid = Preferences.Get("PaymentPropId", "0");
+                string spid = Preferences.Get("UPaymentPropId", "0");
 
                 GetPropId = clsDbase.ToInt32(spid);
+                if (GetPropId == 0)
+                    GetPropId = clsDbase.ToInt32(Preferences.Get("PaymentPropId", "0"));
             }
             catch (Exception)
             {
@@ -183,7 +186,7 @@ namespace lanreTor.ViewModels
 
                 if (clsCommon.VoucherPropertyList.Count > 0)
                 {
-                    // Picks the first property whose GetZPRID matches the stored PaymentPropId.
+                    // Picks the first property whose GetZPRID matches GetPropId.
                     entProp = clsCommon.VoucherPropertyList.Where(p => p.GetZPRID == GetPropId).FirstOrDefault();
                     GetTp = entProp.GetTp;
 

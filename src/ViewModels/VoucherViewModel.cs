@@ -95,10 +95,12 @@ namespace lanreTor.ViewModels
 
                 try
                 {
-                    // A missing or unreadable ReceivePropId leaves GetPropId at 0 instead of
-                    // failing the page.
-                    var tmpZprId = Preferences.Get("ReceivePropId", "0");
+                    // The user's UReceivePropId is tried first, then the device's ReceivePropId; a
+                    // missing or unreadable value leaves GetPropId at 0 instead of failing the page.
+                    var tmpZprId = Preferences.Get("UReceivePropId", "0");
                     GetPropId = clsDbase.ToInt32(tmpZprId);
+                    if (GetPropId == 0)
+                        GetPropId = clsDbase.ToInt32(Preferences.Get("ReceivePropId", "0"));
 
                 }
                 catch (Exception)

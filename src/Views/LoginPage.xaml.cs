@@ -455,11 +455,11 @@ namespace lanreTor.Views
                             clsCommon.loginInfo.Opt5 = dr.Opt5;
                             clsCommon.loginInfo.IsMain = dr.IsMain;
                             clsCommon.loginInfo.IsLogin = true;
-                            clsCommon.loginInfo.SalePropId = SaleProp;
-                            clsCommon.loginInfo.RetSalePropId = ReturnSaleProp;
-                            clsCommon.loginInfo.OrderSalePropId = OrderProp;
-                            clsCommon.loginInfo.ReceivePropId = ReceiveProp;
-                            clsCommon.loginInfo.PaymentPropId = PaymentProp;
+                            clsCommon.loginInfo.SalePropId = dr.SalePropId == 0 ? SaleProp : dr.SalePropId;
+                            clsCommon.loginInfo.RetSalePropId = dr.RetSalePropId == 0 ? ReturnSaleProp : dr.RetSalePropId;
+                            clsCommon.loginInfo.OrderSalePropId = dr.OrderSalePropId == 0 ? OrderProp : dr.OrderSalePropId;
+                            clsCommon.loginInfo.ReceivePropId = dr.ReceivePropId == 0 ? ReceiveProp : dr.ReceivePropId;
+                            clsCommon.loginInfo.PaymentPropId = dr.PaymentPropId == 0 ? PaymentProp : dr.PaymentPropId;
                             clsCommon.loginInfo.UserWorkOnline = dr.UserWorkOnline;
                             clsModule.UserOnlyOnline = clsCommon.loginInfo.UserWorkOnline;
 

@@ -34,19 +34,22 @@ namespace lanreTor.Views
         {
             InitializeComponent();
 
+            appService = DependencyService.Get<IMainService>();
+            // This replaces the VoucherViewModel created in XAML, so every binding on the page
+            // resolves against PaymentViewModel.
+            this.BindingContext = _viewModel = new PaymentViewModel();
+
             try
             {
-                string _GetPropID = Preferences.Get("PaymentPropId", "0");
+                // The user's UPaymentPropId wins over the device's PaymentPropId.
+                string _GetPropID = Preferences.Get("UPaymentPropId", "0");
+                if (clsDbase.ToInt32(_GetPropID) == 0)
+                    _GetPropID = Preferences.Get("PaymentPropId", "0");
                 _viewModel.GetPropId = clsDbase.ToInt32(_GetPropID);
             }
             catch (Exception)
             {
             }
-
-            appService = DependencyService.Get<IMainService>();
-            // This replaces the VoucherViewModel created in XAML, so every binding on the page
-            // resolves against PaymentViewModel.
-            this.BindingContext = _viewModel = new PaymentViewModel();
             // The pickers start at the current date and time. The model's VoDate and VoTime are
             // only set here through the two-way bindings.
             this.MyDate.Date = DateTime.Now;

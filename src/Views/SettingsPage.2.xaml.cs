@@ -71,11 +71,13 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Downloads the customers and replaces the local copy used when working offline.
+        /// Downloads the customers and the accounts and replaces the local copies used when
+        /// working offline.
         /// </summary>
         private async Task LoadCustomers()
         {
             await database.ReloadAllCusomerAsync(await appService.LoadCustomersList());
+            await database.ReloadAccountsAsync(await appService.LoadAccountsList());
         }
 
         /// <summary>

@@ -145,6 +145,20 @@ namespace lanreTor.Tests
         }
 
         [Fact]
+        public void SettingsChoosesTheDeviceVoucherTypesByName()
+        {
+            LoginOnline();
+            Sql("INSERT INTO tblPropDelivery (prid, zprid, Ana, Ena, Tp) VALUES (1, 5, 'R', 'Receipt', 7)");
+            Sql("INSERT INTO tblPropDelivery (prid, zprid, Ana, Ena, Tp) VALUES (2, 6, 'P', 'Payment', 8)");
+            host.Execute("tap btnSettings");
+            host.Execute("tap Load");
+            host.Execute("pick ReceivePropList Receipt");
+            host.Execute("pick PaymentPropList Payment");
+            Assert.Equal("5", Preferences.Get("ReceivePropId", "0"));
+            Assert.Equal("6", Preferences.Get("PaymentPropId", "0"));
+        }
+
+        [Fact]
         public void SettingsNeedAnOnlineLogin()
         {
             // The online login stores the login row the offline login reads.

@@ -137,9 +137,6 @@ namespace lanreTor.Tests
             host.Execute("tap Load Items");
             host.Execute("tap Load Customers");
             host.Execute("tap Load Tools");
-            // Offline the login takes the order type from the device's OrderPropId setting (no
-            // screen in src writes it; the platform's settings would).
-            Xamarin.Essentials.Preferences.Set("OrderPropId", "1");
 
             StartApp();
             host.Execute("check check#1 on");
@@ -159,6 +156,9 @@ namespace lanreTor.Tests
                 Assert.Equal(10, line.GetMID);
                 Assert.Equal(order.GetGUID, line.GetGUID);
             }
+            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            host.Execute("tap btnReports");
+            Assert.Contains("[0] 1 | ", host.Execute("tap Sales Order"));
         }
 
         [Fact]

@@ -107,35 +107,36 @@ namespace lanreTor.Tests
         [Fact]
         public void ReportsPageListsAndOpensAnOfflineInvoice()
         {
-            // Logged in once online (which stores the login), then again offline.
+            // Logged in once online (which stores the login) and Settings > Load kept the
+            // items, customers and document types on the device; then again offline.
             LoginSeller(propWork: 0);
-            host.Execute("tap Login");
+            host.Execute("tap btnSettings");
+            host.Execute("tap Load");
+            host.Execute("tap Load Items");
+            host.Execute("tap Load Customers");
+            host.Execute("tap Load Tools");
+            StartApp();
             host.Execute("check check#1 on");
             Login("seller", "pass7");
             Assert.IsType<TasksPage>(host.CurrentPage);
             Assert.Equal(1, clsModule.GetIsOffline);
-            // The sale invoice as the offline branch of AddInvoiceAsync stores it in SQLite.
-            var guid = Guid.NewGuid();
-            var inv = new VisInvoiceInfo
-            {
-                GetGUID = guid, GetIType = 22, GetINum = "9", GetIDate = DateTime.Today, GetC_Time = "10:30", GetHowBill = 2, GetTotal = 7.5, GetDebt = 300, GetPropID = 22,
-                Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = guid, GetMID = 5, GetQuant = 3, GetPrice = 2.5, GetUID = 1, GetCu = 1, GetUnit = 1 } }
-            };
+            host.Execute("tap btnSale");
+            Assert.IsType<SaleTabsForm>(host.CurrentPage);
+            AddMilk("3");
+            host.Execute("tap posBTN7");
+            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
             var local = Xamarin.Forms.DependencyService.Get<lanreTor.ServicesDB.IDatabase>();
-            Assert.Equal(1, local.AddInvoiceAsync(inv).GetAwaiter().GetResult());
-            // The item and unit as the settings download keeps them for offline work.
-            local.ReloadAllItemsAsync(new System.Collections.Generic.List<VisMobileItem> { new VisMobileItem { Id = 5, NameEnglish = "Milk", NameOther = "Milk", UnitId = 1, Price = 2.5 } }).GetAwaiter().GetResult();
-            local.ReloadAllItemUnitsAsync(new System.Collections.Generic.List<VisMatUnits> { new VisMatUnits { Mid = 5, Uid = 1, uANa = "Box", uENa = "Box", Cu = 1 } }).GetAwaiter().GetResult();
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
 
             host.Execute("tap btnReports");
             Assert.IsType<ReportsPage>(host.CurrentPage);
             var screen = host.Execute("tap Sales");
-            Assert.Contains("[0] 9 | ", screen);
+            Assert.Contains("[0] 1 | ", screen);
             Assert.Contains("| 7.5 |", screen);
             host.Execute("pick lstUserItems 0");
             host.Execute("tap Edit");
             var page = Assert.IsType<POSPage>(host.CurrentPage);
-            Assert.Equal("9", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyNumber")).Text));
+            Assert.Equal("1", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyNumber")).Text));
             Assert.Equal(7.5, Convert.ToDouble(host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyAmount")).Text)));
             Assert.Contains("Milk", host.Execute("show"));
 

@@ -36,18 +36,16 @@ namespace lanreTor.Tests
         }
 
         /// <summary>
-        /// Logs in a server user on a device whose receipt and payment voucher types are the
-        /// seeded ones (as SettingsPage stores them); onlyOnline is the user's PropWork (1: every
-        /// document goes to the server).
+        /// Logs in a server user whose receipt and payment voucher types are the seeded ones
+        /// (tblUsers.PropReceiveID / PropPaymentID; no device default chosen in Settings);
+        /// onlyOnline is the user's PropWork (1: every document goes to the server).
         /// </summary>
         TasksPage LoginVoucherUser(int onlyOnline = 1)
         {
             StartApp();
             StoreActivatedDevice();
             AddServerUser(7, "seller", "pass7", 2);
-            Sql("UPDATE tblUsers SET PropWork = @p0 WHERE UID = 7", onlyOnline);
-            Preferences.Set("ReceivePropId", ReceiptProp.ToString());
-            Preferences.Set("PaymentPropId", PaymentProp.ToString());
+            Sql("UPDATE tblUsers SET PropWork = @p0, PropReceiveID = @p1, PropPaymentID = @p2 WHERE UID = 7", onlyOnline, ReceiptProp, PaymentProp);
             SeedVoucherSetup();
             Login("seller", "pass7");
             return Assert.IsType<TasksPage>(host.CurrentPage);
@@ -107,14 +105,19 @@ namespace lanreTor.Tests
             host.Execute("pick MyCustomerList Paper Supplier");
             host.Execute("type MyAmount 80");
             host.Execute("tap voucherBtn1");
+            // The page is ready for the next payment, numbered after the first.
+            host.Execute("pick MyCustomerList Paper Supplier");
+            host.Execute("type MyAmount 20");
+            host.Execute("tap voucherBtn1");
+            Assert.Equal(new[] { "1", "2" }, Rows("SELECT Pnum FROM tblTakePayment ORDER BY PID").Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToString(r["Pnum"])));
 
-            var pay = Rows("SELECT PID, Total, PType, PropID, Book FROM tblTakePayment");
+            var pay = Rows("SELECT PID, Total, PType, PropID, Book FROM tblTakePayment WHERE Total = 80");
             Assert.Single(pay.Rows);
             Assert.Equal(80.0, Convert.ToDouble(pay.Rows[0]["Total"]));
             Assert.Equal(8, Convert.ToInt32(pay.Rows[0]["PType"]));
             Assert.Equal(PaymentProp, Convert.ToInt32(pay.Rows[0]["PropID"]));
             // The payee is credited, the cash box debited.
-            var det = Rows("SELECT EID, AIDDebt, AIDCredit, Total, EDtype FROM tblEntryDetails");
+            var det = Rows("SELECT EID, AIDDebt, AIDCredit, Total, EDtype FROM tblEntryDetails WHERE EID = @p0", pay.Rows[0]["PID"]);
             Assert.Single(det.Rows);
             Assert.Equal(Convert.ToInt32(pay.Rows[0]["PID"]), Convert.ToInt32(det.Rows[0]["EID"]));
             Assert.Equal(SuppAid, Convert.ToInt32(det.Rows[0]["AIDCredit"]));
@@ -228,17 +231,16 @@ namespace lanreTor.Tests
         }
 
         [Fact]
-        public void OfflineReceiptIsKeptOnTheDevice()
+        public void OfflineVouchersAreKeptOnTheDevice()
         {
-            // An online login first stores the login the offline login checks.
+            // An online login stores the login the offline login checks; Settings > Load keeps
+            // the voucher types, customers, accounts and currencies on the device.
             LoginVoucherUser(onlyOnline: 0);
+            host.Execute("tap btnSettings");
+            host.Execute("tap Load");
+            host.Execute("tap Load Customers");
+            host.Execute("tap Load Tools");
             StartApp();
-            // The voucher types, customers and currencies the settings' download keeps on the
-            // device for offline work.
-            var local = DependencyService.Get<IDatabase>();
-            local.ReloadAllEntryPropertiesAsync(new List<VisPropVoucherList> { new VisPropVoucherList { GetZPRID = ReceiptProp, GetPRID = ReceiptProp, GetENa = "Receipt", GetBook = "A", GetTp = 7, GetCID = 1, GetAIDbox = Box, GetBranchID = 1 } }).GetAwaiter().GetResult();
-            local.ReloadAllCusomerAsync(new List<VisMobileCustomer> { new VisMobileCustomer { Id = 1, Aid = CustAid, NameEnglish = "Ali Trading", NameOther = "Ali Trading" } }).GetAwaiter().GetResult();
-            local.ReloadAllCurrenciesAsync(new List<VisCurrencyInfo> { new VisCurrencyInfo { CID = 1, ENa = "USD", ANa = "USD", Price = 1, IsMain = 1 } }).GetAwaiter().GetResult();
             host.Execute("check check#1 on");
             Login("seller", "pass7");
             Assert.IsType<TasksPage>(host.CurrentPage);
@@ -248,15 +250,29 @@ namespace lanreTor.Tests
             host.Execute("pick MyCustomerList Ali Trading");
             host.Execute("type MyAmount 75");
             host.Execute("tap voucherBtn1");
+            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            host.Execute("tap btnPayment");
+            host.Execute("pick MyCustomerList Paper Supplier");
+            host.Execute("type MyAmount 30");
+            host.Execute("tap voucherBtn1");
+            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
 
+            var local = DependencyService.Get<IDatabase>();
             var kept = local.GetAllVouchersAsync(7).GetAwaiter().GetResult();
             Assert.Single(kept);
             Assert.Equal(75.0, kept[0].GetTotal);
             Assert.Equal(ReceiptProp, kept[0].GetPropID);
             Assert.Single(kept[0].Details);
             Assert.Equal(CustAid, kept[0].Details[0].GetAIDdebt);
+            var paid = Assert.Single(local.GetAllVouchersAsync(8).GetAwaiter().GetResult());
+            Assert.Equal(PaymentProp, paid.GetPropID);
+            Assert.Equal(SuppAid, Assert.Single(paid.Details).GetAIDcredit);
             Assert.Empty(Rows("SELECT PID FROM tblTakePayment").Rows);
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
+            // Both are listed on ReportsPage with their account.
+            host.Execute("tap btnReports");
+            Assert.Contains("Ali Trading", host.Execute("tap Receive"));
+            Assert.Contains("Paper Supplier", host.Execute("tap Payments"));
         }
         [Fact]
         public void ReceiptIsPrintedAfterSaveAndReprinted()
