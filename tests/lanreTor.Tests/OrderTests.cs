@@ -143,9 +143,6 @@ namespace lanreTor.Tests
             host.Execute("tap Load Items");
             host.Execute("tap Load Customers");
             host.Execute("tap Load Tools");
-            // Offline the login takes the order type from the device's OrderPropId setting (no
-            // screen in src writes it; the platform's settings would).
-            Xamarin.Essentials.Preferences.Set("OrderPropId", "1");
 
             StartApp();
             host.Execute("check check#1 on");
@@ -165,11 +162,10 @@ namespace lanreTor.Tests
                 Assert.Equal(10, line.GetMID);
                 Assert.Equal(order.GetGUID, line.GetGUID);
             }
-
-            // Opened again from ReportsPage (Edit) it shows its own number and line.
-            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            // Listed in ReportsPage; opened again (Edit) it shows its own number and line.
+            host.Execute("arrow");
             host.Execute("tap btnReports");
-            host.Execute("tap Sales Order");
+            Assert.Contains("[0] 1 | ", host.Execute("tap Sales Order"));
             host.Execute("pick lstUserItems 0");
             host.Execute("tap Edit");
             Assert.IsType<POSOrderPage>(host.CurrentPage);
@@ -334,7 +330,7 @@ namespace lanreTor.Tests
             Assert.Equal(new[] { 4.0, 2.0 }, Rows("SELECT Quant2 FROM tblMatTransferTaf WHERE RID = @p0 ORDER BY Ord", rid).Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["Quant2"])));
 
             // Still pending for the keeper: the rest of the Sugar.
-            host.Loop.Invoke(() => host.CurrentPage.Navigation.PopAsync());
+            host.Execute("arrow");
             host.Execute("tap btnTransfer");
             Assert.Contains("{0:15}", host.Execute("show"));
             host.Execute("pick MyTransferList 0");
