@@ -666,9 +666,9 @@ namespace lanreTor.Views
                 {
                     entGetGUID = clsDbase.ToString(Info.GetGUID);
                     entGetTp = Info.GetIType;
-                    // _cust is null when no customer was chosen, so this line then throws. The
-                    // catch block reports it after the invoice is already stored.
-                    await  visitSave_Clicked(Num, _cust.Id);
+                    // The visit names the customer's account when a customer was chosen, and 0
+                    // otherwise.
+                    await  visitSave_Clicked(Num, _cust != null ? _cust.Aid : 0);
                     UserDialogs.Instance.HideLoading();
                     bool ok = true;
                     if (MsgPrinter)
@@ -729,11 +729,11 @@ namespace lanreTor.Views
                         _viewModel.CustomerListSelected = new VisAccounts() { Aid = 0, ENa = "Not selected", ANa = "غير محدد", ANo = "" };
                     }
                     SetHowBill();
-                    // After a walk-in sale, the last customer's data is reloaded when there was
-                    // one. _cust.Aid throws when _cust is null.
+                    // The customer's data is loaded when none is cached and a customer was
+                    // chosen on this invoice.
                     if (clsCommon.CurrentCustomerInfo == null)
                     {
-                        if (_cust.Aid > 0)
+                        if (_cust != null && _cust.Aid > 0)
                         {
                             clsCommon.CurrentCustomerInfo = await appService.LoadCurrentCustomerData(_cust.Aid);
                         }

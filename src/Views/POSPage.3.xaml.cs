@@ -135,6 +135,7 @@ namespace lanreTor.Views
     /// <param name="e">Event arguments.</param>
     private void OnNewInvoiceCommand(object sender, EventArgs e)
     {
+        GetEdit = false;
         _viewModel.OnNewInvoiceCommandClicked();
             GetFieldState();
             SetHowBill();

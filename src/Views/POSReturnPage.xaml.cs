@@ -31,8 +31,8 @@ namespace lanreTor.Views
         private int itemRowNumber;
         private bool isSaving;
         private bool IsReadTabChanged;
-        // A return needs its source sale invoice picked in MyInvoicesList only when this is set.
-        private bool SourceInvoice = false;
+        // A return needs its source sale invoice picked in MyInvoicesList.
+        private bool SourceInvoice = true;
 
         private long rptOpt;
         private int GetPropId { get; set; }

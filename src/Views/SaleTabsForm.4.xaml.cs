@@ -134,6 +134,11 @@ namespace lanreTor.Views
             GetFieldState();
             SetHowBill();
         }
+        private void OnPaymentClicked(object sender, EventArgs e)
+        {
+            // Part 3 is the payment panel, where cash, credit or bank is chosen.
+            ShowInvoicePart(3);
+        }
         private void OnPressAddItemsClicked(object sender, EventArgs e)
         {
             // Items cannot be added while an invoice is being edited.
@@ -430,6 +435,7 @@ namespace lanreTor.Views
                     matSerials = new List<clsMatSerial>();
                 MySerialGridControl.ItemsSource = null;
                 MySerialGridControl.ItemsSource = matSerials;
+                ShowInvoicePart(6);
             }
             catch (Exception )
             {
@@ -519,6 +525,7 @@ namespace lanreTor.Views
             MyXCenterGridControl.JsonsText = GetXCenter;
             MyXCenterGridControl.XCentList = XCList;
             MyXCenterGridControl.RefreshXCenterData();
+            ShowInvoicePart(7);
         }
         private void OnXCenterOkClicked(object sender, EventArgs e)
         {

@@ -719,10 +719,9 @@ namespace lanreTor.Views
                     entGetGUID = clsDbase.ToString(Info.GetGUID);
                     entGetTp = Info.GetIType;
 
-                    // _cust is only set when a customer is selected in MyCustomerList. With no
-                    // selection it is null here, so reading _cust.Id throws and the catch block
-                    // reports the error after the invoice has already been saved.
-                    await visitSave_Clicked(Num, _cust.Id);
+                    // The visit names the customer's account when a customer was chosen, and 0
+                    // otherwise.
+                    await visitSave_Clicked(Num, _cust != null ? _cust.Aid : 0);
 
                     UserDialogs.Instance.HideLoading();
 
@@ -784,9 +783,9 @@ namespace lanreTor.Views
                     }
                     SetHowBill();
 
-                    // _cust.Aid is read only when CurrentCustomerInfo is null. That carries the
-                    // same null dependency on the customer selection as the visit call above.
-                    if (clsCommon.CurrentCustomerInfo == null && _cust.Aid > 0)
+                    // The customer's data is loaded only when none is cached and a customer was
+                    // chosen on this invoice.
+                    if (clsCommon.CurrentCustomerInfo == null && _cust != null && _cust.Aid > 0)
                     {
                         clsCommon.CurrentCustomerInfo = await clsCommon.appService.LoadCurrentCustomerData(_cust.Aid);
 

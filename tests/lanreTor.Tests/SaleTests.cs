@@ -50,29 +50,82 @@ namespace lanreTor.Tests
             host.Execute("tap Save");
         }
 
+        /// <summary>Opens the payment panel (Amount), chooses cash or credit and saves there.</summary>
+        void PayAndSave(bool credit)
+        {
+            host.Execute("tap posBTN10");
+            host.Execute("check InvOnCash " + (credit ? "off" : "on"));
+            host.Execute("check InvOnCreate " + (credit ? "on" : "off"));
+            host.Execute("tap Save");
+        }
+
         [Fact]
         public void SaleInvoiceIsSavedOnTheServer()
         {
             LoginSeller();
             host.Execute("tap btnSale");
             Assert.IsType<SaleTabsForm>(host.CurrentPage);
+            // A cash sale to Ahmad (the first invoice otherwise starts on credit), then a credit one.
             AddMilk("3");
-            host.Execute("tap posBTN7");
+            PayAndSave(credit: false);
+            AddMilk("2");
+            PayAndSave(credit: true);
 
-            var head = Rows("SELECT IID, IType, INum, PropID, AIDdebt, AIDcredit, CSAid, Total FROM tblSaleInvoice");
-            var h = Assert.Single(head.Rows.Cast<DataRow>());
+            var head = Rows("SELECT IID, IType, INum, PropID, HowBill, AIDdebt, AIDcredit, CSAid, Total FROM tblSaleInvoice ORDER BY IID").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(2, head.Count);
+            var h = head[0];
             Assert.Equal(22, Convert.ToInt32(h["IType"]));
             Assert.Equal(22, Convert.ToInt32(h["PropID"]));
-            Assert.Equal(300, Convert.ToInt32(h["AIDdebt"]));
+            Assert.Equal(1, Convert.ToInt32(h["HowBill"]));
+            Assert.Equal(181, Convert.ToInt32(h["AIDdebt"]));
             Assert.Equal(412, Convert.ToInt32(h["AIDcredit"]));
             Assert.Equal(7.5, Convert.ToDouble(h["Total"]));
-            var line = Assert.Single(Rows("SELECT IID, MID, Quant, Price, WID FROM tblMatMoves WHERE IType = 22").Rows.Cast<DataRow>());
+            Assert.Equal(2, Convert.ToInt32(head[1]["HowBill"]));
+            Assert.Equal(300, Convert.ToInt32(head[1]["AIDdebt"]));
+            var line = Rows("SELECT IID, MID, Quant, Price, WID FROM tblMatMoves WHERE IType = 22 ORDER BY IID").Rows.Cast<DataRow>().First();
             Assert.Equal(Convert.ToInt32(h["IID"]), Convert.ToInt32(line["IID"]));
             Assert.Equal(5, Convert.ToInt32(line["MID"]));
             Assert.Equal(3.0, Convert.ToDouble(line["Quant"]));
             Assert.Equal(2.5, Convert.ToDouble(line["Price"]));
             Assert.Equal(1, Convert.ToInt32(line["WID"]));
+            // Each sale's visit names the customer's account.
+            Assert.All(Rows("SELECT Aid FROM tblDelegateVisits").Rows.Cast<DataRow>(), v => Assert.Equal(300, Convert.ToInt32(v["Aid"])));
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
+        }
+
+        [Fact]
+        public void SaleLineCarriesItsPickedSerialsAndCostCentre()
+        {
+            LoginSeller();
+            Sql("INSERT INTO tblMatSerial (Mid, Serial, Wid, IID, IID2) VALUES (5, 'SN-1', 1, 1, 0), (5, 'SN-2', 1, 1, 0)");
+            Sql("INSERT INTO tblXCenter (ANa, ENa, Type) VALUES ('Colour', 'Colour', 1)");
+            Sql("INSERT INTO tblXCenterDetails (XId, Number, ANa, ENa) VALUES (1, '7', 'Red', 'Red')");
+            host.Execute("tap btnSale");
+            AddMilk("1");
+            host.Execute("tap Close");
+            // The line's Serial panel: both serials picked make its quantity 2.
+            host.Execute("pick ItemsListView 0");
+            host.Execute("tap Select Item");
+            host.Execute("tap Serial");
+            foreach (var serial in new[] { "SN-1", "SN-2" })
+            {
+                host.Execute("pick ItemsListView " + serial);
+                host.Execute("tap +");
+            }
+            host.Execute("tap Save");
+            // The line's Cost Center panel: Red for Colour.
+            host.Execute("tap Select Item");
+            host.Execute("tap Cost Center");
+            host.Execute("pick ItemsListView Colour");
+            host.Execute("check radio#1 on");
+            host.Execute("tap Save");
+            host.Execute("tap posBTN7");
+
+            var line = Assert.Single(Rows("SELECT IID, Quant, XCenter FROM tblMatMoves WHERE IType = 22").Rows.Cast<DataRow>());
+            Assert.Equal(2.0, Convert.ToDouble(line["Quant"]));
+            Assert.Contains("\"Id\":7", (string)line["XCenter"]);
+            var serials = Rows("SELECT Serial FROM tblMatMovesSerial WHERE IType = 22 AND IID = @p0 ORDER BY Serial", line["IID"]).Rows.Cast<DataRow>();
+            Assert.Equal(new[] { "SN-1", "SN-2" }, serials.Select(r => (string)r["Serial"]));
         }
 
         [Fact]
@@ -87,10 +140,25 @@ namespace lanreTor.Tests
             host.Execute("tap btnSaleRet");
             Assert.IsType<POSReturnPage>(host.CurrentPage);
             host.Execute("pick MyCustomerList Ahmad");
+            // Without its source invoice the return is refused.
+            host.Execute("tap Item");
+            host.Execute("pick itemListGrid Milk");
+            host.Execute("tap Save");
+            host.Execute("tap posBTN7");
+            Assert.Contains(host.Alerts, a => a.Contains("Srouce invoice not selected ?"));
+            host.Execute("tap Close");
             host.Execute("pick MyInvoicesList 1 ::");
             host.Execute("tap Item");
             host.Execute("pick itemListGrid Milk");
             host.Execute("tap Save");
+            host.Execute("tap Close");
+            // 4 of the 3 sold is refused; 1 is saved.
+            host.Execute("pick lstUserItems 0");
+            for (int i = 0; i < 3; i++) host.Execute("tap +");
+            host.Execute("tap posBTN7");
+            Assert.Contains(host.Alerts, a => a.Contains("Returned quantity is greater than the original ! Line[1]"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice WHERE IType = 23")));
+            for (int i = 0; i < 3; i++) host.Execute("tap -");
             host.Execute("tap posBTN7");
 
             var ret = Assert.Single(Rows("SELECT IID, PropID, RetInv_ID, AIDcredit, Total FROM tblSaleInvoice WHERE IType = 23").Rows.Cast<DataRow>());
@@ -127,6 +195,10 @@ namespace lanreTor.Tests
             local.ReloadAllItemsAsync(new System.Collections.Generic.List<VisMobileItem> { new VisMobileItem { Id = 5, NameEnglish = "Milk", NameOther = "Milk", UnitId = 1, Price = 2.5 } }).GetAwaiter().GetResult();
             local.ReloadAllItemUnitsAsync(new System.Collections.Generic.List<VisMatUnits> { new VisMatUnits { Mid = 5, Uid = 1, uANa = "Box", uENa = "Box", Cu = 1 } }).GetAwaiter().GetResult();
 
+            // The sale property as Settings > Load Tools keeps it, and the device's sale type.
+            local.ReloadAllInvoicePropertiesAsync(new System.Collections.Generic.List<VisPropInvoiceList> { new VisPropInvoiceList { ZPRID = 22, Book = "S", WID = 1, AIDbox = 181, AIDsale = 412, CID = 1 } }).GetAwaiter().GetResult();
+            Xamarin.Essentials.Preferences.Set("SalePropId", "22");
+
             host.Execute("tap btnReports");
             Assert.IsType<ReportsPage>(host.CurrentPage);
             var screen = host.Execute("tap Sales");
@@ -138,12 +210,22 @@ namespace lanreTor.Tests
             Assert.Equal("9", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyNumber")).Text));
             Assert.Equal(7.5, Convert.ToDouble(host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyAmount")).Text)));
             Assert.Contains("Milk", host.Execute("show"));
+            // New leaves the edit: a line is added (the Milk row's switch, which the text screen
+            // does not reach inside a list row) and the sale is saved once, with no error.
+            host.Execute("tap toolbar#1");
+            host.Execute("tap Item");
+            host.Loop.Invoke(() => clsCommon.ItemList.First(i => i.Id == 5).IsChecked = true);
+            host.Execute("tap Save");
+            host.Execute("tap posBTN7");
+            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
+            Assert.Contains("lstUserItems: 0 rows", host.Execute("show"));
 
             // A sale return stored offline opens in POSReturnPage (back by the bar's arrow).
             var retGuid = Guid.NewGuid();
             Assert.Equal(1, local.AddInvoiceAsync(new VisInvoiceInfo { GetGUID = retGuid, GetIType = 23, GetINum = "4", GetIDate = DateTime.Today, GetC_Time = "11:00", GetHowBill = 1, GetTotal = 2.5, GetCredit = 300, GetPropID = 23,
                 Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = retGuid, GetMID = 5, GetQuant = 1, GetPrice = 2.5, GetUID = 1, GetCu = 1, GetUnit = 1 } } }).GetAwaiter().GetResult());
             host.Loop.Invoke(() => page.Navigation.PopAsync());
+            Assert.Contains("[1] ", host.Execute("tap Sales"));
             Assert.Contains("[0] 4 | ", host.Execute("tap Sales Return"));
             host.Execute("pick lstUserItems 0");
             host.Execute("tap Edit");
@@ -174,6 +256,15 @@ namespace lanreTor.Tests
             host.Execute("tap posBTN7");
             Assert.Contains(host.Alerts, a => a.Contains("Account not selected ?"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
+            // Cash needs no customer: saved once, with no error, and the screen is reset.
+            host.Alerts.Clear();
+            PayAndSave(credit: false);
+            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
+            Assert.Contains("ItemsListView: 0 rows", host.Execute("show"));
+            host.Execute("tap posBTN7");
+            var sale = Assert.Single(Rows("SELECT AIDdebt, CSAID FROM tblSaleInvoice").Rows.Cast<DataRow>());
+            Assert.Equal(181, Convert.ToInt32(sale["AIDdebt"]));
+            Assert.Equal(0, Convert.ToInt32(sale["CSAID"]));
         }
 
         [Fact]
