@@ -60,10 +60,6 @@ namespace lanreTor.Views
         {
             var itm = new VisMobileItem();
             var unt = new VisMatUnits();
-            if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
-            {
-                clsCommon.ItemList = await appService.LoadItemsList(0);
-            }
             if (clsCommon.ItemUnitsList.Count == 0)
             {
                 clsCommon.ItemUnitsList = await appService.LoadItemUnitsList();
@@ -83,6 +79,12 @@ namespace lanreTor.Views
             // invGuid must have a value, because reading .Value on a null Guid? throws before the
             // service is called. If no order is found, the screen keeps what it already shows.
             var invToEdit = await appService.GetOrderByGuidAsync(invGuid.Value);
+            // LoadAllLists empties and reloads the shared item list meanwhile, so it is checked
+            // after the last wait, right before the lines look their items up.
+            if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
+            {
+                clsCommon.ItemList = await appService.LoadItemsList(0);
+            }
             if (invToEdit != null)
             {
                 MyNumber.Text = invToEdit.GetONum;
