@@ -103,6 +103,12 @@ namespace lanreTor.Tests
             Assert.Equal(CustAid, Convert.ToInt32(visit.Rows[0]["Aid"]));
             Assert.Equal(4, Convert.ToInt32(visit.Rows[0]["State"]));
             Assert.Contains(Convert.ToString(pay.Rows[0]["Pnum"]), Convert.ToString(visit.Rows[0]["Note"]));
+            // The page is ready for the next receipt, numbered after the first.
+            host.Execute("pick MyCustomerList Ali Trading");
+            host.Execute("type MyAmount 40");
+            host.Execute("tap voucherBtn1");
+            Assert.Equal(new[] { "1", "2" }, Rows("SELECT Pnum FROM tblTakePayment WHERE PropID = @p0 ORDER BY PID", ReceiptProp).Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToString(r["Pnum"])));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM tblEntryDetails")));
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
         }
 
