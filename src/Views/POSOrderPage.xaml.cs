@@ -608,6 +608,9 @@ namespace lanreTor.Views
                 if (clsCommon.CustomerList.Count == 0)
                 {
                     clsCommon.CustomerList = await appService.LoadCustomersList();
+                    // LoadAllLists may be loading the list at the same time; this copy is named too.
+                    foreach (VisMobileCustomer dt in clsCommon.CustomerList)
+                        dt.FullName = clsCommon.IsArabic ? dt.NameOther : dt.NameEnglish;
                 }
                 _viewModel.InvCustomerList = clsCommon.CustomerList;
                 // The stored font size is kept as a string with "16" as the default, then

@@ -856,6 +856,9 @@ namespace lanreTor.Views
                 if (clsCommon.CustomerList.Count == 0)
                 {
                     clsCommon.CustomerList = await clsCommon.appService.LoadCustomersList();
+                    // LoadAllLists may be loading the list at the same time; this copy is named too.
+                    foreach (var dtl in clsCommon.CustomerList)
+                        dtl.FullName = clsCommon.IsArabic ? dtl.NameOther : dtl.NameEnglish;
                 }
 
                 _viewModel.InvCustomerList = clsCommon.CustomerList;
