@@ -154,6 +154,24 @@ namespace lanreTor.Tests
         }
 
         /// <summary>
+        /// From the menu of an online login (which stores the login the offline login checks):
+        /// Settings > Load keeps the items, customers, accounts and document types on the device;
+        /// then the app starts again and logs in with "Work Offline" checked, landing on TasksPage.
+        /// </summary>
+        protected TasksPage LoadSettingsAndLoginOffline(string name = "seller", string password = "pass7")
+        {
+            host.Execute("tap btnSettings");
+            host.Execute("tap Load");
+            host.Execute("tap Load Items");
+            host.Execute("tap Load Customers");
+            host.Execute("tap Load Tools");
+            StartApp();
+            host.Execute("check check#1 on");
+            Login(name, password);
+            return Assert.IsType<TasksPage>(host.CurrentPage);
+        }
+
+        /// <summary>
         /// Starts the app and logs in online as a server user (Opt5 bit 1 and every menu tile
         /// shown), landing on TasksPage.
         /// </summary>

@@ -138,15 +138,7 @@ namespace lanreTor.Tests
         public void OfflineSaleOrderIsKeptOnTheDevice()
         {
             LoginWithOrders();
-            host.Execute("tap btnSettings");
-            host.Execute("tap Load");
-            host.Execute("tap Load Items");
-            host.Execute("tap Load Customers");
-            host.Execute("tap Load Tools");
-
-            StartApp();
-            host.Execute("check check#1 on");
-            Login("seller", "pass7");
+            LoadSettingsAndLoginOffline();
             host.Execute("tap btnSaleOrder");
             Assert.IsType<POSOrderPage>(host.CurrentPage);
             host.Execute("pick MyCustomerList Client");

@@ -192,15 +192,7 @@ namespace lanreTor.Tests
             // Logged in once online (which stores the login) and Settings > Load kept the
             // items, customers and document types on the device; then again offline.
             LoginSeller(propWork: 0);
-            host.Execute("tap btnSettings");
-            host.Execute("tap Load");
-            host.Execute("tap Load Items");
-            host.Execute("tap Load Customers");
-            host.Execute("tap Load Tools");
-            StartApp();
-            host.Execute("check check#1 on");
-            Login("seller", "pass7");
-            Assert.IsType<TasksPage>(host.CurrentPage);
+            LoadSettingsAndLoginOffline();
             Assert.Equal(1, clsModule.GetIsOffline);
             host.Execute("tap btnSale");
             Assert.IsType<SaleTabsForm>(host.CurrentPage);

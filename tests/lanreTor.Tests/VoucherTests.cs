@@ -261,14 +261,7 @@ namespace lanreTor.Tests
             // An online login stores the login the offline login checks; Settings > Load keeps
             // the voucher types, customers, accounts and currencies on the device.
             LoginVoucherUser(onlyOnline: 0);
-            host.Execute("tap btnSettings");
-            host.Execute("tap Load");
-            host.Execute("tap Load Customers");
-            host.Execute("tap Load Tools");
-            StartApp();
-            host.Execute("check check#1 on");
-            Login("seller", "pass7");
-            Assert.IsType<TasksPage>(host.CurrentPage);
+            LoadSettingsAndLoginOffline();
             Assert.False(clsModule.UserLoginOnline);
 
             host.Execute("tap btnReceive");
