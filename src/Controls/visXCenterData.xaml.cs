@@ -332,7 +332,7 @@ namespace lanreTor.Controls
             int aid = _viewModel.MyItemSelected.Id;
             try
             {
-                foreach (View chld in xDetailsRow.Children)
+                foreach (View chld in xDetailsRow.Children.SelectMany(c => c is StackLayout row ? row.Children : new[] { c }))
                 {
                     switch (chld)
                     {
@@ -402,7 +402,8 @@ namespace lanreTor.Controls
             JsonText = "";
             int i = 0;
 
-            foreach (View chld in xDetailsRow.Children)
+            // Each check box sits in its own row beside its label, so the rows' children are read too.
+            foreach (View chld in xDetailsRow.Children.SelectMany(c => c is StackLayout row ? row.Children : new[] { c }))
             {
                 switch (chld)
                 {

@@ -512,7 +512,7 @@ AND NOT EXISTS (SELECT 1 FROM tblOrderTaf WHERE OID = @OID AND ISNULL(Quant2, 0)
         /// <summary>
         /// Reserves (or with removeIt releases) the serials of one order line, in the caller's
         /// transaction: the serial is blocked and linked to the order (OSaleID for sale orders 37,
-        /// OBuyID otherwise), and a movement row of the order is written to tblMatMovesSerial.
+        /// OBuyID otherwise), and a movement row of the order, dated ODate1, is written to tblMatMovesSerial.
         /// </summary>
         private void SaveSerialData(List<clsMatSerial> MatSerials, VisOrdersInfo order, int OID, string oNum, int wid, string LnGuid,
             SqlConnection conObj, SqlTransaction mySqlTrans, bool removeIt, int otype)
@@ -531,8 +531,8 @@ AND NOT EXISTS (SELECT 1 FROM tblOrderTaf WHERE OID = @OID AND ISNULL(Quant2, 0)
                 }
                 if (removeIt)
                     continue;
-                using (SqlCommand cmd = new SqlCommand(@"INSERT INTO tblMatMovesSerial (IID, IType, INum, PropID, Mid, WID, Serial, Quant, Price, Note, LnGuid, IsBlocked, ColorID, SizeID, iLocationID, XCenter)
-VALUES (@IID, @IType, @INum, @PropID, @Mid, @WID, @Serial, 1, @Price, @Note, @LnGuid, 1, @ColorID, @SizeID, @iLocationID, @XCenter)", conObj, mySqlTrans))
+                using (SqlCommand cmd = new SqlCommand(@"INSERT INTO tblMatMovesSerial (IID, IType, INum, PropID, Mid, WID, Serial, Quant, Price, Note, LnGuid, IsBlocked, ColorID, SizeID, iLocationID, XCenter, Date)
+VALUES (@IID, @IType, @INum, @PropID, @Mid, @WID, @Serial, 1, @Price, @Note, @LnGuid, 1, @ColorID, @SizeID, @iLocationID, @XCenter, @Date)", conObj, mySqlTrans))
                 {
                     cmd.Parameters.AddWithValue("@IID", OID);
                     cmd.Parameters.AddWithValue("@IType", otype);
@@ -548,6 +548,7 @@ VALUES (@IID, @IType, @INum, @PropID, @Mid, @WID, @Serial, 1, @Price, @Note, @Ln
                     cmd.Parameters.AddWithValue("@SizeID", ser.SizeID);
                     cmd.Parameters.AddWithValue("@iLocationID", ser.GetLocation);
                     cmd.Parameters.AddWithValue("@XCenter", string.IsNullOrEmpty(ser.GetXCenter) ? (object)DBNull.Value : ser.GetXCenter);
+                    cmd.Parameters.AddWithValue("@Date", Convert.ToDateTime(order.GetODate1));
                     cmd.ExecuteNonQuery();
                 }
             }

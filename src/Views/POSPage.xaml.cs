@@ -1411,6 +1411,11 @@ namespace lanreTor.Views
         {
             ShowInvoicePart(1);
         }
+        void OnPaymentClicked(object sender, EventArgs e)
+        {
+            // Part 3 is the payment panel, where cash, credit or bank is chosen.
+            ShowInvoicePart(3);
+        }
         void gridItemSelected(object sender, ItemTappedEventArgs e)
         {
             VisMatMoves itemSelected = e.Item as VisMatMoves;

@@ -192,6 +192,8 @@ namespace lanreTor.Views
 
                 Double Tot;
                 Tot = _viewModel.GetMyTotal;
+                // With no line added yet the grid is still null; the details check below refuses it.
+                _viewModel.UserGridList = _viewModel.UserGridList ?? new System.Collections.ObjectModel.ObservableCollection<VisMatMoves>();
                 int Cnt = _viewModel.UserGridList.Count;
                 Double MTot;
                 MTot = _viewModel.UserGridList.Sum(m => m.GetQuant);

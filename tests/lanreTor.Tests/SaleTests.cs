@@ -67,6 +67,10 @@ namespace lanreTor.Tests
             Xamarin.Essentials.Preferences.Set("SLSSettingsOptions", 16);
             host.Execute("tap btnSale");
             Assert.IsType<SaleTabsForm>(host.CurrentPage);
+            // No line yet: refused by the page's own check, and the saving note is gone.
+            host.Execute("pick MyCustomerList Ahmad");
+            Assert.DoesNotContain("[loading]", host.Execute("tap posBTN7"));
+            Assert.Equal("Error saving:: Details not available", host.Alerts.Last());
             // A cash sale to Ahmad (the first invoice otherwise starts on credit), then a credit one.
             AddMilk("3");
             host.Execute("answer No");
@@ -94,7 +98,7 @@ namespace lanreTor.Tests
             Assert.Equal(1, Convert.ToInt32(line["WID"]));
             // Each sale's visit names the customer's account.
             Assert.All(Rows("SELECT Aid FROM tblDelegateVisits").Rows.Cast<DataRow>(), v => Assert.Equal(300, Convert.ToInt32(v["Aid"])));
-            Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
+            Assert.Single(host.Alerts, a => a.StartsWith("Error saving"));   // the empty one
             // The saved invoice went to the printer, one copy counted once.
             var printed = Printed();
             Assert.Contains("Ahmad", printed);
@@ -109,6 +113,8 @@ namespace lanreTor.Tests
             Sql("INSERT INTO tblMatSerial (Mid, Serial, Wid, IID, IID2) VALUES (5, 'SN-1', 1, 1, 0), (5, 'SN-2', 1, 1, 0)");
             Sql("INSERT INTO tblXCenter (ANa, ENa, Type) VALUES ('Colour', 'Colour', 1)");
             Sql("INSERT INTO tblXCenterDetails (XId, Number, ANa, ENa) VALUES (1, '7', 'Red', 'Red')");
+            Sql("INSERT INTO tblXCenter (ANa, ENa, Type) VALUES ('Service', 'Service', 2)");
+            Sql("INSERT INTO tblXCenterDetails (XId, Number, ANa, ENa) VALUES (2, '12', 'Delivery', 'Delivery'), (2, '13', 'Pickup', 'Pickup')");
             host.Execute("tap btnSale");
             AddMilk("1");
             host.Execute("tap Close");
@@ -122,17 +128,23 @@ namespace lanreTor.Tests
                 host.Execute("tap +");
             }
             host.Execute("tap Save");
-            // The line's Cost Center panel: Red for Colour.
+            // The line's Cost Center panel: Delivery ticked for Service, Red for Colour, and
+            // Service again shows Delivery ticked.
             host.Execute("tap Select Item");
             host.Execute("tap Cost Center");
+            host.Execute("pick ItemsListView Service");
+            host.Execute("check check#1 on");
             host.Execute("pick ItemsListView Colour");
             host.Execute("check radio#1 on");
+            host.Execute("pick ItemsListView Service");
             host.Execute("tap Save");
             host.Execute("tap posBTN7");
 
             var line = Assert.Single(Rows("SELECT IID, Quant, XCenter FROM tblMatMoves WHERE IType = 22").Rows.Cast<DataRow>());
             Assert.Equal(2.0, Convert.ToDouble(line["Quant"]));
             Assert.Contains("\"Id\":7", (string)line["XCenter"]);
+            Assert.Contains("\"Id\":12", (string)line["XCenter"]);
+            Assert.DoesNotContain("\"Id\":13", (string)line["XCenter"]);
             var serials = Rows("SELECT Serial FROM tblMatMovesSerial WHERE IType = 22 AND IID = @p0 ORDER BY Serial", line["IID"]).Rows.Cast<DataRow>();
             Assert.Equal(new[] { "SN-1", "SN-2" }, serials.Select(r => (string)r["Serial"]));
         }
@@ -192,6 +204,11 @@ namespace lanreTor.Tests
             // Logged in once online (which stores the login) and Settings > Load kept the
             // items, customers and document types on the device; then again offline.
             LoginSeller(propWork: 0);
+            // Bread (MID 6, 1.25) and the customer Sami (account 301), for the sale made in POSPage.
+            Sql("INSERT INTO tblMats (MID, ANa, ENa, Code, UID, IsMat, CLAID) VALUES (6, 'Bread', 'Bread', 'B6', 1, 1, 1)");
+            Sql("INSERT INTO tblMatPrices (MID, BranchId, Price4) VALUES (6, 0, 1.25)");
+            Sql("INSERT INTO tblCustSupp (MID, AID, ANa, ENa, MType, BranchID) VALUES (4, 301, 'Sami', 'Sami', 1, 0)");
+            Sql("INSERT INTO tblAccounts (AID, ANa, ENa) VALUES (301, 'Sami', 'Sami')");
             LoadSettingsAndLoginOffline();
             Assert.Equal(1, clsModule.GetIsOffline);
             host.Execute("tap btnSale");
@@ -213,13 +230,16 @@ namespace lanreTor.Tests
             Assert.Equal("1", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyNumber")).Text));
             Assert.Equal(7.5, Convert.ToDouble(host.Loop.Invoke(() => ((Xamarin.Forms.Entry)page.FindByName("MyAmount")).Text)));
             Assert.Contains("Milk", host.Execute("show"));
-            // New leaves the edit: a line is added (the Milk row's switch, which the text screen
-            // does not reach inside a list row) and the sale is saved once, with no error.
+            // New leaves the edit: Bread picked in the item list is Sami's line, Amount opens the
+            // payment panel and its Save stores sale 2 once, with no error.
             host.Execute("tap toolbar#1");
+            host.Execute("pick MyCustomerList Sami");
             host.Execute("tap Item");
-            host.Loop.Invoke(() => clsCommon.ItemList.First(i => i.Id == 5).IsChecked = true);
+            host.Execute("pick itemListGrid Bread");
             host.Execute("tap Save");
-            host.Execute("tap posBTN7");
+            host.Execute("tap Close");
+            Assert.Contains("check InvOnCash", host.Execute("tap Amount"));
+            host.Execute("tap Save");
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error saving"));
             Assert.Contains("lstUserItems: 0 rows", host.Execute("show"));
 
@@ -228,7 +248,7 @@ namespace lanreTor.Tests
             Assert.Equal(1, local.AddInvoiceAsync(new VisInvoiceInfo { GetGUID = retGuid, GetIType = 23, GetINum = "4", GetIDate = DateTime.Today, GetC_Time = "11:00", GetHowBill = 1, GetTotal = 2.5, GetCredit = 300, GetPropID = 23,
                 Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = retGuid, GetMID = 5, GetQuant = 1, GetPrice = 2.5, GetUID = 1, GetCu = 1, GetUnit = 1 } } }).GetAwaiter().GetResult());
             host.Execute("arrow");
-            Assert.Contains("[1] ", host.Execute("tap Sales"));
+            Assert.Matches(@"\[1\] 2 \| [^|]+\| 0 \| 1\.25 \|", host.Execute("tap Sales"));
             Assert.Contains("[0] 4 | ", host.Execute("tap Sales Return"));
             host.Execute("pick lstUserItems 0");
             host.Execute("tap Edit");
@@ -248,9 +268,6 @@ namespace lanreTor.Tests
             Sql("UPDATE tblPropInvoice SET ZPRID = 22 WHERE ZPRID = 99");
             host.Execute("tap btnSale");
             Assert.IsType<SaleTabsForm>(host.CurrentPage);
-            // No lines: refused (the line grid does not exist before the first line is added).
-            host.Execute("tap posBTN7");
-            Assert.Contains(host.Alerts, a => a.StartsWith("Error saving"));
             // A credit sale (the default) without a customer.
             host.Execute("tap Select Item");
             host.Execute("type ItemCode milk");

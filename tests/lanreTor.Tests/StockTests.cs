@@ -20,14 +20,15 @@ namespace lanreTor.Tests
         }
 
         /// <summary>
-        /// Logs in online as a user whose store (tblUsers.PropStock) is wid, landing on TasksPage.
+        /// Logs in online as a user whose store (tblUsers.PropStock) is wid and sale-order property
+        /// saleOrderProp, landing on TasksPage.
         /// </summary>
-        TasksPage LoginWithStock(int wid, long opt5 = 2)
+        TasksPage LoginWithStock(int wid, long opt5 = 2, int saleOrderProp = 0)
         {
             StartApp();
             StoreActivatedDevice();
             AddServerUser(7, "seller", "pass7", opt5);
-            Sql("UPDATE tblUsers SET PropStock = @p0 WHERE UID = 7", wid);
+            Sql("UPDATE tblUsers SET PropStock = @p0, PropSaleOrderID = @p1 WHERE UID = 7", wid, saleOrderProp);
             Login("seller", "pass7");
             return Assert.IsType<TasksPage>(host.CurrentPage);
         }
@@ -139,7 +140,12 @@ namespace lanreTor.Tests
             Sql("INSERT INTO tblMatColorSize (ZID, ANa, ENa, Tp) VALUES (3, 'Black', 'Black', 1), (4, 'XL', 'XL', 2)");
             Sql("INSERT INTO tblOrders (OType, AID, AgentName, Phone, IsBlocked) VALUES (37, 0, 'Client', '0555123', 1)");
             Sql("UPDATE tblMatSerial SET ColorID = 3, SizeID = 4, Blocked = 1, OSaleID = 1 WHERE Serial = 'SN-100'");
-            LoginWithStock(5, SerialPriceRights);
+            // SN-200 and SN-201 are free, for sale orders (property 1, type 37) from the dashboard (Opt5 bit 25).
+            AddSerial(31, "SN-200", 5, 500, 300);
+            AddSerial(31, "SN-201", 5, 500, 300);
+            Sql("INSERT INTO tblCList (CID, ANa, ENa, Code, Price, IsMain) VALUES (1, 'Riyal', 'Riyal', 'SAR', 1, 1)");
+            Sql("INSERT INTO tblPropOrders (prid, zprid, Ana, Ena, Tp, Book, CID, WID, BranchID) VALUES (1, 5, 'Sale order', 'Sale order', 37, 'SO', 1, 5, 1)");
+            LoginWithStock(5, SerialPriceRights | (1L << 25), saleOrderProp: 1);
 
             host.Execute("tap btnSerialList");
             Assert.IsType<SerialDashboardPage>(host.CurrentPage);
@@ -162,6 +168,20 @@ namespace lanreTor.Tests
             Assert.Equal(650d, Convert.ToDouble(Sql("SELECT SaleVal FROM tblMatMovesSerial WHERE Serial = 'SN-100'")));
             Assert.Contains("\"SaleVal\":650", (string)Sql("SELECT SerialJSON FROM tblMatMoves WHERE Note = 'SN-100'"));
             Assert.Equal(500d, Convert.ToDouble(Sql("SELECT SaleVal FROM tblMatSerial WHERE Serial = 'SN-SOLD'")));
+
+            // Each free serial ordered from the dashboard is reserved by its order, dated today.
+            foreach (var serial in new[] { "SN-200", "SN-201" })
+            {
+                host.Execute("tap toolbar#3");
+                host.Execute("tap " + serial);
+                host.Execute("tap toolbar#2");
+                Assert.IsType<POSOrderPage>(host.CurrentPage);
+                host.Execute("tap posBTN7");
+                Assert.IsType<SerialDashboardPage>(host.CurrentPage);
+            }
+            var moves = Rows("SELECT Serial, Date FROM tblMatMovesSerial WHERE IType = 37 ORDER BY Serial").Rows.Cast<System.Data.DataRow>();
+            Assert.Equal(new[] { "SN-200", "SN-201" }, moves.Select(r => (string)r["Serial"]));
+            Assert.All(moves, r => Assert.Equal(DateTime.Today, Convert.ToDateTime(r["Date"]).Date));
         }
 
         [Fact]
