@@ -153,7 +153,7 @@ namespace lanreTor
                     {
                         string[] vers = version.Split(',');
                         this.AppVersion = vers[0];
-                        version = temp.Replace(this.AppVersion + ",", string.Empty);
+                        version = vers.Length > 1 ? version.Substring(vers[0].Length + 1) : string.Empty;
                     }
                 }
             }
@@ -387,7 +387,7 @@ namespace lanreTor
                     // The date range runs from the start date up to now.
                     master.GenerateJson(filename, "tblInvoiceHeader|tblInvoiceDetail|tblOrder", startDate, dateTo);
                     //update sqlite table with the last updated time corrected to have its inital cicle time. only if file is generated
-                    data_update = clsDbase.GetScalarDateTime($@"SELECT DATEFROMPARTS(YEAR($@'{dateTo}'),MONTH($@'{dateTo}'),day($@'{dateTo}'))");
+                    data_update = clsDbase.GetScalarDateTime($@"SELECT DATEFROMPARTS(YEAR('{dateTo}'),MONTH('{dateTo}'),day('{dateTo}'))");
                     DataAccess.GetSQLite().Execute($@"UPDATE tblproJarchsLastUpdated SET lastupdated='{data_update}' ");
 
                 }
@@ -395,7 +395,7 @@ namespace lanreTor
                 {
                     // The stored date is set to today on both branches, so the row updates below
                     // use today when no file was written.
-                    data_update = clsDbase.GetScalarDateTime($@"SELECT DATEFROMPARTS(YEAR($@'{dateTo}'),MONTH($@'{dateTo}'),day($@'{dateTo}'))");
+                    data_update = clsDbase.GetScalarDateTime($@"SELECT DATEFROMPARTS(YEAR('{dateTo}'),MONTH('{dateTo}'),day('{dateTo}'))");
                     DataAccess.GetSQLite().Execute($@"UPDATE tblproJarchsLastUpdated SET lastupdated='{data_update}' ");
                 }
 
