@@ -119,8 +119,8 @@ namespace lanreTor.Controls
                     // Star columns become absolute here, so later calls treat them as fixed and
                     // subtract them. For example, with a portrait width of 400 and fixed columns
                     // of 100 and 80 followed by a star column: remaining is 220, so the star
-                    // column gets 400 - 220 = 180.
-                    double remainingWidth = isLandscape ? availableHeight : availableWidth;
+                    // column gets 220.
+                    double remainingWidth = availableWidth;
 
                     for (int i = 0; i < Columns.Count; i++)
                     {
@@ -132,9 +132,7 @@ namespace lanreTor.Controls
                         }
                         else
                         {
-                            col.Width = isLandscape
-                                ? availableHeight - remainingWidth
-                                : availableWidth - remainingWidth;
+                            col.Width = remainingWidth;
                         }
                     }
                 }
@@ -362,9 +360,8 @@ namespace lanreTor.Controls
         {
             try
             {
-                // With no MainPage this access throws, and the catch skips the whole handler, so
-                // no row template is built.
-                var availableWidth = Application.Current.MainPage.Width;
+                // With no MainPage there is no screen width yet, so no clamping to it is done.
+                var availableWidth = Application.Current?.MainPage?.Width ?? double.PositiveInfinity;
 
                 var control = (visGridData)bindable;
                 // This is reset on every new items source, so the one-time scroll in ItemAppearing
