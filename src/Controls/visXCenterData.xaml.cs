@@ -352,10 +352,10 @@ namespace lanreTor.Controls
 
                             break;
                         case Entry ent:
-                            // Only Text entries are looked up here, which matches how SaveXData
-                            // tags every non-blank Entry.
+                            // Text and Numeric entries are looked up here, which matches how
+                            // SaveXData tags a non-blank Entry by its row type.
                             var findTx = JsonObj.FirstOrDefault(e => e.Id == clsDbase.ToInt32(ent.AutomationId)
-                                                                && e.Type == (int)VisXParamType.Text);
+                                                                && (e.Type == (int)VisXParamType.Text || e.Type == (int)VisXParamType.Numeric));
                             if (findTx != null) ent.Text = findTx.Text;
 
                             break;
@@ -433,9 +433,9 @@ namespace lanreTor.Controls
                         break;
                     // Text and numeric boxes are both Entry controls, so both reach this case.
                     case Entry ent:
-                        // Any non-blank text, numbers included, is stored here as Type Text, so
-                        // the numeric branch below only sees blank or whitespace text.
-                        if (!string.IsNullOrWhiteSpace(ent.Text))
+                        // Non-blank text of a non-numeric row is stored here as Type Text;
+                        // numeric rows go to the numeric branch below.
+                        if (listitm.Type != (int)VisXParamType.Numeric && !string.IsNullOrWhiteSpace(ent.Text))
                         {
                             JsonObj.Add(new XCenterJson
                             {
@@ -503,7 +503,7 @@ namespace lanreTor.Controls
                             foreach (var obj in tempJsonObj)
                             {
                                 //first time without data
-                                var findsel = JsonObjs.Where(l => l.Id == obj.Id && l.Type == obj.Type).FirstOrDefault();
+                                var findsel = JsonObjs.Where(l => l.Id == obj.Id && l.Type == obj.Type && l.Row == obj.Row).FirstOrDefault();
                                 if (findsel == null) { JsonObjs.Add(obj); }
                             }
                         }
@@ -524,10 +524,10 @@ namespace lanreTor.Controls
         /// The order matters: the columns are defined first, then the rows are loaded, then
         /// XCentList and JsonsText are applied to those rows.
         /// </summary>
-        public void RefreshXCenterData()
+        public async void RefreshXCenterData()
         {
             ReadVisGridData();
-            ReadDataXCenter();
+            await ReadDataXCenter();
             FullMyGridRowsDataXCenter();
 
             // The first row is selected so that its options are drawn at once.
@@ -634,7 +634,7 @@ namespace lanreTor.Controls
 
             MyXCenterGridControl.Columns = columnDefinitions;
         }
-        private async void ReadDataXCenter()
+        private async System.Threading.Tasks.Task ReadDataXCenter()
         {
             UserGridListXCenter = new ObservableCollection<VisXCenterData>();
             VisXCenterData listView = new VisXCenterData();
