@@ -71,6 +71,7 @@ namespace lanreTor.ServicesDB
                 await db.CreateTableAsync<VisUsersAccounts>();
                 await db.CreateTableAsync<VisUsersPermission>();
                 await db.CreateTableAsync<VisBranchPerm>();
+                await db.CreateTableAsync<VisPropertyInfo>();
                 // Visits and transfers saved while offline (AddVisitAsync, AddTransferAsync).
                 await db.CreateTableAsync<VisVisitDataInfo>();
                 await db.CreateTableAsync<clsMatTransferInfo>();
@@ -421,7 +422,7 @@ namespace lanreTor.ServicesDB
             catch (Exception e)
             {
                 string msg = e.Message;
-                
+                throw;
             }
         }
 
@@ -1329,6 +1330,7 @@ namespace lanreTor.ServicesDB
         {
             try
             {
+                db.ExecuteAsync("DELETE FROM clsMatTransferInfo WHERE GetGUID = ?", inv.GetGUID).Wait();
                 db.InsertAsync(inv).Wait();
 
                 return 1;
