@@ -2,6 +2,7 @@ using System;
 using System.Text.Json;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
@@ -329,6 +330,7 @@ namespace lanreTor.ServicesDB
                             string SubCode = MMInfo.GetSubCode;
                             int Plan = MMInfo.GetPlan;
                             MMInfo.GetPrice2 = Price;
+                            Price1 = 0;
                             if ((Price1 <= 0 && Price > 0))
                             {
                                 Price1 = Price * CValue;
@@ -392,12 +394,12 @@ namespace lanreTor.ServicesDB
                                 {
                                     if (clsDbase.ToInt32(Opt2 & Convert.ToInt64(Math.Pow(2, 21))) == 0)
                                     {
-                                        clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMats SET [Balance]=[Balance]+" + (Quant * by).ToString() + " Where (MID= " + MID.ToString() + ")");
+                                        clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMats SET [Balance]=[Balance]+" + (Quant * by).ToString(CultureInfo.InvariantCulture) + " Where (MID= " + MID.ToString() + ")");
                                     }
                                     command1 = "IF Not Exists (Select MID,WID From tblMatBalance Where (MID= " + MID.ToString() + ") AND (WID= " + WID.ToString() + "))";
-                                    command1 = command1 + "INSERT INTO tblMatBalance (MID,WID,Balance,FBalance,ExpDate,Ord,LastQuant,LastDate,LastPrice,Lic)VALUES(" + MID.ToString() + "," + WID.ToString() + "," + (Quant * by).ToString() + "," + 0 + ",'" + Convert.ToDateTime(pDate).ToString("MM/dd/yyyy") + "'," + 1 + "," + (Quant * by).ToString() + ",'" + Convert.ToDateTime(pDate).ToString("MM/dd/yyyy") + "'," + (Price * CValue).ToString() + "," + Lic + ")";
+                                    command1 = command1 + "INSERT INTO tblMatBalance (MID,WID,Balance,FBalance,ExpDate,Ord,LastQuant,LastDate,LastPrice,Lic)VALUES(" + MID.ToString() + "," + WID.ToString() + "," + (Quant * by).ToString(CultureInfo.InvariantCulture) + "," + 0 + ",'" + Convert.ToDateTime(pDate).ToString("MM/dd/yyyy") + "'," + 1 + "," + (Quant * by).ToString(CultureInfo.InvariantCulture) + ",'" + Convert.ToDateTime(pDate).ToString("MM/dd/yyyy") + "'," + (Price * CValue).ToString(CultureInfo.InvariantCulture) + "," + Lic + ")";
                                     command1 += "ELSE ";
-                                    command1 = command1 + "UPDATE tblMatBalance SET [Balance]=[Balance]+" + (Quant * by).ToString() + ",[LastQuant]=" + (Quant * by).ToString() + ",[LastDate]='" + Convert.ToDateTime(pDate).ToString("MM/dd/yyyy") + "',[LastPrice]=" + (Price * CValue).ToString() + " Where (MID =" + MID.ToString() + ")AND(WID =" + WID.ToString() + ")";
+                                    command1 = command1 + "UPDATE tblMatBalance SET [Balance]=[Balance]+" + (Quant * by).ToString(CultureInfo.InvariantCulture) + ",[LastQuant]=" + (Quant * by).ToString(CultureInfo.InvariantCulture) + ",[LastDate]='" + Convert.ToDateTime(pDate).ToString("MM/dd/yyyy") + "',[LastPrice]=" + (Price * CValue).ToString(CultureInfo.InvariantCulture) + " Where (MID =" + MID.ToString() + ")AND(WID =" + WID.ToString() + ")";
                                     clsDbase.SaveAnyDataTableAsync(conn, transaction, command1);
                                 }
                             }
@@ -463,6 +465,7 @@ namespace lanreTor.ServicesDB
                                     case (int)VisMatMoves.MatInvType.MaterialRequestxx:
                                     case (int)VisMatMoves.MatInvType.MatIn_IncreaseStock:
                                         t1 = Quant + RetQuant;
+                                        result = 0;
                                         if (clsDbase.IsDate(MMInfo.GetExpDate) == true)
                                         {
                                             strp = "SELECT * From tblMatExpBalance Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")) ORDER BY tblMatExpBalance.ExpDate Desc;";
@@ -477,7 +480,7 @@ namespace lanreTor.ServicesDB
                                         {
                                             foreach (DataRow dsrow in dt1.Rows)
                                             {
-                                                if (ExpDate == Convert.ToDateTime(dsrow["ExpDate"]).ToShortDateString())
+                                                if (ExpDate == Convert.ToDateTime(dsrow["ExpDate"]).ToString("MM/dd/yyyy"))
                                                 {
                                                     result = Math.Abs(clsDbase.ToDouble(dsrow["BIn"]) - clsDbase.ToDouble(dsrow["BOut"]));
                                                     break;
@@ -556,7 +559,7 @@ namespace lanreTor.ServicesDB
                                                             }
                                                         }
                                                     }
-                                                    if (SaveInvRow(Cmd1, item, MMInfo, Ed, Price1, Price2, Price3, ref Err_Msg) == false)
+                                                    if (t1 <= Temp && SaveInvRow(Cmd1, item, MMInfo, Ed, Price1, Price2, Price3, ref Err_Msg) == false)
                                                     {
                                                         throw (new Exception(Err_Msg));
                                                     }
