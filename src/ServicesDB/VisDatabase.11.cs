@@ -226,6 +226,7 @@ namespace lanreTor.ServicesDB
                 bool zfbok = false;
                 if (aries == null)
                 {
+                    aries = new List<VisMobileCustomer>();
                     try
                     {
                         odtTable = DatabaseManager.Instance.GetData(Sqlstr);
