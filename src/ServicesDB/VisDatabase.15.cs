@@ -57,11 +57,11 @@ namespace lanreTor.ServicesDB
                 // formatted as MM/dd/yyyy text, so the server has to read it month-first.
                 if (!(clsDbase.IsDate(Item.GetRDate)))
                 {
-                    SDate = System.DateTime.Today.ToString("MM/dd/yyyy");
+                    SDate = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    SDate = (Item.GetRDate).ToString("MM/dd/yyyy");
+                    SDate = (Item.GetRDate).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 double cValue = Item.GetCValue;
