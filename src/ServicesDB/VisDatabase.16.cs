@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -43,7 +44,7 @@ namespace lanreTor.ServicesDB {
                 // The date is passed as an MM/dd/yyyy string, so SQL Server has to convert it. A
                 // value that is not a date becomes today's date. The same value is used as TDate
                 // on every line.
-                odate = !clsDbase.IsDate(Item.GetRDate) ? DateTime.Today.ToString("MM/dd/yyyy") : Item.GetRDate.ToString("MM/dd/yyyy");
+                odate = !clsDbase.IsDate(Item.GetRDate) ? DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) : Item.GetRDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                 _ = Item.GetCValue;
                 var curDolar = 1.0;
                 if (curDolar <= 0) curDolar = 1.0;
@@ -260,12 +261,12 @@ namespace lanreTor.ServicesDB {
                     }
                     catch (Exception ex) {
                         // Any failure after BeginTransaction, including one raised inside a line
-                        // loop, rolls back the whole document. The raw exception message is shown
+                        // loop, rolls back the whole document. The scrubbed exception message is shown
                         // in the alert, and 0 is returned.
                         transaction.Rollback();
                         var isError = ex.Message.Replace("203.0.113.10,1803", "Server 3")
                             .Replace("YOUR_SQL_USER", "User").Replace("YOUR_SQL_PASSWORD", "Pass");
-                        await Application.Current.MainPage.DisplayAlert("Error saving", ex.Message, "Ok");
+                        await Application.Current.MainPage.DisplayAlert("Error saving", isError, "Ok");
                         res = 0;
                     }
                 }
@@ -276,7 +277,7 @@ namespace lanreTor.ServicesDB {
                 // caller again receives 0.
                 var isError = ex.Message.Replace("203.0.113.10,1803", "Server 3")
                     .Replace("YOUR_SQL_USER", "User").Replace("YOUR_SQL_PASSWORD", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error saving", ex.Message, "Ok");
+                await Application.Current.MainPage.DisplayAlert("Error saving", isError, "Ok");
                 res = 0;
             }
 
