@@ -40,6 +40,7 @@ namespace lanreTor.ServicesDB
             if (GetInvoiceFromGuid(vGuid) > 0)
             {
                 strErrorMsg = "The transaction is exist ?";
+                clsModule.DelTransaction_Database();
                 throw new Exception(strErrorMsg);
             }
 
