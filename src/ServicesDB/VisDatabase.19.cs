@@ -73,9 +73,9 @@ namespace lanreTor.ServicesDB
                 }
                 else
                 {
-                    // ToInt32 drops any fraction of the stored price, so a price of 1480.75
-                    // becomes 1480.
-                    rate = clsDbase.ToInt32(dtCurr.Rows[0]["Price"]);
+                    // The stored price keeps its fraction, so a price of 1480.75 stays
+                    // 1480.75.
+                    double.TryParse(Convert.ToString(dtCurr.Rows[0]["Price"]), out rate);
                 }
             }
             else
@@ -187,10 +187,8 @@ namespace lanreTor.ServicesDB
                                 {
                                     double Total = voucher.Details[k].GetTotal;
                                     // A line's own rate is used when it is positive. Otherwise
-                                    // CValue carries over, and since CValue is reused across
-                                    // iterations, a line without a rate takes the last rate that
-                                    // was applied, not necessarily the header's.
-                                    CValue = (voucher.Details[k].GetCid_Rate <= 0) ? CValue : voucher.Details[k].GetCid_Rate;
+                                    // the voucher's rate is used.
+                                    CValue = (voucher.Details[k].GetCid_Rate <= 0) ? voucher.GetCValue : voucher.Details[k].GetCid_Rate;
                                     // A rate of 0 or less is forced to 1 so the line's local total
                                     // is never zeroed out.
                                     if (CValue <= 0)
