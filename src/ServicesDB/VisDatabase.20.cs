@@ -65,7 +65,7 @@ namespace lanreTor.ServicesDB
                         }
                         else
                         {
-                            Cvalue = clsDbase.ToInt32(DT.Rows[0]["Price"]);
+                            double.TryParse(Convert.ToString(DT.Rows[0]["Price"]), out Cvalue);
                         }
                     }
                     else
@@ -216,10 +216,6 @@ namespace lanreTor.ServicesDB
                             Ent_RecsCount++;
                         }
                     }
-                    //***
-                    Eid = 1;
-                    //***
-                    Ent_RecsCount = 1;
                     //***
                     if (Eid > 0 && Ent_RecsCount > 0)
                     {
