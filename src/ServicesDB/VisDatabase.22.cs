@@ -183,6 +183,7 @@ namespace lanreTor.ServicesDB
                         // The header insert runs inside this transaction, so a failure before the
                         // commit leaves no order card behind.
                         SqlTransaction transaction = connection.BeginTransaction("MakeOrder");
+                        bool l_committed = false;
                         try
                         {
                             command.Transaction = transaction;
@@ -215,10 +216,11 @@ namespace lanreTor.ServicesDB
                             // are written afterwards by AddOrdItems, and a rollback in the catch
                             // below cannot undo a header that is already committed.
                             transaction.Commit();
+                            l_committed = true;
 
                             int l_radnr = 0;
-                            // l_radnr goes up once for the ItemOrderList entry and again for each
-                            // row passed to AddOrdItems, so the two sets of numbers differ.
+                            // l_radnr goes up once for each ItemOrderList entry, and the row passed
+                            // to AddOrdItems reuses that number.
                             foreach (CartItem item in App.CartList)
                             {
                                 order.ItemOrderList.Add(
@@ -242,7 +244,7 @@ namespace lanreTor.ServicesDB
                                     this.AddOrdItems(new VisOrderItemInfo
                                     {
                                         KundOrdid = order.Id,
-                                        Radnr = ++l_radnr,
+                                        Radnr = l_radnr,
                                         Bestalld = item.GetQuantity,
                                         Price = item.GetPris,
                                         Disc = 0,
@@ -293,7 +295,7 @@ namespace lanreTor.ServicesDB
                         }
                         catch (Exception ex)
                         {
-                            transaction.Rollback();
+                            if (!l_committed) transaction.Rollback();
                             string vis = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<sql-user>", "User").Replace("<sql-password>", "Pass");
                             await Application.Current.MainPage.DisplayAlert("Error save", vis, "Ok");
                         }
