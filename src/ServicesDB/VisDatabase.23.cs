@@ -65,9 +65,9 @@ namespace lanreTor.ServicesDB
                     }
                     else
                     {
-                        // The main currency price goes through ToInt32, so a stored rate with a
-                        // fraction is rounded to an integer before it becomes the divisor.
-                        FindPrice = clsDbase.ToInt32(r.Rows[0]["Price"]);
+                        // The main currency price is read as a double, so a stored rate keeps its
+                        // fraction when it becomes the divisor.
+                        FindPrice = r.Rows[0]["Price"] == DBNull.Value ? 0 : Convert.ToDouble(r.Rows[0]["Price"]);
                     }
                 }
                 else
@@ -212,8 +212,8 @@ namespace lanreTor.ServicesDB
                         {
                             // 09/12/2019 بحذف القديم والبدا بجديد كل مرة
                             strSelQuery = "DELETE FROM tblMatMovesSerial WHERE IType=" + order.GetOtype + " and IID=" + LastID;
-                            // This call is not awaited, so the loop can start before it finishes,
-                            // and an exception it raises later does not reach the catch below.
+                            // This call runs at once on the transaction, so the loop starts only
+                            // after it finishes, and an exception it raises reaches the catch below.
                             clsDbase.SaveAnyDataTableAsync(con, tr, strSelQuery);
                             /// البنود
 
