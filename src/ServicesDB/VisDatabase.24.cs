@@ -359,11 +359,11 @@ namespace lanreTor.ServicesDB
                     // Unposted stays 0 when every summary query returns null, so Balance alone
                     // drives the check below.
                     c.Unposted = CSaleUnpost;
-                    // The sign of Balance + Unposted picks the formula. Example with MaxCredit
+                    // Both signs of Balance + Unposted add MaxCredit. Example with MaxCredit
                     // 1000: a total of -700 gives -700 + 1000 = 300 left, and a positive total of
-                    // 400 gives 400 - 1000 = -600.
+                    // 400 gives 400 + 1000 = 1400.
                     if (c.Balance + c.Unposted > 0)
-                        c.ReMaining = c.Balance + c.Unposted - c.MaxCredit;
+                        c.ReMaining = c.Balance + c.Unposted + c.MaxCredit;
                     else
                         c.ReMaining = c.Balance + c.Unposted + c.MaxCredit;
                     
