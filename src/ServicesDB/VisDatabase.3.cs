@@ -362,8 +362,8 @@ namespace lanreTor.ServicesDB
                                 comd.Parameters.AddWithValue("@iLocationID", ser.GetLocation);
                                 comd.Parameters.AddWithValue("@LnGuid", System.Data.SqlDbType.VarChar).Value = !string.IsNullOrEmpty(ser.LnGuid) ? ser.LnGuid : (object)System.DBNull.Value;
                                 comd.Parameters.AddWithValue("@OnOrder", 1);
-                                // Blocked is still written as 1 on a sale return.
-                                comd.Parameters.AddWithValue("@Blocked", 1);
+                                // Blocked is written as 0 on a sale return, so the unit can be sold again.
+                                comd.Parameters.AddWithValue("@Blocked", 0);
                                 comd.Parameters.AddWithValue("@Price", iPrice);
                                 comd.Parameters.AddWithValue("@Rate", Item.GetRate);
                                 comd.Parameters.AddWithValue("@Expense", ser.Expense);
