@@ -70,10 +70,9 @@ namespace lanreTor.ServicesDB
                         {
                             if (reader0.Read())
                             {
-                                // Qty is read through an Int32 conversion, so any fractional stock
-                                // is reduced to a whole number even though the method returns a
-                                // double.
-                                curQty = clsDbase.ToInt32(reader0["Qty"]);
+                                // Qty is read as a double so fractional stock is kept; a NULL sum
+                                // counts as 0.
+                                curQty = reader0["Qty"] is DBNull ? 0 : Convert.ToDouble(reader0["Qty"]);
 
                             }
                         }
@@ -180,9 +179,8 @@ namespace lanreTor.ServicesDB
                                 SqlCommand0.Parameters.AddWithValue("@ANa", spANa);
                                 SqlCommand0.Parameters.AddWithValue("@IsOpen", 1);
                                 SqlCommand0.Parameters.AddWithValue("@PropID", propId);
-                                // sDate is sent as a culture-dependent short date string, so the
-                                // server must be able to read that format.
-                                SqlCommand0.Parameters.AddWithValue("@sDate", System.DateTime.Now.ToShortDateString());
+                                // sDate is sent as a date value holding today's date.
+                                SqlCommand0.Parameters.AddWithValue("@sDate", System.DateTime.Now.Date);
                                 SqlCommand0.Parameters.AddWithValue("@Note", DBNull.Value);
                                 SqlCommand0.Parameters.AddWithValue("@Uid", uid);
 
@@ -198,11 +196,12 @@ namespace lanreTor.ServicesDB
                     }
                     catch (Exception Err)
                     {
-                        // Errors inside the transaction are rolled back and then swallowed, so the
-                        // caller gets no signal that the session was not switched.
+                        // Errors inside the transaction are rolled back and then passed on to the
+                        // caller.
                         transaction1.Rollback();
 
                         String ss = Err.Message;
+                        throw;
                     }
                 }
             }
@@ -212,6 +211,7 @@ namespace lanreTor.ServicesDB
 
 
                 String ss = Err.Message;
+                throw;
 
             }
 
@@ -462,10 +462,9 @@ namespace lanreTor.ServicesDB
                         {
                             if (reader.Read())
                             {
-                                // SUM over no rows yields NULL, which depends on how
-                                // clsDbase.ToInt32 handles it, and fractional quantities are
-                                // truncated by the Int32 conversion.
-                                _ret_qty = clsDbase.ToInt32(reader["Qty"]);
+                                // SUM over no rows yields NULL, which is read as 0, and fractional
+                                // quantities are kept.
+                                _ret_qty = reader["Qty"] is DBNull ? 0 : Convert.ToDouble(reader["Qty"]);
                             }
                         }
                     }
