@@ -83,9 +83,8 @@ namespace lanreTor.ServicesDB
                             classdetail.IType2 = clsDbase.ToInt32(dr["Itype2"]);
                             classdetail.INum2 = dr["iNum2"] is DBNull ? "" : dr["iNum2"].ToString();
                             classdetail.PropID2 = clsDbase.ToInt32(dr["PropID2"]);
-                            // Quant is read as an integer while QIn and QOut keep fractions; a
-                            // stored 2.5 in Quant does not keep its fraction.
-                            classdetail.Quant = clsDbase.ToInt32(dr["Quant"]);
+                            // Quant, QIn and QOut are all read with their fractions kept.
+                            classdetail.Quant = clsDbase.ToDouble(dr["Quant"]);
                             classdetail.QIn = clsDbase.ToDouble(dr["QIn"]);
                             classdetail.QOut = clsDbase.ToDouble(dr["QOut"]);
                             classdetail.WDays = clsDbase.ToInt32(dr["WDays"]);
