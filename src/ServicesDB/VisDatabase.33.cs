@@ -712,31 +712,10 @@ namespace lanreTor.ServicesDB
                     SqlDataReader rsData = cmd.ExecuteReader();
 
                     var retCol = await GetLookupItemsAsync(1);
-                    foreach (LookupItems row in retCol)
-                    {
-                        if (row.Id == clsDbase.ToInt32(rsData["ColorID"]))
-                        {
-                            ListColor = row.ANa;
-                        }
-                    }
 
                     var retSz = await GetLookupItemsAsync(2);
-                    foreach (LookupItems row in retSz)
-                    {
-                        if (row.Id == clsDbase.ToInt32(rsData["SizeID"]))
-                        {
-                            ListSize = row.ANa;
-                        }
-                    }
 
                     var retLoc = await GetLookupItemsAsync(4);
-                    foreach (LookupItems row in retLoc)
-                    {
-                        if (row.Id == clsDbase.ToInt32(rsData["iLocationID"]))
-                        {
-                            ListLocation = row.ANa;
-                        }
-                    }
 
                     //رقم الحركة اضافة لون او صنف
                     lanreTor.Models.visMatMovesSerialReport2 RecD = new lanreTor.Models.visMatMovesSerialReport2();
@@ -749,7 +728,7 @@ namespace lanreTor.ServicesDB
                     RecD.Doc = 1;
 
                     // Each row read becomes one report line. ColorName, sizeName and StockName are
-                    // the same values for every line, taken once before the loop.
+                    // taken from the name columns of each row.
                     while (rsData.Read())
                     {
                         lanreTor.Models.visMatMovesSerialReport2 RecH = new lanreTor.Models.visMatMovesSerialReport2();
@@ -769,9 +748,9 @@ namespace lanreTor.ServicesDB
                         RecH.QtyOut = clsDbase.ToDouble(rsData["qtyOut"]);
                         RecH.cType = clsDbase.ToInt32(rsData["cType"]);
                         RecH.PID = "";
-                        RecH.ColorName = ListColor;
-                        RecH.sizeName = ListSize;
-                        RecH.StockName = ListLocation;
+                        RecH.ColorName = clsDbase.ToString(rsData["iColorName"]);
+                        RecH.sizeName = clsDbase.ToString(rsData["iSizeName"]);
+                        RecH.StockName = clsDbase.ToString(rsData["iLocationName"]);
                         RecH.TNo = clsDbase.ToString(rsData["SerialCode"]);
                         ListData.Add(RecH);
                     }
