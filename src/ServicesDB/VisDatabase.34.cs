@@ -344,11 +344,11 @@ namespace lanreTor.ServicesDB
 
                 if (clsDbase.IsDate(fDate) && clsDbase.IsDate(tDate))
                 {
-                    // Unlike the serial report, these dates are compared as text without a CONVERT
-                    // style, so they depend on how the server parses the device's short-date
-                    // format.
-                    if (wh == "") { wh = "(vDate >= '" + Convert.ToDateTime(fDate).ToShortDateString() + " 00:00:00') AND(vDate <= '" + Convert.ToDateTime(tDate).ToShortDateString() + " 23:59:59')"; }
-                    else { wh = wh + " AND(vDate >= '" + Convert.ToDateTime(fDate).ToShortDateString() + " 00:00:00') AND(vDate <= '" + Convert.ToDateTime(tDate).ToShortDateString() + " 23:59:59')"; }
+                    // As in the serial report, dtPat is passed to CONVERT as the style so SQL
+                    // Server reads the dates in the device's short-date format.
+                    int dtPat = clsDbase.GetDatetimePattern();
+                    if (wh == "") { wh = "(vDate >= CONVERT(DATETIME, '" + Convert.ToDateTime(fDate).ToShortDateString() + " 00:00:00', " + dtPat + ")) AND(vDate <= CONVERT(DATETIME, '" + Convert.ToDateTime(tDate).ToShortDateString() + " 23:59:59', " + dtPat + "))"; }
+                    else { wh = wh + " AND(vDate >= CONVERT(DATETIME, '" + Convert.ToDateTime(fDate).ToShortDateString() + " 00:00:00', " + dtPat + ")) AND(vDate <= CONVERT(DATETIME, '" + Convert.ToDateTime(tDate).ToShortDateString() + " 23:59:59', " + dtPat + "))"; }
                 }
 
                 if (mid > 0)
@@ -382,7 +382,7 @@ namespace lanreTor.ServicesDB
                         tId = clsDbase.ToInt32(rsData["Id"]);
                         // Each XCenter entry points to a grid by Row and to a cell in that grid by
                         // Id. Entries whose grid or cell is not found in _XCenter are dropped.
-                        var dtXJson0 = JsonConvert.DeserializeObject<XCenterJson[]>(clsDbase.ToString(rsData["XCenter"]));
+                        var dtXJson0 = JsonConvert.DeserializeObject<XCenterJson[]>(clsDbase.ToString(rsData["XCenter"])) ?? Array.Empty<XCenterJson>();
                         foreach (XCenterJson dt in dtXJson0)
                         {
                             var matrix = _XCenter.Where(x => x.Id == dt.Row).FirstOrDefault();
@@ -465,7 +465,7 @@ namespace lanreTor.ServicesDB
                     // date.
                     if (dt.LocationId > 0)
                     {
-                        x = _rtnData.Where(xt => xt.CC == dt.LocationId.ToString() && xt.vDate == (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.CDATE).FirstOrDefault();
+                        x = _rtnData.Where(xt => xt.CC == dt.LocationId.ToString() && xt.WW == (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.CDATE).FirstOrDefault();
                         if (x == null)
                         {
                             var selColorItem0 = _LocationList.Where(c => c.Id == dt.LocationId).FirstOrDefault();
