@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Net.Http;
 using lanreTor.Services;
 using lanreTor.Views;
@@ -380,6 +381,7 @@ namespace lanreTor.ServicesDB
 
                         MyPr2 = MyPr;
                         mymat.GetPrice2 = MyPr2;
+                        dPrice01 = 0;
                         if ((dPrice01 <= 0) && (MyPr2 > 0))
                             dPrice01 = MyPr2 * my_pv;
 
@@ -452,19 +454,19 @@ namespace lanreTor.ServicesDB
                             {
                                 if (clsDbase.ToInt32(myOpt2 & Convert.ToInt64(Math.Pow(2, 21))) == 0)
                                 {
-                                    clsDbase.SaveAnyDataTable(@"UPDATE tblMats SET [Balance]=[Balance]+" + dQ * mv + " Where (MID= " + nMID + ")");
+                                    clsDbase.SaveAnyDataTable(@"UPDATE tblMats SET [Balance]=[Balance]+" + (dQ * mv).ToString(CultureInfo.InvariantCulture) + " Where (MID= " + nMID + ")");
 
                                 }
 
                                 the_SQL = "";
                                 the_SQL = @"IF Not Exists (Select MID,WID From tblMatBalance Where (MID= " + nMID + ") AND (WID= " + myWID + "))";
                                 the_SQL += "INSERT INTO tblMatBalance (MID,WID,Balance,FBalance,ExpDate,Ord,LastQuant,LastDate,LastPrice,Lic)" +
-                                    @"VALUES(" + nMID + "," + myWID + "," + dQ * mv + "," + 0 + ",'" +
-                                    Convert.ToDateTime(nd).ToString("MM/dd/yyyy") + "'," + 1 + "," + dQ * mv + ",'" +
-                                    Convert.ToDateTime(nd).ToString("MM/dd/yyyy") + "'," + MyPr * my_pv + "," + mLic + ")";
+                                    @"VALUES(" + nMID + "," + myWID + "," + (dQ * mv).ToString(CultureInfo.InvariantCulture) + "," + 0 + ",'" +
+                                    Convert.ToDateTime(nd).ToString("MM/dd/yyyy") + "'," + 1 + "," + (dQ * mv).ToString(CultureInfo.InvariantCulture) + ",'" +
+                                    Convert.ToDateTime(nd).ToString("MM/dd/yyyy") + "'," + (MyPr * my_pv).ToString(CultureInfo.InvariantCulture) + "," + mLic + ")";
                                 the_SQL += "ELSE ";
-                                the_SQL += @"UPDATE tblMatBalance SET [Balance]=[Balance]+" + dQ * mv + ",[LastQuant]=" + dQ * mv + ",[LastDate]='" +
-                                    Convert.ToDateTime(nd).ToString("MM/dd/yyyy") + "',[LastPrice]=" + MyPr * my_pv + " " +
+                                the_SQL += @"UPDATE tblMatBalance SET [Balance]=[Balance]+" + (dQ * mv).ToString(CultureInfo.InvariantCulture) + ",[LastQuant]=" + (dQ * mv).ToString(CultureInfo.InvariantCulture) + ",[LastDate]='" +
+                                    Convert.ToDateTime(nd).ToString("MM/dd/yyyy") + "',[LastPrice]=" + (MyPr * my_pv).ToString(CultureInfo.InvariantCulture) + " " +
                                     @"Where (MID =" + nMID + ")AND(WID =" + myWID + ")";
                                 clsDbase.SaveAnyDataTable(the_SQL);
                             } // Mat kind code
@@ -566,7 +568,7 @@ namespace lanreTor.ServicesDB
                                     {
                                         foreach (DataRow dr in tp.Rows)
                                         {
-                                            if (myExpD == Convert.ToDateTime(dr["ExpDate"]).ToShortDateString())
+                                            if (myExpD == Convert.ToDateTime(dr["ExpDate"]).ToString("MM/dd/yyyy"))
                                             {
                                                 X = Math.Abs(clsDbase.ToDouble(dr["BIn"]) - clsDbase.ToDouble(dr["BOut"]));
                                                 break;
@@ -575,7 +577,13 @@ namespace lanreTor.ServicesDB
                                     }
 
                                     if (tp.Rows.Count < 1)
-                                        continue;
+                                    {
+                                        mnInsert++;
+
+                                        if (!SaveInvRow(cmd, item, mymat, Ed,
+                                            dPrice01, dPrice02, dPrice03, ref Err_Msg)) throw new System.Exception(Err_Msg);
+                                        break;
+                                    }
 
                                     if (MyBalQs <= X)
                                     {
@@ -626,8 +634,8 @@ namespace lanreTor.ServicesDB
                                                             the_SQL = "UPDATE tblMatExpBalance SET [BOut]=[BOut] +" + CurQ + " Where ((MID = " + nMID + ") And (WID = " + myWID + ")And (ExpDate = '" + myExpD + "'))";
                                                             clsDbase.SaveAnyDataTable(the_SQL);
                                                         }
-                                                        MyBalQs -= CurQ;
                                                     }
+                                                    MyBalQs -= CurQ;
                                                 }
                                                 else
                                                 {
