@@ -338,28 +338,27 @@ namespace lanreTor.ServicesDB
                     MatUnData = new DataTable();
                     // Each VALUES row turns one of the item's extra unit slots 2 to 16 into a unit
                     // row. A slot survives only when its Code is set and its unit name matches
-                    // some tblUnits row, and the first matching UID is taken. The Arabic test
-                    // always compares against NCode2, so slots 3 to 16 can also pick up the UID of
-                    // slot 2's name.
+                    // some tblUnits row, and the first matching UID is taken. Each slot's own name
+                    // is compared against both the Arabic and English unit names.
                     query = @"SELECT t.* 
                             FROM tblmats
                             CROSS APPLY(
                                 VALUES 
                                     (MID,Code2,PCode2,QtyCode2, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode2)), 
-                                    (MID,Code3,PCode3,QtyCode3, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode3)), 
-                                    (MID,Code4,PCode4,QtyCode4, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode4)), 
-                                    (MID,Code5,PCode5,QtyCode5, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode5)), 
-                                    (MID,Code6,PCode6,QtyCode6, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode6)), 
-                                    (MID,Code7,PCode7,QtyCode7, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode7)), 
-                                    (MID,Code8,PCode8,QtyCode8, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode8)), 
-                                    (MID,Code9,PCode9,QtyCode9, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode9)), 
-                                    (MID,Code10,PCode10,QtyCode10, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode10)), 
-                                    (MID,Code11,PCode11,QtyCode11, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode11)), 
-                                    (MID,Code12,PCode12,QtyCode12, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode12)), 
-                                    (MID,Code13,PCode13,QtyCode13, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode13)), 
-                                    (MID,Code14,PCode14,QtyCode14, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode14)), 
-                                    (MID,Code15,PCode15,QtyCode15, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode15)), 
-                                    (MID,Code16,PCode16,QtyCode16, (select top(1) UID from tblUnits where ANa = NCode2 OR ENa = NCode16)) 
+                                    (MID,Code3,PCode3,QtyCode3, (select top(1) UID from tblUnits where ANa = NCode3 OR ENa = NCode3)), 
+                                    (MID,Code4,PCode4,QtyCode4, (select top(1) UID from tblUnits where ANa = NCode4 OR ENa = NCode4)), 
+                                    (MID,Code5,PCode5,QtyCode5, (select top(1) UID from tblUnits where ANa = NCode5 OR ENa = NCode5)), 
+                                    (MID,Code6,PCode6,QtyCode6, (select top(1) UID from tblUnits where ANa = NCode6 OR ENa = NCode6)), 
+                                    (MID,Code7,PCode7,QtyCode7, (select top(1) UID from tblUnits where ANa = NCode7 OR ENa = NCode7)), 
+                                    (MID,Code8,PCode8,QtyCode8, (select top(1) UID from tblUnits where ANa = NCode8 OR ENa = NCode8)), 
+                                    (MID,Code9,PCode9,QtyCode9, (select top(1) UID from tblUnits where ANa = NCode9 OR ENa = NCode9)), 
+                                    (MID,Code10,PCode10,QtyCode10, (select top(1) UID from tblUnits where ANa = NCode10 OR ENa = NCode10)), 
+                                    (MID,Code11,PCode11,QtyCode11, (select top(1) UID from tblUnits where ANa = NCode11 OR ENa = NCode11)), 
+                                    (MID,Code12,PCode12,QtyCode12, (select top(1) UID from tblUnits where ANa = NCode12 OR ENa = NCode12)), 
+                                    (MID,Code13,PCode13,QtyCode13, (select top(1) UID from tblUnits where ANa = NCode13 OR ENa = NCode13)), 
+                                    (MID,Code14,PCode14,QtyCode14, (select top(1) UID from tblUnits where ANa = NCode14 OR ENa = NCode14)), 
+                                    (MID,Code15,PCode15,QtyCode15, (select top(1) UID from tblUnits where ANa = NCode15 OR ENa = NCode15)), 
+                                    (MID,Code16,PCode16,QtyCode16, (select top(1) UID from tblUnits where ANa = NCode16 OR ENa = NCode16)) 
                             ) t(MID, Code, prz, Cu, UID) 
                             where(not t.Code IS NULL) AND(not t.UID IS NULL) 
                             order by MID; ";
