@@ -133,7 +133,7 @@ namespace lanreTor.ServicesDB
                             newItem.NameEnglish = clsDbase.ToString(row["NameEnglish"]);
                             newItem.NameOther = clsDbase.ToString(row["NameOther"]);
 
-                            newItem.FullName = clsCommon.IsArabic ? newItem.NameOther : newItem.NameOther;
+                            newItem.FullName = clsCommon.IsArabic ? newItem.NameOther : newItem.NameEnglish;
                             newItem.Description = clsDbase.ToString(row["Description"]);
                             newItem.ItemCode = clsDbase.ToString(row["ItemCode"]);
                             newItem.CategoryId = clsDbase.ToInt32(row["CategoryId"]);
