@@ -5,6 +5,7 @@ using System.Data;
 using lanreTor.Services;
 using static lanreTor.clsMatTransferInfo;
 using System.Data.SqlClient;
+using System.Globalization;
 
 namespace lanreTor.ServicesDB
 {
@@ -38,7 +39,7 @@ namespace lanreTor.ServicesDB
             // The voucher date comes from GetRDate when clsDbase.IsDate accepts it, and otherwise
             // falls back to today. It is sent as an "MM/dd/yyyy" string, so the server has to read
             // dates month first. That same string is used for every row in the document.
-            mybill = clsDbase.IsDate(item.GetRDate) ? item.GetRDate.ToString("MM/dd/yyyy") : DateTime.Today.ToString("MM/dd/yyyy");
+            mybill = clsDbase.IsDate(item.GetRDate) ? item.GetRDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) : DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
             DataTable result = new DataTable();
             // These commands come from clsModule.DB_SQLConn, but both are replaced by new commands
