@@ -451,15 +451,13 @@ public partial class VisDatabase : IVisDatabase
                 objCmdAcc.Parameters.Add("@Note", SqlDbType.NVarChar).Value = "";
                 objCmdAcc.Parameters.Add("@ZINVID", SqlDbType.Int).Value = 0;
                 objCmdAcc.Parameters.Add("@VDesc", SqlDbType.NVarChar).Value = "";
-                // The branch id is passed as the raw preference string into an Int parameter, so
-                // SqlClient has to convert it when the command runs. A missing preference gives an
-                // empty string here.
-                objCmdAcc.Parameters.Add("@BranchPropId", SqlDbType.Int).Value = Preferences.Get("UBranchPropId", "");
+                // The branch id preference is parsed to an integer before binding. A missing or
+                // unparsable preference gives 0 here.
+                objCmdAcc.Parameters.Add("@BranchPropId", SqlDbType.Int).Value = int.TryParse(Preferences.Get("UBranchPropId", ""), out int branchPropId) ? branchPropId : 0;
 
-                // The result is taken from ExecuteScalar. The INSERT text has no SELECT or OUTPUT
-                // clause, so this call may return null, and calling ToString on it then throws
-                // into the catch below.
-                results = objCmdAcc.ExecuteScalar().ToString();
+                // The result is the number of rows affected by the INSERT, so a successful insert
+                // returns a value other than "0".
+                results = objCmdAcc.ExecuteNonQuery().ToString();
 
             }
 
