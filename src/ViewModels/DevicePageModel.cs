@@ -140,6 +140,7 @@ namespace lanreTor.ViewModels
             }
             catch (Exception)
             {
+                await Application.Current.MainPage.DisplayAlert("Error", "Registration failed. Please try again.", "Ok");
                 return false;
             }
         }
@@ -188,7 +189,10 @@ namespace lanreTor.ViewModels
 
                 result = await appService.AddDeviceInfo(Info);
 
-                await Application.Current.MainPage.DisplayAlert("Register", "Registration request completed successfully.", "Ok");
+                if (result)
+                    await Application.Current.MainPage.DisplayAlert("Register", "Registration request completed successfully.", "Ok");
+                else
+                    await Application.Current.MainPage.DisplayAlert("Error", "Registration request failed.", "Ok");
 
                 VisVersionInfo Info0 = await appService.GetDeviceInfoAsync(MyDeviceId);
                 if (Info0 != null)
@@ -222,17 +226,24 @@ namespace lanreTor.ViewModels
         /// </summary>
         public async void GetDeviceInfoFromServer()
         {
-            VisVersionInfo Info = await appService.GetAnyDeviceInfoAsync(MyDeviceId);
-            if (Info != null)
+            try
             {
+                VisVersionInfo Info = await appService.GetAnyDeviceInfoAsync(MyDeviceId);
+                if (Info != null)
+                {
 
-                MyCompany = Info.Company;
-                UserName = Info.DevName;
+                    MyCompany = Info.Company;
+                    UserName = Info.DevName;
 
-                CountryListSelected = GetCountry(Info.CountryName);
-                DevIsActive = (Info.MyActive == 1) ? true : false;
+                    CountryListSelected = GetCountry(Info.CountryName);
+                    DevIsActive = (Info.MyActive == 1) ? true : false;
 
-                await appService.ReLoadDeviceIsRegisterAsync(Info);
+                    await appService.ReLoadDeviceIsRegisterAsync(Info);
+                }
+            }
+            catch (Exception)
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", "Could not load device information.", "Ok");
             }
 
         }
