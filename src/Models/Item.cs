@@ -9,6 +9,7 @@ namespace lanreTor.Models
     public class Item
     {
         public string Id { get; set; }
+        public string Text { get; set; }
         public string Description { get; set; }
     }
 }

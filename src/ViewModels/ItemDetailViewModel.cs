@@ -53,6 +53,8 @@ namespace lanreTor.ViewModels
             try
             {
                 var item = await DataStore.GetItemAsync(itemId);
+                Id = item.Id;
+                Text = item.Text;
                 Description = item.Description;
             }
             catch (Exception)
