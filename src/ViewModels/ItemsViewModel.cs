@@ -44,6 +44,7 @@ namespace lanreTor.ViewModels
 				var items = await DataStore.GetItemsAsync(true);
 				foreach (var item in items)
 				{
+					Items.Add(item);
 				}
 			}
 			catch (Exception)
