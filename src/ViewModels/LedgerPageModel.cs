@@ -362,6 +362,7 @@ namespace lanreTor.ViewModels
             try
             {
                 List<string> posRows = new List<string>();
+                string lang = IsArab ? "ar" : "en";
                 // The subtotal is derived as total minus tax. For example, MyAmount "115.00" and
                 // MyTax "15.00" give 100.00.
                 double MyNetTot = Convert.ToDouble(MyAmount) - Convert.ToDouble(MyTax);
