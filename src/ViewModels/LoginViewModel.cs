@@ -114,10 +114,22 @@ namespace lanreTor.ViewModels
             this.SaveSettings = new Command(OnOpenSettings);
             this.SaveCloud = new Command(OnCloudSettings);
             this.urlTapCommand = new Command(OnurlTapCommand);
-            ReadSettingsXML();
+            LoadAndSaveSettings();
             UserName = Preferences.Get("visUserName", "");
             ChangeWorkOfflineCommand = new Command(ChangeWorkOfflineCommandClicked);
-            SaveSettingsXML();
+        }
+
+        private async void LoadAndSaveSettings()
+        {
+            try
+            {
+                await ReadSettingsXML();
+                await SaveSettingsXML();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
 
         async Task SaveSettingsXML()
@@ -273,6 +285,7 @@ namespace lanreTor.ViewModels
                 {
                         var wrnmsg12 =  clsCommon.IsArabic ? "الجهاز غير مسجل ؟" : "This device not register ?";
                         wrnmsg12.Replace("203.0.113.10,1803", "Server 3").Replace("<SQL_USER>", "User").Replace("<SQL_PASSWORD>", "Pass");
+                        UserDialogs.Instance.HideLoading();
                         await Application.Current.MainPage.DisplayAlert("Warning", wrnmsg12, "Ok");
                         return;
                 }
@@ -477,6 +490,7 @@ namespace lanreTor.ViewModels
                             clsCommon.loginInfo.ReceivePropId = ReceiveProp;
                             clsCommon.loginInfo.PaymentPropId = PaymentProp;
 
+                            clsCommon.loginInfo.BranchID = user.BranchID;
                             clsCommon.loginInfo.UserWorkOnline = user.UserWorkOnline;
                             clsModule.UserOnlyOnline = clsCommon.loginInfo.UserWorkOnline;
 
