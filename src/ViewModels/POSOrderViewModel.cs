@@ -901,7 +901,7 @@ namespace lanreTor.ViewModels
         {
             string str = "";
 
-            str = GetQRCodeString(QrDate, QrNetTotal, QrTaxTotal);
+            str = GetQRCodeString(GetDateString(QrDate), QrNetTotal, QrTaxTotal);
             
             QrBarcode = str;
 
@@ -1135,7 +1135,7 @@ namespace lanreTor.ViewModels
 
 
         /// <summary>
-        /// Matches on item Id only, ignoring the unit. As a side effect it sets MyItemSelected to
+        /// Matches on item Id and the current UnitIdData. As a side effect it sets MyItemSelected to
         /// the first matching row.
         /// </summary>
         private bool CheckIfExist(int Id)
@@ -1143,7 +1143,7 @@ namespace lanreTor.ViewModels
             bool founditem = false;
             for (int i = 0; i < UserGridList.Count; i++)
             {
-                if (UserGridList[i].GetMID == Id)
+                if (UserGridList[i].GetMID == Id && UserGridList[i].GetUnit == UnitIdData)
                 {
                     MyItemSelected = UserGridList[i];
                     founditem = true;
@@ -1332,7 +1332,7 @@ namespace lanreTor.ViewModels
                     // so xGetTotal = 18.
                     xGetTotal = UserGridList[i].GetQuant * (UserGridList[i].GetPrice * UserGridList[i].GetCu);
                     rowDis = ((UserGridList[i].GetDis2 * (UserGridList[i].GetPrice * UserGridList[i].GetCu)) / 100);
-                    rowDis = (rowDis) * (UserGridList[i].GetQuant * UserGridList[i].GetCu);
+                    rowDis = (rowDis) * (UserGridList[i].GetQuant);
                     xGetTotal = xGetTotal - rowDis;
 
 
