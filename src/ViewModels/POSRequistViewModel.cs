@@ -897,7 +897,7 @@ namespace lanreTor.ViewModels
         void QrCodeCredtor(string QrDate, string QrNetTotal, string QrTaxTotal)
         {
             string sText = "";
-            sText = GetQRCodeString(QrDate, QrNetTotal, QrTaxTotal);
+            sText = GetQRCodeString(GetDateString(QrDate), QrNetTotal, QrTaxTotal);
             QrBarcode = sText;
             QrBarcode = sText;
         }
@@ -971,8 +971,8 @@ namespace lanreTor.ViewModels
                     InvoiceRowPaymentVisible = true;
                     InvoicePrintAreaVisible = false;
                     ItemListViewVisible = false;
-                    // Opening the payment part always resets PayNumber to "1", which replaces the
-                    // number fetched for the new order.
+                    // Opening the payment part sets PayNumber to "1" only when no number was
+                    // fetched for the order.
                     SetInvoiceNewNumber();
                     break;
                 case 4:
@@ -1000,7 +1000,8 @@ namespace lanreTor.ViewModels
         }
         private async void SetInvoiceNewNumber()
         {
-            PayNumber = "1";
+            if (String.IsNullOrEmpty(PayNumber))
+                PayNumber = "1";
         }
         private async void OnAddItemRowCommandClicked()
         {
@@ -1122,7 +1123,7 @@ namespace lanreTor.ViewModels
         }
 
         /// <summary>
-        /// Returns whether any grid row has this item id, and as a side effect points
+        /// Returns whether any grid row has this item id in the unit held in UnitIdData, and as a side effect points
         /// MyItemSelected at the first such row. Callers must check UserGridList for null first.
         /// </summary>
         private bool CheckIfExist(int Id)
@@ -1130,7 +1131,7 @@ namespace lanreTor.ViewModels
             Boolean itFound = false;
             for (int j = 0; j < UserGridList.Count; j++)
             {
-                if (UserGridList[j].GetMID == Id)
+                if (UserGridList[j].GetMID == Id && UserGridList[j].GetUnit == UnitIdData)
                 {
                     MyItemSelected = UserGridList[j];
                     itFound = true;
@@ -1188,8 +1189,9 @@ namespace lanreTor.ViewModels
         private void AddItemToGrid(VisMobileItem _item)
         {
             bool itFound = false;
-            // This uses the same merge bit as the form path, but CheckIfExist matches on item id
-            // only. A listed item already in the grid under any unit gets its quantity raised.
+            // This uses the same merge bit as the form path, and CheckIfExist matches on item id
+            // and the unit in UnitIdData. A listed item already in the grid under that unit gets
+            // its quantity raised.
             if (Convert.ToBoolean(SettingsOptions & Convert.ToInt64(Math.Pow(2, 1))) && UserGridList != null)
             {
                 itFound = CheckIfExist(_item.Id);
@@ -1271,9 +1273,8 @@ namespace lanreTor.ViewModels
 
                 // Bit 13 of the order property's Opt1 picks the tax mode. When it is set, line
                 // prices already include tax and the tax is taken out of them. When it is clear,
-                // tax is added on top. invProp must be set before this runs, or the catch below
-                // shows an error.
-                if (Convert.ToBoolean(invProp.Opt1 & Convert.ToInt64(Math.Pow(2, 13))))
+                // tax is added on top, as it is when invProp is not loaded yet.
+                if (invProp != null && Convert.ToBoolean(invProp.Opt1 & Convert.ToInt64(Math.Pow(2, 13))))
                 {
                     IsTx = true;
                 }
@@ -1296,9 +1297,9 @@ namespace lanreTor.ViewModels
                         // qty 2, price 50 and Cu 1, that gives 100.
                         double _totLine0 = UserGridList[i].GetQuant * (UserGridList[i].GetPrice * UserGridList[i].GetCu);
                         // The discount is a percentage (GetDis2) of the converted unit price,
-                        // times the converted quantity. With GetDis2 10, price 50, Cu 1 and qty 2:
+                        // times the quantity. With GetDis2 10, price 50, Cu 1 and qty 2:
                         // 10 * 50 / 100 * 2 = 10, so _totLine is 90.
-                        _dis = UserGridList[i].GetDis2 * (UserGridList[i].GetPrice * UserGridList[i].GetCu) / 100 * (UserGridList[i].GetQuant * UserGridList[i].GetCu);
+                        _dis = UserGridList[i].GetDis2 * (UserGridList[i].GetPrice * UserGridList[i].GetCu) / 100 * UserGridList[i].GetQuant;
                         _totLine = _totLine0 - _dis;
                         // invTotal adds up gross line values before discount and tax. It is reset
                         // at the top of every recalculation.
@@ -1684,7 +1685,7 @@ namespace lanreTor.ViewModels
         /// <summary>
         /// Builds the receipt QR text as a Base64 string of TLV fields, using the company name and
         /// VAT number saved in preferences. The mm text and the formatted qrDate are computed here,
-        /// but the payload gets the raw QrDate argument.
+        /// but the payload gets QrDate as its caller formatted it.
         /// </summary>
         public string GetQRCodeString(string QrDate, string QrNetTotal, string QrTaxTotal)
         {
