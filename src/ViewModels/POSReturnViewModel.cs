@@ -569,7 +569,7 @@ namespace lanreTor.ViewModels
         void QrCodeCredtor(string QrDate, string QrNetTotal, string QrTaxTotal)
         {
             string strBarcode = "";
-            strBarcode = GetQRCodeString(QrDate, QrNetTotal, QrTaxTotal);
+            strBarcode = GetQRCodeString(GetDateString(QrDate), QrNetTotal, QrTaxTotal);
             QrBarcode = strBarcode;
             QrBarcode = strBarcode; ;
         }
@@ -652,7 +652,7 @@ namespace lanreTor.ViewModels
         }
 
         /// <summary>
-        /// Parts: 1 grid, 2 item entry form, 3 payment (also resets the number), 4 print area, 5
+        /// Parts: 1 grid, 2 item entry form, 3 payment (also sets a missing number), 4 print area, 5
         /// item list. Any other value shows the grid.
         /// </summary>
         private void ShowInvoicePart(int part)
@@ -712,12 +712,13 @@ namespace lanreTor.ViewModels
             }
         }
         /// <summary>
-        /// Sets the invoice number to "1" on the payment screen, replacing any number fetched by
+        /// Sets the invoice number to "1" on the payment screen only when no number was fetched by
         /// OnNewInvoiceCommandClicked.
         /// </summary>
         private async void SetInvoiceNewNumber()
         {
-            PayNumber = "1";
+            if (string.IsNullOrEmpty(PayNumber))
+                PayNumber = "1";
         }
         /// <summary>
         /// Adds the chosen item and unit as a new row, or adds one to an existing row when merging
@@ -1055,10 +1056,9 @@ namespace lanreTor.ViewModels
                         }
 
                         // This recomputes the same discount as dTot by another route: (5 × 10 × 12
-                        // / 100) × (2 × 12) = 144. It multiplies the conversion in twice, so rTot
-                        // differs from nTot - dTot whenever GetCu is not 1.
+                        // / 100) × 2 = 12, so rTot equals nTot less the row discount.
                         rDis = (UserGridList[i].GetDis * (UserGridList[i].GetPrice * UserGridList[i].GetCu)) / 100;
-                        rDis = (rDis * (UserGridList[i].GetQuant * UserGridList[i].GetCu));
+                        rDis = (rDis * UserGridList[i].GetQuant);
                         rTot = nTot - rDis;
 
 
@@ -1585,7 +1585,7 @@ namespace lanreTor.ViewModels
             QrTaxTotal = QrTaxTotal.Replace(",", "");
 
             // The ISO-style timestamp from GetDateString is computed but not used in the payload;
-            // the raw QrDate string is what goes into tag 3.
+            // QrDate goes into tag 3 as its caller formatted it.
             var qrTxtDateTime = GetDateString(QrDate);
 
             qrTxt = qrTxtCompany + " " + Environment.NewLine;
