@@ -1454,8 +1454,8 @@ namespace lanreTor.ViewModels
                     this.InvoiceRowPaymentVisible = true;
                     this.InvoicePrintAreaVisible = false;
                     this.ItemListViewVisible = false;
-                    // Entering the payment panel resets PayNumber to "1", which overwrites the
-                    // number fetched when the invoice was started.
+                    // Entering the payment panel sets PayNumber to "1" only when no number was
+                    // fetched when the invoice was started.
                     SetInvoiceNewNumber();
                     break;
                 case 4:
@@ -1484,7 +1484,8 @@ namespace lanreTor.ViewModels
 
         async void SetInvoiceNewNumber()
         {
-            PayNumber = "1";
+            if (string.IsNullOrEmpty(PayNumber))
+                PayNumber = "1";
 
         }
 
@@ -1880,7 +1881,7 @@ namespace lanreTor.ViewModels
                         // Per-unit discount amount. Multiplied back by quantity × conversion it
                         // gives the row's discounted total. Example: 10 × 10 / 100 = 1 per unit,
                         // and 20 - 1 × 2 = 18.
-                        rowDis = (UserGridList[i].GetDis * (UserGridList[i].GetPrice * UserGridList[i].GetCu)) / (double)100;
+                        rowDis = (UserGridList[i].GetDis * UserGridList[i].GetPrice) / (double)100;
                         GrandInvoiceTotal = RowTotal - (rowDis * (UserGridList[i].GetQuant * UserGridList[i].GetCu));
 
                         invTotal += UserGridList[i].GetQuant * (UserGridList[i].GetPrice * UserGridList[i].GetCu);
@@ -2466,7 +2467,7 @@ namespace lanreTor.ViewModels
             qri += QrNetTotal + " " + Environment.NewLine;
             qri += QrTaxTotal + " " + Environment.NewLine;
 
-            qrHex = GetHexData(qrTxtCompany, qrTxtVatNumber, QrDate, QrNetTotal, QrTaxTotal);
+            qrHex = GetHexData(qrTxtCompany, qrTxtVatNumber, MyDate, QrNetTotal, QrTaxTotal);
 
             return convertHexToBase64String(qrHex);
         }
