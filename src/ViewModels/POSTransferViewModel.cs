@@ -1032,7 +1032,7 @@ namespace lanreTor.ViewModels
 
 
                         _rowDis = (UserGridList[row].GetDis * (UserGridList[row].GetPrice * UserGridList[row].GetCu) / 100);
-                        _rowDis = _rowDis * (UserGridList[row].GetQuant * UserGridList[row].GetCu);
+                        _rowDis = _rowDis * UserGridList[row].GetQuant;
                         _rowDisTotal = _rowTotal - _rowDis;
                         invTotal = invTotal + (UserGridList[row].GetQuant * (UserGridList[row].GetPrice * UserGridList[row].GetCu));
                         // With tax included in the price, the tax is taken out of the discounted
