@@ -188,7 +188,11 @@ namespace lanreTor.ViewModels
                 {
                     // Picks the first property whose GetZPRID matches GetPropId.
                     entProp = clsCommon.VoucherPropertyList.Where(p => p.GetZPRID == GetPropId).FirstOrDefault();
-                    GetTp = entProp.GetTp;
+                    if (entProp != null)
+                    {
+                        GetTp = entProp.GetTp;
+                        OnNewVoucherCommandClicked();
+                    }
 
                 }
             }
@@ -204,6 +208,10 @@ namespace lanreTor.ViewModels
 
         private async void OnNewVoucherCommandClicked()
         {
+            if (entProp == null)
+            {
+                return;
+            }
             // The next number comes from the book of the loaded voucher property, the voucher type
             // and the stored property id.
             VoNumber = (await appService.GetMaxNumVoucher(entProp.GetBook, this.GetTp, GetPropId, "1")).ToString();
