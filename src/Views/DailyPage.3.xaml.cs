@@ -127,7 +127,7 @@ namespace lanreTor.Views
                     case "name": colName_ = true; break;
                     case "quantity": colQuant = true; break;
                     case "price": colPrice = true; break;
-                    case "discount": colCode = true; break;
+                    case "discount": continue;
                     case "total": colTotal = true; break;
                 }
 
