@@ -300,12 +300,14 @@ namespace lanreTor.Views
         /// </summary>
         async void LoadAllLists()
         {
+            try
+            {
             if (clsCommon.AccountsList == null || clsCommon.AccountsList.Count == 0)
             {
                 clsCommon.AccountsList = await appService.LoadAccountsList();
             }
-            // If the service returns null here, Count throws. The exception escapes this async
-            // void method.
+            // If the service returns null here, Count throws. The exception is caught at the end
+            // of this method.
             if (clsCommon.AccountsList.Count > 0)
             {
                 foreach (var item in clsCommon.AccountsList)
@@ -367,6 +369,10 @@ namespace lanreTor.Views
             if (clsCommon.VoucherPropertyList.Count == 0)
             {
                 clsCommon.VoucherPropertyList = await appService.LoadAllVoucherProperty();
+            }
+            }
+            catch (Exception)
+            {
             }
         }
         /// <summary>
