@@ -440,7 +440,7 @@ namespace lanreTor.Views
 
                 // The copy number is the stored print count plus one, so the first print of a
                 // voucher shows copy 1.
-                int pCnt = await appService.GetCountInvoicePrint(clsDbase.ToString(info.GetGUID), invType) + 1;
+                int pCnt = await appService.GetCountInvoicePrint(clsDbase.ToString(info.GetGUID), info.GetTp) + 1;
 
                 await PrintVoucher(voNumber, voAmount, voCustName, voCustTax, voNote, pCnt);
 
@@ -533,7 +533,7 @@ namespace lanreTor.Views
                 //----------------------
                 msgReport = Environment.NewLine ?? "";
 
-                msgReport = msgReport + (lang == "en" ? "Receipt" : "سند قبض") + Environment.NewLine;
+                msgReport = msgReport + (voType == Convert.ToInt32(enmTrans.RecInvoice) ? (lang == "en" ? "Receipt" : "سند قبض") : (lang == "en" ? "Payment" : "سند دفع")) + Environment.NewLine;
                 msgReport = msgReport + (lang == "en" ? "Copy" : "نسخة") + pCnt.ToString() + Environment.NewLine;
 
                 if (!string.IsNullOrEmpty(msgReport))
