@@ -80,7 +80,6 @@ namespace lanreTor.Views
                             Do_P = true;
                             break;
                         case "discount":
-                            DoCode = true;
                             break;
                         case "total":
                             Do_Tot = true;
