@@ -610,6 +610,7 @@ namespace lanreTor.Views
                 {
                     visSaleOrderForm.ToolbarItems.Add(t);
                 }
+                invToolBar.Clear();
                 ShowInvoicePart(3);
             }
         }
