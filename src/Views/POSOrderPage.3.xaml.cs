@@ -420,7 +420,7 @@ namespace lanreTor.Views
                     return;
                 }
                 // The overload returns 0 on any exception. A failed add therefore leaves the page
-                // as it is, with no message.
+                // as it is and shows an error.
                 if (await SaveOrderData(inv) > 0)
                 {
                     // With no serList this is a standalone order, so the page resets for the next
@@ -451,6 +451,10 @@ namespace lanreTor.Views
                             await Navigation.PopAsync();
                         }
                     }
+                }
+                else
+                {
+                    await App.Current.MainPage.DisplayAlert("Error saving", "Order was not saved ?", "Ok");
                 }
 
             }
