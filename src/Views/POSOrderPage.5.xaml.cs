@@ -13,6 +13,7 @@ namespace lanreTor.Views
     {
         bool loading = false;
         private int autoSyncInterval = (int)Preferences.OpenAutoSyncInterval;
+        private int autoSyncGeneration = 0;
 
         public POSOrderPage()
         {
@@ -251,6 +252,7 @@ namespace lanreTor.Views
 
             SettingsRepository.Save(autoSyncOrders);
             chkSyncOrders.IsChecked = shouldSyncOrders;
+            var generation = ++autoSyncGeneration;
 
             if (shouldSyncOrders)
             {
@@ -270,11 +272,13 @@ namespace lanreTor.Views
 
                 TimeSpan intervalTime = TimeSpan.FromSeconds(autoSyncInterval);
 
-                // The timer never returns false, so it keeps running for the life of the app; it
-                // only syncs while no flyout page is set or this page is the current one.
+                // The timer stops once auto sync is toggled again; it only syncs while no flyout
+                // page is set or this page is the current one.
                 Xamarin.Forms.Device.StartTimer(intervalTime,
                         () =>
                         {
+                            if (generation != autoSyncGeneration)
+                                return false;
                             try
                             {
                                 // Exceptions are logged and swallowed so a failed sync does not
