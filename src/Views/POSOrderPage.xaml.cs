@@ -822,10 +822,11 @@ namespace lanreTor.Views
                     lstItemsPOS.ItemsSource = clsCommon.ItemList;
                     return;
                 }
-                // Item names are matched without regard to case. A null name in either language
-                // throws, and the error is shown in the alert.
+                // Item names and codes are matched without regard to case. A null name in either
+                // language throws, and the error is shown in the alert.
                 itmFilter = clsCommon.ItemList.Where(x => x.NameOther.ToLower().Contains(itmSearch)
-                    || x.NameEnglish.ToLower().Contains(itmSearch)).ToList();
+                    || x.NameEnglish.ToLower().Contains(itmSearch)
+                    || (x.ItemCode?.ToLower().Contains(itmSearch) ?? false)).ToList();
                 lstItemsPOS.ItemsSource = itmFilter;
 
                 for (int i = 0; i < itmFilter.Count; i++)
@@ -834,9 +835,9 @@ namespace lanreTor.Views
                     var name = string.IsNullOrEmpty(itmFilter[i].NameOther) ? nameEng :
                         itmFilter[i].NameOther.ToLower();
                     // The first item that matches the code exactly or contains the text in its
-                    // name is selected. The code comparison uses the lowered and trimmed input, so
-                    // the match only succeeds when the code is stored in lower case.
-                    if (itmSearch == itmFilter[i].ItemCode || nameEng.Contains(itmSearch) || name.Contains(itmSearch))
+                    // name is selected. The code comparison uses the lowered and trimmed input
+                    // against the lowered code, so case does not matter.
+                    if (itmSearch == itmFilter[i].ItemCode?.ToLower() || nameEng.Contains(itmSearch) || name.Contains(itmSearch))
                     {
                         lstItemsPOS.SelectedIndex = i;
                         break;
