@@ -45,7 +45,8 @@ namespace lanreTor.Views
                 vis.BranchID = _viewModel.invProp.BranchID;
                 vis.DelegateID = clsModule.PropDelegateID;
 
-                await SaveVisitData(vis);
+                if (await SaveVisitData(vis) == 0)
+                    throw new Exception("Visit was not saved.");
             }
             catch(Exception ex)
             {
@@ -62,15 +63,14 @@ namespace lanreTor.Views
         {
             try
             {
-                // Any failure is reported as 0, so callers cannot tell a failed save from a
-                // returned id of 0.
+                // Any failure is passed on to the caller, which reports it to the user.
                 return await appService.AddVisit(vis);
 
                 
             }
             catch (Exception ex)
             {
-                return 0;
+                throw;
             }
         }
 
