@@ -1009,11 +1009,11 @@ namespace lanreTor.Views
                 }
                 if (FooterCenter != null)
                 {
-                    footDtl = FooterCenter.Split('~');
+                    footDtl = ((footDtl != null ? string.Join("~", footDtl) : "") + FooterCenter).Split('~');
                 }
                 if (FooterRight != null)
                 {
-                    footDtl = FooterRight.Split('~');
+                    footDtl = ((footDtl != null ? string.Join("~", footDtl) : "") + FooterRight).Split('~');
                 }
                 int rCnt = 0;
 
@@ -1159,10 +1159,13 @@ namespace lanreTor.Views
             string itemUnitT = "";
             string itemPriceT = "";
             string itemTotalT = "";
+            string[] titleDtl = colsTitle.Split('~');
             foreach (var col in colDtl)
             {
                 if (!string.IsNullOrEmpty(col))
                 {
+                    int idx = Array.IndexOf(colDtl, col);
+                    string title = idx < titleDtl.Length ? titleDtl[idx] : "";
                     switch (col)
                     {
                         case "stock":
@@ -1174,19 +1177,19 @@ namespace lanreTor.Views
                         case "note":
                             break;
                         case "code":
-                            itemCodeT = col;
+                            itemCodeT = title;
                             break;
                         case "name":
-                            itemNameT = col;
+                            itemNameT = title;
                             break;
                         case "quantity":
-                            itemQntT = col;
+                            itemQntT = title;
                             break;
                         case "price":
-                            itemPriceT = col;
+                            itemPriceT = title;
                             break;
                         case "total":
-                            itemTotalT = col;
+                            itemTotalT = title;
                             break;
                         default:
                             break;
@@ -1618,6 +1621,7 @@ namespace lanreTor.Views
                     var catIds = clsCommon.BranchsPermissionList.Where(p => p.Com == clsModule.GetBranchId && p.Kind == 0).ToList();
                     foreach (var dtl in catIds)
                     {
+                        clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
                         var remove = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
                         if (remove != null)
                         {
@@ -1628,6 +1632,7 @@ namespace lanreTor.Views
 
                         }
                     }
+                    itemListGrid.ItemsSource = null;
                 }
 
 
@@ -1642,8 +1647,8 @@ namespace lanreTor.Views
             }
             finally
             {
-                // Items is built before the permission filter runs, so the grid shows it as it was
-                // collected.
+                // Items is filtered by the permission list above, so the grid shows only the
+                // allowed items.
                 itemListGrid.ItemsSource = clsCommon.Items;
             }
         }
