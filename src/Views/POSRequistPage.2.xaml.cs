@@ -673,6 +673,7 @@ namespace lanreTor.Views
                 {
                     visRequistForm.ToolbarItems.Add(item);
                 }
+                invToolBar.Clear();
 
                 ShowInvoicePart(3);
             }
@@ -897,8 +898,8 @@ namespace lanreTor.Views
                 }
                 if (lanreTor.clsModule.GetBranchId > 0)
                 {
-                    // The removal only touches CategoryList and ItemList. clsCommon.Items has
-                    // already been filled, so the grid still lists the removed items.
+                    // The removal touches CategoryList, ItemList and clsCommon.Items, which the
+                    // grid lists.
                     List<lanreTor.VisBranchPerm> dtlList = clsCommon.BranchsPermissionList.Where(p => p.Com == lanreTor.clsModule.GetBranchId && p.Kind == 0).ToList();
                     foreach (lanreTor.VisBranchPerm dtl in dtlList)
                     {
@@ -907,6 +908,7 @@ namespace lanreTor.Views
                         {
                             clsCommon.CategoryList.RemoveAll(a => a.Id == dtl.Tp);
                             clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
+                            clsCommon.Items = clsCommon.Items.Where(a => a.CategoryId != dtl.Tp).ToList();
                         }
                     }
                 }
