@@ -660,9 +660,9 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    // Matching is case-insensitive on both names. The code check below only sees
-                    // items that already matched by name.
-                    itemsResult = clsCommon.ItemList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch)).ToList();
+                    // Matching is case-insensitive on both names, and an exact ItemCode match is
+                    // also kept so the code check below can see it.
+                    itemsResult = clsCommon.ItemList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch) || itmSearch == x.ItemCode?.ToLower()).ToList();
                     lstItemsPOS.ItemsSource = itemsResult;
 
                     for (int i = 0; i < itemsResult.Count; i++)
@@ -672,7 +672,7 @@ namespace lanreTor.Views
                         string itmBarecode2 = string.IsNullOrEmpty(itemsResult[i].NameOther) ? itmBarecode : itemsResult[i].NameOther.ToLower();
                         // The ItemCode comparison is exact against the lowercased search text.
                         // When NameOther is empty, the English name is used for both checks.
-                        if (itmSearch == itemsResult[i].ItemCode || itmBarecode.Contains(itmSearch) || itmBarecode2.Contains(itmSearch))
+                        if (itmSearch == itemsResult[i].ItemCode?.ToLower() || itmBarecode.Contains(itmSearch) || itmBarecode2.Contains(itmSearch))
                         {
                             lstItemsPOS.SelectedIndex = i;
                             // The first match in the filtered list becomes the selection.
