@@ -208,8 +208,8 @@ namespace lanreTor.Views
                 }
 
                 // Branch permissions of Kind 0 for the current branch name categories to hide;
-                // those categories and their items are dropped from the shared lists. This runs
-                // after clsCommon.Items is built, so the grid's copies are not filtered by it.
+                // those categories and their items are dropped from the shared lists, including
+                // the grid's copies in clsCommon.Items.
                 if (clsModule.GetBranchId > 0)
                 {
                     List<VisBranchPerm> roleSubLst = clsCommon.BranchsPermissionList.Where(p => p.Com == clsModule.GetBranchId && p.Kind == 0).ToList();
@@ -224,8 +224,10 @@ namespace lanreTor.Views
                             // permission listed twice removes nothing the second time.
                             clsCommon.CategoryList.RemoveAll(a => a.Id == dtl.Tp);
                             clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
+                            clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
                         }
                     }
+                    itemListGrid.ItemsSource = null;
                 }
 
             }
