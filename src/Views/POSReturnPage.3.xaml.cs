@@ -218,7 +218,7 @@ namespace lanreTor.Views
                 Info.GetDueDate = Due;
                 Info.GetTaxID = _viewModel.invProp.AIDTaxLn;
                 Info.GetTaxTotal = clsDbase.ToDouble(MyTax.Text);
-                Info.GetTaxLtotal = clsDbase.ToDouble(MyTax.Text);
+                Info.GetTaxLtotal = clsDbase.ToDouble(MyTax.Text) * Cv;
                 Info.GetTaxMtotal = clsDbase.ToDouble(MyTax.Text) * Cv_Main;
                 Info.GetTaxRate = 0;
                 Info.GetTax = _viewModel.invProp.AIDTaxLn;
@@ -273,7 +273,7 @@ namespace lanreTor.Views
                 Info.GetMatAcc4 = _viewModel.invProp.MatAcc4;
                 Info.GetMatAcc5 = _viewModel.invProp.MatAcc5;
                 Info.GetMatAcc6 = _viewModel.invProp.MatAcc6;
-                Info.GetRetInv_ID = _viewModel.InvoiceListSelected.Id;
+                Info.GetRetInv_ID = _viewModel.InvoiceListSelected != null ? _viewModel.InvoiceListSelected.Id : 0;
                 Info.GetApiCode = "";
                 Info.GetApiNumber = "";
                 Info.GetSessionID = clsModule.GetSessionId;
@@ -368,7 +368,6 @@ namespace lanreTor.Views
                         {
                             d.GetWID = _viewModel.invProp.WID;
                         }
-                        d.GetWID = _viewModel.invProp.WID;
                         d.GetRate = _viewModel.UserGridList[dr].GetRate;
                         d.GetNote = "";
                         d.GetLength = 0;
@@ -534,12 +533,12 @@ namespace lanreTor.Views
                 UserDialogs.Instance.ShowLoading($"Please wait... Saving");
 
                 // The save button is disabled while saving, so a second tap cannot post the
-                // invoice twice. It is turned back on after a successful save and in the catch
+                // invoice twice. It is turned back on after the save call returns and in the catch
                 // block.
                 posBTN7.IsEnabled = false;
 
-                // SaveInvoiceDataAsync returns 0 on any exception. In that case nothing else
-                // happens here, and the finally block only hides the loader.
+                // SaveInvoiceDataAsync returns 0 on any exception. In that case only the save
+                // button is turned back on, and the finally block hides the loader.
                 if (await SaveInvoiceDataAsync(Info) > 0)
                 {
                    
@@ -599,6 +598,10 @@ namespace lanreTor.Views
                     MyInvoicesList.SelectedIndex = 0;
                     posBTN7.IsEnabled = true;
                     UserDialogs.Instance.HideLoading();
+                    posBTN7.IsEnabled = true;
+                }
+                else
+                {
                     posBTN7.IsEnabled = true;
                 }
             }
