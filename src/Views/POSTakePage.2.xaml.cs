@@ -429,7 +429,7 @@ namespace lanreTor.Views
 
                 // The amount is read from the entry text rather than from VoAmount. An empty field
                 // gives 0.
-                double TAmount = (string.IsNullOrEmpty(MyAmount.Text) ? 0 : Convert.ToDouble(MyAmount.Text));
+                double TAmount = (string.IsNullOrEmpty(MyAmount.Text) ? 0 : Convert.ToDouble(MyAmount.Text, System.Globalization.CultureInfo.InvariantCulture));
 
                 if (MyCustomerList.SelectedIndex != -1)
                     _cust = (VisMobileCustomer)MyCustomerList.SelectedItem;
@@ -577,9 +577,10 @@ namespace lanreTor.Views
                 // number and is what the visit note receives.
                 MyNumber.Text = await appService.GetMaxNumVoucher(_viewModel.entProp.GetBook, _viewModel.GetTp, _viewModel.GetPropId, "1");
                 Ent.GetPnum = MyNumber.Text;
+                vMyNumber = MyNumber.Text;
 
                 // The button stays disabled for the whole save so a second tap cannot submit the
-                // same voucher again. It is re-enabled on success or in the catch.
+                // same voucher again. It is re-enabled on success, on a failed save or in the catch.
                 voucherBtn1.IsEnabled = false;
                 if (await SaveVoucherData(Ent) > 0)
                 {
@@ -592,9 +593,9 @@ namespace lanreTor.Views
 
                     if (ToPrinter)
                     {
-                        // The printed values were captured at the start of the method, before
-                        // MyNumber was overwritten. The receipt therefore shows the number as it
-                        // was displayed when the user tapped save.
+                        // The printed values were captured at the start of the method, and the
+                        // number again just before saving. The receipt therefore shows the number
+                        // stored with the voucher.
                         Task<bool> task = PrintVoucher(vMyNumber, vMyAmount, vMyAgent, vMyTaxNumber, vMyNote);
                         task.Wait();
                         if (task.Result)
@@ -633,6 +634,11 @@ namespace lanreTor.Views
                         }
                     }
 
+                    voucherBtn1.IsEnabled = true;
+                }
+                else
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ السند" : "Voucher not saved", "Ok");
                     voucherBtn1.IsEnabled = true;
                 }
             }
@@ -680,7 +686,7 @@ namespace lanreTor.Views
                         MyCustomerList.ItemsSource = clsCommon.CustomerList;
                     else
                     {
-                        _cust = clsCommon.CustomerList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch)).ToList();
+                        _cust = clsCommon.CustomerList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || (x.NameEnglish ?? "").ToLower().Contains(itmSearch)).ToList();
                         MyCustomerList.ItemsSource = _cust;
 
 
