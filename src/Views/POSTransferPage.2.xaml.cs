@@ -129,7 +129,7 @@ namespace lanreTor.Views
 
                 // Filtering matches names only. Item codes are matched only in the selection loop
                 // below.
-                itemlisttemp = clsCommon.ItemList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch)).ToList();
+                itemlisttemp = clsCommon.ItemList.Where(x => (x.NameOther ?? "").ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch)).ToList();
                 lstItemsPOS.ItemsSource = itemlisttemp;
 
                 for (int i = 0; i < itemlisttemp.Count; i++)
