@@ -286,6 +286,7 @@ namespace lanreTor.Views
 			ShowInvoicePart(4);
 			invMainLayout.BackgroundColor = Color.White;
 			BackgroundImageSource = null;
+			invToolBar.Clear();
 			foreach (var ToolbarItem in visTransferForm.ToolbarItems)
 			{
 				invToolBar.Add(ToolbarItem);
@@ -512,6 +513,7 @@ namespace lanreTor.Views
 					var branchCatsPerm = clsCommon.BranchsPermissionList.Where(p => p.Com == clsModule.GetBranchId && p.Kind == 0).ToList();
 					foreach (VisBranchPerm dtl in branchCatsPerm)
 					{
+						clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
 						VisMobileItemCategory catFilter = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
 						if (catFilter != null)
 						{
@@ -519,6 +521,7 @@ namespace lanreTor.Views
 							clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
 						}
 					}
+					itemListGrid.ItemsSource = null;
 				}
 			}
 			catch (Exception ex)
