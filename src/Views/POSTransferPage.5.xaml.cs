@@ -106,7 +106,7 @@ namespace lanreTor.Views
             {
                 return;
             }
-            if (sWords.StartsWith("0") && sWords.Length > 1)
+            if (sWords.StartsWith("0") && sWords.Length > 1 && sWords[1] != '.')
             {
                 ItemUnitPrice.Text = sWords.Substring(1);
             }
@@ -219,7 +219,7 @@ namespace lanreTor.Views
                 grid.Children.Add(CreateColumnSeparator(), 6, 0);
                 grid.Children.Add(CreateColumnSeparator(), 7, 0);
                 grid.Children.Add(CreateColumnSeparator(), 8, 0);
-                grid.Children.Add(CreateDetailLabel("ItemUnitId", leftPadding, false), 5, 0);
+                grid.Children.Add(CreateDetailLabel("ItemUnitId", leftPadding, false), 11, 0);
                 grid.Children.Add(CreateDetailLabel("GetUnit", leftPadding, false), 6, 0);
                 grid.Children.Add(CreateDetailLabel("GetTaxRate", leftPadding, false), 7, 0);
                 grid.Children.Add(CreateDetailLabel("PriceIncludeTax", leftPadding, false), 8, 0);
