@@ -14,6 +14,17 @@ namespace lanreTor.Views
     public partial class SaleTabsForm : ContentPage
     {
         #region Item Section
+        // Base price values of items that currently hold a customer-specific price.
+        private readonly Dictionary<VisMobileItem, Action> itemBasePrices = new Dictionary<VisMobileItem, Action>();
+
+        protected override void OnDisappearing()
+        {
+            // The shared items get their base prices back when the page goes away.
+            foreach (var restoreBase in itemBasePrices.Values)
+                restoreBase();
+            itemBasePrices.Clear();
+            base.OnDisappearing();
+        }
 
 
 
@@ -174,6 +185,11 @@ namespace lanreTor.Views
                     return;
                 }
                 var _item = (VisMobileItem)lstItemsPOS.SelectedItem;
+                if (itemBasePrices.TryGetValue(_item, out var restoreBase))
+                {
+                    restoreBase();
+                    itemBasePrices.Remove(_item);
+                }
                 // This call is not awaited; the unit list can fill in after the rest of this
                 // method has finished.
                 LoadIteUnits(_item.Id);
@@ -184,6 +200,19 @@ namespace lanreTor.Views
                     clsItemPriceList myItemPrice = clsCommon.AccItemPricesList.Where(i => (i.Mid == _item.Id) && (i.Aid == clsCommon.CurrentCustomerInfo.Id)).FirstOrDefault();
                     if (myItemPrice != null)
                     {
+                        var basePrice = _item.Price;
+                        var basePrice4 = _item.Price4;
+                        var baseDis = _item.GetSaleDis;
+                        var baseDn = _item.PriceDn;
+                        var baseUp = _item.PriceUp;
+                        itemBasePrices[_item] = () =>
+                        {
+                            _item.Price = basePrice;
+                            _item.Price4 = basePrice4;
+                            _item.GetSaleDis = baseDis;
+                            _item.PriceDn = baseDn;
+                            _item.PriceUp = baseUp;
+                        };
                         _item.Price = myItemPrice.Price;
                         _item.Price4 = myItemPrice.Price;
                         _item.GetSaleDis = myItemPrice.Discount;
