@@ -45,9 +45,9 @@ namespace lanreTor.Views
                 vis.BranchID = _viewModel.invProp.BranchID;
                 vis.DelegateID = clsModule.PropDelegateID;
                 vis.MyVersion = AppInfo.VersionString;
-                // The visit id returned here is discarded, and SaveVisitData turns any failure
-                // into 0, so a failed visit save shows no error from this point.
-                await SaveVisitData(vis);
+                // SaveVisitData turns any failure into 0, so a 0 here is reported as an error.
+                if (await SaveVisitData(vis) == 0)
+                    throw new Exception("Visit was not saved.");
 
             }
             catch (Exception ex)
@@ -530,8 +530,9 @@ namespace lanreTor.Views
         private void OnXCenterOkClicked(object sender, EventArgs e)
         {
             string getXCenter = MyXCenterGridControl.GetXCenterAllData();
-            // MyItemSelected is used without a null check here, unlike in the opening handler.
-            _viewModel.MyItemSelected.GetXCenter = getXCenter;
+            // The allocation is stored only when a line is selected, as in the opening handler.
+            if (_viewModel.MyItemSelected != null)
+                _viewModel.MyItemSelected.GetXCenter = getXCenter;
             ShowInvoicePart(1);
         }
         private void OnSerialXCenterClicked(object sender, EventArgs e)
