@@ -258,7 +258,7 @@ namespace lanreTor.Views
                 // through the binding.
                 priceValueEntry.TextChanged += OnPrzValChanged;
                 priceValueEntry.Focused += PrzVal_Focused;
-                priceValueEntry.SetBinding(VisualElement.IsEnabledProperty, "AllowPrz");
+                priceValueEntry.SetBinding(VisualElement.IsEnabledProperty, "IsEnabled");
                 priceStepperGrid.Children.Add(priceValueEntry);
 
                 var priceIncrementButton = new Button { Text = "+" };
@@ -275,6 +275,7 @@ namespace lanreTor.Views
                 // The order of these bindings matters. The Minimum binding is applied after Value,
                 // so if the bound ListPrice is below PrzScoreMin, the stepper clamps Value once
                 // the minimum arrives.
+                priceStepper.Maximum = double.MaxValue;
                 priceStepper.SetBinding(Stepper.ValueProperty, "ListPrice");
                 priceStepper.SetBinding(Stepper.MinimumProperty, "PrzScoreMin");
                 priceStepper.Increment = 1;
@@ -422,7 +423,7 @@ namespace lanreTor.Views
                 discountValueEntry.BindingContext = discountStepper;
                 discountValueEntry.TextChanged += OnDisValChanged;
                 discountValueEntry.Focused += DisVal_Focused;
-                discountValueEntry.SetBinding(VisualElement.IsEnabledProperty, "AllowDis");
+                discountValueEntry.SetBinding(VisualElement.IsEnabledProperty, "IsEnabled");
                 discountStepperGrid.Children.Add(discountValueEntry);
 
                 var discountIncrementButton = new Button { Text = "+" };
