@@ -130,6 +130,7 @@ namespace lanreTor.Views
             Grid.SetRow(reportPanel, 0);
             reportPanel.SetBinding(VisualElement.IsVisibleProperty, "reportVisible1", BindingMode.TwoWay);
             reportPanel.Children.Add(closeButton);
+            closeButton.Clicked += (s, e) => reportPanel.IsVisible = false;
             reportPanel.Children.Add(totalsGrid);
 
             InvoiceGrid = new StackLayout
