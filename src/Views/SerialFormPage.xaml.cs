@@ -333,11 +333,11 @@ namespace lanreTor.Views
                     {
                         // The OR Serial clause also updates other move rows that carry the same
                         // serial, not just the row with this Id.
-                        cmd = string.Format("UPDATE tblMatMovesSerial SET SaleVal={0}, Expense ={1} WHERE Id={2} OR Serial='{3}'",
+                        cmd = string.Format(System.Globalization.CultureInfo.InvariantCulture, "UPDATE tblMatMovesSerial SET SaleVal={0}, Expense ={1} WHERE Id={2} OR Serial='{3}'",
                                                  SaleVal, Expense, Id, SqlText(Serial));
                         clsDbase.SaveAnyDataTable(cmd);
 
-                        cmd = string.Format("UPDATE tblMatSerial SET SaleVal={0}, Expense ={1} WHERE Serial='{2}'",
+                        cmd = string.Format(System.Globalization.CultureInfo.InvariantCulture, "UPDATE tblMatSerial SET SaleVal={0}, Expense ={1} WHERE Serial='{2}'",
                                                  SaleVal, Expense, SqlText(Serial));
                         clsDbase.SaveAnyDataTable(cmd);
 
