@@ -32,8 +32,9 @@ namespace lanreTor.Views
         public SerialListPage()
         {
             InitializeComponent();
-            // userList is never assigned in this constructor, so the list starts with no items
-            // source here; KeywordHanlder clears userList and needs it set.
+            // userList starts as an empty collection here; KeywordHanlder clears userList and
+            // needs it set.
+            userList = new ObservableCollection<Serial>();
             serialList.ItemsSource = userList;
             DataFiles_Droid.viewModelMain.serialItemPage = this;
             SerialList_viewmodel.SetupEvents(this);
@@ -211,9 +212,9 @@ namespace lanreTor.Views
 
         void OnItemTapped(object sender, EventArgs e)
         {
-            // Only a StackLayout sender is handled, and the gesture is attached to a Frame, so any
+            // Only a View sender is handled, such as the Frame the gesture is attached to; any
             // other sender does nothing.
-            if (sender is StackLayout stkLayout)
+            if (sender is View stkLayout)
             {
                 // The grey highlight is set back to white as soon as the push has started, because
                 // PushAsync is not awaited.
@@ -306,9 +307,9 @@ namespace lanreTor.Views
             if (onlyDelay)
                 DelayBtn_OnClicked(this, null);
 
-            // The list is bound to the view model's list after the flags are cleared, so later
-            // filtering fills userList while the view shows the other list.
-            serialList.ItemsSource = SerialListPage_viewmodel.userList;
+            // The list is bound to userList after the flags are cleared, so later filtering
+            // fills the list the view shows.
+            serialList.ItemsSource = userList;
         }
 
         // filter command: V, H, R, B, L, F, Delay
