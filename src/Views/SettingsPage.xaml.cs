@@ -152,9 +152,14 @@ namespace lanreTor.Views
                 }
 
                 _viewModel.LogIndecator = true;
-                await ExportReceiveVouchers();
+                bool sent = await ExportReceiveVouchers();
                 await LoadTransactionsCount();
                 _viewModel.LogIndecator = false;
+
+                if (!sent)
+                {
+                    return;
+                }
 
                 string m2 = (lang == "ar") ? "تم نسخ سندات القبض بنجاح." : "All receive voucher has been sent to the Server.";
                 await DisplayAlert("Ok", m2, "Ok");
@@ -168,8 +173,8 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Runs the receive-voucher export off the calling thread. The returned flag is set to true
-        /// before the send starts and does not depend on its result.
+        /// Runs the receive-voucher export off the calling thread. The returned flag is true only
+        /// when no receive vouchers remain stored after the send.
         /// </summary>
         private async Task<bool> ExportReceiveVouchers()
         {
@@ -177,8 +182,8 @@ namespace lanreTor.Views
 
             await Task.Run(async () =>
             {
-                ok = true;
                 await SendReceiveVouchersToServer();
+                ok = (await database.GetAllVouchersAsync(7)).Count == 0;
 
                 return ok;
             });
@@ -195,7 +200,7 @@ namespace lanreTor.Views
             {
                 if (!clsCommon.WorkOnLine())
                 {
-                    await DisplayAlert("Warrning", "Internet Conenction is Required!", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "Internet Conenction is Required!", "OK"));
                     return;
                 }
 
@@ -238,12 +243,12 @@ namespace lanreTor.Views
 
                 else
                 {
-                    await DisplayAlert("Warrning", "There is no transactions to saved ?", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "There is no transactions to saved ?", "OK"));
                 }
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Error", ex.Message, "Ok");
+                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Error", ex.Message, "Ok"));
             }
         }
 
