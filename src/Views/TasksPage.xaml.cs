@@ -141,6 +141,8 @@ namespace lanreTor.Views
 
         private async void LoadAllLists()
         {
+            try
+            {
             // Each list is fetched only when it is null or empty. The lists live in shared
             // statics, so a list already filled by an earlier visit is kept and not reloaded.
             if (clsCommon.BranchsPermissionList == null || clsCommon.BranchsPermissionList.Count == 0)
@@ -260,7 +262,11 @@ namespace lanreTor.Views
                     }
                 }
             }
+            }
+            catch (Exception)
+            {
 
+            }
         }
 
         /// <summary>
