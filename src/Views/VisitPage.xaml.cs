@@ -120,7 +120,7 @@ namespace lanreTor.Views
                 // another customer.
                 if (clsCommon.CurrentCustomerInfo != null)
                 {
-                    for (int i = 0; i < clsCommon.CustomerList.Count; i++)
+                    for (int i = 0; clsCommon.CustomerList != null && i < clsCommon.CustomerList.Count; i++)
                     {
                         // Matches customer Aid against the current customer's Id; if nothing
                         // matches, the picker stays unselected but is still locked.
@@ -274,6 +274,18 @@ namespace lanreTor.Views
                 if (clsCommon.CustomerList != null)
                 {
                     MyCustomerList.ItemsSource = clsCommon.CustomerList;
+
+                    if (clsCommon.CurrentCustomerInfo != null)
+                    {
+                        for (int i = 0; i < clsCommon.CustomerList.Count; i++)
+                        {
+                            if (clsCommon.CustomerList[i].Aid == clsCommon.CurrentCustomerInfo.Id)
+                            {
+                                MyCustomerList.SelectedIndex = i;
+                                _viewModel.CustomerSelected = clsCommon.CustomerList[i];
+                            }
+                        }
+                    }
                 }
                 #endregion
 
@@ -367,7 +379,7 @@ namespace lanreTor.Views
                         // Matches the search text in either the Arabic or the English name,
                         // ignoring case.
                         ilst = clsCommon.CustomerList.Where(x => x.NameOther.ToLower().Contains(itmSearch)
-                       || x.NameEnglish.ToLower().Contains(itmSearch)).
+                       || (x.NameEnglish ?? "").ToLower().Contains(itmSearch)).
                                                 ToList();
 
                         MyCustomerList.ItemsSource = ilst;
@@ -481,8 +493,9 @@ namespace lanreTor.Views
                 vis.GetSessionID = clsModule.GetSessionId;
                 vis.vType = vTp;
 
-                // SaveVisitData turns any exception into 0, so a failed save lands in the else
-                // branch below and only re-enables the button, with no message shown.
+                // SaveVisitData passes any exception on, so a failed save lands in the catch
+                // below, which shows the message and re-enables the button; a 0 from the service
+                // lands in the else branch, which says so too.
                 int RetID = await SaveVisitData(vis);
 
                 // Only a positive id counts as saved; 0 or a negative value leaves the form as it
@@ -510,6 +523,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
+                    await DisplayAlert("Error saving", "Visit was not saved.", "Ok");
                     voucherBtn1.IsEnabled = true;
                 }
                                 
@@ -529,7 +543,7 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Returns the id from the service, or 0 when the call throws.
+        /// Returns the id from the service; an exception from the call is passed on to the caller.
         /// </summary>
         public async Task<int> SaveVisitData(VisVisitDataInfo vis)
         {
@@ -543,7 +557,7 @@ namespace lanreTor.Views
             }
             catch (Exception exc)
             {
-                return _RetID;
+                throw;
             }
         }
     }
