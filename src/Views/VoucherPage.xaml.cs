@@ -425,6 +425,17 @@ namespace lanreTor.Views
                     // This is set directly on the control, which replaces the AccountsList binding
                     // declared in XAML.
                     MyCustomerList.ItemsSource = clsCommon.CustomerList;
+                    if (clsCommon.CurrentCustomerInfo != null)
+                    {
+                        for (int i = 0; i < clsCommon.CustomerList.Count; i++)
+                        {
+                            if (clsCommon.CustomerList[i].Aid == clsCommon.CurrentCustomerInfo.Id)
+                            {
+                                MyCustomerList.SelectedIndex = i;
+                                _viewModel.CustomerSelected = clsCommon.CustomerList[i];
+                            }
+                        }
+                    }
                 }
                 if (clsCommon.CurrencyList == null || clsCommon.CurrencyList.Count == 0)
                 {
@@ -596,7 +607,8 @@ namespace lanreTor.Views
             var culture = CultureInfo.InvariantCulture; // دائما استخدم النقطة كفاصل عشري
             // Parsing uses the invariant culture because the text handler has already turned
             // commas into dots; for example "1234.5" is shown as "1,234.50".
-            var myNumber = double.Parse(entry.Text, culture);
+            if (!double.TryParse(entry.Text, NumberStyles.Float | NumberStyles.AllowThousands, culture, out var myNumber))
+                return;
             string myString = myNumber.ToString("N2", culture);
             entry.Text = myString;
         }
@@ -774,7 +786,7 @@ namespace lanreTor.Views
                     cMainValue = 1;
                 }
                 //---------
-                LocalValue = string.IsNullOrEmpty(MyAmount.Text) ? 0 : Convert.ToDouble(MyAmount.Text);
+                LocalValue = string.IsNullOrEmpty(MyAmount.Text) ? 0 : Convert.ToDouble(MyAmount.Text, CultureInfo.InvariantCulture);
                 var total = clsDbase.ToDouble(LocalValue / cMainValue);
                 //---------------------------------
                 if (MyCustomerList.SelectedIndex != -1)
@@ -1012,6 +1024,7 @@ namespace lanreTor.Views
                 else
                 {
                     UserDialogs.Instance.HideLoading();
+                    await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ السند ؟" : "Voucher not saved ?", "Ok");
                 }
             }
             catch (Exception ex)
