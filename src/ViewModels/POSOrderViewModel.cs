@@ -880,7 +880,7 @@ namespace lanreTor.ViewModels
 
                 QrCodeCredtor(PayDate.ToString(), ItemsSummary.ToString("n2"), ItemsTax.ToString("n2"));
 
-                // Part 3 also sets PayNumber to "1" through SetInvoiceNewNumber.
+                // Part 3 also sets a missing PayNumber to "1" through SetInvoiceNewNumber.
                 ShowInvoicePart(3);
             }
             catch (Exception ex)
@@ -1008,7 +1008,8 @@ namespace lanreTor.ViewModels
         }
         private async void SetInvoiceNewNumber()
         {
-            PayNumber = "1";
+            if (string.IsNullOrEmpty(PayNumber))
+                PayNumber = "1";
         }
         private async void OnAddItemRowCommandClicked()
         {

@@ -686,7 +686,8 @@ namespace lanreTor.ViewModels
         }
         async void SetInvoiceNewNumber()
         {
-            PayNumber = "1";
+            if (string.IsNullOrEmpty(PayNumber))
+                PayNumber = "1";
         }
 
 
