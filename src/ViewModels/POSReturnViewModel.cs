@@ -872,7 +872,7 @@ namespace lanreTor.ViewModels
             bool ret = false;
             for (int i = 0; i < UserGridList.Count; i++)
             {
-                if (UserGridList[i].GetMID == Id)
+                if (UserGridList[i].GetMID == Id && UserGridList[i].GetUnit == UnitIdData)
                 {
                     MyItemSelected = UserGridList[i];
                     ret = true;
@@ -935,8 +935,7 @@ namespace lanreTor.ViewModels
 
         /// <summary>
         /// Adds one unit of a catalogue item at its list price and sale discount. With merging on,
-        /// it increments any row with the same item Id regardless of unit, unlike the form path
-        /// above, which also matches the unit.
+        /// it increments the row with the same item Id and unit, as the form path above does.
         /// </summary>
         private void AddItemToGrid(VisMobileItem _item)
         {

@@ -1685,7 +1685,7 @@ namespace lanreTor.ViewModels
 
 
         /// <summary>
-        /// Finds the first row with this item id, ignoring the unit, and makes it MyItemSelected.
+        /// Finds the first row with this item id in the unit held in UnitIdData, and makes it MyItemSelected.
         /// UserGridList must not be null.
         /// </summary>
         bool CheckIfExist(int Id)
@@ -1693,7 +1693,7 @@ namespace lanreTor.ViewModels
             var itemExists = false;
             for (int i = 0; i < UserGridList.Count; i++)
             {
-                if (UserGridList[i].GetMID == Id)
+                if (UserGridList[i].GetMID == Id && UserGridList[i].GetUnit == UnitIdData)
                 {
                     MyItemSelected = UserGridList[i];
 
@@ -1759,7 +1759,7 @@ namespace lanreTor.ViewModels
         /// <summary>
         /// Adds one item at quantity 1, base Price and the item's sale discount, with the unit
         /// fields already in ConversionData, UnitIdData and ItemUnitData. When merging is on, an
-        /// existing row with the same item id gets one more instead.
+        /// existing row with the same item id and unit gets one more instead.
         /// </summary>
         void AddItemToGrid(VisMobileItem _item)
         {

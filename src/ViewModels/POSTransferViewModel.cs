@@ -853,7 +853,7 @@ namespace lanreTor.ViewModels
             Boolean item_already = false;
             for (int row = 0; row < UserGridList.Count; row++)
             {
-                if (UserGridList[row].GetMID == Id)
+                if (UserGridList[row].GetMID == Id && UserGridList[row].GetUnit == UnitIdData)
                 {
                     MyItemSelected = UserGridList[row];
                     item_already = true;
@@ -917,8 +917,7 @@ namespace lanreTor.ViewModels
             {
                 if (UserGridList != null)
                 {
-                    // Merging here matches on item id only, unlike the entry form, which also
-                    // checks the unit.
+                    // Merging here matches on item id and unit, as the entry form does.
                     item_already = CheckIfExist(_item.Id);
                 }
             }
