@@ -1307,9 +1307,9 @@ namespace lanreTor.ViewModels
 
                 invTotal = 0;
 
-                // Bit 13 of Opt1 (value 8192) marks prices as tax-inclusive. When invProp is null
-                // this line throws, and the catch shows the error instead of updating the totals.
-                if (Convert.ToBoolean(invProp.Opt1 & Convert.ToInt64(Math.Pow(2, 13))))
+                // Bit 13 of Opt1 (value 8192) marks prices as tax-inclusive. When invProp is not
+                // loaded yet, tax is added on top.
+                if (invProp != null && Convert.ToBoolean(invProp.Opt1 & Convert.ToInt64(Math.Pow(2, 13))))
                 {
                     TaxPrice = true;
                 }
