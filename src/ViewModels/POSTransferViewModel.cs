@@ -569,7 +569,7 @@ namespace lanreTor.ViewModels
         private void QrCodeCredtor(string QrDate, string QrNetTotal, string QrTaxTotal)
         {
             string text_qr = "";
-            text_qr = GetQRCodeString(QrDate, QrNetTotal, QrTaxTotal);
+            text_qr = GetQRCodeString(GetDateString(QrDate), QrNetTotal, QrTaxTotal);
             QrBarcode = text_qr;
 
             QrBarcode = text_qr;
@@ -1513,8 +1513,8 @@ namespace lanreTor.ViewModels
             var vatNumber = Preferences.Get("SLSVATNumber", "");
             QrNetTotal = QrNetTotal.Replace(",", "");
             QrTaxTotal = QrTaxTotal.Replace(",", "");
-            // _date and result are built but never reach the return value. The QR gets the raw
-            // QrDate string as passed.
+            // _date and result are built but never reach the return value. The QR gets QrDate as
+            // its caller formatted it.
             var _date = GetDateString(QrDate);
 
             result = selectedCompany + " " + Environment.NewLine;
