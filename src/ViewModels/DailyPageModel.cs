@@ -279,6 +279,7 @@ namespace lanreTor.ViewModels
         {
             try
             {
+                string lang = IsArab ? "ar" : "en";
                 List<string> invList = new List<string>();
 
                 // The subtotal is the total minus the tax, e.g. 115 - 15 = 100.

@@ -1556,6 +1556,7 @@ namespace lanreTor.ViewModels
         {
             try
             {
+                string lang = IsArab ? "ar" : "en";
                 List<string> itemLines = new List<string>();
                 double subTotal = Convert.ToDouble(MyAmount) - Convert.ToDouble(MyTax);
                 string line1 = " ";

@@ -1499,6 +1499,7 @@ namespace lanreTor.ViewModels
         {
             try
             {
+                string lang = IsArab ? "ar" : "en";
 
                 List<string> lines = new List<string>();
 

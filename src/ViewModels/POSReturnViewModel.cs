@@ -1307,6 +1307,7 @@ namespace lanreTor.ViewModels
         {
             try
             {
+                string lang = IsArab ? "ar" : "en";
                 List<string> itms = new List<string>();
                 double subTotal = Convert.ToDouble(MyAmount) - Convert.ToDouble(MyTax);
                 string str_Left = "";

@@ -2155,6 +2155,7 @@ namespace lanreTor.ViewModels
         {
             try
             {
+                string lang = IsArab ? "ar" : "en";
 
                 #region Print_Setup
                 List<string> lstDetails = new List<string>();

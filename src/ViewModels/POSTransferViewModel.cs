@@ -1262,6 +1262,7 @@ namespace lanreTor.ViewModels
         {
             try
             {
+                string lang = IsArab ? "ar" : "en";
                 List<string> itemList = new List<string>();
 
                 // Sub total = amount − tax, so MyAmount and MyTax must be numeric strings in the
