@@ -259,6 +259,9 @@ namespace lanreTor.Tests
             Assert.Equal(new[] { 32, 33 }, moves.Select(m => Convert.ToInt32(m["IType"])));
             Assert.All(moves, m => Assert.Equal(4.0, Convert.ToDouble(m["Quant"])));
             Assert.Equal(1, Convert.ToInt32(moves[1]["WID"]));
+            // The next transfer keeps its fetched number when Amount opens the payment part.
+            host.Execute("tap posBTN10");
+            Assert.Equal("2", OrderNumberShown());
         }
 
         /// <summary>

@@ -301,5 +301,20 @@ namespace lanreTor.Tests
             Assert.Contains(host.Alerts, a => a.Contains("Exceeding the debt limit ?"));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
         }
+
+        [Fact]
+        public void CreditLimitAddsToACustomerInCredit()
+        {
+            // In credit by 20 with a limit of 10: after a first sale of 7.5, 22.5 remains.
+            LoginSeller(maxBalance: 10);
+            Sql("UPDATE tblAccounts SET LCredit = 20, LDebt = 0 WHERE AID = 300");
+            host.Execute("tap btnSale");
+            AddMilk("3");
+            host.Execute("tap posBTN7");
+            AddMilk("3");
+            host.Execute("tap posBTN7");
+            Assert.DoesNotContain(host.Alerts, a => a.Contains("Exceeding the debt limit ?"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblSaleInvoice")));
+        }
     }
 }
