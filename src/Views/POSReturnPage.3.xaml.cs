@@ -707,7 +707,8 @@ namespace lanreTor.Views
                 vis.GetSessionID = clsModule.GetSessionId;
                 vis.BranchID = _viewModel.invProp.BranchID;
                 vis.DelegateID = clsModule.PropDelegateID;
-                await SaveVisitData(vis);
+                if (await SaveVisitData(vis) == 0)
+                    throw new Exception("Visit was not saved.");
             }
             catch (Exception ex)
             {

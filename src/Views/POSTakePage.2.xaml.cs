@@ -756,7 +756,8 @@ namespace lanreTor.Views
                 vis.VTime = MyTime.Time.ToString();
 
 
-                await SaveVisitData(vis);
+                if (await SaveVisitData(vis) == 0)
+                    throw new Exception("Visit was not saved.");
             }
             catch (Exception ex)
             {
@@ -765,7 +766,7 @@ namespace lanreTor.Views
             }
         }
         /// <summary>
-        /// Exceptions are swallowed and 0 is returned, so a failed visit save shows no alert here.
+        /// Exceptions are swallowed and 0 is returned; the caller reports a 0 as a failed visit save.
         /// </summary>
         public async Task<int> SaveVisitData(VisVisitDataInfo vis)
         {

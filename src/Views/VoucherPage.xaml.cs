@@ -1067,7 +1067,8 @@ namespace lanreTor.Views
                 vis.GetSessionID = clsModule.GetSessionId;
                 vis.BranchID = _viewModel.entProp.GetBranchID;
                 vis.DelegateID = clsModule.PropDelegateID;
-                await SaveVisitData(vis);
+                if (await SaveVisitData(vis) == 0)
+                    throw new Exception("Visit was not saved.");
             }
             catch (Exception ex)
             {
@@ -1080,7 +1081,7 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Any failure returns 0, which the visit flow does not check.
+        /// Any failure returns 0, which the visit flow reports as an error.
         /// </summary>
         public async Task<int> SaveVisitData(VisVisitDataInfo vis)
         {
