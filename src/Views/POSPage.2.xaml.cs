@@ -303,9 +303,8 @@ namespace lanreTor.Views
                 Info.GetDueDate = Due;
                 Info.GetTaxID = _viewModel.invProp.AIDTaxLn;
                 Info.GetTaxTotal = clsDbase.ToDouble(MyTax.Text);
-                // The local tax total is taken from the typed tax without the Cv factor, unlike
-                // the main tax total.
-                Info.GetTaxLtotal = clsDbase.ToDouble(MyTax.Text);
+                // The local tax total is the typed tax times Cv, like the local total.
+                Info.GetTaxLtotal = clsDbase.ToDouble(MyTax.Text) * Cv;
                 Info.GetTaxMtotal = clsDbase.ToDouble(MyTax.Text) * Cv_Main;
                 Info.GetTaxRate = 0;
                 Info.GetTax = _viewModel.invProp.AIDTaxLn;

@@ -334,9 +334,9 @@ namespace lanreTor.Views
 
                 Info.GetTaxID = _viewModel.invProp.AIDTaxLn;
                 Info.GetTaxTotal = clsDbase.ToDouble(MyTax.Text);
-                Info.GetTaxLtotal = clsDbase.ToDouble(MyTax.Text);
-                // The tax total and the local tax are both taken from MyTax.Text as entered. Only
-                // the main-currency tax is converted with Cv_Main.
+                Info.GetTaxLtotal = clsDbase.ToDouble(MyTax.Text) * Cv;
+                // The tax total is taken from MyTax.Text as entered. The local and main-currency
+                // taxes are converted with Cv and Cv_Main.
                 Info.GetTaxMtotal = clsDbase.ToDouble(MyTax.Text) * Cv_Main;
                 Info.GetTaxRate = 0;
                 Info.GetTax = _viewModel.invProp.AIDTaxLn;
