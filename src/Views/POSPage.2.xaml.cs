@@ -486,8 +486,6 @@ namespace lanreTor.Views
                         }
                        
                         oRow.GetQuant = Qu + sum_qu;
-                        // The next line overwrites this choice, so every row takes the invoice
-                        // type's warehouse.
                         if (_viewModel.UserGridList[i].GetWID > 0)
                         {
                             oRow.GetWID = _viewModel.UserGridList[i].GetWID;
@@ -496,7 +494,6 @@ namespace lanreTor.Views
                         {
                             oRow.GetWID = _viewModel.invProp.WID;
                         }
-                        oRow.GetWID = _viewModel.invProp.WID;
                         oRow.GetRate = _viewModel.UserGridList[i].GetRate;
                         oRow.GetNote = "";
                         oRow.GetLength = 0;

@@ -524,10 +524,6 @@ namespace lanreTor.Views
                         {
                             e.GetWID = _viewModel.invProp.WID;
                         }
-                        // This assignment runs after the if/else above, so every line ends up with
-                        // the invoice warehouse from invProp.WID. The per-line GetWID chosen just
-                        // before is overwritten.
-                        e.GetWID = _viewModel.invProp.WID;
                         e.GetRate = _viewModel.UserGridList[iiss].GetRate;
 
                         e.GetLength = 0;
