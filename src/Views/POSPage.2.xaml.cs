@@ -655,8 +655,8 @@ namespace lanreTor.Views
 
                 UserDialogs.Instance.ShowLoading("Please wait... Saving");
                 await Task.Delay(400);
-                // The save button stays disabled from here until the form is reset or an exception
-                // is caught. If the save returns 0 or less, nothing re-enables it here.
+                // The save button stays disabled until the save call returns or an exception is
+                // caught.
                 posBTN7.IsEnabled = false;
                 if (await SaveInvoiceDataAsync(Info) > 0)
                 {
@@ -736,6 +736,10 @@ namespace lanreTor.Views
                     }
                     posBTN7.IsEnabled = true;
 
+                }
+                else
+                {
+                    posBTN7.IsEnabled = true;
                 }
 
             }

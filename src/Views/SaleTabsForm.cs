@@ -705,8 +705,8 @@ namespace lanreTor.Views
 
                 await Task.Delay(400);
 
-                // The save button stays disabled during the save. It is enabled again only on
-                // success or after an exception, so a save that returns 0 leaves it disabled.
+                // The save button stays disabled during the save. It is enabled again once the
+                // save returns or after an exception.
                 posBTN7.IsEnabled = false;
 
                 var xr = await SaveInvoiceDataAsync(Info);
@@ -790,6 +790,7 @@ namespace lanreTor.Views
                 else
                 {
                     UserDialogs.Instance.HideLoading();
+                    posBTN7.IsEnabled = true;
                 }
 
             }
