@@ -1401,6 +1401,7 @@ namespace lanreTor.Views
                 {
                     this.slsInvoiceForm.ToolbarItems.Add(item);
                 }
+                invToolBar.Clear();
                 ShowInvoicePart(3);
             }
         }

@@ -838,6 +838,7 @@ namespace lanreTor.Views
                 {
                     visInvReturnForm.ToolbarItems.Add(item);
                 }
+                invToolBar.Clear();
                 ShowInvoicePart(InvoicePart.iSummary);
             }
         }
