@@ -1138,7 +1138,6 @@ namespace lanreTor.Views
                             itemPrice = true;
                             break;
                         case "discount":
-                            itemCode = true;
                             break;
                         case "total":
                             itemTotal = true;

@@ -463,7 +463,6 @@ namespace lanreTor.Views
                             bPrice = true;
                             break;
                         case "discount":
-                            bCode = true;
                             break;
                         case "total":
                             bTotal = true;
