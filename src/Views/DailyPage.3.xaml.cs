@@ -27,11 +27,10 @@ namespace lanreTor.Views
             else
             {
                 colName = null;
-                // Only the last non-null of right, center and left is used. Right wins over
-                // center, and center wins over left.
+                // The non-null parts are joined in the order left, center, right.
                 if (FooterLeft != null) { colName = FooterLeft.Split('~'); }
-                if (FooterCenter != null) { colName = FooterCenter.Split('~'); }
-                if (FooterRight != null) { colName = FooterRight.Split('~'); }
+                if (FooterCenter != null) { colName = ((colName != null ? string.Join("~", colName) : "") + FooterCenter).Split('~'); }
+                if (FooterRight != null) { colName = ((colName != null ? string.Join("~", colName) : "") + FooterRight).Split('~'); }
 
                 int colCnt = 0;
                 if (colName != null)

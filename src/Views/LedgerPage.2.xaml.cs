@@ -797,19 +797,18 @@ namespace lanreTor.Views
 
             //-----------------------
             string[] P1 = null;
-            // Each non-null footer text replaces the previous split, so Right wins over Center and
-            // Center wins over Left. Only one of them is rendered.
+            // The non-null footer texts are joined in the order Left, Center, Right.
             if (FooterLeft != null)
             {
                 P1 = FooterLeft.Split('~');
             }
             if (FooterCenter != null)
             {
-                P1 = FooterCenter.Split('~');
+                P1 = ((P1 != null ? string.Join("~", P1) : "") + FooterCenter).Split('~');
             }
             if (FooterRight != null)
             {
-                P1 = FooterRight.Split('~');
+                P1 = ((P1 != null ? string.Join("~", P1) : "") + FooterRight).Split('~');
             }
 
             int cnt = 0;

@@ -310,19 +310,18 @@ namespace lanreTor.Views
             {
                 // None Footer Image
                 String[] footer = null;
-                // Each non-null setting replaces the previous split, so only the last non-null of
-                // left, centre and right is printed.
+                // The non-null settings are joined in the order left, centre, right.
                 if (FooterLeft != null)
                 {
                     footer = FooterLeft.Split('~');
                 }
                 if (FooterCenter != null)
                 {
-                    footer = FooterCenter.Split('~');
+                    footer = ((footer != null ? string.Join("~", footer) : "") + FooterCenter).Split('~');
                 }
                 if (FooterRight != null)
                 {
-                    footer = FooterRight.Split('~');
+                    footer = ((footer != null ? string.Join("~", footer) : "") + FooterRight).Split('~');
                 }
                 int howmany = 0;
                 if (footer != null)

@@ -280,8 +280,8 @@ namespace lanreTor.Views
             }
             else
             {
-                // Only one footer array is used. The last non-null of FooterLeft, FooterCenter and
-                // FooterRight, in that order, wins, and its lines are all centred.
+                // The non-null parts of FooterLeft, FooterCenter and FooterRight are joined in
+                // that order, and their lines are all centred.
                 string[] arrFooter = null;
 
                 if (FooterLeft != null)
@@ -290,11 +290,11 @@ namespace lanreTor.Views
                 }
                 if (FooterCenter != null)
                 {
-                    arrFooter = FooterCenter.Split('~');
+                    arrFooter = ((arrFooter != null ? string.Join("~", arrFooter) : "") + FooterCenter).Split('~');
                 }
                 if (FooterRight != null)
                 {
-                    arrFooter = FooterRight.Split('~');
+                    arrFooter = ((arrFooter != null ? string.Join("~", arrFooter) : "") + FooterRight).Split('~');
                 }
 
                 int numRows = 0;

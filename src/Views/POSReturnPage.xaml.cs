@@ -486,9 +486,8 @@ namespace lanreTor.Views
             }
             else
             {
-                // Only one footer string is used. Right wins over Center, and Center wins over
-                // Left, because each later non-null value replaces the array. Rows are centred
-                // and, as in the header, skip the part after the last '~'.
+                // The non-null footer strings are joined in the order Left, Center, Right. Rows
+                // are centred and, as in the header, skip the part after the last '~'.
                 string[] footer = null;
                 if (FooterLeft != null)
                 {
@@ -496,11 +495,11 @@ namespace lanreTor.Views
                 }
                 if (FooterCenter != null)
                 {
-                    footer = FooterCenter.Split('~');
+                    footer = ((footer != null ? string.Join("~", footer) : "") + FooterCenter).Split('~');
                 }
                 if (FooterRight != null)
                 {
-                    footer = FooterRight.Split('~');
+                    footer = ((footer != null ? string.Join("~", footer) : "") + FooterRight).Split('~');
                 }
                 int cnt = 0;
                 if (footer != null)

@@ -126,19 +126,18 @@ namespace lanreTor.Views
             else
             {
                 string[] FooterArr = null;
-                // Only one footer string is used. Right wins over center, and center wins over
-                // left, because each later non-null value replaces the earlier split.
+                // The non-null footer strings are joined in the order left, center, right.
                 if (FooterLeft != null)
                 {
                     FooterArr = FooterLeft.Split('~');
                 }
                 if (FooterCenter != null)
                 {
-                    FooterArr = FooterCenter.Split('~');
+                    FooterArr = ((FooterArr != null ? string.Join("~", FooterArr) : "") + FooterCenter).Split('~');
                 }
                 if (FooterRight != null)
                 {
-                    FooterArr = FooterRight.Split('~');
+                    FooterArr = ((FooterArr != null ? string.Join("~", FooterArr) : "") + FooterRight).Split('~');
                 }
 
                 int li = 0;

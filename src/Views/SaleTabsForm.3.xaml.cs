@@ -330,14 +330,13 @@ namespace lanreTor.Views
             {
                 string[] arrLeft = null;
 
-                // Only one of the three footer texts is printed: the last non-null one among left,
-                // center and right.
+                // The non-null footer texts are joined in the order left, center, right.
                 if (FooterLeft != null)
                     arrLeft = FooterLeft.Split('~');
                 if (FooterCenter != null)
-                    arrLeft = FooterCenter.Split('~');
+                    arrLeft = ((arrLeft != null ? string.Join("~", arrLeft) : "") + FooterCenter).Split('~');
                 if (FooterRight != null)
-                    arrLeft = FooterRight.Split('~');
+                    arrLeft = ((arrLeft != null ? string.Join("~", arrLeft) : "") + FooterRight).Split('~');
 
                 int iRows = 0;
                 if (arrLeft != null)
