@@ -140,11 +140,12 @@ namespace lanreTor.Views
             string _colUnit = "";
             string _colPrice = "";
             string _colTotal = "";
-            // This second pass matches the first, but it stores the key itself as the header text.
-            // A column whose key is not handled here keeps an empty header.
+            // This second pass matches the first and takes each header text from the title at the
+            // same position. A column whose key is not handled here keeps an empty header.
             for (int i = 0; i < colName.Length; i++)
             {
                 string _fld = colName[i]; if (string.IsNullOrEmpty(_fld)) { continue; }
+                string _tit = i < colTitle.Length ? colTitle[i] : "";
                 switch (_fld)
                 {
                     case "stock": continue;
@@ -152,11 +153,11 @@ namespace lanreTor.Views
                     case "tax": continue;
                     case "note": continue;
 
-                    case "code": _colCode = _fld; break;
-                    case "name": _colName = _fld; break;
-                    case "quantity": _colQuant = _fld; break;
-                    case "price": _colPrice = _fld; break;
-                    case "total": _colTotal = _fld; break;
+                    case "code": _colCode = _tit; break;
+                    case "name": _colName = _tit; break;
+                    case "quantity": _colQuant = _tit; break;
+                    case "price": _colPrice = _tit; break;
+                    case "total": _colTotal = _tit; break;
                 }
 
             }

@@ -491,13 +491,14 @@ namespace lanreTor.Views
             string cPrice = "";
             string cTotal = "";
 
-            // Header cells print the column key itself, such as "name". The text in colsTitle is
-            // not used for them.
+            // Header cells print the title at the same position in colsTitle.
+            string[] arrTitle = colsTitle.Split('~');
             for (int iCol = 0; iCol < arrName.Length; iCol++)
             {
                 string str = arrName[iCol];
                 if (!string.IsNullOrEmpty(str))
                 {
+                    string title = iCol < arrTitle.Length ? arrTitle[iCol] : "";
                     switch (str)
                     {
                         case "stock":
@@ -505,19 +506,19 @@ namespace lanreTor.Views
                         case "expDate":
                             continue;
                         case "code":
-                            cCode = str;
+                            cCode = title;
                             break;
                         case "name":
-                            cName = str;
+                            cName = title;
                             break;
                         case "quantity":
-                            cQty = str;
+                            cQty = title;
                             break;
                         case "price":
-                            cPrice = str;
+                            cPrice = title;
                             break;
                         case "total":
-                            cTotal = str;
+                            cTotal = title;
                             break;
                         case "action":
                             continue;
