@@ -72,21 +72,22 @@ namespace lanreTor.Views
                 }
 
                 // Categories barred for this branch (permission Kind 0) are removed from
-                // CategoryList and ItemList. This runs after the grid copies were built, so it
-                // only affects consumers of those shared lists, such as the multi-select view.
+                // CategoryList, and their items from ItemList and from the grid copies in Items.
                 if (clsModule.GetBranchId > 0)
                 {
                     var clrPerm = clsCommon.BranchsPermissionList
                              .Where(p => p.Com == clsModule.GetBranchId && p.Kind == 0).ToList();
                     foreach (var dtl in clrPerm)
                     {
+                        clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
+                        clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
                         var vi = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
                         if (vi != null)
                         {
                             clsCommon.CategoryList.RemoveAll(a => a.Id == dtl.Tp);
-                            clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
                         }
                     }
+                    itemListGrid.ItemsSource = null;
                 }
             }
             catch (Exception)

@@ -903,12 +903,12 @@ namespace lanreTor.Views
                     List<lanreTor.VisBranchPerm> dtlList = clsCommon.BranchsPermissionList.Where(p => p.Com == lanreTor.clsModule.GetBranchId && p.Kind == 0).ToList();
                     foreach (lanreTor.VisBranchPerm dtl in dtlList)
                     {
+                        clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
+                        clsCommon.Items = clsCommon.Items.Where(a => a.CategoryId != dtl.Tp).ToList();
                         var acat = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
                         if (acat != null)
                         {
                             clsCommon.CategoryList.RemoveAll(a => a.Id == dtl.Tp);
-                            clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
-                            clsCommon.Items = clsCommon.Items.Where(a => a.CategoryId != dtl.Tp).ToList();
                         }
                     }
                 }

@@ -216,15 +216,13 @@ namespace lanreTor.Views
 
                     foreach (VisBranchPerm dtl in roleSubLst)
                     {
+                        clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
+                        clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
                         VisMobileItemCategory cat = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
 
                         if (cat != null)
                         {
-                            // RemoveAll runs only when the category is still present, so a
-                            // permission listed twice removes nothing the second time.
                             clsCommon.CategoryList.RemoveAll(a => a.Id == dtl.Tp);
-                            clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
-                            clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
                         }
                     }
                     itemListGrid.ItemsSource = null;

@@ -885,20 +885,22 @@ namespace lanreTor.Views
                 }
 
                 // A branch id above zero applies permission rows of kind 0. Each listed category
-                // is removed, together with its items, from the shared lists in place, so other
-                // screens see the reduced lists too.
+                // is removed, together with its items (also from the grid copies in Items), from
+                // the shared lists in place, so other screens see the reduced lists too.
                 if (clsModule.GetBranchId > 0)
                 {
                     List<VisBranchPerm> l1 = clsCommon.BranchsPermissionList.Where(p => p.Com == clsModule.GetBranchId && p.Kind == 0).ToList();
                     foreach (var dtl in l1.ToList())
                     {
+                        clsCommon.Items.RemoveAll(a => a.CategoryId == dtl.Tp);
+                        clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
                         var l2 = clsCommon.CategoryList.Where(c => c.Id == dtl.Tp).FirstOrDefault();
                         if (l2 != null)
                         {
                             clsCommon.CategoryList.RemoveAll(a => a.Id == dtl.Tp);
-                            clsCommon.ItemList.RemoveAll(a => a.CategoryId == dtl.Tp);
                         }
                     }
+                    itemListGrid.ItemsSource = null;
                 }
             }
             catch (Exception)
