@@ -85,7 +85,7 @@ namespace lanreTor.Views
             {
                 return;
             }
-            if (sWords.StartsWith("0") && sWords.Length > 1)
+            if (sWords.StartsWith("0") && sWords.Length > 1 && sWords[1] != '.')
             {
                 ItemQty.Text = sWords.Substring(1);
             }
@@ -126,7 +126,7 @@ namespace lanreTor.Views
             {
                 return;
             }
-            if (sWords.StartsWith("0") && sWords.Length > 1)
+            if (sWords.StartsWith("0") && sWords.Length > 1 && sWords[1] != '.')
             {
                 Discount.Text = sWords.Substring(1);
             }
