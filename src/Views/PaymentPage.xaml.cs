@@ -112,7 +112,7 @@ namespace lanreTor.Views
                 if (clsCommon.VoucherPropertyList.Count > 0)
                 {
                     _viewModel.entProp = clsCommon.VoucherPropertyList.Where(p => p.GetZPRID == _viewModel.GetPropId).FirstOrDefault();
-                    _viewModel.GetTp = _viewModel.entProp.GetTp;
+                    if (_viewModel.entProp != null) _viewModel.GetTp = _viewModel.entProp.GetTp;
                 }
             }
 
