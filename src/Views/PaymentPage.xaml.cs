@@ -347,7 +347,7 @@ namespace lanreTor.Views
                 // division finite.
                 if (mainPrice <= 0) mainPrice = 1;
 
-                double douTotalAmount = string.IsNullOrEmpty(this.MyAmount.Text) ? 0 : Convert.ToDouble(this.MyAmount.Text);
+                double douTotalAmount = string.IsNullOrEmpty(this.MyAmount.Text) ? 0 : Convert.ToDouble(this.MyAmount.Text.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
                 // Converts the amount into the main currency. For example, 100 with a main price
                 // of 4 gives 25.
