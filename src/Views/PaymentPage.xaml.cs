@@ -514,6 +514,10 @@ namespace lanreTor.Views
                     _viewModel.VoAmount = 0;
                     _viewModel.CustomerListSelected = new VisAccounts { Aid = 0, ENa = "Not selected", ANa = "غير محدد", ANo = "" };
                 }
+                else
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ السند ؟" : "Voucher not saved ?", "Ok");
+                }
 
             }
             catch (Exception ex)
