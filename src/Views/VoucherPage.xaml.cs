@@ -949,6 +949,7 @@ namespace lanreTor.Views
                 //-------------------------------------
                 MyNumber.Text = await appService.GetMaxNumVoucher(_viewModel.entProp.GetBook, _viewModel.GetTp, _viewModel.GetPropId, "1");
                 Ent.GetPnum = MyNumber.Text;
+                vMyNumber = MyNumber.Text;
 
                 UserDialogs.Instance.ShowLoading("Please wait... Saving");
                 await Task.Delay(400);
