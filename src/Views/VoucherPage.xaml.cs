@@ -654,10 +654,10 @@ namespace lanreTor.Views
                 }
                 else
                 {
-                    // Both name fields are lowercased. A customer with a null name field makes
-                    // this throw, and the error alert is shown.
+                    // Both name fields are lowercased; a null English name counts as empty, as in
+                    // the loop below.
                     embox = clsCommon.CustomerList.Where
-                    (x => (x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch))
+                    (x => (x.NameOther.ToLower().Contains(itmSearch) || (x.NameEnglish ?? "").ToLower().Contains(itmSearch))
                     ).ToList();
 
                     MyCustomerList.ItemsSource = embox;
