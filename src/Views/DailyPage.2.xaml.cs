@@ -513,7 +513,7 @@ namespace lanreTor.Views
                 }
                 voNote = info.GetNote;
 
-                var count1 = await appService.GetCountInvoicePrint(clsDbase.ToString(info.GetGUID), invType);
+                var count1 = await appService.GetCountInvoicePrint(clsDbase.ToString(info.GetGUID), info.GetTp);
                 int pCnt = count1 + 1;
                 await PrintVoucher(voNumber, voAmount, voCustName, voCustTax, voNote, pCnt);
 
