@@ -595,7 +595,7 @@ namespace lanreTor.Views
                 }
                 // textt is reset before each block, so every Print call sends only its own block.
                 textt = Environment.NewLine;
-                textt += (lang == "en" ? "Receipt" : "سند قبض") + Environment.NewLine;
+                textt += (voType == 7 ? (lang == "en" ? "Receipt" : "سند قبض") : (lang == "en" ? "Payment" : "سند دفع")) + Environment.NewLine;
                 textt += (lang == "en" ? "Copy" : "نسخة") + pCnt.ToString() + Environment.NewLine;
                 if (!string.IsNullOrEmpty(textt))
                 {
