@@ -307,10 +307,10 @@ namespace lanreTor.Views
                 inv.GetTotal = planCost;
                 inv.GetLtotal = planCost * pCurrencyPrice;
                 inv.GetMtotal = planCost * pPrice;
-                inv.GetIsOrder = _viewModel.InvOnStopChecked ? 1 : 0;
-                inv.GetIsFinish = _viewModel.InvOnReadyChecked ? 1 : 0;
-                inv.GetIsStop = _viewModel.InvOnUsedChecked ? 1 : 0;
-                inv.GetIsReady = _viewModel.InvOnFinishedChecked ? 1 : 0;
+                inv.GetIsOrder = _viewModel.InvOnUsedChecked ? 1 : 0;
+                inv.GetIsFinish = _viewModel.InvOnFinishedChecked ? 1 : 0;
+                inv.GetIsStop = _viewModel.InvOnStopChecked ? 1 : 0;
+                inv.GetIsReady = _viewModel.InvOnReadyChecked ? 1 : 0;
                 inv.GetMyNum = GetMyNum;
                 inv.GetNote = GetNote;
                 inv.GetTag = "";
