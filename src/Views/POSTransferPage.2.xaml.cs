@@ -127,9 +127,8 @@ namespace lanreTor.Views
                     return;
                 }
 
-                // Filtering matches names only. Item codes are matched only in the selection loop
-                // below.
-                itemlisttemp = clsCommon.ItemList.Where(x => (x.NameOther ?? "").ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch)).ToList();
+                // Filtering matches names, or the whole code without regard to case.
+                itemlisttemp = clsCommon.ItemList.Where(x => (x.NameOther ?? "").ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch) || itmSearch == x.ItemCode?.ToLower()).ToList();
                 lstItemsPOS.ItemsSource = itemlisttemp;
 
                 for (int i = 0; i < itemlisttemp.Count; i++)
@@ -138,9 +137,9 @@ namespace lanreTor.Views
                     // An item with no other-language name is matched on its English name twice, so
                     // the lowercasing never meets a null.
                     var namea = string.IsNullOrEmpty(itemlisttemp[i].NameOther) ? namee : itemlisttemp[i].NameOther.ToLower();
-                    // The code must match the lowercased search exactly, while the names only need
-                    // to contain it. The first hit in list order is selected.
-                    if ((itmSearch == itemlisttemp[i].ItemCode) || (namee.Contains(itmSearch)) || (namea.Contains(itmSearch)))
+                    // The lowered code must match the lowercased search exactly, while the names only
+                    // need to contain it. The first hit in list order is selected.
+                    if ((itmSearch == itemlisttemp[i].ItemCode?.ToLower()) || (namee.Contains(itmSearch)) || (namea.Contains(itmSearch)))
                     {
                         lstItemsPOS.SelectedIndex = i;
                         break;

@@ -646,7 +646,7 @@ namespace lanreTor.Views
 
                 if (!string.IsNullOrEmpty(itmSearch))
                 {
-                    filtered = clsCommon.ItemList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch) || x.ItemCode == itmSearch).ToList();
+                    filtered = clsCommon.ItemList.Where(x => x.NameOther.ToLower().Contains(itmSearch) || x.NameEnglish.ToLower().Contains(itmSearch) || itmSearch == x.ItemCode?.ToLower()).ToList();
                     lstItemsPOS.ItemsSource = filtered;
 
                     for (var i = 0; i < filtered.Count; i++)
@@ -654,7 +654,7 @@ namespace lanreTor.Views
                         var nameEnglish = filtered[i].NameEnglish.ToLower();
                         // An item with no NameOther is matched on its English name instead.
                         var nameOther = string.IsNullOrEmpty(filtered[i].NameOther) ? nameEnglish : filtered[i].NameOther.ToLower();
-                        if ((itmSearch == filtered[i].ItemCode) || (nameEnglish.Contains(itmSearch)) || (nameOther.Contains(itmSearch)))
+                        if ((itmSearch == filtered[i].ItemCode?.ToLower()) || (nameEnglish.Contains(itmSearch)) || (nameOther.Contains(itmSearch)))
                         {
                             lstItemsPOS.SelectedIndex = i;
                             break;
