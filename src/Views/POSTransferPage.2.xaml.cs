@@ -167,7 +167,7 @@ namespace lanreTor.Views
                 }
                 // This search is case-sensitive and also matches item codes, unlike the search run
                 // as the code is typed.
-                lstItemsPOS.ItemsSource = clsCommon.ItemList.Where(x => x.NameEnglish.Contains(txtStr) || x.NameOther.Contains(txtStr) || x.ItemCode.Contains(txtStr)).ToList();
+                lstItemsPOS.ItemsSource = clsCommon.ItemList.Where(x => x.NameEnglish.Contains(txtStr) || (x.NameOther ?? "").Contains(txtStr) || x.ItemCode.Contains(txtStr)).ToList();
             }
             catch (Exception)
             {
