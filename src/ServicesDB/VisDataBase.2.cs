@@ -423,7 +423,7 @@ namespace lanreTor.ServicesDB
                                                 dt1 = clsDbase.GetAnyDataTableAsync(conn, transaction, "Select * From tblMatExpBalance " + strp);
                                                 if (dt1.Rows.Count <= 0)
                                                 {
-                                                    clsDbase.SaveAnyDataTableAsync(conn, transaction, "INSERT INTO tblMatExpBalance(Tp,Lic,MID,WID,ExpDate,FExpDate,BIn,Price,SalePrice,ExpDate2)values(" + 1 + "," + Lic + "," + MID + "," + WID + ",'" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "','" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "'," + Quant + "," + (CPrice <= 0 ? Price : CPrice) + "," + MMInfo.GetSalePrice + ",'" + Convert.ToDateTime(ExpDate2).ToString("MM/dd/yyyy") + "')");
+                                                    clsDbase.SaveAnyDataTableAsync(conn, transaction, "INSERT INTO tblMatExpBalance(Tp,Lic,MID,WID,ExpDate,FExpDate,BIn,Price,SalePrice,ExpDate2)values(" + 1 + "," + Lic + "," + MID + "," + WID + ",'" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "','" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "'," + Quant.ToString(CultureInfo.InvariantCulture) + "," + (CPrice <= 0 ? Price : CPrice).ToString(CultureInfo.InvariantCulture) + "," + MMInfo.GetSalePrice.ToString(CultureInfo.InvariantCulture) + ",'" + Convert.ToDateTime(ExpDate2).ToString("MM/dd/yyyy") + "')");
 
                                                     if (dt1 != null) dt1.Clear();
                                                 }
@@ -436,18 +436,18 @@ namespace lanreTor.ServicesDB
 
                                                         if (dt1.Rows.Count <= 0)
                                                         {
-                                                            clsDbase.SaveAnyDataTableAsync(conn, transaction, "INSERT INTO tblMatExpBalance(Tp,Lic,MID,WID,ExpDate,FExpDate,BIn,Price,SalePrice,ExpDate2)values(" + 1 + "," + Lic + "," + MID + "," + WID + ",'" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "','" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "'," + Quant + "," + (CPrice <= 0 ? Price : CPrice) + "," + MMInfo.GetSalePrice + ",'" + Convert.ToDateTime(ExpDate2).ToString("MM/dd/yyyy") + "')");
+                                                            clsDbase.SaveAnyDataTableAsync(conn, transaction, "INSERT INTO tblMatExpBalance(Tp,Lic,MID,WID,ExpDate,FExpDate,BIn,Price,SalePrice,ExpDate2)values(" + 1 + "," + Lic + "," + MID + "," + WID + ",'" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "','" + Convert.ToDateTime(ExpDate).ToString("MM/dd/yyyy") + "'," + Quant.ToString(CultureInfo.InvariantCulture) + "," + (CPrice <= 0 ? Price : CPrice).ToString(CultureInfo.InvariantCulture) + "," + MMInfo.GetSalePrice.ToString(CultureInfo.InvariantCulture) + ",'" + Convert.ToDateTime(ExpDate2).ToString("MM/dd/yyyy") + "')");
                                                             if (dt1 != null) dt1.Clear();
                                                         }
                                                         else
                                                         {
-                                                            clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMatExpBalance SET [BIn]=[BIn]+" + Quant + ",[Price]=" + (CPrice <= 0 ? Price : CPrice) + ",[SalePrice]=" + MMInfo.GetSalePrice + strp);
+                                                            clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMatExpBalance SET [BIn]=[BIn]+" + Quant.ToString(CultureInfo.InvariantCulture) + ",[Price]=" + (CPrice <= 0 ? Price : CPrice).ToString(CultureInfo.InvariantCulture) + ",[SalePrice]=" + MMInfo.GetSalePrice.ToString(CultureInfo.InvariantCulture) + strp);
 
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMatExpBalance SET [BIn]=[BIn]+" + Quant + ",[Price]=" + (CPrice <= 0 ? Price : CPrice) + ",[SalePrice]=" + MMInfo.GetSalePrice + strp);
+                                                        clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMatExpBalance SET [BIn]=[BIn]+" + Quant.ToString(CultureInfo.InvariantCulture) + ",[Price]=" + (CPrice <= 0 ? Price : CPrice).ToString(CultureInfo.InvariantCulture) + ",[SalePrice]=" + MMInfo.GetSalePrice.ToString(CultureInfo.InvariantCulture) + strp);
 
                                                     }
                                                 }
@@ -498,12 +498,12 @@ namespace lanreTor.ServicesDB
                                             {
                                                 if (dt1.Rows[0]["BOut"] is System.DBNull)
                                                 {
-                                                    strp = "UPDATE tblMatExpBalance SET [BOut]=" + t1 + " Where (MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "')";
+                                                    strp = "UPDATE tblMatExpBalance SET [BOut]=" + t1.ToString(CultureInfo.InvariantCulture) + " Where (MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "')";
                                                     clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
                                                 }
                                                 else
                                                 {
-                                                    strp = "UPDATE tblMatExpBalance SET [BOut]=[BOut]+" + t1 + " Where (MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "')";
+                                                    strp = "UPDATE tblMatExpBalance SET [BOut]=[BOut]+" + t1.ToString(CultureInfo.InvariantCulture) + " Where (MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "')";
                                                     clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
 
                                                 }
@@ -527,13 +527,13 @@ namespace lanreTor.ServicesDB
                                                         {
                                                             if (dsrow["BOut"] is System.DBNull)
                                                             {
-                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=" + Temp + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
+                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=" + Temp.ToString(CultureInfo.InvariantCulture) + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
                                                                 clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
 
                                                             }
                                                             else
                                                             {
-                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=[BOut] +" + Temp + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
+                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=[BOut] +" + Temp.ToString(CultureInfo.InvariantCulture) + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
                                                                 clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
 
                                                             }
@@ -546,13 +546,13 @@ namespace lanreTor.ServicesDB
                                                         {
                                                             if (dsrow["BOut"] is System.DBNull)
                                                             {
-                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=" + t1 + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
+                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=" + t1.ToString(CultureInfo.InvariantCulture) + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
                                                                 clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
 
                                                             }
                                                             else
                                                             {
-                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=[BOut] +" + t1 + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
+                                                                strp = "UPDATE tblMatExpBalance SET [BOut]=[BOut] +" + t1.ToString(CultureInfo.InvariantCulture) + " Where ((MID = " + MID.ToString() + ") And (WID = " + WID.ToString() + ")And (ExpDate = '" + ExpDate + "'))";
                                                                 clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
 
 
@@ -577,12 +577,12 @@ namespace lanreTor.ServicesDB
                                                 dt1 = clsDbase.GetAnyDataTableAsync(conn, transaction, "Select * From tblMatExpBalance " + strp);
                                                 if (dt1.Rows.Count <= 0)
                                                 {
-                                                    clsDbase.SaveAnyDataTableAsync(conn, transaction, "INSERT INTO tblMatExpBalance(Tp,MID,WID,ExpDate,FExpDate,BIn,Price,SalePrice,ExpDate2)values(" + 2 + "," + MID + "," + WID + ",'" + ExpDate + "','" + ExpDate + "'," + t1 + "," + (CPrice <= 0 ? Price : CPrice) + "," + MMInfo.GetSalePrice + ",'" + Convert.ToDateTime(ExpDate2).ToString("MM/dd/yyyy") + "')");
+                                                    clsDbase.SaveAnyDataTableAsync(conn, transaction, "INSERT INTO tblMatExpBalance(Tp,MID,WID,ExpDate,FExpDate,BIn,Price,SalePrice,ExpDate2)values(" + 2 + "," + MID + "," + WID + ",'" + ExpDate + "','" + ExpDate + "'," + t1.ToString(CultureInfo.InvariantCulture) + "," + (CPrice <= 0 ? Price : CPrice).ToString(CultureInfo.InvariantCulture) + "," + MMInfo.GetSalePrice.ToString(CultureInfo.InvariantCulture) + ",'" + Convert.ToDateTime(ExpDate2).ToString("MM/dd/yyyy") + "')");
                                                     if (dt1 != null) dt1.Clear();
                                                 }
                                                 else
                                                 {
-                                                    clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMatExpBalance SET [BOut]=[BOut]+" + t1 + " " + strp);
+                                                    clsDbase.SaveAnyDataTableAsync(conn, transaction, "UPDATE tblMatExpBalance SET [BOut]=[BOut]+" + t1.ToString(CultureInfo.InvariantCulture) + " " + strp);
 
                                                 }
                                                 if (SaveInvRow(Cmd1, item, MMInfo, Ed, Price1, Price2, Price3, ref Err_Msg) == false)
