@@ -625,7 +625,7 @@ namespace lanreTor.ServicesDB
             {
                 Err_Msg = e.Message + " :" + ("Line" + y.ToString()).ToString();
                 Err_Msg = Err_Msg.Replace("203.0.113.10,1803", "Server 3").Replace("<DB_USER>", "User").Replace("<DB_PASSWORD>", "Pass");
-                Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error saving", e.Message, "Ok");
+                Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error saving", Err_Msg, "Ok");
 
 
                 return false;
