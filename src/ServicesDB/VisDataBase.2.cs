@@ -489,6 +489,10 @@ namespace lanreTor.ServicesDB
                                         }
                                         if (dt1.Rows.Count <= 0)
                                         {
+                                            if (SaveInvRow(Cmd1, item, MMInfo, Ed, Price1, Price2, Price3, ref Err_Msg) == false)
+                                            {
+                                                throw (new Exception(Err_Msg));
+                                            }
                                             break;
                                         }
 
