@@ -541,8 +541,8 @@ namespace lanreTor.ServicesDB
                                                                 clsDbase.SaveAnyDataTableAsync(conn, transaction, strp);
 
                                                             }
-                                                            t1 -= Temp;
                                                         }
+                                                        t1 -= Temp;
                                                     }
                                                     else
                                                     {
