@@ -277,7 +277,7 @@ namespace lanreTor.ServicesDB
                                     // ExpDate is parsed with the device's culture and stored as
                                     // MM/dd/yyyy text. Text that cannot be parsed throws, and the
                                     // whole save is rolled back.
-                                    cmd.Parameters.AddWithValue("@ExpDate", System.Data.SqlDbType.VarChar).Value = (Item.GetMats_LS[i].GetExpDate != null && Item.GetMats_LS[i].GetExpDate != string.Empty) ? (Object)(System.Convert.ToDateTime(Item.GetMats_LS[i].GetExpDate).ToString("MM/dd/yyyy")) : DBNull.Value;
+                                    cmd.Parameters.AddWithValue("@ExpDate", System.Data.SqlDbType.VarChar).Value = (Item.GetMats_LS[i].GetExpDate != null && Item.GetMats_LS[i].GetExpDate != string.Empty) ? (Object)(System.Convert.ToDateTime(Item.GetMats_LS[i].GetExpDate).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture)) : DBNull.Value;
                                     cmd.Parameters.AddWithValue("@SubCode", System.Data.SqlDbType.VarChar).Value = (Item.GetMats_LS[i].GetSubCode != null && Item.GetMats_LS[i].GetSubCode != string.Empty) ? (Object)(Item.GetMats_LS[i].GetSubCode) : DBNull.Value;
 
                                     cmd.Parameters.AddWithValue("@SubCodeID", Item.GetMats_LS[i].GetSubCodeID);

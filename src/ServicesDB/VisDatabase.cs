@@ -63,10 +63,10 @@ namespace lanreTor.ServicesDB
                         // The expiry date falls back to the current date when the line's
                         // GetExpDate is not a valid date. It uses the same month-first format as
                         // the voucher date.
-                        string strDate = (DateTime.Now.ToString("MM/dd/yyyy"));
+                        string strDate = (DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
                         if (clsDbase.IsDate(item.GetMats_LS[i].GetExpDate))
                         {
-                            strDate = (Convert.ToDateTime(item.GetMats_LS[i].GetExpDate).ToString("MM/dd/yyyy"));
+                            strDate = (Convert.ToDateTime(item.GetMats_LS[i].GetExpDate).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
                         }
 
                         quant = item.GetMats_LS[i].GetQuant;
