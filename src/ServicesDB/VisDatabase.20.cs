@@ -148,10 +148,8 @@ namespace lanreTor.ServicesDB
                         for (int i = 0; i < voucher.Details.Count; i++)
                         {
                             invTotal = voucher.Details[i].GetTotal;
-                            // A detail with no positive rate of its own keeps cValue as it stood
-                            // before. For the first detail that is the voucher rate; after that it
-                            // is the rate used by the previous detail line.
-                            cValue = voucher.Details[i].GetCid_Rate <= 0 ? cValue : voucher.Details[i].GetCid_Rate;
+                            // A detail with no positive rate of its own uses the voucher rate.
+                            cValue = voucher.Details[i].GetCid_Rate <= 0 ? voucher.GetCValue : voucher.Details[i].GetCid_Rate;
                             if (cValue <= 0) cValue = 1;
                             Ltotal = invTotal * cValue;
                             // Uses the same main-currency divisor as the header, so header and
