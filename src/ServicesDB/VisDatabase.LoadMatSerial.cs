@@ -211,7 +211,7 @@ namespace lanreTor.ServicesDB
                                         IType2 = clsDbase.ToInt32(rst["Itype2"]),
                                         INum2 = rst["iNum2"] is System.DBNull ? "" : rst["iNum2"].ToString(),
                                         PropID2 = clsDbase.ToInt32(rst["PropID2"]),
-                                        Quant = clsDbase.ToInt32(rst["Quant"]),
+                                        Quant = clsDbase.ToDouble(rst["Quant"]),
                                         QIn = clsDbase.ToDouble(rst["QIn"]),
                                         QOut = clsDbase.ToDouble(rst["QOut"]),
                                         WDays = clsDbase.ToInt32(rst["WDays"]),
