@@ -487,7 +487,7 @@ namespace lanreTor.ServicesDB
                     // RowIndex.
                     if (dt.ColorId > 0)
                     {
-                        x = _rtnData.Where(xt => xt.CC == dt.ColorId.ToString() && xt.vDate != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0.ToString()).FirstOrDefault();
+                        x = _rtnData.Where(xt => xt.CC == dt.ColorId.ToString() && xt.WW != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0.ToString()).FirstOrDefault();
                         if (x == null)
                         {
                             var selLocationItem0 = _ColorList.Where(c => c.Id == dt.ColorId).FirstOrDefault();
@@ -510,7 +510,7 @@ namespace lanreTor.ServicesDB
                     // RowIndex. Sizes are resolved from the same list as colors.
                     if (dt.SizeId > 0)
                     {
-                        x = _rtnData.Where(xt => xt.CC == dt.SizeId.ToString() && xt.vDate != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0.ToString()).FirstOrDefault();
+                        x = _rtnData.Where(xt => xt.CC == dt.SizeId.ToString() && xt.WW != (clsModule.Sty_Ar == true ? "التاريخ" : "Date") && xt.vRow == dt.COL0.ToString()).FirstOrDefault();
                         if (x == null)
                         {
                             var selLocationItem1 = _ColorList.Where(c => c.Id == dt.SizeId).FirstOrDefault();
