@@ -172,7 +172,7 @@ namespace lanreTor.ServicesDB
                                     dataTableMobItem.Id = clsDbase.ToInt32(dr["Id"]);
                                     dataTableMobItem.NameEnglish = clsDbase.ToString(dr["NameEnglish"]);
                                     dataTableMobItem.NameOther = clsDbase.ToString(dr["NameOther"]);
-                                    dataTableMobItem.FullName = clsCommon.IsArabic ? dataTableMobItem.NameOther : dataTableMobItem.NameOther;
+                                    dataTableMobItem.FullName = clsCommon.IsArabic ? dataTableMobItem.NameOther : dataTableMobItem.NameEnglish;
                                     dataTableMobItem.Description = clsDbase.ToString(dr["Description"]);
                                     dataTableMobItem.ItemCode = clsDbase.ToString(dr["ItemCode"]);
                                     dataTableMobItem.CategoryId = clsDbase.ToInt32(dr["CategoryId"]);

@@ -126,9 +126,7 @@ namespace lanreTor.ViewModels
             {
                 foreach (var itm in clsCommon.ItemList)
                 {
-                    // Both branches take NameOther, so FullName is the same whatever
-                    // clsCommon.IsArabic is.
-                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameOther;
+                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameEnglish;
                 }
             }
 

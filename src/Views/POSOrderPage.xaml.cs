@@ -306,7 +306,7 @@ namespace lanreTor.Views
             {
                 foreach (var itm in clsCommon.ItemList)
                 {
-                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameOther;
+                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameEnglish;
                 };
                 lstItemsPOS.ItemsSource = clsCommon.ItemList;
             }
@@ -464,7 +464,7 @@ namespace lanreTor.Views
             {
                 foreach (var itm in clsCommon.ItemList)
                 {
-                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameOther;
+                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameEnglish;
                 };
                 lstItemsPOS.ItemsSource = clsCommon.ItemList;
             }

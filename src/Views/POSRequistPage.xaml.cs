@@ -109,7 +109,7 @@ namespace lanreTor.Views
             {
                 foreach(var itm in clsCommon.ItemList)
                 {
-                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameOther;
+                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameEnglish;
                 }
                 lstItemsPOS.ItemsSource = clsCommon.ItemList;
             }

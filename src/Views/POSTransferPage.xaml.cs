@@ -227,7 +227,7 @@ namespace lanreTor.Views
                 clsCommon.AccItemPricesList = await appService.LoadAccItemPricesList(clsCommon.CurrentCustomerInfo?.Id ?? 0, clsModule.PropDelegateID);
             }
             if (clsCommon.ItemList.Count > 0)
-            { foreach (VisMobileItem item1 in clsCommon.ItemList) { item1.FullName = clsCommon.IsArabic ? item1.NameOther : item1.NameOther; } lstItemsPOS.ItemsSource = clsCommon.ItemList; }
+            { foreach (VisMobileItem item1 in clsCommon.ItemList) { item1.FullName = clsCommon.IsArabic ? item1.NameOther : item1.NameEnglish; } lstItemsPOS.ItemsSource = clsCommon.ItemList; }
 
             
             

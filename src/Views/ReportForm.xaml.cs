@@ -57,7 +57,7 @@ namespace lanreTor.Views
             {
                 foreach (var itm in clsCommon.ItemList)
                 {
-                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameOther;
+                    itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameEnglish;
                 }
                 ItemNameList.ItemsSource = clsCommon.ItemList;
             }

@@ -493,7 +493,7 @@ namespace lanreTor.Views
                 {
                     foreach (var dtl in clsCommon.ItemList)
                     {
-                        dtl.FullName = clsCommon.IsArabic ? dtl.NameOther : dtl.NameOther;
+                        dtl.FullName = clsCommon.IsArabic ? dtl.NameOther : dtl.NameEnglish;
 
                         if (clsCommon.ItemImagesList != null && clsCommon.ItemImagesList.Count > 0)
                         {
@@ -517,7 +517,7 @@ namespace lanreTor.Views
                     }
                     foreach (var dtl in clsCommon.ItemsWithImagesList)
                     {
-                        dtl.FullName = clsCommon.IsArabic ? dtl.NameOther : dtl.NameOther;
+                        dtl.FullName = clsCommon.IsArabic ? dtl.NameOther : dtl.NameEnglish;
 
                         if (clsCommon.ItemImagesList != null && clsCommon.ItemImagesList.Count > 0)
                         {

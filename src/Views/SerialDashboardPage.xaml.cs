@@ -63,7 +63,7 @@ namespace lanreTor.Views
                 {
                     foreach (VisMobileItem item in clsCommon.ItemList)
                     {
-                        item.FullName = clsCommon.IsArabic ? item.NameOther : item.NameOther;
+                        item.FullName = clsCommon.IsArabic ? item.NameOther : item.NameEnglish;
                     }
                 }
               

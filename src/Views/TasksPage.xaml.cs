@@ -162,7 +162,7 @@ namespace lanreTor.Views
             {
                 foreach (var I in clsCommon.ItemList)
                 {
-                    I.FullName = clsCommon.IsArabic ? I.NameOther : I.NameOther;
+                    I.FullName = clsCommon.IsArabic ? I.NameOther : I.NameEnglish;
                 }
             }
 
