@@ -460,6 +460,7 @@ namespace lanreTor.Views
                             clsCommon.loginInfo.OrderSalePropId = dr.OrderSalePropId == 0 ? OrderProp : dr.OrderSalePropId;
                             clsCommon.loginInfo.ReceivePropId = dr.ReceivePropId == 0 ? ReceiveProp : dr.ReceivePropId;
                             clsCommon.loginInfo.PaymentPropId = dr.PaymentPropId == 0 ? PaymentProp : dr.PaymentPropId;
+                            clsCommon.loginInfo.BranchID = dr.BranchID;
                             clsCommon.loginInfo.UserWorkOnline = dr.UserWorkOnline;
                             clsModule.UserOnlyOnline = clsCommon.loginInfo.UserWorkOnline;
 
