@@ -34,7 +34,7 @@ namespace lanreTor.Views
                 // deleted.
                 if (!clsCommon.WorkOnLine())
                 {
-                    await DisplayAlert("Warrning", "Internet Conenction is Required!", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "Internet Conenction is Required!", "OK"));
                     return;
                 }
 
@@ -90,7 +90,7 @@ namespace lanreTor.Views
                 else
                 {
 
-                    await DisplayAlert("Warrning", "There is no transactions to saved ?", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "There is no transactions to saved ?", "OK"));
 
                 }
 
@@ -99,7 +99,7 @@ namespace lanreTor.Views
             {
                 // Any exception ends the whole loop. Records already sent and deleted stay
                 // deleted, and the rest stay local for the next run.
-                await DisplayAlert("Warning", "Error Sending invoices to the Server , " + ex.Message, "OK");
+                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warning", "Error Sending invoices to the Server , " + ex.Message, "OK"));
             }
         }
 
@@ -307,7 +307,7 @@ namespace lanreTor.Views
             {
                 if (!clsCommon.WorkOnLine())
                 {
-                    await DisplayAlert("Warrning", "Internet Conenction is Required!", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "Internet Conenction is Required!", "OK"));
                     return;
                 }
 
@@ -334,14 +334,14 @@ namespace lanreTor.Views
                 else
                 {
 
-                    await DisplayAlert("Warrning", "There is no transactions to saved ?", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "There is no transactions to saved ?", "OK"));
 
                 }
 
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Error", ex.Message, "Ok");
+                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Error", ex.Message, "Ok"));
             }
         }
 
@@ -433,7 +433,7 @@ namespace lanreTor.Views
             {
                 if (!clsCommon.WorkOnLine())
                 {
-                    await DisplayAlert("Warrning", "Internet Conenction is Required!", "OK");
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warrning", "Internet Conenction is Required!", "OK"));
                     return;
                 }
 
@@ -479,7 +479,7 @@ namespace lanreTor.Views
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Warning", "Error Sending invoices to the Server , " + ex.Message, "OK");
+                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Warning", "Error Sending invoices to the Server , " + ex.Message, "OK"));
             }
         }
 
