@@ -43,7 +43,7 @@ namespace lanreTor.Views
 
         /// <summary>
         /// Runs the invoice export of type tp off the calling thread, as the voucher and order
-        /// exports do; the flag is set before the send and does not depend on its result.
+        /// exports do; the flag is true only when no invoice of type tp is left stored.
         /// </summary>
         private async Task<bool> ExportInvoices(int tp)
         {
@@ -51,8 +51,8 @@ namespace lanreTor.Views
 
             await Task.Run(async () =>
             {
-                ok = true;
                 await SendInvoicesToServer(tp);
+                ok = (await database.GetAllInvoicesAsync(tp)).Count == 0;
 
                 return ok;
             });

@@ -120,14 +120,17 @@ namespace lanreTor.Views
                     return;
                 }
                 _viewModel.LogIndecator = true;
-                await ExportInvoices(23);
+                bool sent = await ExportInvoices(23);
                 // The counts are reloaded after the export, so they show what is left locally once
                 // the sent records have been removed.
                 await LoadTransactionsCount();
 
                 _viewModel.LogIndecator = false;
-                // This success message is shown even when the send method caught its own error or
-                // found nothing to send, because that method handles its errors internally.
+                // The success message is shown only when no sale return is left on the device.
+                if (!sent)
+                {
+                    return;
+                }
                 string m2 = (lang == "ar") ? "تم نسخ الفواتير بنجاح." : "All Invoices has been sent to the Server."; 
                 await DisplayAlert("Ok", m2 , "Ok");
             }
@@ -264,9 +267,14 @@ namespace lanreTor.Views
                 }
 
                 _viewModel.LogIndecator = true;
-                await ExportPaymentVouchers();
+                bool sent = await ExportPaymentVouchers();
                 await LoadTransactionsCount();
                 _viewModel.LogIndecator = false;
+
+                if (!sent)
+                {
+                    return;
+                }
 
                 string m2 = (lang == "ar") ? "تم نسخ سندات الصرف بنجاح." : "All payment voucher has been sent to the Server.";
                 await DisplayAlert("Ok", m2, "Ok");
@@ -280,8 +288,8 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Runs the payment-voucher export off the calling thread. The returned flag does not
-        /// reflect whether the send succeeded.
+        /// Runs the payment-voucher export off the calling thread. The returned flag is true only
+        /// when no payment vouchers remain stored after the send.
         /// </summary>
         private async Task<bool> ExportPaymentVouchers()
         {
@@ -289,8 +297,8 @@ namespace lanreTor.Views
 
             await Task.Run(async () =>
             {
-                ok = true;
                 await SendPaymentVouchersToServer();
+                ok = (await database.GetAllVouchersAsync(8)).Count == 0;
 
                 return ok;
             });
@@ -361,10 +369,15 @@ namespace lanreTor.Views
                 }
 
                 _viewModel.LogIndecator = true;
-                await ExportOrders(37);
+                bool sent = await ExportOrders(37);
                 await LoadTransactionsCount();
 
                 _viewModel.LogIndecator = false;
+
+                if (!sent)
+                {
+                    return;
+                }
 
                 string m2 = (lang == "ar") ? "تم نسخ الطلبيات بنجاح." : "All Orders has been sent to the Server.";
                 await DisplayAlert("Ok", m2, "Ok");
@@ -388,9 +401,14 @@ namespace lanreTor.Views
                 }
 
                 _viewModel.LogIndecator = true;
-                await ExportOrders(36);
+                bool sent = await ExportOrders(36);
                 await LoadTransactionsCount();
                 _viewModel.LogIndecator = false;
+
+                if (!sent)
+                {
+                    return;
+                }
 
                 string m2 = (lang == "ar") ? "تم نسخ الطلبيات بنجاح." : "All Orders has been sent to the Server.";
                 await DisplayAlert("Ok", m2, "Ok");
@@ -405,8 +423,8 @@ namespace lanreTor.Views
 
 
         /// <summary>
-        /// Runs the order export off the calling thread for the given type. The flag is always true
-        /// once the task has run.
+        /// Runs the order export off the calling thread for the given type. The flag is true only
+        /// when no orders of that type remain stored after the send.
         /// </summary>
         private async Task<bool> ExportOrders(int tp)
         {
@@ -414,8 +432,8 @@ namespace lanreTor.Views
 
             await Task.Run(async () =>
             {
-                ok = true;
                 await SendOrdersToServer(tp);
+                ok = (await database.GetAllOrdersAsync(tp)).Count == 0;
 
                 return ok;
             });
