@@ -112,16 +112,19 @@ namespace lanreTor.ViewModels
         }
         /// <summary>
         /// Fetches the shared item list only when it is null or empty, so a non-empty list is
-        /// reused across pages. The call is async void, so callers cannot await it and its
-        /// exceptions are not caught here.
+        /// reused across pages. The call is async void, so callers cannot await it; its
+        /// exceptions are caught here.
         /// </summary>
         async void LoadAllLists()
         {
+            try
+            {
             if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
             {
                 clsCommon.ItemList = await appService.LoadItemsList(0);
             }
-            // The Count check assumes the load returned a list; a null result would throw here.
+            // The Count check assumes the load returned a list; a null result throws here and is
+            // caught at the end of this method.
             if (clsCommon.ItemList.Count > 0)
             {
                 foreach (var itm in clsCommon.ItemList)
@@ -129,7 +132,10 @@ namespace lanreTor.ViewModels
                     itm.FullName = clsCommon.IsArabic ? itm.NameOther : itm.NameEnglish;
                 }
             }
-
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }

@@ -229,6 +229,8 @@ namespace lanreTor.Views
         /// </summary>
         private async void LoadAllLists()
         {
+            try
+            {
             // Account List
             if (clsCommon.AccountsList == null || clsCommon.AccountsList.Count == 0)
             {
@@ -310,6 +312,10 @@ namespace lanreTor.Views
             if (clsCommon.VoucherPropertyList.Count == 0)
             {
                 clsCommon.VoucherPropertyList = await appService.LoadAllVoucherProperty();
+            }
+            }
+            catch (Exception)
+            {
             }
         }
 

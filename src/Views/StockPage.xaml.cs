@@ -160,14 +160,15 @@ namespace lanreTor.Views
         /// </summary>
         private async void LoadAllLists()
         {
-
+            try
+            {
             if (clsCommon.ItemList == null || clsCommon.ItemList.Count == 0)
             {
                 clsCommon.ItemList = await appService.LoadItemsList(0);
             }
 
-            // If LoadItemsList returns null, this line throws inside an async void method, and the
-            // exception escapes to the synchronization context instead of to the constructor.
+            // If LoadItemsList returns null, this line throws. The exception is caught at the end
+            // of this method.
             if (clsCommon.ItemList.Count > 0)
             {
                 foreach (VisMobileItem item in clsCommon.ItemList)
@@ -207,6 +208,10 @@ namespace lanreTor.Views
             // Assigning ItemsSource here replaces the ItemList binding set in XAML, so the picker
             // shows categories.
             lstItemsCats.ItemsSource = clsCommon.CategoryList;
+            }
+            catch (Exception)
+            {
+            }
         }
         private async void ReadData()
         {
