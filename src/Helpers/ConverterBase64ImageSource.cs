@@ -11,7 +11,7 @@ namespace lanreTor.Helpers
 {
     /// <summary>
     /// Turns a base64 string into an image source for bindings (registered as
-    /// "Base64ToImageConverter"); the conversion is in ConverterBase64ImageSource.2.cs.
+    /// "Base64ToImageConverter"); the conversion is in ConverterBase64ImageSource.Convert.cs.
     /// </summary>
     public partial class ConverterBase64ImageSource : IValueConverter
     {

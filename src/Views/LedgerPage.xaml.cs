@@ -94,7 +94,7 @@ namespace lanreTor.Views
         public LedgerPage()
         {
             InitializeComponent();
-            // The statement rows use the cell built in LedgerPage.4.
+            // The statement rows use the cell built in LedgerPage.RowTemplate.
             lstUserItems.ItemTemplate = CreateLedgerItemTemplate();
 
             try

@@ -1,4 +1,4 @@
-// Helpers the stock transfer page (POSTransferPage.5) calls: the keyboard hider its entry
+// Helpers the stock transfer page (POSTransferPage.EntriesTemplate) calls: the keyboard hider its entry
 // chaining uses and the arguments of a cell grid's render event.
 using System;
 using System.Linq;

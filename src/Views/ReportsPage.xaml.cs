@@ -45,7 +45,7 @@ namespace lanreTor.Views
         public ReportsPage()
         {
             InitializeComponent();
-            // The list rows use the cell built in ReportsPage.2.
+            // The list rows use the cell built in ReportsPage.RowTemplate.
             lstUserItems.ItemTemplate = new DataTemplate(CreateReportCell);
             try
             {

@@ -1,4 +1,4 @@
-// SettingsPage.2: the page's fields, constructor and the loaders its handlers call (invoice
+// SettingsPage.Loaders: the page's fields, constructor and the loaders its handlers call (invoice
 // export, master-data downloads into the local database, pending-document counts).
 using System;
 using System.Linq;
