@@ -22,7 +22,7 @@ namespace lanreTor
             // The app's own services, registered before any page resolves them; the local
             // database is opened the way AppService opens its own.
             var database = new Database();
-            database.Initiliaze(System.IO.Path.Combine(FileSystem.AppDataDirectory, "visDataP2.db"));
+            database.Initialize(System.IO.Path.Combine(FileSystem.AppDataDirectory, "visDataP2.db"));
             DependencyService.RegisterSingleton<IDatabase>(database);
             var appService = new AppService();
             DependencyService.RegisterSingleton<IMainService>(appService);

@@ -156,7 +156,7 @@ namespace lanreTor
         }
 
         /// <summary>Rolls the shared transaction back.</summary>
-        public static void RollTransaction_Database()
+        public static void RollbackTransaction_Database()
         {
             if (mySqlTrans != null)
                 mySqlTrans.Rollback();

@@ -121,7 +121,7 @@ namespace lanreTor.Models
         public string tDate { get; set; }
         public double fPrice { get; set; }
         public double tPrice { get; set; }
-        public List<CombobBoxItemsWithCheck> cmbInvTypes { get; set; }
+        public List<ComboBoxItemsWithCheck> cmbInvTypes { get; set; }
     }
 
     /// <summary>
@@ -182,7 +182,7 @@ namespace lanreTor.Models
     /// <summary>
     /// A document type check box of the serial list filter.
     /// </summary>
-    public class CombobBoxItemsWithCheck
+    public class ComboBoxItemsWithCheck
     {
         public int ComboID { get; set; }
         public string ComboTxt { get; set; }

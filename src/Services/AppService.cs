@@ -24,7 +24,7 @@ namespace lanreTor.Services
             database = new lanreTor.ServicesDB.Database();
             // The database file is opened or created when the service is built, so every instance
             // works on the same file.
-            database.Initiliaze(Path.Combine(FileSystem.AppDataDirectory, "visDataP2.db"));
+            database.Initialize(Path.Combine(FileSystem.AppDataDirectory, "visDataP2.db"));
         }
         public override async Task<int> Print()
         {

@@ -32,7 +32,7 @@ namespace lanreTor.Services
         /// </summary>
         protected MainService()
         {
-            database.Initiliaze(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "visDataP2.db"));
+            database.Initialize(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "visDataP2.db"));
         }
 
         public abstract Task<int> Print();

@@ -18,7 +18,7 @@ namespace lanreTor.ServicesDB
             
         }
 
-        public async Task Initiliaze(string dbPath)
+        public async Task Initialize(string dbPath)
         {
             try
             {
@@ -275,7 +275,7 @@ namespace lanreTor.ServicesDB
             await db.InsertAllAsync(cusotmers,true);
         }
 
-        public async Task DeleteAllCusomersAsync()
+        public async Task DeleteAllCustomersAsync()
         {
             await db.DeleteAllAsync<VisMobileCustomer>();
         }
@@ -327,7 +327,7 @@ namespace lanreTor.ServicesDB
             }
         }
 
-        public async Task<VisInvoiceInfo> GetInvoicAsync(int id)
+        public async Task<VisInvoiceInfo> GetInvoiceAsync(int id)
         {
             VisInvoiceInfo invoice = null;
             try

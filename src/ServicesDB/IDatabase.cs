@@ -7,12 +7,12 @@ using lanreTor.Models;
 namespace lanreTor.ServicesDB
 {
     /// <summary>
-    /// Local database contract. Initiliaze must run with the database path before any other member
+    /// Local database contract. Initialize must run with the database path before any other member
     /// is used.
     /// </summary>
     public interface IDatabase
     {
-        Task Initiliaze(string dbPath);
+        Task Initialize(string dbPath);
         Task SaveLoginInfoAsync(VisLoginInfo info);
         Task<VisLoginInfo> GetLoginInfoAsync();
         /// <summary>
@@ -58,7 +58,7 @@ namespace lanreTor.ServicesDB
         /// </summary>
         Task AddCusomerAsync(VisMobileCustomer cusotmer);
         Task AddCusomersAsync(List<VisMobileCustomer> customers);
-        Task DeleteAllCusomersAsync();
+        Task DeleteAllCustomersAsync();
         Task ReloadAllCusomerAsync(List<VisMobileCustomer> customers);
         Task<VisMobileCustomer> GetCustomerAsync(int id);
         Task<List<VisMobileCustomer>> GetAllCustomersAsync();

@@ -379,7 +379,7 @@ public partial class VisDatabase : IVisDatabase
     /// <param name="GetTp"></param>
     /// <param name="FNum"></param>
     /// <returns></returns>
-    async public Task<string> IninsertInvoiceEntry(int GetPropId, int GetTp , string FNum)
+    async public Task<string> InsertInvoiceEntry(int GetPropId, int GetTp , string FNum)
     {
         // "0" is what the caller gets back when the connection is not open or the insert fails, so
         // callers can treat "0" as nothing inserted.

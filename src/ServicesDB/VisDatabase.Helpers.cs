@@ -563,7 +563,7 @@ VALUES (@IID, @IType, @INum, @PropID, @Mid, @WID, @Serial, 1, @Price, @Note, @Ln
         /// returns true and fills the purchase link (sre = IID), the sale link (IID2), the row id
         /// (ceSID = MSID) and its order (itmord).
         /// </summary>
-        private bool GetIsSeialExist(string serial, SqlConnection conn, SqlTransaction trans, ref int sre, ref int IID2, ref int ceSID, ref int itmord)
+        private bool GetIsSerialExist(string serial, SqlConnection conn, SqlTransaction trans, ref int sre, ref int IID2, ref int ceSID, ref int itmord)
         {
             using (SqlCommand cmd = new SqlCommand("SELECT TOP 1 IID, IID2, MSID, Ord FROM tblMatSerial WHERE Serial = @Serial ORDER BY MSID DESC", conn, trans))
             {

@@ -293,7 +293,7 @@ namespace lanreTor.ServicesDB
 
                     // Rolled back before the alert is awaited, so the transaction is not held open
                     // while the dialog waits for the user.
-                    clsModule.RollTransaction_Database();
+                    clsModule.RollbackTransaction_Database();
 
                     await Application.Current.MainPage.DisplayAlert("Error saving", strErrorMsg, "Ok");
                     return invoiceID;

@@ -156,7 +156,7 @@ namespace lanreTor.ServicesDB
                         // Returns true when the serial already has a row, and fills sre and IID2
                         // with the ids that row is linked by. The UPDATE statements below match on
                         // those ids together with the serial.
-                        bn = GetIsSeialExist(ser.Serial, conObj, mySqlTrans, ref sre, ref IID2, ref ceSID, ref itmord);
+                        bn = GetIsSerialExist(ser.Serial, conObj, mySqlTrans, ref sre, ref IID2, ref ceSID, ref itmord);
 
                         LnGuid = ser.LnGuid;
 

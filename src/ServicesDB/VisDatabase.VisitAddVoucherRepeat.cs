@@ -239,7 +239,7 @@ namespace lanreTor.ServicesDB
                     // exceptions pass out of this method.
                     Eid = 0;
                     string emsg = E.Message;
-                    clsModule.RollTransaction_Database();
+                    clsModule.RollbackTransaction_Database();
                 }
                 finally
                 {

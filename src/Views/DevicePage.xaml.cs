@@ -15,7 +15,7 @@ namespace lanreTor.Views
         /// Rebuilds the shared clsCommon.CountryList each time a page is built. Id runs 0 to 35 in
         /// list order, so a picker index matches the item's Id. France appears at Ids 7 and 27.
         /// </summary>
-        void FullCountiesList()
+        void FillCountriesList()
         {
             //Calling her to fill Country list
 
@@ -70,7 +70,7 @@ namespace lanreTor.Views
             InitializeComponent();
             // This has to come after InitializeComponent, because MyCountryList is null before
             // that call.
-            FullCountiesList();
+            FillCountriesList();
 
             // The view model receives this page's Navigation so it can push or pop pages itself.
             BindingContext = _viewModel = new DevicePageModel(Navigation);

@@ -64,7 +64,7 @@ namespace lanreTor.Views
         {
             try
             {
-                currentVer =await GetMyVerion();
+                currentVer =await GetMyVersion();
                 if (!_viewModel.slsOffline)
                 {
                     publishedVer =await GetPublishedVersion();
@@ -88,12 +88,12 @@ namespace lanreTor.Views
             }
         }
 
-        private async Task GerVersions()
+        private async Task GetVersions()
         {
-            currentVer =await GetMyVerion();
+            currentVer =await GetMyVersion();
             publishedVer =await GetPublishedVersion ();
         }
-        private async Task<string> GetMyVerion()
+        private async Task<string> GetMyVersion()
         {
             try
             {

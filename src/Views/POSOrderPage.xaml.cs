@@ -719,7 +719,7 @@ namespace lanreTor.Views
                     return;
                 }
                 var itm = (VisMobileItem)lstItemsPOS.SelectedItem;
-                LoadIteUnits(itm.Id);
+                LoadItemUnits(itm.Id);
                 ItemPrice.Text = itm.Price.ToString();
                 ItemTax.Text = itm.Tax.ToString();
                 // The price field is locked when the item is flagged for output price editing, and
@@ -773,7 +773,7 @@ namespace lanreTor.Views
         /// default unit, with its conversion factor and unit id. When the item has no units, the
         /// previous unit data stays in place.
         /// </summary>
-        async void LoadIteUnits(int Mid)
+        async void LoadItemUnits(int Mid)
         {
             try
             {

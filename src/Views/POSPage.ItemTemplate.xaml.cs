@@ -4,7 +4,7 @@ namespace lanreTor.Views
 {
 	public partial class POSPage : global::Xamarin.Forms.ContentPage
 	{
-		private sealed partial class fx
+		private sealed partial class ItemCardTemplate
 		{
 			// The elements whose resources the template looks in (the page).
 			internal object[] parentValues;

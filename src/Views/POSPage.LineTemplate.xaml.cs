@@ -11,7 +11,7 @@ namespace lanreTor.Views
 {
     public partial class POSPage : ContentPage
     {
-		private sealed partial class fw
+		private sealed partial class SaleLineTemplate
 		{
 			/// <summary>
 			/// Builds one row per sale line: a 40-high grid with ten columns. Each column index is

@@ -99,8 +99,8 @@ namespace lanreTor.Views
             AllowPrint = clsModule.PropUserBlockNewPrint ? false : true;
             posBTN8.IsEnabled = AllowPrint;
 
-            lstUserItems.ItemTemplate = new DataTemplate(() => new fw().LoadDataTemplate());
-            itemListGrid.ItemTemplate = new DataTemplate(() => new fx { parentValues = new object[] { this } }.LoadDataTemplate());
+            lstUserItems.ItemTemplate = new DataTemplate(() => new SaleLineTemplate().LoadDataTemplate());
+            itemListGrid.ItemTemplate = new DataTemplate(() => new ItemCardTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
             LoadAllLists();
             // Bit 3 of "SLSSettingsOptions" turns off loading of the report header and footer.
             if (!Convert.ToBoolean(Preferences.Get("SLSSettingsOptions", 0) & Convert.ToInt64(Math.Pow(2, 3))))

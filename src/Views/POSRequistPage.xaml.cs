@@ -559,7 +559,7 @@ namespace lanreTor.Views
             {
                 if (lstItemsPOS.SelectedIndex == -1) return;
                 var item = (VisMobileItem)lstItemsPOS.SelectedItem;
-                LoadIteUnits(item.Id);
+                LoadItemUnits(item.Id);
                 ItemPrice.Text = item.Price.ToString();
                 ItemTax.Text = item.Tax.ToString();
                 // Price entry is locked for items that do not allow editing the price on output
@@ -610,7 +610,7 @@ namespace lanreTor.Views
         /// As async void, this method's exceptions cannot reach the caller, and the empty catch
         /// drops them. A failed unit load just leaves the unit list unchanged.
         /// </summary>
-        private async void LoadIteUnits(int Mid)
+        private async void LoadItemUnits(int Mid)
         {
             try
             {

@@ -144,7 +144,7 @@ namespace lanreTor.Views
         /// <summary>
         /// The grid's enabled state follows each render event, so the last event raised decides it.
         /// </summary>
-        private void Cells_OnRendered(object sender, RendereEventArgs e)
+        private void Cells_OnRendered(object sender, RenderedEventArgs e)
         {
             CellGrid.IsEnabled = e.IsEnabled;
         }

@@ -62,7 +62,7 @@ namespace lanreTor.Views
         /// All units are fetched once and cached. Each item then filters that cache by its id,
         /// ordered by Ord, and errors are swallowed.
         /// </summary>
-        private async void LoadIteUnits(int Mid)
+        private async void LoadItemUnits(int Mid)
         {
             try
             {

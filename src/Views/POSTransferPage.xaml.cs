@@ -574,7 +574,7 @@ namespace lanreTor.Views
 
 
                 VisMobileItem _item = (VisMobileItem)lstItemsPOS.SelectedItem;
-                LoadIteUnits(_item.Id);
+                LoadItemUnits(_item.Id);
 
                 if (clsCommon.AccItemPricesList.Count > 0)
                 {

@@ -45,7 +45,7 @@ namespace lanreTor.Views
     /// <summary>
     /// Arguments of a cell grid's render event: whether the rendered cells may be edited.
     /// </summary>
-    public class RendereEventArgs : EventArgs
+    public class RenderedEventArgs : EventArgs
     {
         public bool IsEnabled { get; set; }
     }

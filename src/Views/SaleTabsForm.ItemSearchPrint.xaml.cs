@@ -192,7 +192,7 @@ namespace lanreTor.Views
                 }
                 // This call is not awaited; the unit list can fill in after the rest of this
                 // method has finished.
-                LoadIteUnits(_item.Id);
+                LoadItemUnits(_item.Id);
                 // A price row for this item and the current customer overrides the item's base
                 // price, discount and price range.
                 if (clsCommon.AccItemPricesList.Count > 0)
@@ -590,7 +590,7 @@ namespace lanreTor.Views
         /// order. The first unit becomes the default; if the item has no units, the previous unit
         /// data is left as it was.
         /// </summary>
-        private async void LoadIteUnits(int Mid)
+        private async void LoadItemUnits(int Mid)
         {
             try
             {

@@ -173,21 +173,21 @@ namespace lanreTor.Views
                 vInfo.fDate = fDate.Date.ToShortDateString();
                 vInfo.tDate = tDate.Date.ToShortDateString();
 
-                vInfo.cmbInvTypes = new List<CombobBoxItemsWithCheck>();
+                vInfo.cmbInvTypes = new List<ComboBoxItemsWithCheck>();
                 // Each checked box adds its document type code; unchecked boxes give null and are
                 // dropped, so nothing checked sends an empty list.
-                vInfo.cmbInvTypes.AddRange(new CombobBoxItemsWithCheck[]
-              {        chkPrz20.IsChecked?new CombobBoxItemsWithCheck {ComboID=20,ComboTxt=AppResources.Purchase}:null,
-                        chkPrz21.IsChecked?new CombobBoxItemsWithCheck {ComboID=21,ComboTxt=AppResources.Purchasesreturn} : null,
-                        chkPrz22.IsChecked?new CombobBoxItemsWithCheck {ComboID=22,ComboTxt=AppResources.Sale}:null,
-                        chkPrz23.IsChecked?new CombobBoxItemsWithCheck {ComboID=23,ComboTxt=AppResources.Sale_Return}:null,
+                vInfo.cmbInvTypes.AddRange(new ComboBoxItemsWithCheck[]
+              {        chkPrz20.IsChecked?new ComboBoxItemsWithCheck {ComboID=20,ComboTxt=AppResources.Purchase}:null,
+                        chkPrz21.IsChecked?new ComboBoxItemsWithCheck {ComboID=21,ComboTxt=AppResources.Purchasesreturn} : null,
+                        chkPrz22.IsChecked?new ComboBoxItemsWithCheck {ComboID=22,ComboTxt=AppResources.Sale}:null,
+                        chkPrz23.IsChecked?new ComboBoxItemsWithCheck {ComboID=23,ComboTxt=AppResources.Sale_Return}:null,
 
-                        chkPrz42.IsChecked?new CombobBoxItemsWithCheck {ComboID=42,ComboTxt=AppResources.Receiveissue}:null,
-                        chkPrz43.IsChecked?new CombobBoxItemsWithCheck {ComboID=43,ComboTxt=AppResources.deliverissue}:null,
+                        chkPrz42.IsChecked?new ComboBoxItemsWithCheck {ComboID=42,ComboTxt=AppResources.Receiveissue}:null,
+                        chkPrz43.IsChecked?new ComboBoxItemsWithCheck {ComboID=43,ComboTxt=AppResources.deliverissue}:null,
 
-                        chkPrz31.IsChecked?new CombobBoxItemsWithCheck {ComboID=31,ComboTxt=AppResources.Transfer}:null,
-                        chkPrz36.IsChecked?new CombobBoxItemsWithCheck {ComboID=36,ComboTxt=AppResources.PurchaseOrder}:null,
-                        chkPrz37.IsChecked?new CombobBoxItemsWithCheck {ComboID=37,ComboTxt=AppResources.SalesOrder}:null
+                        chkPrz31.IsChecked?new ComboBoxItemsWithCheck {ComboID=31,ComboTxt=AppResources.Transfer}:null,
+                        chkPrz36.IsChecked?new ComboBoxItemsWithCheck {ComboID=36,ComboTxt=AppResources.PurchaseOrder}:null,
+                        chkPrz37.IsChecked?new ComboBoxItemsWithCheck {ComboID=37,ComboTxt=AppResources.SalesOrder}:null
 
              }.Where(x => x != null));
 
