@@ -1,4 +1,4 @@
-// The login job (issue 8.5): the app started as FormsHost starts it, driven through LoginPage on the
+// The login job: the app started as FormsHost starts it, driven through LoginPage on the
 // text screen against a fresh stand-in database (AppTestBase). The device-registration check stays
 // in force.
 using System.Linq;

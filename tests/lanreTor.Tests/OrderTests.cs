@@ -1,4 +1,4 @@
-// The order jobs (jobs.md 5.7-5.9): sale order, internal requisition and stock transfer, driven from
+// The order jobs: sale order, internal requisition and stock transfer, driven from
 // TasksPage on the text screen against a fresh stand-in server catalog.
 using System;
 using System.Data;

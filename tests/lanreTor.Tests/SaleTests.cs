@@ -1,4 +1,4 @@
-// The sale jobs (jobs.md 5.4-5.6, 5.16): a sale invoice saved from SaleTabsForm, a sale return
+// The sale jobs: a sale invoice saved from SaleTabsForm, a sale return
 // against a saved invoice from POSReturnPage, and offline documents listed and opened by
 // ReportsPage; driven from TasksPage against the stand-in server, plus the rules they rest on.
 using System;

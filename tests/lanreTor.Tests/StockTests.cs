@@ -1,4 +1,4 @@
-// The stock and serial jobs (jobs.md 5.18-5.23, 5.27): warehouse stock by category, item search with
+// The stock and serial jobs: warehouse stock by category, item search with
 // balance per warehouse, the serial dashboard and serial edit, the serial movement list and the
 // reports of ReportForm, each driven from TasksPage against rows seeded on the stand-in server.
 using System;

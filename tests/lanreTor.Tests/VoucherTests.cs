@@ -1,4 +1,4 @@
-// The voucher, visit, ledger and daily jobs (jobs.md 5.10, 5.11, 5.13-5.15): a receipt and a payment
+// The voucher, visit, ledger and daily jobs: a receipt and a payment
 // voucher saved from VoucherPage / PaymentPage and a customer visit from VisitPage, reached from
 // TasksPage and checked in the rows they write on the stand-in server (or the local database when
 // offline); the current customer's statement on LedgerPage and the POS session's totals on DailyPage.
