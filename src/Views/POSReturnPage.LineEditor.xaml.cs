@@ -149,7 +149,7 @@ public partial class POSReturnPage : ContentPage
             {
                 foreach (VisMobileItem m in clsCommon.ItemList)
                 {
-                    m.FullName = (clsCommon.IsArabic) ? m.NameOther : m.NameOther;
+                    m.FullName = (clsCommon.IsArabic) ? m.NameOther : m.NameEnglish;
                 }
                 lstItemsPOS.ItemsSource = clsCommon.ItemList;
             }
