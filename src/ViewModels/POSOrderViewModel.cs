@@ -200,7 +200,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -832,7 +832,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                await Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -886,7 +886,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -950,7 +950,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                await Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1100,7 +1100,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                await Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         private void AddItemToGrid(VisMobileItem item, double qty, double prz, double tax, string image, bool pwTax, double _conv, int UnitId, string _unitName)
@@ -1113,7 +1113,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1130,7 +1130,7 @@ namespace lanreTor.ViewModels
             catch (Exception exception)
             {
                 var ss = exception.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", exception.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
 
@@ -1372,7 +1372,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1448,7 +1448,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1468,7 +1468,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1493,7 +1493,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         private void RefreshItemCategoryData()
@@ -1520,7 +1520,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1542,7 +1542,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
 
@@ -1677,7 +1677,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
                 return "";
             }
         }
@@ -1723,7 +1723,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<db-user>", "User").Replace("<db-password>", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
                 return "";
             }
         }

@@ -376,8 +376,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
 
         }
@@ -485,8 +485,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                await Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -554,8 +554,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -623,8 +623,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                await Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
 
@@ -806,8 +806,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                await Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
 
         }
@@ -822,8 +822,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
 
         }
@@ -1074,8 +1074,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1156,8 +1156,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         /// <summary>
@@ -1187,8 +1187,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
 
 
@@ -1210,8 +1210,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
 
         }
@@ -1234,8 +1234,8 @@ namespace lanreTor.ViewModels
             }
             catch (Exception ex)
             {
-                ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
-                Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                var ss = ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                Application.Current.MainPage.DisplayAlert("Error", ss, "Ok");
             }
         }
         public void ClearUserItemListRow()
@@ -1394,7 +1394,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 string _message = ex.Message;
-                _message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                _message = _message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
                 Application.Current.MainPage.DisplayAlert("Error", _message, "Ok");
                 return "";
             }
@@ -1452,7 +1452,7 @@ namespace lanreTor.ViewModels
             catch (Exception ex)
             {
                 string _message = ex.Message;
-                _message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
+                _message = _message.Replace("203.0.113.10,1803", "Server 3").Replace("SQL_USER_PLACEHOLDER", "User").Replace("SQL_PASSWORD_PLACEHOLDER", "Pass");
                 Application.Current.MainPage.DisplayAlert("Error", _message, "Ok");
                 return "";
             }
