@@ -181,6 +181,27 @@ namespace lanreTor
         }
 
         /// <summary>
+        /// The form the login password is kept in on the device for the offline login: a random
+        /// salt and the PBKDF2 hash of the password, in Base64.
+        /// </summary>
+        public static string HashPassword(string password)
+        {
+            byte[] salt = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+            byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password ?? "", salt, 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt.Concat(hash).ToArray());
+        }
+
+        /// <summary>True when password matches the form HashPassword kept.</summary>
+        public static bool CheckPassword(string password, string stored)
+        {
+            byte[] data = new byte[48];
+            if (!Convert.TryFromBase64String(stored ?? "", data, out int length) || length != 48)
+                return false;
+            byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password ?? "", data.Take(16).ToArray(), 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+            return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(hash, data.Skip(16).ToArray());
+        }
+
+        /// <summary>
         /// Layout (header, footer, options, column titles) of the sale invoice report chosen in the
         /// settings (Preferences SLSSaleReportPropId); null when none is chosen.
         /// </summary>

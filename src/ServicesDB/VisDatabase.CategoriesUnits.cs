@@ -53,11 +53,10 @@ namespace lanreTor.ServicesDB
                                 var addcat = new VisMobileItemCategory();
 
                                 addcat.Id           = clsDbase.ToInt32(dr["CATID"]);
-                                // ANa is stored as NameEnglish and ENa as NameOther. Both category
-                                // loaders and GetItems (which maps ENa to NameEN) read the columns
-                                // this way, so keep them consistent.
-                                addcat.NameEnglish  = clsDbase.ToString(dr["ANa"]);
-                                addcat.NameOther    = clsDbase.ToString(dr["ENa"]);
+                                // ENa is stored as NameEnglish and ANa as NameOther, as in the
+                                // placeholder above and in GetItems (which maps ENa to NameEN).
+                                addcat.NameEnglish  = clsDbase.ToString(dr["ENa"]);
+                                addcat.NameOther    = clsDbase.ToString(dr["ANa"]);
                                 addcat.ParentId     = clsDbase.ToInt32(dr["CATPID"]);
                                 addcat.Type         = clsDbase.ToInt32(dr["IsCat"]);
                                 addcat.Image        = "";
@@ -109,8 +108,8 @@ namespace lanreTor.ServicesDB
                                 //Create a object of category and assing the values to the properties  
                                 var addcat = new VisMobileItemCategory();
                                 addcat.Id           = clsDbase.ToInt32(res["CATID"]);
-                                addcat.NameEnglish  = clsDbase.ToString(res["ANa"]);
-                                addcat.NameOther    = clsDbase.ToString(res["ENa"]);
+                                addcat.NameEnglish  = clsDbase.ToString(res["ENa"]);
+                                addcat.NameOther    = clsDbase.ToString(res["ANa"]);
                                 addcat.ParentId     = clsDbase.ToInt32(res["CATPID"]);
                                 addcat.Type         = clsDbase.ToInt32(res["IsCat"]);
                                 addcat.Image        = "";
@@ -187,8 +186,8 @@ namespace lanreTor.ServicesDB
                         {
                             var addcat = new VisMobileItemCategory();
                             addcat.Id           = clsDbase.ToInt32(dr["CATID"]);
-                            addcat.NameEnglish  = clsDbase.ToString(dr["ANa"]);
-                            addcat.NameOther    = clsDbase.ToString(dr["ENa"]);
+                            addcat.NameEnglish  = clsDbase.ToString(dr["ENa"]);
+                            addcat.NameOther    = clsDbase.ToString(dr["ANa"]);
                             addcat.ParentId     = clsDbase.ToInt32(dr["CATPID"]);
                             addcat.Type         = clsDbase.ToInt32(dr["IsCat"]);
                             addcat.Image        = "";

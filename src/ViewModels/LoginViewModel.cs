@@ -352,7 +352,7 @@ namespace lanreTor.ViewModels
                         clsCommon.loginInfo.UID = user.UID;
                         clsCommon.loginInfo.ANa = user.ANa;
                         clsCommon.loginInfo.ENa = user.ENa;
-                        clsCommon.loginInfo.Password = user.Password;
+                        clsCommon.loginInfo.Password = clsCommon.HashPassword(Password);
                         clsCommon.loginInfo.LoginDate = DateTime.Now;
                         clsCommon.loginInfo.Opt1 = user.Opt1;
                         clsCommon.loginInfo.Opt2 = user.Opt2;
@@ -460,7 +460,7 @@ namespace lanreTor.ViewModels
                     if (user != null)
                     {
                         if ((user.ANa.ToLower() == UserName.ToLower() || user.ENa.ToLower() == UserName.ToLower())
-                            && user.Password == Password)
+                            && clsCommon.CheckPassword(Password, user.Password))
                         {
                             IsMyLogin = true;
                             clsModule.UserLoginOnline = false;
@@ -683,8 +683,8 @@ namespace lanreTor.ViewModels
                 {
                     VisMobileItemCategory category = new VisMobileItemCategory();
                     category.Id = (int)dataRow["CATID"];
-                    category.NameEnglish = (dataRow["ANa"] == DBNull.Value) ? "" : (string)dataRow["ANa"];
-                    category.NameOther = (dataRow["ENa"] == DBNull.Value) ? "" : (string)dataRow["ENa"];
+                    category.NameEnglish = (dataRow["ENa"] == DBNull.Value) ? "" : (string)dataRow["ENa"];
+                    category.NameOther = (dataRow["ANa"] == DBNull.Value) ? "" : (string)dataRow["ANa"];
                     category.ParentId = (int)dataRow["CATPID"];
                     category.Type = (short)dataRow["IsCat"];
                 

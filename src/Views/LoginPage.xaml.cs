@@ -314,7 +314,7 @@ namespace lanreTor.Views
                         clsCommon.loginInfo.UID = dr1.UID;
                         clsCommon.loginInfo.ANa = dr1.ANa;
                         clsCommon.loginInfo.ENa = dr1.ENa;
-                        clsCommon.loginInfo.Password = dr1.Password;
+                        clsCommon.loginInfo.Password = clsCommon.HashPassword(Password);
                         clsCommon.loginInfo.LoginDate = DateTime.Now;
                         clsCommon.loginInfo.Opt1 = dr1.Opt1;
                         clsCommon.loginInfo.Opt2 = dr1.Opt2;
@@ -431,7 +431,7 @@ namespace lanreTor.Views
                     {
                         if ((dr.ANa.ToLower() == UserName.ToLower() ||
                             dr.ENa.ToLower() == UserName.ToLower()) &&
-                            dr.Password == Password)
+                            clsCommon.CheckPassword(Password, dr.Password))
                         {
                             _viewModel.IsMyLogin = true;
                             clsModule.UserLoginOnline = false;

@@ -66,6 +66,8 @@ namespace lanreTor.Tests
             // The online login stores the login row the offline login reads.
             Login("field", "pass9");
             Assert.IsType<TasksPage>(host.CurrentPage);
+            // The stored login keeps the password hashed, not as typed.
+            Assert.DoesNotContain("pass9", DependencyService.Get<ServicesDB.IDatabase>().GetLoginInfoAsync().GetAwaiter().GetResult().Password);
 
             StartApp();
             host.Execute("check check#1 on");

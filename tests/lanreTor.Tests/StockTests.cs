@@ -294,7 +294,8 @@ namespace lanreTor.Tests
         {
             AddStoresAndUnit();
             Sql("INSERT INTO tblMatCategory (CATID, ANa, ENa, IsCat) VALUES (1, 'Tools', 'Tools', 1)");
-            Sql("INSERT INTO tblMatCategory (CATID, ANa, ENa, IsCat) VALUES (2, 'Paint', 'Paint', 1)");
+            // An English screen names the category by its English name (ENa).
+            Sql("INSERT INTO tblMatCategory (CATID, ANa, ENa, IsCat) VALUES (2, 'دهان', 'Paint', 1)");
             AddItem(61, "CAT-T", "Hammer", 1);
             AddItem(62, "CAT-P", "Primer", 2);
             AddMove(61, 1, 20, 3);
