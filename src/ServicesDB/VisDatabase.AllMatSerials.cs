@@ -13,8 +13,8 @@ namespace lanreTor.ServicesDB
     public partial class VisDatabase : IVisDatabase
     {
         /// <summary>
-        /// Reads every row of tblMatSerial into objects. Never throws: any failure returns the rows
-        /// mapped so far, so a partial or empty list cannot be told apart from a full one.
+        /// Reads every row of tblMatSerial into objects. Never throws: any failure is shown to the
+        /// user and returns the rows mapped so far.
         /// </summary>
         public async Task<List<clsMatSerial>> LoadMatSerialListAsync()
         {
@@ -123,7 +123,8 @@ namespace lanreTor.ServicesDB
             catch (Exception ex)
             {
                 // Returns the list as filled at the point of failure, e.g. 40 objects if row 41
-                // failed to map.
+                // failed to map, after the error is shown.
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<sql-user>", "User").Replace("<sql-password>", "Pass"), "Ok");
                 return await Task.FromResult(classes);
             }
         }

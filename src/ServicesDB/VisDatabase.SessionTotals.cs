@@ -245,11 +245,12 @@ namespace lanreTor.ServicesDB
                 }
                 return await Task.FromResult(transactionCount);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Any exception from connecting or from a single query ends the whole run here;
-                // the remaining queries are skipped.
+                // the remaining queries are skipped, and the error is shown.
                 i = 1;
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("<sql-user>", "User").Replace("<sql-password>", "Pass"), "Ok");
             }
             // On any failure the partly filled summary is still returned, so fields for queries
             // that had not yet run stay at their defaults instead of the caller getting null.

@@ -13,7 +13,7 @@ namespace lanreTor.Views
 
         /// <summary>
         /// Rebuilds the shared clsCommon.CountryList each time a page is built. Id runs 0 to 35 in
-        /// list order, so a picker index matches the item's Id. France appears at Ids 7 and 27.
+        /// list order, so a picker index matches the item's Id.
         /// </summary>
         void FillCountriesList()
         {
@@ -48,7 +48,7 @@ namespace lanreTor.Views
                 new VisLookup {Id = 24, Text = "Syria"},
                 new VisLookup {Id = 25, Text = "Tunisia"},
                 new VisLookup {Id = 26, Text = "Turkey"},
-                new VisLookup {Id = 27, Text = "France"},
+                new VisLookup {Id = 27, Text = "Ukraine"},
                 new VisLookup {Id = 28, Text = "United Arab Emirates"},
                 new VisLookup {Id = 29, Text = "United Kingdom"},
                 new VisLookup {Id = 30, Text = "United States"},

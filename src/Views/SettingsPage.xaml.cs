@@ -502,8 +502,7 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Deletes all local sale invoices without sending them first. The deletion is not limited
-        /// by type code in this call.
+        /// Deletes all local sale invoices (type 22) without sending them first.
         /// </summary>
         private async void OnDelSaleCommand(object sender, EventArgs e)
         {
@@ -526,7 +525,7 @@ namespace lanreTor.Views
             await Task.Run(async () =>
             {
                 ok = true;
-                await database.DeleteAllInvoiceAsync();
+                foreach (VisInvoiceInfo inv in await database.GetAllInvoicesAsync(22)) await database.DeleteInvoiceAsync(inv);
 
                 return ok;
             });
@@ -624,7 +623,7 @@ namespace lanreTor.Views
             await Task.Run(async () =>
             {
                 ok = true;
-                await database.DeleteAllReturnInvoiceAsync();
+                foreach (VisInvoiceInfo inv in await database.GetAllInvoicesAsync(23)) await database.DeleteInvoiceAsync(inv);
 
                 return ok;
             });
@@ -633,14 +632,14 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Deletes all local vouchers. The call takes no type, so the same call serves the receive
-        /// and payment buttons.
+        /// Deletes all local receive vouchers (type 7). The payment button passes type 8 to the same
+        /// call.
         /// </summary>
         private async void OnDelReceiveCommand(object sender, EventArgs e)
         {
             try
             {
-                await DeleteAllVouchers();
+                await DeleteAllVouchers(7);
                 string m2 = (lang == "ar") ? "تم حذف سندات القبض بنجاح." : "All receive voucher has been deleted.";
                 await DisplayAlert("Ok", m2, "Ok");
             }
@@ -650,14 +649,14 @@ namespace lanreTor.Views
             }
         }
 
-        private async Task<bool> DeleteAllVouchers()
+        private async Task<bool> DeleteAllVouchers(int tp)
         {
             bool ok = false;
 
             await Task.Run(async () =>
             {
                 ok = true;
-                await database.DeleteAllVouchersAsync();
+                foreach (VisTakePaymentInfo entry in await database.GetAllVouchersAsync(tp)) await database.DeleteVoucherAsync(entry);
 
                 return ok;
             });
@@ -666,15 +665,14 @@ namespace lanreTor.Views
         }
 
         /// <summary>
-        /// Uses the same DeleteAllVouchers as the receive button, which removes receive and payment
-        /// vouchers alike.
+        /// Uses the same DeleteAllVouchers as the receive button, with the payment type 8.
         /// </summary>
         private async void OnDelPaymentCommand(object sender, EventArgs e)
         {
             try
             {
-                await DeleteAllVouchers();
-                string m2 = (lang == "ar") ? "تم حذف السندات بنجاح." : "All vouchers has been deleted.";
+                await DeleteAllVouchers(8);
+                string m2 = (lang == "ar") ? "تم حذف سندات الدفع بنجاح." : "All payment vouchers has been deleted.";
                 await DisplayAlert("Ok", m2, "Ok");
             }
             catch (Exception ex)

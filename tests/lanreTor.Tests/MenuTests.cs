@@ -65,6 +65,7 @@ namespace lanreTor.Tests
             StartApp();
             host.Execute("tap toolbar#2");
             Assert.IsType<DevicePage>(host.CurrentPage);
+            Assert.Equal(clsCommon.CountryList.Count, clsCommon.CountryList.Select(c => c.Text).Distinct().Count());
             host.Execute("type entry#1 Test company");
             host.Execute("type entry#2 Counter 1");
             host.Execute("pick MyCountryList Jordan");
@@ -135,6 +136,23 @@ namespace lanreTor.Tests
         }
 
         [Fact]
+        public void SettingsDeletesTheReceiveVouchersOnly()
+        {
+            StartApp();
+            StoreOfflineReceipt();
+            var payment = new VisTakePaymentInfo { GetTp = 8, GetTotal = 30, GetCValue = 1, GetCID = 1, GetPnum = "1", GetBook = "B", GetPDate = DateTime.Today, Details = new System.Collections.Generic.List<VisEntryDetailsInfo>() };
+            Assert.Equal(1, DependencyService.Get<IDatabase>().AddVoucherAsync(payment).GetAwaiter().GetResult());
+            AddServerUser(7, "seller", "pass7", 2);
+            StoreActivatedDevice();
+            Login("seller", "pass7");
+            host.Execute("tap btnSettings");
+            host.Execute("tap Delete");
+            host.Execute("tap Delete Receive Vouchers");
+            Assert.Empty(LocalReceipts());
+            Assert.Single(DependencyService.Get<IDatabase>().GetAllVouchersAsync(8).GetAwaiter().GetResult());
+        }
+
+        [Fact]
         public void SettingsKeepsAReceiptTheServerRefused()
         {
             StartApp();
@@ -195,6 +213,11 @@ namespace lanreTor.Tests
             var screen = host.Execute("show");
             Assert.Contains("label ReceiveTot: Total: 100.00", screen);
             Assert.Contains("label ReceiveCnt: Count: 2", screen);
+
+            // A server that can't be read is reported, not shown as an empty session.
+            Preferences.Set("visServerDataName", "");
+            host.Execute("tap Refresh");
+            Assert.Contains(host.Alerts, a => a.StartsWith("Error:"));
         }
 
         [Fact]
