@@ -739,6 +739,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
+                    await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ الفاتورة ؟" : "Invoice not saved ?", "Ok");
                     posBTN7.IsEnabled = true;
                 }
 

@@ -407,10 +407,10 @@ namespace lanreTor.Views
 
                         m.GetMID = dtl.GetMID;
                         m.GetENa = dtlItem.NameEnglish;
-                        m.GetUENa = (clsCommon.IsArabic ? itemUom.uANa : itemUom.uENa);
+                        m.GetUENa = (clsCommon.IsArabic ? itemUom?.uANa : itemUom?.uENa);
                         // The Arabic name is shown alone. The English name gets the unit appended
                         // in brackets, as in "Milk [Box]".
-                        m.GetItemName = (clsCommon.IsArabic ? dtlItem.NameOther : dtlItem.NameEnglish + " [" + (clsCommon.IsArabic ? itemUom.uANa : itemUom.uENa) + "]");
+                        m.GetItemName = (clsCommon.IsArabic ? dtlItem.NameOther : dtlItem.NameEnglish + " [" + (clsCommon.IsArabic ? itemUom?.uANa : itemUom?.uENa) + "]");
                         m.GetQuant = dtl.GetQuant;
                         m.GetPrice = dtl.GetPrice;
                         // The line total is recomputed as quantity times price, with no discount

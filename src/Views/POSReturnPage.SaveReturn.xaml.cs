@@ -537,8 +537,8 @@ namespace lanreTor.Views
                 // block.
                 posBTN7.IsEnabled = false;
 
-                // SaveInvoiceDataAsync returns 0 on any exception. In that case only the save
-                // button is turned back on, and the finally block hides the loader.
+                // SaveInvoiceDataAsync returns 0 on any exception. In that case the user is told,
+                // the save button is turned back on, and the finally block hides the loader.
                 if (await SaveInvoiceDataAsync(Info) > 0)
                 {
                    
@@ -602,6 +602,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
+                    await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ الفاتورة ؟" : "Invoice not saved ?", "Ok");
                     posBTN7.IsEnabled = true;
                 }
             }

@@ -790,6 +790,7 @@ namespace lanreTor.Views
                 else
                 {
                     UserDialogs.Instance.HideLoading();
+                    await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ الفاتورة ؟" : "Invoice not saved ?", "Ok");
                     posBTN7.IsEnabled = true;
                 }
 

@@ -254,6 +254,17 @@ namespace lanreTor.Tests
             host.Execute("tap Edit");
             var retPage = Assert.IsType<POSReturnPage>(host.CurrentPage);
             Assert.Equal("4", host.Loop.Invoke(() => ((Xamarin.Forms.Entry)retPage.FindByName("MyNumber")).Text));
+
+            // A sale whose line names a unit missing from the unit list still opens with its line.
+            var saleGuid = Guid.NewGuid();
+            Assert.Equal(1, local.AddInvoiceAsync(new VisInvoiceInfo { GetGUID = saleGuid, GetIType = 22, GetINum = "5", GetIDate = DateTime.Today, GetC_Time = "12:00", GetHowBill = 1, GetTotal = 5, GetCredit = 300, GetPropID = 22,
+                Details = new System.Collections.Generic.List<VisMatMoves> { new VisMatMoves { GetGUID = saleGuid, GetMID = 5, GetQuant = 2, GetPrice = 2.5, GetUID = 9, GetCu = 1, GetUnit = 1 } } }).GetAwaiter().GetResult());
+            host.Execute("arrow");
+            var sales = host.Execute("tap Sales");
+            host.Execute("pick lstUserItems " + System.Text.RegularExpressions.Regex.Match(sales, @"\[(\d+)\] 5 \| ").Groups[1].Value);
+            host.Execute("tap Edit");
+            Assert.IsType<POSPage>(host.CurrentPage);
+            Assert.Contains("Milk", host.Execute("show"));
         }
 
         [Fact]
