@@ -39,6 +39,12 @@ namespace lanreTor.ServicesDB
 
                 DataTable dt = new DataTable();
                 string sqlQ = "";
+                // A branchId of 0 means no branch filter, so stock locations of every
+                // branch are listed.
+                if (branchId == 0)
+                    sqlQ = "SELECT Wid, StockAcc, ANa, ENa, StockAcc, UserID FROM tblStocks WHERE IsStock=1 ";
+                else
+                    sqlQ = $"SELECT Wid, StockAcc, ANa, ENa, StockAcc, UserID FROM tblStocks WHERE IsStock=1 AND BranchID={branchId}";
                 bool isFound = false;
                 try
                 {
@@ -94,12 +100,6 @@ namespace lanreTor.ServicesDB
                     {
                         connection.Open();
 
-                        // A branchId of 0 means no branch filter, so stock locations of every
-                        // branch are listed.
-                        if (branchId == 0)
-                            sqlQ = "SELECT Wid, StockAcc, ANa, ENa, StockAcc, UserID FROM tblStocks WHERE IsStock=1 ";
-                        else
-                            sqlQ = $"SELECT Wid, StockAcc, ANa, ENa, StockAcc, UserID FROM tblStocks WHERE IsStock=1 AND BranchID={branchId}";
 
 
 

@@ -22,8 +22,8 @@ namespace lanreTor.ServicesDB
     public partial class VisDatabase : IVisDatabase
     {
         /// <summary>
-        /// Posts a stock transfer between properties and returns the item's PropId whether or not
-        /// anything was written.
+        /// Posts a stock transfer between properties and returns the item's PropId, or 0 when the
+        /// posting failed.
         /// </summary>
         public async Task<int> UpdateItemAsync(clsMatTransferInfo Item)
         {
@@ -70,7 +70,7 @@ namespace lanreTor.ServicesDB
 
                 catch (Exception)
                 {
-                    return Item.GetPropID;
+                    return 0;
 
                 }
             }

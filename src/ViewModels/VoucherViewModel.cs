@@ -107,8 +107,8 @@ namespace lanreTor.ViewModels
                 {
                 }
                 // Neither call is awaited, so OnNewVoucherCommandClicked can run before entProp is
-                // set. In that case entProp.GetBook throws, and its own catch shows the masked
-                // error.
+                // set. In that case it does nothing, and LoadVoucherProperty calls it again once
+                // entProp is loaded.
                 LoadVoucherProperty();
                 OnNewVoucherCommandClicked();
             }
@@ -140,6 +140,7 @@ namespace lanreTor.ViewModels
                         // next line throws.
                         entProp = clsCommon.VoucherPropertyList.Where(p => p.GetZPRID == GetPropId).FirstOrDefault();
                         GetTp = entProp.GetTp;
+                        OnNewVoucherCommandClicked();
                     }
                 }
 
@@ -165,6 +166,10 @@ namespace lanreTor.ViewModels
             {
                 // The voucher number depends on the book, type and settings id of the selected
                 // setting, so entProp must already be loaded.
+                if (entProp == null)
+                {
+                    return;
+                }
                 VoNumber = (await appService.GetMaxNumVoucher(entProp.GetBook, GetTp, GetPropId, "1")).ToString();
 
                 VoDate = DateTime.Now.Date;

@@ -287,6 +287,7 @@ namespace lanreTor.Views {
                         // error.
                         _viewModel.entProp = clsCommon.VoucherPropertyList.Where(p => p.GetZPRID == _viewModel.GetPropId).FirstOrDefault();
                         _viewModel.GetTp = _viewModel.entProp.GetTp;
+                        MyNumber.Text = (await appService.GetMaxNumVoucher(_viewModel.entProp.GetBook, _viewModel.GetTp, _viewModel.GetPropId, "1")).ToString();
                     }
                 }
                 if(clsCommon.CurrencyList == null || clsCommon.CurrencyList.Count == 0) {
@@ -474,9 +475,9 @@ namespace lanreTor.Views {
             try {
                 base.OnAppearing();
                 // The voucher number is fetched again each time the page appears. If entProp is
-                // still null because LoadVoucherProperty has not finished, this throws, and the
-                // rest of the method, including the customer reload, is skipped.
-                MyNumber.Text = (await appService.GetMaxNumVoucher(_viewModel.entProp.GetBook, _viewModel.GetTp, _viewModel.GetPropId, "1")).ToString();
+                // still null because LoadVoucherProperty has not finished, LoadVoucherProperty
+                // fills the number once it has loaded entProp.
+                if (_viewModel.entProp != null) MyNumber.Text = (await appService.GetMaxNumVoucher(_viewModel.entProp.GetBook, _viewModel.GetTp, _viewModel.GetPropId, "1")).ToString();
                 clsCommon.CustomerList = new List<VisMobileCustomer>();
                 if (clsCommon.CustomerList == null || clsCommon.CustomerList.Count == 0) {
                     clsCommon.CustomerList = await appService.LoadCustomersList();

@@ -208,10 +208,9 @@ namespace lanreTor.Views
                     }
                 }
 
-                // _tp is read without a null check here; if nothing is selected, the exception is
-                // caught below and the list is left unchanged.
-                if (_tp.Id == 1) { vList = vList.Where(s => s.IsBlocked == 1).ToList(); }
-                if (_tp.Id == 2) { vList = vList.Where(s => s.IsBlocked == 0).ToList(); }
+                // With no type selected yet (the lists still loading), the list is not filtered.
+                if (_tp?.Id == 1) { vList = vList.Where(s => s.IsBlocked == 1).ToList(); }
+                if (_tp?.Id == 2) { vList = vList.Where(s => s.IsBlocked == 0).ToList(); }
 
                 BindableLayout.SetItemsSource(MainMenuLayout, vList);
                 UserDialogs.Instance.HideLoading();
