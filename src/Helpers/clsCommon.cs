@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using lanreTor.Models;
@@ -186,8 +187,8 @@ namespace lanreTor
         /// </summary>
         public static string HashPassword(string password)
         {
-            byte[] salt = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
-            byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password ?? "", salt, 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password ?? "", salt, 100000, HashAlgorithmName.SHA256, 32);
             return Convert.ToBase64String(salt.Concat(hash).ToArray());
         }
 
@@ -197,8 +198,8 @@ namespace lanreTor
             byte[] data = new byte[48];
             if (!Convert.TryFromBase64String(stored ?? "", data, out int length) || length != 48)
                 return false;
-            byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password ?? "", data.Take(16).ToArray(), 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
-            return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(hash, data.Skip(16).ToArray());
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password ?? "", data.Take(16).ToArray(), 100000, HashAlgorithmName.SHA256, 32);
+            return CryptographicOperations.FixedTimeEquals(hash, data.Skip(16).ToArray());
         }
 
         /// <summary>
