@@ -709,10 +709,13 @@ namespace lanreTor.ServicesDB
             db.DeleteAllAsync<VisMatMoves>().Wait();
         }
 
+        /// <summary>
+        /// Only sale returns (type 23) are cleared, each with its own detail lines.
+        /// </summary>
         public async Task DeleteAllReturnInvoiceAsync()
         {
-            db.DeleteAllAsync<VisInvoiceInfo>().Wait();
-            db.DeleteAllAsync<VisMatMoves>().Wait();
+            foreach (VisInvoiceInfo inv in await GetAllInvoicesAsync(23))
+                await DeleteInvoiceAsync(inv);
         }
 
         /// <summary>

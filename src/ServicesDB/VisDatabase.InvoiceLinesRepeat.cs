@@ -657,7 +657,8 @@ namespace lanreTor.ServicesDB
 
                                                 mnInsert++;
 
-                                                if (!SaveInvRow(cmd, item, mymat, Ed,
+                                                // The line is saved once, with the batch that covers the rest of it.
+                                                if (MyBalQs <= CurQ && !SaveInvRow(cmd, item, mymat, Ed,
                                                     dPrice01, dPrice02, dPrice03, ref Err_Msg)) throw new System.Exception(Err_Msg);
 
                                                 if (MyBalQs <= CurQ)

@@ -103,8 +103,8 @@ namespace lanreTor.ServicesDB
                     t = Guid.NewGuid();
                 }
                 // An order with this GUID already in the database stops the save here, before a
-                // connection or transaction is opened; the thrown message reaches the user only if
-                // it is a SqlException, otherwise it leaves the method.
+                // connection or transaction is opened; the outer catch shows the message and
+                // returns 0.
                 if (GetOrderFromGuid(t) > 0)
                 {
                     throw new Exception("The transaction is exist ?");
@@ -360,10 +360,10 @@ namespace lanreTor.ServicesDB
                     }
                 }
             }
-            catch (SqlException Ex)
+            catch (Exception Ex)
             {
-                // This catch handles only SqlException raised outside the inner block, such as
-                // from the currency lookup or OpenAsync; other exceptions leave the method.
+                // This catch handles exceptions raised outside the inner block, such as the
+                // duplicate check, the currency lookup or OpenAsync.
                 LastID = 0;
                 await App.Current.MainPage.DisplayAlert("Error saving", Ex.Message.Replace("203.0.113.10,1803", "Server 3").Replace("YOUR_SQL_USER", "User").Replace("YOUR_SQL_PASSWORD", "Pass"), "Ok");
                 return LastID;

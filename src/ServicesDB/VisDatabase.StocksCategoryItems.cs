@@ -570,9 +570,8 @@ namespace lanreTor.ServicesDB
                         int payClass = 0;
 
                         DataTable dt3 = clsDbase.GetData(constr1, sqlQ);
-                        // Indexing Rows[0] throws when the invoice setting matches no row. That
-                        // exception reaches the outer catch, which returns the still-empty list.
-                        if (dt3 != null)
+                        // An invoice setting that matches no row leaves payClass at 0.
+                        if (dt3 != null && dt3.Rows.Count > 0)
                             payClass = clsDbase.ToInt32(dt3.Rows[0]["Payment_Class"]);
 
                         // In single-branch mode, branchId is replaced by the branch set on the
@@ -582,10 +581,8 @@ namespace lanreTor.ServicesDB
                         {
                             sqlQ = $"SELECT BranchIdF FROM tblPropInvoice  WHERE  IsInv = 1 AND Opt2=0 AND ZPRID ={salePropId}";
                             DataTable dt5 = clsDbase.GetData(constr1, sqlQ);
-                            // Same pattern: if no matching row exists, the exception ends the
-                            // method with an empty list instead of falling back to the earlier
-                            // branch.
-                            if (dt5 != null)
+                            // If no matching row exists, the earlier branch is kept.
+                            if (dt5 != null && dt5.Rows.Count > 0)
                                 branchId = clsDbase.ToInt32(dt5.Rows[0]["BranchIdF"]);
                         }
 
@@ -606,7 +603,7 @@ namespace lanreTor.ServicesDB
 
                             sqlCustomer = $"SELECT c.ANa as Name, c.CustomerCode as Code, " +
                                 $"ISNULL(c.Aid, 0) as Aid, c.Cword as Cword, s.tax1P as TaxP1, " +
-                                $"tax1 as TaxAcc1, s.tax2P as TaxP2, tax2 as TaxAcc2, c.R_Disc as Rdisc,c.-1 SaleArea,c.SalesMan, c.AreaID, c.Type,c.IsLocal, " +
+                                $"tax1 as TaxAcc1, s.tax2P as TaxP2, tax2 as TaxAcc2, c.R_Disc as Rdisc,c.SaleArea,c.SalesMan, c.AreaID, c.Type,c.IsLocal, " +
                                 $"s.DiscRate as Discrate, c.Payment_Class as PayClass, s.PBalRequired as PBalReq, " +
                                 $"(SELECT SUM(CASE WHEN  p.IsSaved = 0 THEN   (InvValue+DiscValue+TaxValue+TaxValue2-PaidValue) ELSE(InvValue+DiscValue+TaxValue+TaxValue2-PaidValue)END)   " +
                                 $"from Fn_GetInvPData(1,0,0,#CUST_DATE#,0,-1,c.CID,0,0,0,NULL,0,NULL,NULL,0,0,0,0,0,0,8,0) t JOIN tblInvPrinV p " +
@@ -644,7 +641,7 @@ namespace lanreTor.ServicesDB
                                             $"   (SELECT SUM(CASE WHEN   t.IsSaved = 0 THEN (InvValue+DiscValue+TaxValue+TaxValue2-PaidValue) ELSE (InvValue+DiscValue+TaxValue+TaxValue2-PaidValue) END)   " +
                                             $"from Fn_GetInvPData(1,0,0,#CUST_DATE#,0,-1,c.CID,0,0,0,NULL,0,NULL,NULL,0,0,0,0,0,0,8,0) t JOIN tblInvPrinV p " +
                                             $"ON t.IPID = p.IPID WHERE p.IsApproved = 1 AND IsNull(p.Opt2,0) <> 1 AND (SELECT  DATEDIFF(d, t.Ddate, #CUST_DATE#)) > ISNULL(s.DueDays,0)) as UDueBalance, " +
-                                            $" c.R2NPBalance as IsRecomputed, isnull(c.CheckBalance,0) as CheckBalance, c.CU2 as matentryratio, ISNULL(c.Ddate,'1/1/1900') as LatestTransferDate, c.OtherNames, c.EMail, c.Phone1 as Phone1, c.Phones as Phone2, c.Notes, c.Menu1, c.Menu2, c.Menu3, c.Menu4, c.Menu5, c.Menu6, c.Menu7, c.Menu8, c.Menu9, c.Menu10, c.Menu11, c.Menu12, c.Menu13, c.Menu14, c.Menu15, c.Menu16, c.Menu17, c.Menu18, c.Menu19, c.Menu20, c.Menu21, c.Menu22, c.Menu23, c.Menu24, c.Menu25, c.Menu26, c.Menu27, c.Menu28, c.Menu29, c.Menu30, c.-1 Aid " +
+                                            $" c.R2NPBalance as IsRecomputed, isnull(c.CheckBalance,0) as CheckBalance, c.CU2 as matentryratio, ISNULL(c.Ddate,'1/1/1900') as LatestTransferDate, c.OtherNames, c.EMail, c.Phone1 as Phone1, c.Phones as Phone2, c.Notes, c.Menu1, c.Menu2, c.Menu3, c.Menu4, c.Menu5, c.Menu6, c.Menu7, c.Menu8, c.Menu9, c.Menu10, c.Menu11, c.Menu12, c.Menu13, c.Menu14, c.Menu15, c.Menu16, c.Menu17, c.Menu18, c.Menu19, c.Menu20, c.Menu21, c.Menu22, c.Menu23, c.Menu24, c.Menu25, c.Menu26, c.Menu27, c.Menu28, c.Menu29, c.Menu30, c.Aid " +
                                             $"FROM (tblCus c INNER JOIN tblPaymentClass s ON s.ID =c.Payment_Class) WHERE  c.Aid > 0 AND c.UseIt=1 AND dbo.UserHasCustomerPerm(#userId#, c.CID) = 1 AND c.SalesMan = (SELECT TOP 1 ID FROM tblUsers WHERE UID = #userId#)";
                             }
                             else
@@ -665,7 +662,7 @@ namespace lanreTor.ServicesDB
                                             $"   (SELECT SUM(CASE WHEN   t.IsSaved = 0 THEN (InvValue+DiscValue+TaxValue+TaxValue2-PaidValue) ELSE (InvValue+DiscValue+TaxValue+TaxValue2-PaidValue) END)   " +
                                             $"from Fn_GetInvPData(1,0,0,#CUST_DATE#,0,-1,c.CID,0,0,0,NULL,0,NULL,NULL,0,0,0,0,0,0,8,0) t JOIN tblInvPrinV p " +
                                             $"ON t.IPID = p.IPID WHERE p.IsApproved = 1 AND IsNull(p.Opt2,0) <> 1 AND (SELECT  DATEDIFF(d, t.Ddate, #CUST_DATE#)) > ISNULL(s.DueDays,0)) as UDueBalance, " +
-                                            $" c.R2NPBalance as IsRecomputed, isnull(c.CheckBalance,0) as CheckBalance, c.CU2 as matentryratio, ISNULL(c.Ddate,'1/1/1900') as LatestTransferDate, c.OtherNames, c.EMail, c.Phone1 as Phone1, c.Phones as Phone2, c.Notes, c.Menu1, c.Menu2, c.Menu3, c.Menu4, c.Menu5, c.Menu6, c.Menu7, c.Menu8, c.Menu9, c.Menu10, c.Menu11, c.Menu12, c.Menu13, c.Menu14, c.Menu15, c.Menu16, c.Menu17, c.Menu18, c.Menu19, c.Menu20, c.Menu21, c.Menu22, c.Menu23, c.Menu24, c.Menu25, c.Menu26, c.Menu27, c.Menu28, c.Menu29, c.Menu30, c.-1 Aid " +
+                                            $" c.R2NPBalance as IsRecomputed, isnull(c.CheckBalance,0) as CheckBalance, c.CU2 as matentryratio, ISNULL(c.Ddate,'1/1/1900') as LatestTransferDate, c.OtherNames, c.EMail, c.Phone1 as Phone1, c.Phones as Phone2, c.Notes, c.Menu1, c.Menu2, c.Menu3, c.Menu4, c.Menu5, c.Menu6, c.Menu7, c.Menu8, c.Menu9, c.Menu10, c.Menu11, c.Menu12, c.Menu13, c.Menu14, c.Menu15, c.Menu16, c.Menu17, c.Menu18, c.Menu19, c.Menu20, c.Menu21, c.Menu22, c.Menu23, c.Menu24, c.Menu25, c.Menu26, c.Menu27, c.Menu28, c.Menu29, c.Menu30, c.Aid " +
                                             $"FROM (tblCus c INNER JOIN tblPaymentClass s ON s.ID =c.Payment_Class) WHERE  c.Aid > 0 AND c.UseIt=1 AND dbo.UserHasCustomerPerm(#userId#, c.CID) = 1";
                             }
                         }
@@ -676,7 +673,7 @@ namespace lanreTor.ServicesDB
                         // all replaced with the same literal timestamp. The timestamp is wrapped
                         // in CONVERT style 101, which reads month first, so the format string must
                         // keep the month before the day.
-                        sqlCustomer = sqlCustomer.Replace("#CUST_DATE#", "Convert(DateTime,'" + DateTime.Now.ToString("MM/dd/yyyy HH:mm: ss.sss") + "',101)");
+                        sqlCustomer = sqlCustomer.Replace("#CUST_DATE#", "Convert(DateTime,'" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "',101)");
 
                         int userId;
                         int.TryParse(Preferences.Get("UserId", "0"), out userId);

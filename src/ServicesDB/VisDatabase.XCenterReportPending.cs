@@ -100,19 +100,18 @@ namespace lanreTor.ServicesDB
                     tps2 = Regex.Replace(tps2, @"[^0-9,\s]", "");
                 }
 
-                // A null list is not equal to "", so a null tps1 or tps2 counts as present here
-                // and produces IN() with nothing in it, which the server rejects.
-                if (tps1 != "" && tps2 != "")
+                // A null list counts as empty, like a list with no digits.
+                if (!string.IsNullOrEmpty(tps1) && !string.IsNullOrEmpty(tps2))
                 {
                     // Net quantity is the tps1 types summed minus the tps2 types summed. For
                     // example, tps1 rows totalling 10 and tps2 rows totalling 4 give Quant 6.
                     mylastXcr = "SUM(CASE When IType IN(" + tps1 + ") Then Quant Else 0 End ) -\r\n                              SUM(CASE When IType IN(" + tps2 + ") Then Quant Else 0 End ) AS Quant, ";
                 }
-                else if (tps1 != "" && tps2 == "")
+                else if (!string.IsNullOrEmpty(tps1) && string.IsNullOrEmpty(tps2))
                 {
                     mylastXcr = "SUM(CASE When IType IN(" + tps1 + ") Then Quant Else 0 End ) AS Quant, ";
                 }
-                else if (tps1 == "" && tps2 != "")
+                else if (string.IsNullOrEmpty(tps1) && !string.IsNullOrEmpty(tps2))
                 {
                     // With only tps2 given, its sum is subtracted from zero.
                     mylastXcr = "-SUM(CASE When IType IN(" + tps2 + ") Then Quant Else 0 End ) AS Quant, ";
@@ -126,8 +125,7 @@ namespace lanreTor.ServicesDB
                 {
                     if (myPLus == "")
                     {
-                        // The same mid is already in the fixed MID IN(...) filter below, so this
-                        // condition only repeats it.
+                        // A mid of 0 or below adds no filter, so every material is reported.
                         myPLus = " AND(Mid=" + mid + ")";
                     }
                     else
@@ -146,7 +144,7 @@ namespace lanreTor.ServicesDB
                 "\t                        min(Price) as Price,min(Price1) as Price1,min(Price2) as Price2,\r\n" +
                 "\t                        min(Price3) as Price3,min(Price4) as Price4, XCenter \r\n" +
                 "                        FROM tblMatMoves \r\n" +
-                "                        WHERE IsDelete=0 AND MID IN(" + mid + ") AND XCenter is not null " + myPLus + "\r\n" +
+                "                        WHERE IsDelete=0 AND XCenter is not null " + myPLus + "\r\n" +
                 "                        GROUP BY MID, XCenter\r\n" +
                 "                        ";
 
@@ -267,13 +265,12 @@ namespace lanreTor.ServicesDB
 
                 string ConStr = "Data Source=" + mServerName + ";Initial Catalog = " + mDataBaseName + ";User Id =" + mUserName + ";Password =" + mPassword + ";Connection Timeout=" + GetTimeOut() + mIntSecurity;
 
-                // Inv36 and Inv37 run the same tblOrders count, and Inv22 and Inv23 run the same
-                // tblSaleInvoice count, so each pair always returns equal values.
+                // Each count is limited to its own type: orders 36 and 37, sales 22 and returns 23.
                 string myQuery = "SELECT " +
-                            "(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv36]" +
-                           ",(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv37]" +
-                           ",(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv22]" +
-                           ",(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv23]" +
+                            "(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND OType = 36 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv36]" +
+                           ",(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND OType = 37 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv37]" +
+                           ",(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND IType = 22 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv22]" +
+                           ",(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND IType = 23 AND TUserID=" + clsModule.ServerInterface.GetUID + ") AS [Inv23]" +
                            ",(SELECT COUNT(Rid) FROM tblMatTransfer WHERE IsPending = 1 AND(TUserID=" + clsModule.ServerInterface.GetUID + " OR TUserID2=" + clsModule.ServerInterface.GetUID + ")) AS[Inv33] \r\n" +
                            "";
 
@@ -340,14 +337,14 @@ namespace lanreTor.ServicesDB
 
                 // Placeholders {0} through {10} all receive the same user id, so all eleven
                 // arguments must stay in step with the placeholders. As in GetTransactionsCount,
-                // the pairs Inv20/Inv21, Inv22/Inv23 and Inv36/Inv37 use identical subqueries.
+                // each count of a pair is limited to its own type (20/21, 22/23, 36/37).
                 string myQuery = string.Format("SELECT \r\n                            (SELECT COUNT(Rid) FROM tblMatTransfer WHERE IsPending = 1 AND (TUserID={0} OR TUserID2={1})) AS [Inv33]\r\n" +
-                "                           ,(SELECT COUNT(iid) FROM tblBayInvoice WHERE IsPending = 1 AND TUserID={2}) AS [Inv20]\r\n" +
-                "                           ,(SELECT COUNT(iid) FROM tblBayInvoice WHERE IsPending = 1 AND TUserID={3}) AS [Inv21]\r\n" +
-                "                           ,(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND TUserID={4}) AS [Inv22]\r\n" +
-                "                           ,(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND TUserID={5}) AS [Inv23]\r\n" +
-                "                           ,(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND TUserID={6}) AS [Inv36]\r\n" +
-                "                           ,(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND TUserID={7}) AS [Inv37]\r\n" +
+                "                           ,(SELECT COUNT(iid) FROM tblBayInvoice WHERE IsPending = 1 AND IType = 20 AND TUserID={2}) AS [Inv20]\r\n" +
+                "                           ,(SELECT COUNT(iid) FROM tblBayInvoice WHERE IsPending = 1 AND IType = 21 AND TUserID={3}) AS [Inv21]\r\n" +
+                "                           ,(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND IType = 22 AND TUserID={4}) AS [Inv22]\r\n" +
+                "                           ,(SELECT COUNT(iid) FROM tblSaleInvoice WHERE IsPending = 1 AND IType = 23 AND TUserID={5}) AS [Inv23]\r\n" +
+                "                           ,(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND OType = 36 AND TUserID={6}) AS [Inv36]\r\n" +
+                "                           ,(SELECT COUNT(OID) FROM tblOrders WHERE IsPending = 1 AND OType = 37 AND TUserID={7}) AS [Inv37]\r\n" +
                 "                           ,(SELECT COUNT(EID) FROM tblEntry WHERE IsPending = 1 AND TUserID={8}) AS [Ent1]\r\n" +
                 "                           ,(SELECT COUNT(PID) FROM tblTakePayment WHERE Ptype=7 AND IsPending = 1 AND TUserID={9}) AS [Ent7]\r\n" +
                 "                           ,(SELECT COUNT(PID) FROM tblTakePayment WHERE Ptype=8 AND IsPending = 1 AND TUserID={10}) AS [Ent8] \r\n" +

@@ -77,10 +77,8 @@ namespace lanreTor.ServicesDB
                         unit = unit >= 1 && unit <= 2 ? unit : 1;
                         CU = (item.GetMats_LS[i].GetCu);
                         // A conversion factor of zero or below is treated as 1. For example, Quant
-                        // 5 with CU 12 gives 60 base units, while Quant 5 with CU 0 gives 5. Only
-                        // this local quant uses the guard. The @Quant parameters and
-                        // quantPrSetBalance multiply by the raw GetCu, so CU 0 would write a
-                        // quantity of 0 there.
+                        // 5 with CU 12 gives 60 base units, while Quant 5 with CU 0 gives 5. The
+                        // @Quant parameters and quantPrSetBalance use the same guarded CU.
                         CU = CU <= 0 ? 1 : CU;
                         quant = quant * CU;
 
@@ -110,7 +108,7 @@ namespace lanreTor.ServicesDB
                         myCMD.Parameters.AddWithValue("@Book", item.GetBook == string.Empty || item.GetBook == null ? "A" : item.GetBook);
                         // The stored quantity is in base units, meaning the entered quantity times
                         // the conversion factor.
-                        myCMD.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].GetQuant * item.GetMats_LS[i].GetCu);
+                        myCMD.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].GetQuant * CU);
                         // When a larger unit with a factor above 1 is used, the price is turned
                         // into a per-base-unit price. For example, a carton price of 120 with CU
                         // 12 is stored as 10. In every other case the entered price is stored
@@ -270,7 +268,7 @@ namespace lanreTor.ServicesDB
                         matID = item.GetMats_LS[i].GetMID;
                         // This quantity, in base units, is used by both balance updates of the
                         // main pair. It is overwritten only when the delivery pair is written.
-                        quantPrSetBalance = item.GetMats_LS[i].GetQuant * item.GetMats_LS[i].GetCu;
+                        quantPrSetBalance = item.GetMats_LS[i].GetQuant * CU;
                         // The -1 direction applies to the GetWidIn warehouse, which receives the
                         // IType 33 row. This must run after the insert and inside the same
                         // transaction, so that a failure leaves both pending together.
@@ -286,7 +284,7 @@ namespace lanreTor.ServicesDB
                         myCMDout.Parameters.AddWithValue("@MID", item.GetMats_LS[i].GetMID);
                         myCMDout.Parameters.AddWithValue("@INum", item.GetRNo);
                         myCMDout.Parameters.AddWithValue("@Book", item.GetBook == string.Empty || item.GetBook == null ? "A" : item.GetBook);
-                        myCMDout.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].GetQuant * item.GetMats_LS[i].GetCu);
+                        myCMDout.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].GetQuant * CU);
                         if (item.GetMats_LS[i].GetUnit > 1 && item.GetMats_LS[i].GetCu > 1)
                         {
                             myCMDout.Parameters.AddWithValue("@Price", item.GetMats_LS[i].GetPrice / item.GetMats_LS[i].GetCu);
@@ -443,7 +441,7 @@ namespace lanreTor.ServicesDB
                             myCMD.Parameters.AddWithValue("@Book", item.GetBook == string.Empty || item.GetBook == null ? "A" : item.GetBook);
                             // The quantity is the delivered amount in base units, not the line
                             // quantity. For example, QtyDelivery 2 with CU 12 gives 24.
-                            myCMD.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].QtyDelivery * item.GetMats_LS[i].GetCu);
+                            myCMD.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].QtyDelivery * CU);
                             if (item.GetMats_LS[i].GetUnit > 1 && item.GetMats_LS[i].GetCu > 1)
                             {
                                 myCMD.Parameters.AddWithValue("@Price", item.GetMats_LS[i].GetPrice / item.GetMats_LS[i].GetCu);
@@ -581,7 +579,7 @@ namespace lanreTor.ServicesDB
 
                             // This replaces the main-pair quantity. Both delivery balance calls
                             // have to use this value so that the second pair stays balanced.
-                            quantPrSetBalance = item.GetMats_LS[i].QtyDelivery * item.GetMats_LS[i].GetCu;
+                            quantPrSetBalance = item.GetMats_LS[i].QtyDelivery * CU;
                             // The -1 direction applies to GetWidWay, which is the warehouse the
                             // main outbound row was written to.
                             SetItemBalanceData(conObj, mySqlTrans, item.GetMats_LS[i].GetWidWay, quantPrSetBalance, DISCUNT, item.GetCValue,
@@ -595,7 +593,7 @@ namespace lanreTor.ServicesDB
                             myCMDout.Parameters.AddWithValue("@MID", item.GetMats_LS[i].GetMID);
                             myCMDout.Parameters.AddWithValue("@INum", item.GetRNo);
                             myCMDout.Parameters.AddWithValue("@Book", item.GetBook == string.Empty || item.GetBook == null ? "A" : item.GetBook);
-                            myCMDout.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].QtyDelivery * item.GetMats_LS[i].GetCu);
+                            myCMDout.Parameters.AddWithValue("@Quant", item.GetMats_LS[i].QtyDelivery * CU);
                             if (item.GetMats_LS[i].GetUnit > 1 && item.GetMats_LS[i].GetCu > 1)
                             {
                                 myCMDout.Parameters.AddWithValue("@Price", item.GetMats_LS[i].GetPrice / item.GetMats_LS[i].GetCu);

@@ -689,9 +689,8 @@ namespace lanreTor.Views
                         await Task.Delay(400);
                         UserDialogs.Instance.ShowLoading("Please wait... Printing");
                         Task<bool> t = PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 1);
-                        // Wait blocks the calling thread until printing ends. Each copy that
-                        // prints well is logged once through AddInvoicePrint.
-                        t.Wait();
+                        // Each copy that prints well is logged once through AddInvoicePrint.
+                        await t;
                         if (t.Result)
                         {
                             await appService.AddInvoicePrint(entGetGUID, entGetTp);
@@ -700,9 +699,7 @@ namespace lanreTor.Views
                             if (await DisplayAlert("Visual", msg, "Yes", "No"))
                             {
                                 Task<bool> t1 = PrintCommand(MyNumber.Text, MyAmount.Text, MyTax.Text, MyDiscount.Text, MyRowDis.Text, 2);
-                                // This waits on the first task, which is already done, and
-                                // t1.Result then does the blocking for the second copy.
-                                t.Wait();
+                                await t1;
                                 if (t1.Result)
                                 {
                                     await appService.AddInvoicePrint(entGetGUID, entGetTp);
@@ -739,6 +736,7 @@ namespace lanreTor.Views
                 }
                 else
                 {
+                    UserDialogs.Instance.HideLoading();
                     await Application.Current.MainPage.DisplayAlert("Error saving", clsCommon.IsArabic ? "لم يتم حفظ الفاتورة ؟" : "Invoice not saved ?", "Ok");
                     posBTN7.IsEnabled = true;
                 }
@@ -747,9 +745,10 @@ namespace lanreTor.Views
             catch (Exception ex)
             { 
                 var MyErr = ex.Message;
-                // Server and credential text is masked in the shown message. The button is
-                // re-enabled so the user can try again.
+                // Server and credential text is masked in the shown message. The loading note is
+                // hidden and the button re-enabled so the user can try again.
                 MyErr = MyErr.Replace("203.0.113.10,1803", "Server 3").Replace("<DB_USER>", "User").Replace("<DB_PASSWORD>", "Pass");
+                UserDialogs.Instance.HideLoading();
                 await Application.Current.MainPage.DisplayAlert("Error saving", MyErr, "Ok");
                 posBTN7.IsEnabled = true;
             }

@@ -596,7 +596,7 @@ namespace lanreTor.Views
                         // number again just before saving. The receipt therefore shows the number
                         // stored with the voucher.
                         Task<bool> task = PrintVoucher(vMyNumber, vMyAmount, vMyAgent, vMyTaxNumber, vMyNote);
-                        task.Wait();
+                        await task;
                         if (task.Result)
                         {
                             string msg = clsCommon.IsArabic ? "هل تريد طباعة نسخة ثانية؟" : "Do you want to print a second copy?";
@@ -605,7 +605,7 @@ namespace lanreTor.Views
                             if (answer)
                             {
                                 Task<bool> task2 = PrintVoucher(vMyNumber, vMyAmount, vMyAgent, vMyTaxNumber, vMyNote);
-                                task.Wait();
+                                await task2;
                                 bool a = task2.Result;
                             }
                         }

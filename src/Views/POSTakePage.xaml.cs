@@ -535,8 +535,9 @@ namespace lanreTor.Views {
                 voucherBtn2.IsEnabled = false;
                 vMyNumber = MyNumber.Text;
                 vMyAmount = MyAmount.Text;
-                // With no customer selected, the agent name and tax number from a previous print
-                // are reused, because these fields persist between calls.
+                // With no customer selected, the agent name and tax number are left empty.
+                vMyAgent = "";
+                vMyTaxNumber = "";
                 if (_viewModel.CustomerSelected != null) {
                     vMyAgent = lang == "en" ? _viewModel.CustomerSelected.NameEnglish : _viewModel.CustomerSelected.NameOther;
                     vMyTaxNumber = _viewModel.CustomerSelected.TaxIdNumber;

@@ -217,7 +217,7 @@ namespace lanreTor.Views
                 else
                 {
                     _Items = clsCommon.AccountsList.Where(x => x.ANa.ToLower().Contains(itmSearch) ||
-                    x.ENa.ToLower().Contains(itmSearch)).ToList();
+                    (!string.IsNullOrEmpty(x.ENa) && x.ENa.ToLower().Contains(itmSearch))).ToList();
                     MyCustomerList.ItemsSource = _Items;
 
                     // Every filtered item already matches, so the loop ends with the last item
@@ -315,7 +315,7 @@ namespace lanreTor.Views
 
             try
             {
-                if (_viewModel.CustomerSelected == null)
+                if (_viewModel.CustomerSelected == null || MyCustomerList.SelectedIndex == -1)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error saving", _viewModel.IsArab == true ? " ?الزبون غير محدد" : "Customer not selected ?", "Ok");
                     return;

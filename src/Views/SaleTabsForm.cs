@@ -801,6 +801,7 @@ namespace lanreTor.Views
                 // Server and credential text is replaced in the error message before it is shown
                 // to the user.
                 ss = ss.Replace("203.0.113.10,1803", "Server 3").Replace("DB_USER_PLACEHOLDER", "User").Replace("DB_PASSWORD_PLACEHOLDER", "Pass");
+                UserDialogs.Instance.HideLoading();
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error saving", ss, "Ok");
                 posBTN7.IsEnabled = true;
             }

@@ -170,6 +170,31 @@ namespace lanreTor.Tests
         }
 
         [Fact]
+        public void SettingsSendsTheOrdersTheServerDoesNotHold()
+        {
+            StartApp();
+            Sql("INSERT INTO tblCList (CID, ANa, ENa, Price, IsMain) VALUES (1, 'Cur', 'Cur', 1, 1)");
+            var local = DependencyService.Get<IDatabase>();
+            var orders = new[] { "1", "2" }.Select(num =>
+            {
+                var order = new VisOrdersInfo { GetOtype = 37, GetONum = num, GetBook = "SO", GetCID = 1, GetCValue = 1, GetODate1 = DateTime.Today, GetODate2 = DateTime.Today };
+                order.Details = new System.Collections.Generic.List<VisOrderTafInfo> { new VisOrderTafInfo { GetGUID = order.GetGUID, GetMID = 10, GetQuant1 = 2, GetPrice = 5 } };
+                Assert.Equal(1, local.AddOrderAsync(order).GetAwaiter().GetResult());
+                return order;
+            }).ToList();
+            // The server already holds the first order.
+            Sql("INSERT INTO tblOrders (GUID, ONum, OType, IsDelete) VALUES (@p0, '1', 37, 0)", orders[0].GetGUID);
+            AddServerUser(7, "seller", "pass7", 2);
+            StoreActivatedDevice();
+            Login("seller", "pass7");
+            host.Execute("tap btnSettings");
+            host.Execute("tap Send Sales Orders");
+            Assert.Contains("Error saving: The transaction is exist ?", host.Alerts);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM tblOrders WHERE GUID = @p0", orders[1].GetGUID)));
+            Assert.Equal(orders[0].GetGUID, Assert.Single(local.GetAllOrdersAsync(37).GetAwaiter().GetResult()).GetGUID);
+        }
+
+        [Fact]
         public void SettingsChoosesTheDeviceVoucherTypesByName()
         {
             LoginOnline();

@@ -141,6 +141,13 @@ namespace lanreTor.Tests
             Assert.Equal(2, Convert.ToInt32(det.Rows[0]["EDtype"]));
             Assert.Empty(Rows("SELECT Vid FROM tblDelegateVisits").Rows);
             Assert.DoesNotContain(host.Alerts, a => a.StartsWith("Error"));
+            // A payee found by the search, then the search cleared: the picker shows no payee.
+            host.Execute("type CustomerCode pap");
+            host.Execute("type CustomerCode ");
+            host.Execute("type MyAmount 5");
+            host.Execute("tap voucherBtn1");
+            Assert.Equal("Error saving: Customer not selected ?", host.Alerts.Last());
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM tblTakePayment")));
         }
 
         [Fact]
