@@ -265,6 +265,28 @@ namespace lanreTor.Tests
         }
 
         /// <summary>
+        /// A second unit with no conversion factor counts as factor 1, so its quantity moves.
+        /// </summary>
+        [Fact]
+        public void TransferLineWithoutAFactorMovesItsQuantity()
+        {
+            StartAppForTransfer();
+            Sql("INSERT INTO tblUnits (UID, ANa, ENa) VALUES (2, 'Box', 'Box')");
+            Sql("UPDATE tblMats SET UID2 = 2, CU2 = NULL WHERE MID = 10");
+            OpenTransfer(7, "seller");
+            host.Execute("pick MyUsers2List keeper");
+            host.Execute("tap posBTN2");
+            host.Execute("type ItemCode Tea");
+            host.Execute("pick lstItemsUnits Box");
+            host.Execute("type ItemQty 3");
+            host.Execute("tap btnAddNew");
+            host.Execute("tap posBTN7");
+            var moves = Rows("SELECT Quant FROM tblMatMoves").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(2, moves.Count);
+            Assert.All(moves, m => Assert.Equal(3.0, Convert.ToDouble(m["Quant"])));
+        }
+
+        /// <summary>
         /// A transfer needs a receiving user other than the sender; nothing is written otherwise.
         /// </summary>
         [Fact]
